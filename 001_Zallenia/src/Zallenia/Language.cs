@@ -1,0 +1,11 @@
+namespace Zallenia
+{
+    /// <summary>
+    /// Russian is the first member, so it is this enum's default value.
+    /// </summary>
+    public enum Language
+    {
+        Russian,
+        English
+    }
+}

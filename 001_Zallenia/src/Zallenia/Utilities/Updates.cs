@@ -1,0 +1,113 @@
+using System;
+using System.Net;
+using System.Reflection;
+using System.IO;
+using System.Diagnostics;
+using System.Windows;
+
+namespace Zallenia.Utilities
+{
+    public class UpdatesEventHandler : EventArgs
+    {
+        public string Version { get; private set; }
+
+        public UpdatesEventHandler( string version )
+        {
+            this.Version = version;
+        }
+    }
+
+    public class UpdateErrorEventHandler : EventArgs
+    {
+        public string Error { get; private set; }
+
+        public UpdateErrorEventHandler( string error )
+        {
+            this.Error = error;
+        }
+    }
+
+
+    public static class Updates
+    {
+        private static readonly string versionUrl = "http://api.zallenia.example/download/getversion20/";
+
+        private static readonly string downloadUrl = "http://api.zallenia.example/assistant_setup.exe";
+
+        private static string urlToDownload = null;
+
+        public static event EventHandler<UpdatesEventHandler> UpdatesFound;
+            
+        public static event EventHandler<UpdateErrorEventHandler> UpdateError;
+            
+        
+
+
+
+        public static void CheckUpdates()
+        {
+            string version = null;
+            try
+            {
+                WebRequest request = WebRequest.Create( versionUrl );
+                request.Proxy = null;
+                using ( WebResponse response = request.GetResponse() )
+                using ( StreamReader sr = new StreamReader( response.GetResponseStream() ) )
+                {
+                    version = sr.ReadLine();
+                    urlToDownload = sr.ReadLine();
+                };
+
+                if ( !string.IsNullOrEmpty( version ) && isWebUrl( urlToDownload ) )
+                {
+                    string[] ary = version.Split( new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries );
+                    Version v = Assembly.GetExecutingAssembly().GetName().Version;
+
+                    int major = int.Parse( ary[0] );
+                    int minor = int.Parse( ary[1] );
+                    int build = int.Parse( ary[2] );
+                    int rev = int.Parse( ary[3] );
+
+                    int newVersion = major * 1000000 + minor * 10000 + build * 100 + rev;
+                    int currentVersion = v.Major * 1000000 + v.Minor * 10000 + v.Build * 100 + v.Revision;
+
+                    if ( newVersion > currentVersion )
+                    {
+                        if ( UpdatesFound != null )
+                            UpdatesFound( null, new UpdatesEventHandler( version ) );
+                    }
+                }
+            }
+            catch ( Exception )
+            {
+            }
+        }
+
+
+        public static bool InstallUpdates()
+        {
+            try
+            {
+                if ( !isWebUrl( urlToDownload ) )
+                    throw new InvalidOperationException( "The download address is not a web address." );
+
+                Process.Start( urlToDownload );
+            }
+            catch ( Exception e )
+            {
+                if ( UpdateError != null )
+                    UpdateError( null, new UpdateErrorEventHandler( e.Message ) );
+
+                return false;
+            }
+            return true;
+        }
+
+        private static bool isWebUrl( string url )
+        {
+            Uri uri;
+            return Uri.TryCreate( url, UriKind.Absolute, out uri )
+                && ( uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps );
+        }
+    }
+}

@@ -1,0 +1,245 @@
+using System;
+using System.Linq;
+using System.IO;
+using NAudio.Wave;
+using CUETools.Codecs.FLAKE;
+using System.Threading;
+using bralador.ext;
+using CUETools.Codecs;
+
+namespace Zallenia.VoiceRecognition.Core
+{
+    public class Recorder
+    {
+        const short LEVEL_THREASHOLD = 140;
+        const int LEVEL_STEPS_TO_STOP = 12;
+
+        WaveInEvent waveInStream;
+        FlakeWriter flakeWriter;
+        AudioPCMConfig pcm;
+
+        bool stopFlag = false;
+        public bool StopFlag
+        {
+            get
+            {
+                return stopFlag;
+            }
+        }
+
+        int stepsCounter = 0;
+
+        public bool Talked
+        {
+            get
+            {
+                return stepsCounter > 0;
+            }
+        }
+
+        public bool Talking
+        {
+            get
+            {
+                return stepsCounter >= 0;
+            }
+        }
+
+        public void Start( string fileName )
+        {
+            waveInStream = new WaveInEvent();
+            waveInStream.WaveFormat = new WaveFormat( 16000, 1 );
+
+            pcm = new AudioPCMConfig( waveInStream.WaveFormat.BitsPerSample,
+                waveInStream.WaveFormat.Channels, waveInStream.WaveFormat.SampleRate );
+
+            flakeWriter = new FlakeWriter( fileName, pcm );
+            stepsCounter = -6;
+            stopFlag = false;
+
+            waveInStream.DataAvailable += waveInStream_DataAvailable;
+            waveInStream.StartRecording();
+        }
+
+        void waveInStream_DataAvailable( object sender, WaveInEventArgs e )
+        {
+            try
+            {
+                lock ( flakeWriter )
+                {
+                    flakeWriter.Write( new AudioBuffer( pcm, e.Buffer, e.BytesRecorded / 2 ) );
+                }
+
+                short val = Math.Abs( BitConverter.ToInt16( e.Buffer, 0 ) );
+
+                if ( stepsCounter < -1 )
+                    stepsCounter++;
+
+                if ( stepsCounter >= -1 && val > LEVEL_THREASHOLD )
+                    stepsCounter = 0;
+
+                if ( stepsCounter >= 0 && val < LEVEL_THREASHOLD )
+                    stepsCounter++;
+
+                if ( stepsCounter == LEVEL_STEPS_TO_STOP )
+                    stopFlag = true;
+            }
+            catch ( Exception )
+            {
+            }
+        }
+
+        public void Stop()
+        {
+            lock ( flakeWriter )
+            {
+                if ( flakeWriter != null )
+                    flakeWriter.Close();
+            }
+
+            if ( waveInStream != null )
+                waveInStream.StopRecording();
+        }
+    }
+
+    public class VoiceTextData
+    {
+        public string Recognized { get; set; }
+        public double Rating { get; set; }
+    }
+
+    public class VoiceText
+    {
+        public event EventHandler RecordeingStarted;
+        public event EventHandler RecordingStopped;
+        public event EventHandler CantUnderstand;
+        public event EventHandler CantHear;
+        public event EventHandler NoConnectionError;
+
+
+        bool stopFlag = false;
+
+        public VoiceTextData RecordText( int max_seconds )
+        {
+            VoiceTextData res = new VoiceTextData();
+            this.stopFlag = false;
+
+            if ( !ConnectionChecker.IsInternetAvailable() )
+            {
+                if ( NoConnectionError != null )
+                    NoConnectionError( this, new EventArgs() );
+                return res;
+            }
+
+            string fileTofill = Path.GetTempFileName();
+
+            Recorder recorder = new Recorder();
+            recorder.Start( fileTofill );
+            if ( RecordeingStarted != null )
+                RecordeingStarted( this, new EventArgs() );
+
+            int cnt = 0;
+            while ( !this.stopFlag && !recorder.StopFlag && ( cnt * 100 < max_seconds * 1000 || recorder.Talking ) )
+            {
+                Thread.Sleep( 100 );
+                cnt++;
+            }
+
+            recorder.Stop();
+
+            if ( cnt < 15 )
+                return null;
+
+            if ( !recorder.Talked )
+            {
+                if ( CantHear != null )
+                    CantHear( this, new EventArgs() );
+                return res;
+            }
+
+            if ( RecordingStopped != null )
+                RecordingStopped( this, new EventArgs() );
+
+            GC.SuppressFinalize( recorder );
+
+            GoogleRecognizer recognizer = new GoogleRecognizer();
+            GoogleResponse recognized = null;
+            try
+            {
+                recognized = recognizer.RecognizeFlac( fileTofill );
+            }
+            catch ( System.Net.WebException ex )
+            {
+                if ( ex.Message.Contains( "400" ) )
+                {
+                    if ( CantUnderstand != null )
+                    {
+                        CantUnderstand( this, new EventArgs() );
+                    }
+                    else if ( NoConnectionError != null )
+                    {
+                        NoConnectionError( this, new EventArgs() );
+                    }
+                }
+                return null;
+            }
+            catch ( Exception )
+            {
+                recognized = null;
+                return null;
+            }
+
+            if ( recognized == null )
+            {
+                if ( CantUnderstand != null )
+                {
+                    CantUnderstand( this, new EventArgs() );
+                }
+                return null;
+            }
+
+            File.Delete( fileTofill );
+
+            string res_word = string.Empty;
+            if ( recognized.hypotheses.Length > 0 )
+            {
+                res_word = recognized.hypotheses[0].utterance;
+                res_word = res_word.Replace("стас", "вставь");
+            }
+
+            try
+            {
+                res.Rating = recognized.hypotheses[0].confidence;
+                res.Recognized = res_word;
+            }
+            catch
+            {
+            }
+
+            return res;
+        }
+
+
+        public void StopRecording()
+        {
+            this.stopFlag = true;
+        }
+
+        private static long getFileSize(string fname)
+        {
+            long size = 0;
+
+            try
+            {
+                using (Stream a = File.Open(fname, FileMode.Open))
+                    size = a.Length;
+            }
+            catch
+            {
+
+            }
+
+            return size;
+        }
+    }
+}

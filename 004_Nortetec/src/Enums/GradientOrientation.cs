@@ -1,0 +1,12 @@
+namespace Nortetec.Enums
+{
+    /// <summary>
+    /// Direction in which a gradient runs across a control.
+    /// </summary>
+    public enum GradientOrientation
+    {
+        TopBottom,
+        LeftRight,
+        TopLeftBottomRight
+    }
+}

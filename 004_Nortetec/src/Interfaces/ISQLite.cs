@@ -1,0 +1,16 @@
+using SQLite;
+
+namespace Nortetec.Interfaces
+{
+    /// <summary>
+    /// Opens separate SQLite connections for general data, charging stations and search history.
+    /// </summary>
+    public interface ISQLite
+    {
+        SQLiteConnection GetConnection();
+
+        SQLiteConnection GetChargingStationConnection();
+
+        SQLiteConnection GetSearchDBConnection();
+    }
+}

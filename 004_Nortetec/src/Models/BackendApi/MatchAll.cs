@@ -1,0 +1,9 @@
+namespace Nortetec.Models.BackendApi
+{
+    public class MatchAll
+    {
+        public MatchAll()
+        {
+        }
+    }
+}

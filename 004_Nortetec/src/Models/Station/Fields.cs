@@ -1,0 +1,10 @@
+namespace Nortetec.Models.Station
+{
+	/// <summary>
+	/// Wrapper that holds a station under mapData.
+	/// </summary>
+	public class Fields
+	{
+		public ChargingStation mapData { get; set; }
+	}
+}
