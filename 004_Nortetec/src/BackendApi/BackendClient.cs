@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Nortetec.Models;
 using Nortetec.Models.Station;
-using Nortetec.Models.ChargingStationDetailData;
+using Filter = Nortetec.Models.Database.Filter;
 using Nortetec.Models.BackendApi;
 using Newtonsoft.Json.Linq;
 using Plugin.ExternalMaps.Abstractions;
@@ -22,7 +22,7 @@ using Nortetec.Models.IdsRemoved;
 using Xamarin.Essentials;
 using Plugin.Connectivity;
 using Nortetec.Extensions;
-using static Nortetec.Enums;
+using Nortetec.Enums;
 
 namespace Nortetec.BackendApi
 {

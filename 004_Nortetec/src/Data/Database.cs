@@ -4,6 +4,7 @@ using Nortetec.Interfaces;
 using SQLite;
 using Nortetec.Models.Database;
 using Xamarin.Forms.Maps;
+using Address = Nortetec.Models.Database.Address;
 using Nortetec.Helper;
 using Nortetec.Models.Mapping;
 using Nortetec.Models;

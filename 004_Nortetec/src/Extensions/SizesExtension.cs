@@ -1,6 +1,6 @@
 using System;
 using System.Reflection;
-using Nortetec.Config;
+using static Nortetec.Config;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

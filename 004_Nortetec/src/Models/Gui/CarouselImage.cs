@@ -1,7 +1,7 @@
 using Xamarin.Forms;
 
 using static Nortetec.Helper.ImageHelper;
-using static Nortetec.Models.Config.Colors;
+using static Nortetec.Config.Colors;
 using static Nortetec.Models.Station.ImageNewOrRemoved;
 
 namespace Nortetec.Models.Gui
