@@ -5,9 +5,9 @@ namespace Nortetec
 {
     public class Config
     {
-        private static string BackendUrl { get; } = "https://backend.example/";
+        private static string BackendUrl { get; } = System.Environment.GetEnvironmentVariable("NORTETEC_BACKEND_URL") ?? "https://backend.example/";
         private static string BackendApiVersion { get; } = "lnma/mobile-2.0/";
-        private static string NortetecUrl { get; } = "https://portal.example/app/";
+        private static string NortetecUrl { get; } = System.Environment.GetEnvironmentVariable("NORTETEC_PORTAL_URL") ?? "https://portal.example/app/";
         private static string NortetecApiVersion { get; } = "rest-2.0/";
 
         public struct Application

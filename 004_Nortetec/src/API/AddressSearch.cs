@@ -21,6 +21,7 @@ namespace Nortetec.API
         private static AddressSearch instance;
 
         private static readonly int RequestTimeOut = 5000;       
+        private static readonly string PhotonUrl = Environment.GetEnvironmentVariable("NORTETEC_PHOTON_URL") ?? "https://photon.komoot.io/";
 
         /// <summary>
         /// Lazy singleton with no locking, so concurrent first calls may create separate instances.
@@ -45,7 +46,7 @@ namespace Nortetec.API
             HttpClientHandler handler = new HttpClientHandler();            
             // The search text is inserted into the query without URL encoding, so spaces and
             // reserved characters reach the URL as given.
-            string requestUrl = @"https://photon.komoot.io/api/?q={0}&lang={1}";
+            string requestUrl = PhotonUrl + "api/?q={0}&lang={1}";
 
             try
             {
@@ -114,7 +115,7 @@ namespace Nortetec.API
 
             CancellationTokenSource cts = new CancellationTokenSource();
             HttpClientHandler handler = new HttpClientHandler();
-            string requestUrl = @"https://photon.komoot.io/api/?q={0}&lang={1}";
+            string requestUrl = PhotonUrl + "api/?q={0}&lang={1}";
 
             try
             {
@@ -167,7 +168,7 @@ namespace Nortetec.API
 
             CancellationTokenSource cts = new CancellationTokenSource();
             HttpClientHandler handler = new HttpClientHandler();
-            string requestUrl = @"https://photon.komoot.io/reverse?lat={0}&lon={1}&lang={2}";
+            string requestUrl = PhotonUrl + "reverse?lat={0}&lon={1}&lang={2}";
 
             try
             {
