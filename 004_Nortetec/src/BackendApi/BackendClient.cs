@@ -1304,7 +1304,7 @@ namespace Nortetec.BackendApi
 							// The status is partial until the running count reaches the server
 							// total. The time reported is the last station's lastUpdate in ms
 							// since 1970, or now if there are none yet.
-							DownloadStatus status = (stations.Count < backendResponse.hits.total) ? DownloadStatus.PartialSuccess : DownloadStatus.Success;
+							DownloadStatus status = (stations.Count < backendResponse.hits.total) ? DownloadStatus.Processing : DownloadStatus.Complete;
 							DateTime time = (stations.Count > 0) ? new DateTime(1970, 1, 1).AddMilliseconds(stations[stations.Count-1].lastUpdate) : DateTime.Now;
 							LoadingStationsProgress?.Invoke(this, new DownloadProgress(stations.Count, backendResponse.hits.total, status, time));
 						}

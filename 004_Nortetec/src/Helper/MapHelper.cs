@@ -60,7 +60,7 @@ namespace Nortetec.Helper
     /// <summary>
     /// A null region gives a default Position.
     /// </summary>
-    public static Position GetMapSpanTopLeft(MapSpan region)
+    public static Position GetMapSpanTopLeft(this MapSpan region)
     {
       Position growingPosition = new Position();
       if (region != null)
@@ -75,7 +75,7 @@ namespace Nortetec.Helper
       return growingPosition;
     }
 
-    public static Position GetMapSpanBottomRight(MapSpan region)
+    public static Position GetMapSpanBottomRight(this MapSpan region)
     {
       Position growingPosition = new Position();
       if (region != null)
@@ -129,7 +129,7 @@ namespace Nortetec.Helper
             {
               cluster.IsCluster = true;
               // is_Active value 0 maps to Charging, every other value to Station.
-              cluster.ClusteredPins.Add(new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Charging : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)));
+              cluster.ClusteredPins.Add(new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)));
               // A cluster with more than one member is always shown as Station.
               cluster.Type = CustomPinType.Station;
               inCluster = true;
@@ -143,10 +143,10 @@ namespace Nortetec.Helper
             {
               Id = station.nortetec_id,
               IsCluster = false,
-              ClusteredPins = new List<CustomPin>() { new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Charging : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)) },
+              ClusteredPins = new List<CustomPin>() { new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)) },
               Position = new Position(station.coordinates.lat, station.coordinates.lon),
               ScreenCoordinates = position,
-              Type = (station.is_Active.value == 0) ? CustomPinType.Charging : CustomPinType.Station
+              Type = (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station
             });
           }
         }
@@ -179,7 +179,7 @@ namespace Nortetec.Helper
       {
         foreach (var pin in pins)
         { 
-          if (pin.Type != CustomPinType.Search && pin.Type != CustomPinType.SearchLocation)
+          if (pin.Type != CustomPinType.SearchLocation)
             pinsWithoutClusterRegroup.AddRange(pin.ClusteredPins);
         }        
       }
@@ -243,7 +243,7 @@ namespace Nortetec.Helper
     /// </summary>
     public static MapSpan GetClusterMapSpan(List<CustomPin> clusteredPins)
     {
-      MapSpan zoomSpan = new MapSpan(position: new Position(0, 0), latitudeDegrees: 0, longitudeDegrees: 0);
+      MapSpan zoomSpan = new MapSpan(center: new Position(0, 0), latitudeDegrees: 0, longitudeDegrees: 0);
 
       if (clusteredPins != null)
       {
@@ -286,7 +286,7 @@ namespace Nortetec.Helper
       {
         foreach (var pin in pins)
         {
-          if ((pin.Type != CustomPinType.Search) && (pin.Type != CustomPinType.SearchLocation))
+          if (pin.Type != CustomPinType.SearchLocation)
           {
             customPins.AddRange(pin.ClusteredPins);
           }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using Nortetec.Models.Station;
 using Nortetec.Models.Note;
+using Nortetec.Models.Generic;
 using Newtonsoft.Json;
 using Nortetec.Extensions;
 

@@ -813,7 +813,7 @@ namespace Nortetec.Pages
                     pin.Position = new Position(station.coordinates.lat, station.coordinates.lon);
                     // Inactive stations get the Unknown type, not Station. Later cleanups remove
                     // every non-Station pin, so they are dropped on the next reload.
-                    pin.Type = station.is_Active.value == 0 ? CustomPinType.Unknown : CustomPinType.Station;
+                    pin.Type = station.is_Active.value == 0 ? CustomPinType.Troubled : CustomPinType.Station;
                     pins.Add(pin);
                 }
                 else

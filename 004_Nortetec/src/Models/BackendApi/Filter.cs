@@ -90,22 +90,22 @@ namespace Nortetec.Models.BackendApi
                             }
                             break;
 
-                        case (int)FilterType.Availability:
+                        case (int)FilterType.Authentication:
 
                             availabilities.Add(filter.filter.ToLower());
                             break;
 
-                        case (int)FilterType.PaymentMethod:
+                        case (int)FilterType.Payment:
 
                             payment_methods.Add(filter.filter.ToLower());
                             break;
 
-                        case (int)FilterType.OperatorName:
+                        case (int)FilterType.Country:
 
                             operators.Add(filter.filter);
                             break;
 
-                        case (int)FilterType.FreeCharge:
+                        case (int)FilterType.IsActive:
                             
                             //Parsing should always be possible
                             if (Int32.TryParse(filter.filter, out parsedInt))

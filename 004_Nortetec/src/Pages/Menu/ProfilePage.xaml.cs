@@ -581,7 +581,7 @@ namespace Nortetec.Pages.Menu
                         });
                     }
                 }
-                else if (progress.status == DownloadStatus.Done)
+                else if (progress.status == DownloadStatus.Complete)
                 {
                     Device.BeginInvokeOnMainThread(() =>
                     {
