@@ -535,7 +535,7 @@ namespace Nortetec
                 string email = ((CustomLabel) sender).Text;
                 if (!email.StartsWith("mailto:"))
                 {
-                    email = "mailto: " + email;
+                    email = "mailto:" + email;
                 }
 
                 Xamarin.Essentials.Launcher.OpenAsync(new Uri(email));
@@ -732,7 +732,7 @@ namespace Nortetec
 
             if (login != null)
             {
-                if (login.status == Models.NortetecLogin.ResultType.OK)
+                if (login.status == Models.NortetecLogin.LoginStatus.Success)
                 {
                     Database.GetInstance().SaveUserToken(login.token);
                     Database.GetInstance().SaveLoginName(login.displayName);
@@ -745,7 +745,7 @@ namespace Nortetec
 
                     if (login != null)
                     {
-                        if (login.status == Models.NortetecLogin.ResultType.OK)
+                        if (login.status == Models.NortetecLogin.LoginStatus.Success)
                         {
                             Database.GetInstance().SaveUserToken(login.token);
                             Database.GetInstance().SaveLoginName(login.displayName);

@@ -103,8 +103,8 @@ namespace Nortetec.Helper
       if (stations != null && region != null)
       {
         var center = region.Center;
-        var leftLong = center.Longitude - (region.LatitudeDegrees / 2);
-        var bottomLat = center.Latitude - (region.LongitudeDegrees / 2);
+        var leftLong = center.Longitude - (region.LongitudeDegrees / 2);
+        var bottomLat = center.Latitude - (region.LatitudeDegrees / 2);
         var displayInfo = DeviceDisplay.MainDisplayInfo;
         var screenWidth = displayInfo.Width / displayInfo.Density;
         var screenHeight = displayInfo.Height / displayInfo.Density;
@@ -116,8 +116,8 @@ namespace Nortetec.Helper
           bool inCluster = false;
           Point position = new Point
           {
-            X = ((screenWidth * (station.coordinates.lat - bottomLat)) / region.LatitudeDegrees),
-            Y = ((screenHeight * (station.coordinates.lon - leftLong)) / region.LongitudeDegrees)
+            X = ((screenWidth * (station.coordinates.lon - leftLong)) / region.LongitudeDegrees),
+            Y = ((screenHeight * (station.coordinates.lat - bottomLat)) / region.LatitudeDegrees)
           };
 
           foreach (var cluster in clusteredStations)
@@ -128,7 +128,7 @@ namespace Nortetec.Helper
              && position.Y <= cluster.ScreenCoordinates.Y + _clusterRadiusY)
             {
               cluster.IsCluster = true;
-              // is_Active value 0 maps to Charging, every other value to Station.
+              // is_Active value 0 maps to Troubled, every other value to Station.
               cluster.ClusteredPins.Add(new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)));
               // A cluster with more than one member is always shown as Station.
               cluster.Type = CustomPinType.Station;
@@ -185,8 +185,8 @@ namespace Nortetec.Helper
       }
 
       var center = region.Center;
-      var leftLong = center.Longitude - (region.LatitudeDegrees / 2);
-      var bottomLat = center.Latitude - (region.LongitudeDegrees / 2);
+      var leftLong = center.Longitude - (region.LongitudeDegrees / 2);
+      var bottomLat = center.Latitude - (region.LatitudeDegrees / 2);
       var displayInfo = DeviceDisplay.MainDisplayInfo;
       var screenWidth = displayInfo.Width / displayInfo.Density;
       var screenHeight = displayInfo.Height / displayInfo.Density;
@@ -198,8 +198,8 @@ namespace Nortetec.Helper
         bool inCluster = false;
         Point position = new Point
         {
-          X = ((screenWidth * (pin.Position.Latitude - bottomLat)) / region.LatitudeDegrees),
-          Y = ((screenHeight * (pin.Position.Longitude - leftLong)) / region.LongitudeDegrees)
+          X = ((screenWidth * (pin.Position.Longitude - leftLong)) / region.LongitudeDegrees),
+          Y = ((screenHeight * (pin.Position.Latitude - bottomLat)) / region.LatitudeDegrees)
         };
 
         foreach (var cluster in regroupedPins)
