@@ -60,7 +60,7 @@ namespace Nortetec.Helper
     /// <summary>
     /// A null region gives a default Position.
     /// </summary>
-    public static Position GetMapSpanTopLeft(MapSpan region)
+    public static Position GetMapSpanTopLeft(this MapSpan region)
     {
       Position growingPosition = new Position();
       if (region != null)
@@ -75,7 +75,7 @@ namespace Nortetec.Helper
       return growingPosition;
     }
 
-    public static Position GetMapSpanBottomRight(MapSpan region)
+    public static Position GetMapSpanBottomRight(this MapSpan region)
     {
       Position growingPosition = new Position();
       if (region != null)
@@ -103,8 +103,8 @@ namespace Nortetec.Helper
       if (stations != null && region != null)
       {
         var center = region.Center;
-        var leftLong = center.Longitude - (region.LatitudeDegrees / 2);
-        var bottomLat = center.Latitude - (region.LongitudeDegrees / 2);
+        var leftLong = center.Longitude - (region.LongitudeDegrees / 2);
+        var bottomLat = center.Latitude - (region.LatitudeDegrees / 2);
         var displayInfo = DeviceDisplay.MainDisplayInfo;
         var screenWidth = displayInfo.Width / displayInfo.Density;
         var screenHeight = displayInfo.Height / displayInfo.Density;
@@ -116,8 +116,8 @@ namespace Nortetec.Helper
           bool inCluster = false;
           Point position = new Point
           {
-            X = ((screenWidth * (station.coordinates.lat - bottomLat)) / region.LatitudeDegrees),
-            Y = ((screenHeight * (station.coordinates.lon - leftLong)) / region.LongitudeDegrees)
+            X = ((screenWidth * (station.coordinates.lon - leftLong)) / region.LongitudeDegrees),
+            Y = ((screenHeight * (station.coordinates.lat - bottomLat)) / region.LatitudeDegrees)
           };
 
           foreach (var cluster in clusteredStations)
@@ -128,8 +128,8 @@ namespace Nortetec.Helper
              && position.Y <= cluster.ScreenCoordinates.Y + _clusterRadiusY)
             {
               cluster.IsCluster = true;
-              // is_Active value 0 maps to Charging, every other value to Station.
-              cluster.ClusteredPins.Add(new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Charging : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)));
+              // is_Active value 0 maps to Troubled, every other value to Station.
+              cluster.ClusteredPins.Add(new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)));
               // A cluster with more than one member is always shown as Station.
               cluster.Type = CustomPinType.Station;
               inCluster = true;
@@ -143,10 +143,10 @@ namespace Nortetec.Helper
             {
               Id = station.nortetec_id,
               IsCluster = false,
-              ClusteredPins = new List<CustomPin>() { new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Charging : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)) },
+              ClusteredPins = new List<CustomPin>() { new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)) },
               Position = new Position(station.coordinates.lat, station.coordinates.lon),
               ScreenCoordinates = position,
-              Type = (station.is_Active.value == 0) ? CustomPinType.Charging : CustomPinType.Station
+              Type = (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station
             });
           }
         }
@@ -179,14 +179,14 @@ namespace Nortetec.Helper
       {
         foreach (var pin in pins)
         { 
-          if (pin.Type != CustomPinType.Search && pin.Type != CustomPinType.SearchLocation)
+          if (pin.Type != CustomPinType.SearchLocation)
             pinsWithoutClusterRegroup.AddRange(pin.ClusteredPins);
         }        
       }
 
       var center = region.Center;
-      var leftLong = center.Longitude - (region.LatitudeDegrees / 2);
-      var bottomLat = center.Latitude - (region.LongitudeDegrees / 2);
+      var leftLong = center.Longitude - (region.LongitudeDegrees / 2);
+      var bottomLat = center.Latitude - (region.LatitudeDegrees / 2);
       var displayInfo = DeviceDisplay.MainDisplayInfo;
       var screenWidth = displayInfo.Width / displayInfo.Density;
       var screenHeight = displayInfo.Height / displayInfo.Density;
@@ -198,8 +198,8 @@ namespace Nortetec.Helper
         bool inCluster = false;
         Point position = new Point
         {
-          X = ((screenWidth * (pin.Position.Latitude - bottomLat)) / region.LatitudeDegrees),
-          Y = ((screenHeight * (pin.Position.Longitude - leftLong)) / region.LongitudeDegrees)
+          X = ((screenWidth * (pin.Position.Longitude - leftLong)) / region.LongitudeDegrees),
+          Y = ((screenHeight * (pin.Position.Latitude - bottomLat)) / region.LatitudeDegrees)
         };
 
         foreach (var cluster in regroupedPins)
@@ -243,7 +243,7 @@ namespace Nortetec.Helper
     /// </summary>
     public static MapSpan GetClusterMapSpan(List<CustomPin> clusteredPins)
     {
-      MapSpan zoomSpan = new MapSpan(position: new Position(0, 0), latitudeDegrees: 0, longitudeDegrees: 0);
+      MapSpan zoomSpan = new MapSpan(center: new Position(0, 0), latitudeDegrees: 0, longitudeDegrees: 0);
 
       if (clusteredPins != null)
       {
@@ -286,7 +286,7 @@ namespace Nortetec.Helper
       {
         foreach (var pin in pins)
         {
-          if ((pin.Type != CustomPinType.Search) && (pin.Type != CustomPinType.SearchLocation))
+          if (pin.Type != CustomPinType.SearchLocation)
           {
             customPins.AddRange(pin.ClusteredPins);
           }
