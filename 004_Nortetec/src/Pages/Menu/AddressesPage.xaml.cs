@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using Address = Nortetec.Models.Database.Address;
 
 namespace Nortetec.Pages.Menu
 {
