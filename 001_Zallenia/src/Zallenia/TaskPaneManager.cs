@@ -78,7 +78,7 @@ namespace Zallenia
 			docDialogTaskPane.DockPosition = Microsoft.Office.Core.MsoCTPDockPosition.msoCTPDockPositionLeft;
 			docDialogTaskPane.Width = 330;
 
-				if (InstallationStatusChecker.Status == InstallationStatus.Fresh)
+				if (InstallationStatusChecker.Status == InstallationStatus.FirstInstall)
 					dialogBox.PushMessage(Data.chatbot.GetReply("_firstRunGreeting"), true);
 				else dialogBox.PushMessage(Data.chatbot.GetReply("_startup"), true);
 			}));
