@@ -1,8 +1,8 @@
 // Stand-in for the Office and VSTO libraries the add-in compiles against: Office itself, its
 // interop assemblies (Word, Excel, PowerPoint, office.dll) and the VSTO runtime cannot be had here.
 // Only what the add-in calls. The interfaces the add-in embeds itself (CommandBarControl,
-// LanguageSettings, the task panes and the ribbon) are implemented by the host stand-in,
-// stubs/OfficeHost, so the members that hand them out are typed object here.
+// LanguageSettings, the task panes and the ribbon) reach it from the host through Dispatch
+// (Host.cs), so the members that hand them out are typed object here.
 using System;
 using System.Collections.Generic;
 
