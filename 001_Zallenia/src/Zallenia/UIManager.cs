@@ -148,7 +148,7 @@ namespace Zallenia
 			Dispatcher.BeginInvoke((Action)(() =>
 			{
 				// пишем сообщение в чат-бокс
-				Globals.ThisAddIn.TaskPaneManager.PushMessageToDialog(tag, true);
+				Globals.ThisAddIn.TaskPaneManager.PushMessageToDialog(tag, false);
 				// раскрываем панель
 				Globals.ThisAddIn.TaskPaneManager.ShowDialogBox();
 			}));

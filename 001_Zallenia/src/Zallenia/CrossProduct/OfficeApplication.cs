@@ -27,7 +27,7 @@ namespace Zallenia.CrossProduct
 			app = wordApp = application;
 			ProductName = "Word";
 			application.WindowSelectionChange += (sel) => fire(SelectionChanged, ActiveFile);
-			application.WindowActivate += (doc, wnd) => fire(WindowActivated, new OfficeFile(doc));
+			application.WindowActivate += (doc, wnd) => fire(WindowActivated, new OfficeFile(doc, app.Version));
 			application.ProtectedViewWindowActivate += (pvw) => fire(ProtectedViewActivated, null);
 		}
 
@@ -36,7 +36,7 @@ namespace Zallenia.CrossProduct
 			app = excelApp = application;
 			ProductName = "Excel";
 			application.SheetSelectionChange += (sh, target) => fire(SelectionChanged, ActiveFile);
-			application.WindowActivate += (wb, wnd) => fire(WindowActivated, new OfficeFile(wb));
+			application.WindowActivate += (wb, wnd) => fire(WindowActivated, new OfficeFile(wb, app.Version));
 			application.ProtectedViewWindowActivate += (pvw) => fire(ProtectedViewActivated, null);
 		}
 
@@ -45,7 +45,7 @@ namespace Zallenia.CrossProduct
 			app = powerPointApp = application;
 			ProductName = "PowerPoint";
 			application.WindowSelectionChange += (sel) => fire(SelectionChanged, ActiveFile);
-			application.WindowActivate += (pres, wnd) => fire(WindowActivated, new OfficeFile(pres));
+			application.WindowActivate += (pres, wnd) => fire(WindowActivated, new OfficeFile(pres, app.Version));
 			application.ProtectedViewWindowActivate += (pvw) => fire(ProtectedViewActivated, null);
 		}
 
@@ -66,7 +66,7 @@ namespace Zallenia.CrossProduct
 			{
 				object file = wordApp != null ? (object)wordApp.ActiveDocument
 					: excelApp != null ? (object)excelApp.ActiveWorkbook : powerPointApp.ActivePresentation;
-				return file == null ? null : new OfficeFile(file);
+				return file == null ? null : new OfficeFile(file, app.Version);
 			}
 		}
 

@@ -11,10 +11,13 @@ namespace Zallenia.CrossProduct
 	public class OfficeFile
 	{
 		private readonly object file;
+		private readonly int currentWordMode;
 
-		public OfficeFile(object file)
+		/// <param name="version">The product's version, "15.0": Word's current compatibility mode is its major version, 15 at most</param>
+		public OfficeFile(object file, string version)
 		{
 			this.file = file;
+			currentWordMode = Math.Min(15, int.Parse(version.Split('.')[0]));
 		}
 
 		public string FullName()
@@ -29,7 +32,7 @@ namespace Zallenia.CrossProduct
 		/// </summary>
 		public bool IsComaptibilityMode()
 		{
-			if (file is Word.Document) return ((Word.Document)file).CompatibilityMode < 15;
+			if (file is Word.Document) return ((Word.Document)file).CompatibilityMode < currentWordMode;
 			if (file is Excel.Workbook) return ((Excel.Workbook)file).Excel8CompatibilityMode;
 			return FullName().EndsWith(".ppt", StringComparison.OrdinalIgnoreCase);
 		}
