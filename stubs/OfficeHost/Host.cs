@@ -23,16 +23,17 @@ namespace OfficeHost
     {
         readonly AddInBase addIn;
         readonly OfficeApplicationBase application;
+        readonly Assembly types;
         public readonly Tab Tab;
         public readonly RibbonUIStandIn RibbonUI = new RibbonUIStandIn();
         public readonly TaskPanes TaskPanes;
 
-        /// <summary>Hands the add-in its objects, starts it and loads its ribbon.</summary>
+        /// <summary>Hands the add-in its objects and starts it.</summary>
         public Host(AddInBase addIn, OfficeApplicationBase application, int uiLanguage)
         {
             this.addIn = addIn;
             this.application = application;
-            Assembly types = addIn.GetType().Assembly;
+            types = addIn.GetType().Assembly;
             Tab = new Tab(types);
             TaskPanes = new TaskPanes(types);
             application.LanguageSettings = Dispatch.Wrap(new Languages(uiLanguage), types, "Microsoft.Office.Core.LanguageSettings");
@@ -41,13 +42,18 @@ namespace OfficeHost
             addIn.HostItems["RibbonFactory"] = Dispatch.Wrap(new Factory(types), types, "Microsoft.Office.Tools.Ribbon.RibbonFactory");
             addIn.HostItems["RibbonTab"] = Dispatch.Wrap(Tab, types, "Microsoft.Office.Tools.Ribbon.RibbonTab");
             addIn.Start();
+        }
+
+        /// <summary>Shows the ribbon, on the thread that runs the host's window.</summary>
+        public void LoadRibbon()
+        {
             addIn.LoadRibbon(Dispatch.Wrap(RibbonUI, types, "Microsoft.Office.Core.IRibbonUI"));
         }
 
         /// <summary>Adds a built-in command that the add-in can find by id.</summary>
         public void AddControl(int id, Control control)
         {
-            application.CommandBars.Controls[id] = Dispatch.Wrap(control, addIn.GetType().Assembly, "Microsoft.Office.Core.CommandBarControl");
+            application.CommandBars.Controls[id] = Dispatch.Wrap(control, types, "Microsoft.Office.Core.CommandBarControl");
         }
 
         /// <summary>The user clicks the add-in's ribbon button of that name.</summary>
