@@ -9,12 +9,14 @@ namespace Zallenia.Utilities
 {
     public static class LogSender
     {
+        private static readonly string apiUrl =
+            Environment.GetEnvironmentVariable( "ZALLENIA_API_URL" ) ?? "http://api.zallenia.example";
         private static readonly string postUrl =
-            "http://api.zallenia.example/logs/receive/?id={0}&version={1}&product={2}&os={3}";
+            apiUrl + "/logs/receive/?id={0}&version={1}&product={2}&os={3}";
         private static readonly string logInstallUrl =
-            "http://api.zallenia.example/logs/install/?step=installed";
+            apiUrl + "/logs/install/?step=installed";
         private static readonly string logUpdatedUrl =
-            "http://api.zallenia.example/logs/install/?step=updated";
+            apiUrl + "/logs/install/?step=updated";
 
         private static DateTime lastTryTime = DateTime.MinValue;
 

@@ -30,7 +30,7 @@ namespace Zallenia.Utilities
 
     public static class Updates
     {
-        private static readonly string versionUrl = "http://api.zallenia.example/download/getversion20/";
+        private static readonly string versionUrl = ( Environment.GetEnvironmentVariable( "ZALLENIA_API_URL" ) ?? "http://api.zallenia.example" ) + "/download/getversion20/";
 
         private static readonly string downloadUrl = "http://api.zallenia.example/assistant_setup.exe";
 

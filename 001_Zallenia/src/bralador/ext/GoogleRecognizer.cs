@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Specialized;
 using Newtonsoft.Json;
 using Zallenia;
@@ -13,7 +14,7 @@ namespace bralador.ext
             NameValueCollection nvc = new NameValueCollection();
 
             string content = WebUpload.UploadFileEx( flacpath,
-                "http://www.google.com/speech-api/v1/recognize?lang=" + lang + "&client=chromium",
+                ( Environment.GetEnvironmentVariable( "ZALLENIA_GOOGLE_URL" ) ?? "http://www.google.com" ) + "/speech-api/v1/recognize?lang=" + lang + "&client=chromium",
                 "file", "audio/x-flac; rate=16000", nvc, null );
 
             return JsonConvert.DeserializeObject<GoogleResponse>( content );

@@ -9,7 +9,7 @@ namespace Zallenia.Security.Core
 	/// </summary>
 	public class Registrator
 	{
-		private static string urlFormat = "http://api.product.example/register/?productKey={0}&id={1}";
+		private static string urlFormat = (Environment.GetEnvironmentVariable("ZALLENIA_REGISTER_URL") ?? "http://api.product.example") + "/register/?productKey={0}&id={1}";
 		private string uniquePCID;
 
 		private void getUniqueId()

@@ -1,3 +1,4 @@
+using System;
 using System.Net;
 
 namespace Zallenia.VoiceRecognition.Core
@@ -8,7 +9,7 @@ namespace Zallenia.VoiceRecognition.Core
         {
             try
             {
-                WebRequest req = WebRequest.Create( "http://www.google.com" );
+                WebRequest req = WebRequest.Create( Environment.GetEnvironmentVariable( "ZALLENIA_GOOGLE_URL" ) ?? "http://www.google.com" );
                 req.Timeout = 1500;
                 using ( WebResponse resp = req.GetResponse() )
                     return ( resp != null );
