@@ -28,7 +28,7 @@ namespace OfficeHost
         public readonly RibbonUIStandIn RibbonUI = new RibbonUIStandIn();
         public readonly TaskPanes TaskPanes;
 
-        /// <summary>Hands the add-in its objects and starts it.</summary>
+        /// <summary>Hands the add-in its objects.</summary>
         public Host(AddInBase addIn, OfficeApplicationBase application, int uiLanguage)
         {
             this.addIn = addIn;
@@ -41,6 +41,11 @@ namespace OfficeHost
             addIn.HostItems["CustomTaskPanes"] = Dispatch.Wrap(TaskPanes, types, "Microsoft.Office.Tools.CustomTaskPaneCollection");
             addIn.HostItems["RibbonFactory"] = Dispatch.Wrap(new Factory(types), types, "Microsoft.Office.Tools.Ribbon.RibbonFactory");
             addIn.HostItems["RibbonTab"] = Dispatch.Wrap(Tab, types, "Microsoft.Office.Tools.Ribbon.RibbonTab");
+        }
+
+        /// <summary>Starts the add-in: InternalStartup, then Startup.</summary>
+        public void Start()
+        {
             addIn.Start();
         }
 
@@ -56,11 +61,16 @@ namespace OfficeHost
             application.CommandBars.Controls[id] = Dispatch.Wrap(control, types, "Microsoft.Office.Core.CommandBarControl");
         }
 
+        /// <summary>The add-in's buttons on the host's tab.</summary>
+        public IEnumerable<object> Buttons
+        {
+            get { return Tab.Groups.Cast<object>().SelectMany(group => ((Group)Dispatch.Of(group).Target).Items.Cast<object>()); }
+        }
+
         /// <summary>The user clicks the add-in's ribbon button of that name.</summary>
         public void Click(string buttonName)
         {
-            object button = Tab.Groups.Cast<object>().SelectMany(group => ((Group)Dispatch.Of(group).Target).Items.Cast<object>())
-                .First(control => ((Button)Dispatch.Of(control).Target).Name == buttonName);
+            object button = Buttons.First(control => ((Button)Dispatch.Of(control).Target).Name == buttonName);
             Dispatch.Of(button).Raise("Click", button, new RibbonControlEventArgs(button));
         }
 
