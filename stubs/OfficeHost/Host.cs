@@ -127,9 +127,10 @@ namespace OfficeHost
                 if (method == null)
                     return new ReturnMessage(new NotSupportedException(name), call);
                 object result;
+                object[] args = call.Args;
                 try
                 {
-                    result = method.Invoke(Target, call.Args);
+                    result = method.Invoke(Target, args);
                 }
                 catch (TargetInvocationException e)
                 {
@@ -138,7 +139,7 @@ namespace OfficeHost
                 Type returnType = ((MethodInfo)call.MethodBase).ReturnType;
                 if (result != null && !returnType.IsInstanceOfType(result))
                     result = Wrap(result, returnType);
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+                return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
             }
             return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
         }
@@ -148,6 +149,8 @@ namespace OfficeHost
     public class Control
     {
         public bool Enabled { get; set; } = true;
+        /// <summary>Its place on the screen.</summary>
+        public System.Drawing.Rectangle Bounds;
         public int Executed { get; private set; }
         public Action OnExecute;
 
@@ -155,6 +158,11 @@ namespace OfficeHost
         {
             Executed++;
             OnExecute?.Invoke();
+        }
+
+        public void accLocation(out int left, out int top, out int width, out int height, object child)
+        {
+            left = Bounds.Left; top = Bounds.Top; width = Bounds.Width; height = Bounds.Height;
         }
     }
 

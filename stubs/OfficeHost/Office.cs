@@ -8,10 +8,11 @@ using System.Collections.Generic;
 
 namespace Microsoft.Office.Core
 {
-    // Base interfaces of the embedded Office types; the add-in calls none of their members.
+    // Base interfaces of the embedded Office types. A command bar control answers the
+    // accessibility interface with its place on the screen.
     public interface _IMsoDispObj { }
     public interface _IMsoOleAccDispObj : _IMsoDispObj { }
-    public interface IAccessible { }
+    public interface IAccessible : Accessibility.IAccessible { }
 
     /// <summary>The application's command bars: its controls by id and the ribbon's state.</summary>
     public class CommandBars
