@@ -12,17 +12,18 @@ namespace Zallenia.Security.Core
 	public static class FingerPrint
 	{
 		/// <summary>
-		/// A hash of the machine's name, processors, system and network adapters: the same on
-		/// every call on one machine
+		/// A hash of the machine's name, its processor count and its wired and wireless network
+		/// adapters: the same on every call on one machine
 		/// </summary>
 		public static string Value()
 		{
 			var adapters = NetworkInterface.GetAllNetworkInterfaces()
+				.Where(adapter => adapter.NetworkInterfaceType == NetworkInterfaceType.Ethernet
+					|| adapter.NetworkInterfaceType == NetworkInterfaceType.Wireless80211)
 				.Select(adapter => adapter.GetPhysicalAddress().ToString())
 				.Where(address => address.Length > 0)
 				.OrderBy(address => address);
-			string source = string.Join("|", new[] {
-				Environment.MachineName, Environment.ProcessorCount.ToString(), Environment.OSVersion.ToString() }
+			string source = string.Join("|", new[] { Environment.MachineName, Environment.ProcessorCount.ToString() }
 				.Concat(adapters));
 			using (var sha = SHA1.Create())
 			{
