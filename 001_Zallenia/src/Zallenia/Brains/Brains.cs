@@ -325,6 +325,7 @@ namespace Zallenia.Brains
 				= new CultureInfo(Globals.ThisAddIn.Application.LanguageSettings[Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI]);
 			Globals.ThisAddIn.SetLanguage();
 			languagePrefix = Globals.ThisAddIn.LanguagePrefix.Replace("-", "_");
+			LemmLanguage = lemmLanguage[languagePrefix];
 			// Each bot and the synonyms load once per process; later calls keep the existing
 			// instances.
 			if (chatbot == null)
