@@ -2,7 +2,6 @@ using Nortetec.API;
 using Nortetec.Data;
 using Nortetec.Enums;
 using Nortetec.Extensions;
-using Nortetec.Gui;
 using Nortetec.Models.Gui;
 using System;
 using System.Collections.Generic;

@@ -403,8 +403,8 @@ namespace Nortetec.Controls
             // The press shrinks the longer side by 10 units. A 200x50 button scales to 190/200 =
             // 0.95, then returns to 1, taking 75 ms each way.
             var scale = Width > Height ? (Width - 10) / Width : (Height - 10) / Height;
-            await ScaleTo(scale, 75, Easing.CubicOut);
-            await ScaleTo(1, 75, Easing.CubicIn);
+            await this.ScaleTo(scale, 75, Easing.CubicOut);
+            await this.ScaleTo(1, 75, Easing.CubicIn);
 
             // A short pause after the bounce, before OnTapped raises Clicked.
             await Task.Delay(10);

@@ -10,6 +10,8 @@ using System.Text;
 using System.Text.RegularExpressions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using Email = Nortetec.Models.Station.Email;
+using Image = Xamarin.Forms.Image;
 
 namespace Nortetec.Pages
 {

@@ -58,8 +58,8 @@ namespace Nortetec.Pages {
                 // When Position is out of range for a signed-in user, the button keeps whatever
                 // visibility it had before.
                 if (ImageCarouselModel.ImageCount > ImageCarouselModel.Position) {
-                    // The options button shows only for images whose state is not UNCHANGED.
-                    if (ImageCarouselModel.Images[ImageCarouselModel.Position].NewOrRemoved != CarouselImage.State.UNCHANGED) {
+                    // The options button shows only for images that are not Existing (new or removed).
+                    if (ImageCarouselModel.Images[ImageCarouselModel.Position].NewOrRemoved != ImageNewOrRemoved.Existing) {
                         buttonOptions.IsVisible = true;
                     }
                     else {

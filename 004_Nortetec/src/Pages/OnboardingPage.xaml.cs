@@ -35,7 +35,7 @@ namespace Nortetec.Pages
 
 		public OnboardingPage(IAppController appController) : base(appController)
 		{
-			SetHasNavigationBar(this, false);
+			NavigationPage.SetHasNavigationBar(this, false);
 			InitializeComponent();
 
 			// Starts at scale 0, so it stays invisible until ScaleTo(1) animates it in.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Nortetec.Data;
 using Nortetec.Enums;
 using Nortetec.Helper;
 using Nortetec.Interfaces;
@@ -179,16 +180,16 @@ namespace Nortetec.Controls.Onboarding
                         switch (dropDown.DropDownDataType)
                         {
                             case DropDownDataType.Authentication:
-                                filter.type = (int)FilterDataType.Autentication;
+                                filter.type = (int)FilterType.Authentication;
                                 break;
                             case DropDownDataType.Connector:
-                                filter.type = (int)FilterDataType.Connector;
+                                filter.type = (int)FilterType.Connector;
                                 break;
                             case DropDownDataType.Country:
-                                filter.type = (int)FilterDataType.Country;
+                                filter.type = (int)FilterType.Country;
                                 break;
                             case DropDownDataType.Payment:
-                                filter.type = (int)FilterDataType.Dienst;
+                                filter.type = (int)FilterType.Payment;
                                 break;
                         }
                         filters.Add(filter);

@@ -175,7 +175,7 @@ namespace Nortetec.Controls.Popups
             // The geocoded result, not the typed text, becomes the source of every address field
             // except Name in BuildAddress; it is stored here so that BuildAddress can read it
             // afterwards.
-            _searchAddress = await AddressSearch.GetInstance().GeoCodeAddress(address);
+            _searchAddress = await API.AddressSearch.GetInstance().GeoCodeAddress(address);
 
             // A null result means the lookup found nothing, and the user gets "AddressNotFound"
             // instead of a saved address.

@@ -49,7 +49,7 @@ namespace Nortetec.Controls.Popups
             // see a single change.
             ObservableCollection<Language> languages = new ObservableCollection<Language>();
             // Add default language
-            languages.Add(new Language());
+            languages.Add(new Language(null));
 
             // Add all available languages
             List<CultureInfo> languageList = Localize.GetAvailableCultures();
