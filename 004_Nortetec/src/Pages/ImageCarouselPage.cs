@@ -58,7 +58,7 @@ namespace Nortetec.Pages {
                 // When Position is out of range for a signed-in user, the button keeps whatever
                 // visibility it had before.
                 if (ImageCarouselModel.ImageCount > ImageCarouselModel.Position) {
-                    // The options button shows only for images that are not Existing (new or removed).
+                    // The options button shows only for images whose state is not Existing.
                     if (ImageCarouselModel.Images[ImageCarouselModel.Position].NewOrRemoved != ImageNewOrRemoved.Existing) {
                         buttonOptions.IsVisible = true;
                     }
