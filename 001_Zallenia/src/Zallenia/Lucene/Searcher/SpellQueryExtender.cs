@@ -3,7 +3,7 @@ using System.Linq;
 namespace Zallenia.Lucene.Searcher
 {
     /// <summary>
-    /// Adds the request as it was meant when it was typed in the other keyboard layout
+    /// Adds each word as it was meant when it was typed in the other keyboard layout
     /// ("dcnfdbnm nf,kbwe" for "вставить таблицу", "ефиду" for "table").
     /// </summary>
     public static class SpellQueryExtender
@@ -15,15 +15,11 @@ namespace Zallenia.Lucene.Searcher
         {
             string from = language == "English" ? cyrillic : latin;
             string to = language == "English" ? latin : cyrillic;
-            foreach (var row in query.Rows.ToList())
+            foreach (var word in query.Words)
             {
-                var words = row.Split(' ').Select(word =>
-                    word.Length > 0 && word.ToLower().All(c => from.IndexOf(c) >= 0)
-                        ? new string(word.ToLower().Select(c => to[from.IndexOf(c)]).ToArray())
-                        : word);
-                var converted = string.Join(" ", words);
-                if (converted != row)
-                    query.AddRow(converted);
+                string typed = word[0].ToLower();
+                if (typed.All(c => from.IndexOf(c) >= 0))
+                    Query.AddVariant(word, new string(typed.Select(c => to[from.IndexOf(c)]).ToArray()));
             }
         }
     }

@@ -34,26 +34,18 @@ namespace Zallenia.Lucene.Searcher
         }
 
         /// <summary>
-        /// Adds a row for each synonym of each word of the rows already there.
+        /// Adds the synonyms of each variant of each word of the query to that word.
         /// </summary>
         public void ExtendQuery(Query query)
         {
-            foreach (var row in query.Rows.ToList())
-            {
-                var words = SimpleTokenizer.DivideToWords(row).ToList();
-                for (int i = 0; i < words.Count; i++)
+            foreach (var word in query.Words)
+                foreach (var variant in word.ToList())
                 {
                     string[] group;
-                    if (!groups.TryGetValue(normalForm(words[i]), out group))
-                        continue;
-                    foreach (var synonym in group)
-                    {
-                        var replaced = new List<string>(words);
-                        replaced[i] = synonym;
-                        query.AddRow(string.Join(" ", replaced));
-                    }
+                    if (groups.TryGetValue(normalForm(variant), out group))
+                        foreach (var synonym in group)
+                            Query.AddVariant(word, synonym);
                 }
-            }
         }
     }
 }
