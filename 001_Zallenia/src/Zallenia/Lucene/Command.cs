@@ -28,7 +28,6 @@ namespace Zallenia.Lucene
     {
         internal OfficeApplication Application;
         internal bool OpensDialog;
-        internal bool Hidden;
 
         public int ControlId { get; internal set; }
         public string Caption { get; set; }
@@ -48,11 +47,11 @@ namespace Zallenia.Lucene
         }
 
         /// <summary>
-        /// Before the host is bound, only the data says whether a command is shown.
+        /// Shown while the host has the control; every command counts as shown before the host is bound.
         /// </summary>
         public bool IsVisible()
         {
-            return !Hidden && (Application == null || Application.FindControl(ControlId) != null);
+            return Application == null || Application.FindControl(ControlId) != null;
         }
     }
 

@@ -38,7 +38,7 @@ namespace Zallenia.Lucene
         /// Reads &lt;CommandData&gt; with &lt;Tab Name ContextObject&gt; elements holding
         /// &lt;Command&gt;s (nested ones are a menu's items), and &lt;Application&gt; and
         /// &lt;Backstage&gt; elements holding commands outside the ribbon. Command attributes: Id,
-        /// Name, Caption, Description, Dialog, Mode, Hidden.
+        /// Name, Caption, Description, Dialog, Mode.
         /// </summary>
         public static CommandData Load(TextReader reader, string language)
         {
@@ -83,7 +83,6 @@ namespace Zallenia.Lucene
             command.Caption = (string)element.Attribute("Caption");
             command.Description = (string)element.Attribute("Description") ?? "";
             command.OpensDialog = (bool?)element.Attribute("Dialog") ?? false;
-            command.Hidden = (bool?)element.Attribute("Hidden") ?? false;
             return command;
         }
 
