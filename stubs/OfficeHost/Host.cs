@@ -23,16 +23,17 @@ namespace OfficeHost
     {
         readonly AddInBase addIn;
         readonly OfficeApplicationBase application;
+        readonly Assembly types;
         public readonly Tab Tab;
         public readonly RibbonUIStandIn RibbonUI = new RibbonUIStandIn();
         public readonly TaskPanes TaskPanes;
 
-        /// <summary>Hands the add-in its objects, starts it and loads its ribbon.</summary>
+        /// <summary>Hands the add-in its objects.</summary>
         public Host(AddInBase addIn, OfficeApplicationBase application, int uiLanguage)
         {
             this.addIn = addIn;
             this.application = application;
-            Assembly types = addIn.GetType().Assembly;
+            types = addIn.GetType().Assembly;
             Tab = new Tab(types);
             TaskPanes = new TaskPanes(types);
             application.LanguageSettings = Dispatch.Wrap(new Languages(uiLanguage), types, "Microsoft.Office.Core.LanguageSettings");
@@ -40,21 +41,36 @@ namespace OfficeHost
             addIn.HostItems["CustomTaskPanes"] = Dispatch.Wrap(TaskPanes, types, "Microsoft.Office.Tools.CustomTaskPaneCollection");
             addIn.HostItems["RibbonFactory"] = Dispatch.Wrap(new Factory(types), types, "Microsoft.Office.Tools.Ribbon.RibbonFactory");
             addIn.HostItems["RibbonTab"] = Dispatch.Wrap(Tab, types, "Microsoft.Office.Tools.Ribbon.RibbonTab");
+        }
+
+        /// <summary>Starts the add-in: InternalStartup, then Startup.</summary>
+        public void Start()
+        {
             addIn.Start();
+        }
+
+        /// <summary>Shows the ribbon, on the thread that runs the host's window.</summary>
+        public void LoadRibbon()
+        {
             addIn.LoadRibbon(Dispatch.Wrap(RibbonUI, types, "Microsoft.Office.Core.IRibbonUI"));
         }
 
         /// <summary>Adds a built-in command that the add-in can find by id.</summary>
         public void AddControl(int id, Control control)
         {
-            application.CommandBars.Controls[id] = Dispatch.Wrap(control, addIn.GetType().Assembly, "Microsoft.Office.Core.CommandBarControl");
+            application.CommandBars.Controls[id] = Dispatch.Wrap(control, types, "Microsoft.Office.Core.CommandBarControl");
+        }
+
+        /// <summary>The add-in's buttons on the host's tab.</summary>
+        public IEnumerable<object> Buttons
+        {
+            get { return Tab.Groups.Cast<object>().SelectMany(group => ((Group)Dispatch.Of(group).Target).Items.Cast<object>()); }
         }
 
         /// <summary>The user clicks the add-in's ribbon button of that name.</summary>
         public void Click(string buttonName)
         {
-            object button = Tab.Groups.Cast<object>().SelectMany(group => ((Group)Dispatch.Of(group).Target).Items.Cast<object>())
-                .First(control => ((Button)Dispatch.Of(control).Target).Name == buttonName);
+            object button = Buttons.First(control => ((Button)Dispatch.Of(control).Target).Name == buttonName);
             Dispatch.Of(button).Raise("Click", button, new RibbonControlEventArgs(button));
         }
 
@@ -111,9 +127,10 @@ namespace OfficeHost
                 if (method == null)
                     return new ReturnMessage(new NotSupportedException(name), call);
                 object result;
+                object[] args = call.Args;
                 try
                 {
-                    result = method.Invoke(Target, call.Args);
+                    result = method.Invoke(Target, args);
                 }
                 catch (TargetInvocationException e)
                 {
@@ -122,7 +139,7 @@ namespace OfficeHost
                 Type returnType = ((MethodInfo)call.MethodBase).ReturnType;
                 if (result != null && !returnType.IsInstanceOfType(result))
                     result = Wrap(result, returnType);
-                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+                return new ReturnMessage(result, args, args.Length, call.LogicalCallContext, call);
             }
             return new ReturnMessage(null, null, 0, call.LogicalCallContext, call);
         }
@@ -132,6 +149,8 @@ namespace OfficeHost
     public class Control
     {
         public bool Enabled { get; set; } = true;
+        /// <summary>Its place on the screen.</summary>
+        public System.Drawing.Rectangle Bounds;
         public int Executed { get; private set; }
         public Action OnExecute;
 
@@ -139,6 +158,11 @@ namespace OfficeHost
         {
             Executed++;
             OnExecute?.Invoke();
+        }
+
+        public void accLocation(out int left, out int top, out int width, out int height, object child)
+        {
+            left = Bounds.Left; top = Bounds.Top; width = Bounds.Width; height = Bounds.Height;
         }
     }
 

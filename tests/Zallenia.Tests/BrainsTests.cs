@@ -19,7 +19,7 @@ using Word = Microsoft.Office.Interop.Word;
 
 // The brain as the add-in joins it on Word: Globals, Data's static data (chatbots, synonyms) and
 // its command data from the shipped resources, the Searcher and the Runner; the Office host
-// stand-in holds the built-in controls. Data's statics are per process: these tests run one at a time.
+// stand-in holds the built-in controls.
 public class BrainsTests
 {
     static readonly Word.Application word = new Word.Application { Version = "15.0" };
@@ -28,10 +28,6 @@ public class BrainsTests
     static BrainsTests()
     {
         word.Open(@"C:\docs\report.docx");
-        // What the Word add-in's start does (no task panes here); by reflection, as the task-pane
-        // collection is an embedded interop type.
-        typeof(_ThisAddIn).GetMethod("SetThisAddIn").Invoke(Globals.ThisAddIn,
-            new object[] { new Zallenia.AddIns.Word.ThisAddIn(), new OfficeApplication(word), null, "Word" });
         // The Home, Insert and Review tabs are on the ribbon; the table tools tab is not (no table selected).
         foreach (int id in new[] { 19, 21, 22, 113, 114, 115, 120, 121, 122, 123, 253, 2619, 5975, 4151, 1576, 2566 })
         {
@@ -54,6 +50,10 @@ public class BrainsTests
     /// </summary>
     static Data Start(string languagePrefix, string lemmLanguage)
     {
+        // What the Word add-in's start does (no task panes here); by reflection, as the task-pane
+        // collection is an embedded interop type.
+        typeof(_ThisAddIn).GetMethod("SetThisAddIn").Invoke(Globals.ThisAddIn,
+            new object[] { new Zallenia.AddIns.Word.ThisAddIn(), new OfficeApplication(word), null, "Word" });
         Globals.ThisAddIn.LanguagePrefix = languagePrefix;
         Data.LemmLanguage = lemmLanguage;
         Data.chatbot = new Chatbot();
