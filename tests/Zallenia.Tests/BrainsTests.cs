@@ -41,7 +41,8 @@ public class BrainsTests
         // The names Data builds: language prefix, product, the host's version year.
         string name = string.Format("Zallenia.data." + format, Globals.ThisAddIn.LanguagePrefix.Replace("-", "_"),
             Globals.ThisAddIn.ProductName, Globals.ThisAddIn.Application.ProductVersionByYear);
-        return new StreamReader(typeof(Data).Assembly.GetManifestResourceStream(name));
+        var stream = typeof(Data).Assembly.GetManifestResourceStream(name);
+        return stream == null ? null : new StreamReader(stream);
     }
 
     /// <summary>
@@ -69,7 +70,7 @@ public class BrainsTests
         data.commandData = CommandData.Load(Resource("{0}.commandData.{1}.{2}.xml"), Data.LemmLanguage);
         data.commandData.ProcessSearchIndexation();
         Data.hinter = new HintsLister(data.commandData);
-        Data.hinter.LoadSettings(null);
+        Data.hinter.LoadSettings(Resource("{0}.hintsSettings.{1}.{2}.xml"));
         data.commandData.BindApp(Globals.ThisAddIn.Application);
         data.commandData.BindTabs();
         return data;
@@ -196,5 +197,8 @@ public class BrainsTests
         Assert.Equal(new[] { "вырезать", "выровнять по ширине", "выровнять по левому краю", "выровнять по правому краю" }, hints);
         Assert.Equal(hints, Data.hinter.ListHints("как выр").Select(hint => hint.RawText));
         Assert.Equal(new[] { "выровнять по левому краю" }, Data.hinter.ListHints("выр лев").Select(hint => hint.RawText));
+
+        Start("en-US", "English");
+        Assert.Equal(new[] { "merge cells" }, Data.hinter.ListHints("how to merge").Select(hint => hint.RawText));
     }
 }
