@@ -177,6 +177,27 @@ public class BrainsTests
     }
 
     [Fact]
+    public void RunnerShowsWhereARibbonCommandIs()
+    {
+        var data = Start("ru-RU", "Russian");
+        var runner = new Runner(data);
+        var reply = Replies(runner);
+        var done = new ManualResetEventSlim();
+        runner.ExecutionCompleted += (sender, e) => done.Set();
+        controls[122].Bounds = new System.Drawing.Rectangle(200, 40, 30, 20);
+        // As the add-in's startup does.
+        Zallenia.Utilities.FingerForm.MakeInstance();
+        Zallenia.Lucene.Utilities.HandPointerHolder.HandPointer = Zallenia.Utilities.FingerForm.Instance;
+
+        runner.ShowHowToRunCommand(data.commandData.First(c => c.Caption == "По центру"));
+        Assert.Equal("Готово: \"По центру\" Она на вкладке «Главная».", reply());
+        Assert.True(done.Wait(20000));
+        Assert.Equal(new System.Drawing.Point(215 - 24, 60), Zallenia.Utilities.FingerForm.Instance.Location);
+        Assert.Equal(0, controls[122].Executed);
+        Zallenia.Utilities.FingerForm.FreeInstance();
+    }
+
+    [Fact]
     public void ChatbotAnswersKeysAndRulesAndNullOtherwise()
     {
         Start("en-US", "English");
