@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+using Zallenia.CrossProduct;
+using Zallenia.Security.Core;
+using Zallenia.Utilities;
+
+namespace Zallenia.Tests
+{
+    public class ServerTests
+    {
+        class HostAddIn : Microsoft.Office.Tools.AddInBase { }
+
+        [Fact]
+        public void UpdateCheckOffersANewerVersionButNotAnEqualOrAnUnreachableOne()
+        {
+            StandIns.Start();
+            Version current = typeof(Updates).Assembly.GetName().Version;
+            string newer = new Version(current.Major, current.Minor, current.Build, current.Revision + 1).ToString();
+            string found = null, error = null;
+            EventHandler<UpdatesEventHandler> onFound = (s, e) => found = e.Version;
+            EventHandler<UpdateErrorEventHandler> onError = (s, e) => error = e.Error;
+            Updates.UpdatesFound += onFound;
+            Updates.UpdateError += onError;
+            try
+            {
+                File.WriteAllText(StandIns.VersionFile, newer + "\nhttp://127.0.0.1/assistant_setup.exe\n");
+                Updates.CheckUpdates();
+                Assert.Equal(newer, found);
+
+                found = null;
+                File.WriteAllText(StandIns.VersionFile, current + "\nhttp://127.0.0.1/assistant_setup.exe\n");
+                Updates.CheckUpdates();
+                Assert.Null(found);
+
+                // the version file is gone: the server answers 404 and the check says nothing
+                File.Delete(StandIns.VersionFile);
+                Updates.CheckUpdates();
+                Assert.Null(found);
+                Assert.Null(error);
+            }
+            finally
+            {
+                Updates.UpdatesFound -= onFound;
+                Updates.UpdateError -= onError;
+            }
+        }
+
+        [Fact]
+        public void RegistrationIsRefused()
+        {
+            StandIns.Start();
+            var registrator = new Registrator { SecurityDataFile = Path.Combine(StandIns.Folder, "user.key") };
+
+            Assert.Throws<NoConnectionException>(() => registrator.Register("ABCD-EFGH-IJKL"));
+            Assert.False(registrator.Registered);
+            Assert.False(File.Exists(registrator.SecurityDataFile));
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Zallenia.Tests
+{
+    /// <summary>
+    /// Starts the server stand-ins (stubs/ZalleniaServers) once on a free port of 127.0.0.1 and points
+    /// the add-in's address settings and the stand-ins' own settings at it and at a temporary folder.
+    /// </summary>
+    static class StandIns
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "zallenia-tests-" + Guid.NewGuid().ToString("N"));
+        public static readonly string VersionFile = Path.Combine(Folder, "version.txt");
+        public static readonly string LogFolder = Path.Combine(Folder, "received");
+
+        static StandIns()
+        {
+            Directory.CreateDirectory(Folder);
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            ZalleniaServers.Program.Start(port);
+
+            string url = "http://127.0.0.1:" + port;
+            Environment.SetEnvironmentVariable("ZALLENIA_GOOGLE_URL", url);
+            Environment.SetEnvironmentVariable("ZALLENIA_API_URL", url);
+            Environment.SetEnvironmentVariable("ZALLENIA_REGISTER_URL", url);
+            Environment.SetEnvironmentVariable("STANDIN_VERSION_FILE", VersionFile);
+            Environment.SetEnvironmentVariable("STANDIN_LOG_DIR", LogFolder);
+            // the add-in keeps its chat log and id under the local application data folder
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "appdata"));
+        }
+
+        /// <summary>Call first in a test, before the add-in's classes read their settings.</summary>
+        public static void Start() { }
+    }
+}

@@ -1,0 +1,61 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using CUETools.Codecs;
+using CUETools.Codecs.FLAKE;
+using Xunit;
+
+namespace Zallenia.Tests
+{
+    public class VoiceTests
+    {
+        // 16 kHz mono 16-bit, as Recorder records: silence, a tone with noise, then loud noise;
+        // not a whole number of FLAC blocks.
+        static byte[] recording(int samples)
+        {
+            var random = new Random(7);
+            var bytes = new byte[samples * 2];
+            for (int i = 0; i < samples; i++)
+            {
+                int s = i < 5000 ? 0 : i < 12000 ? (int)(8000 * Math.Sin(i / 9.0)) + random.Next(-40, 40) : random.Next(-32768, 32768);
+                bytes[2 * i] = (byte)s;
+                bytes[2 * i + 1] = (byte)(s >> 8);
+            }
+            return bytes;
+        }
+
+        // Writes the samples the way Recorder does: buffers of 100 ms, each larger than what it holds.
+        static string writeFlac(byte[] samples)
+        {
+            string path = Path.GetTempFileName();
+            var pcm = new AudioPCMConfig(16, 1, 16000);
+            var writer = new FlakeWriter(path, pcm);
+            for (int pos = 0; pos < samples.Length; pos += 3200)
+            {
+                var buffer = new byte[4000];
+                int count = Math.Min(3200, samples.Length - pos);
+                Array.Copy(samples, pos, buffer, 0, count);
+                writer.Write(new AudioBuffer(pcm, buffer, count / 2));
+            }
+            writer.Close();
+            return path;
+        }
+
+        [Fact]
+        public void FlacWriterOutputDecodesToTheSamplesWritten()
+        {
+            byte[] samples = recording(21000);
+            string flac = writeFlac(samples);
+            string raw = flac + ".raw";
+
+            var flacTool = Process.Start(new ProcessStartInfo("flac",
+                "-d -f --force-raw-format --endian=little --sign=signed -o \"" + raw + "\" \"" + flac + "\"")
+            { UseShellExecute = false, RedirectStandardError = true });
+            string log = flacTool.StandardError.ReadToEnd();
+            flacTool.WaitForExit();
+
+            Assert.True(flacTool.ExitCode == 0, log);
+            Assert.Equal(samples, File.ReadAllBytes(raw));
+        }
+    }
+}
