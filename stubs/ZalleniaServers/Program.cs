@@ -10,7 +10,8 @@
 //                              line 2 the address; 404 when there is no such file.
 //   /logs/...                  log server (LogSender): stores each request, its path and query on the first
 //                              line and its body below, as a file in STANDIN_LOG_DIR; answers OK.
-//   /register/                 licence server (Registrator): always refuses (403).
+//   /register/                 licence server (Registrator): stores the request as the log server does
+//                              and always refuses (403).
 // The STANDIN_ settings are read at each request.
 using System;
 using System.Globalization;
@@ -75,15 +76,15 @@ namespace ZalleniaServers
                 else
                     status = 404;
             }
-            else if (path.StartsWith("/logs/"))
+            else if (path.StartsWith("/logs/") || path.StartsWith("/register/"))
             {
                 string folder = setting("STANDIN_LOG_DIR") ?? Path.Combine(Path.GetTempPath(), "zallenia-standin-logs");
                 Directory.CreateDirectory(folder);
                 string name = string.Format("{0:yyyyMMdd-HHmmss}-{1}.txt", DateTime.Now, Interlocked.Increment(ref stored));
                 File.WriteAllText(Path.Combine(folder, name), request.Url.PathAndQuery + "\n" + Encoding.UTF8.GetString(body));
+                if (path.StartsWith("/register/"))
+                    status = 403;
             }
-            else if (path.StartsWith("/register/"))
-                status = 403;
             else if (path != "/")
                 status = 404;
 

@@ -13,10 +13,14 @@ namespace Zallenia.Tests
     {
         class HostAddIn : Microsoft.Office.Tools.AddInBase { }
 
+        public ServerTests()
+        {
+            StandIns.Start();
+        }
+
         [Fact]
         public void UpdateCheckOffersANewerVersionButNotAnEqualOrAnUnreachableOne()
         {
-            StandIns.Start();
             Version current = typeof(Updates).Assembly.GetName().Version;
             string newer = new Version(current.Major, current.Minor, current.Build, current.Revision + 1).ToString();
             string found = null, error = null;
@@ -51,12 +55,12 @@ namespace Zallenia.Tests
         [Fact]
         public void RegistrationIsRefused()
         {
-            StandIns.Start();
             var registrator = new Registrator { SecurityDataFile = Path.Combine(StandIns.Folder, "user.key") };
 
             Assert.Throws<NoConnectionException>(() => registrator.Register("ABCD-EFGH-IJKL"));
             Assert.False(registrator.Registered);
             Assert.False(File.Exists(registrator.SecurityDataFile));
+            Assert.Contains(Directory.GetFiles(StandIns.LogFolder).Select(File.ReadAllText), r => r.StartsWith("/register/?productKey=ABCD-EFGH-IJKL&id="));
         }
     }
 }

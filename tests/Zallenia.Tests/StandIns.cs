@@ -2,12 +2,15 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 
 namespace Zallenia.Tests
 {
     /// <summary>
-    /// Starts the server stand-ins (stubs/ZalleniaServers) once on a free port of 127.0.0.1 and points
-    /// the add-in's address settings and the stand-ins' own settings at it and at a temporary folder.
+    /// Starts the server stand-ins (stubs/ZalleniaServers) on a free port of 127.0.0.1 and points the
+    /// add-in's address settings and the stand-ins' own settings at it and at a temporary folder, once:
+    /// when the test assembly loads and, where Mono runs that later, when a test class that needs
+    /// them is made, before its tests are compiled, as the add-in reads its settings only once.
     /// </summary>
     static class StandIns
     {
@@ -30,11 +33,20 @@ namespace Zallenia.Tests
             Environment.SetEnvironmentVariable("ZALLENIA_REGISTER_URL", url);
             Environment.SetEnvironmentVariable("STANDIN_VERSION_FILE", VersionFile);
             Environment.SetEnvironmentVariable("STANDIN_LOG_DIR", LogFolder);
-            // the add-in keeps its chat log and id under the local application data folder
+            // the add-in keeps its chat log and id under the local application data folder, where
+            // the installer leaves its flag
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Folder, "appdata"));
+            Directory.CreateDirectory(Path.Combine(Folder, "appdata", "Zallenia"));
+            File.WriteAllText(Path.Combine(Folder, "appdata", "Zallenia", "installed.flag"), "");
         }
 
-        /// <summary>Call first in a test, before the add-in's classes read their settings.</summary>
+        [ModuleInitializer]
         public static void Start() { }
     }
+}
+
+namespace System.Runtime.CompilerServices
+{
+    [AttributeUsage(AttributeTargets.Method)]
+    sealed class ModuleInitializerAttribute : Attribute { }
 }

@@ -9,6 +9,11 @@ namespace Zallenia.Tests
 {
     public class VoiceTests
     {
+        public VoiceTests()
+        {
+            StandIns.Start();
+        }
+
         // 16 kHz mono 16-bit, as Recorder records: silence, a tone with noise, then loud noise;
         // not a whole number of FLAC blocks.
         static byte[] recording(int samples)
