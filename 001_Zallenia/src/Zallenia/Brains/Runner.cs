@@ -74,7 +74,7 @@ namespace Zallenia.Brains
                 addition = string.Format(Data.chatbot.GetReply("_seeTab"), command.ParentTabName);
 
             fireReplyToUser(
-                string.Format(Data.chatbot.GetReply("_ok"), command.Caption)
+                string.Format("{0} \"{1}\"", Data.chatbot.GetReply("_ok"), command.Caption)
                    + " "
                    + addition);
         }
