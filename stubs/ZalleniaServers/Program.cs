@@ -47,7 +47,7 @@ namespace ZalleniaServers
                     HttpListenerContext context;
                     try { context = listener.GetContext(); }
                     catch (Exception) { break; }
-                    ThreadPool.QueueUserWorkItem(unused => serve(context));
+                    new Thread(() => serve(context)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
             return listener;

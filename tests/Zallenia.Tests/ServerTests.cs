@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Xunit;
-using Zallenia.CrossProduct;
 using Zallenia.Security.Core;
 using Zallenia.Utilities;
 
@@ -11,8 +10,6 @@ namespace Zallenia.Tests
 {
     public class ServerTests
     {
-        class HostAddIn : Microsoft.Office.Tools.AddInBase { }
-
         public ServerTests()
         {
             StandIns.Start();
@@ -50,6 +47,33 @@ namespace Zallenia.Tests
                 Updates.UpdatesFound -= onFound;
                 Updates.UpdateError -= onError;
             }
+        }
+
+        [Fact]
+        public void LogIsWrittenAndSent()
+        {
+            if (Globals.ThisAddIn.Application == null)   // Startup stops under Mono at the loaders' MessageBox
+                Record.Exception(() => new OfficeHost.Host(new Zallenia.AddIns.Word.ThisAddIn(), new Microsoft.Office.Interop.Word.Application(), 1033).Start());
+            string product = Globals.ThisAddIn.Application.ProductName;
+            string folder = AppData.GetFolder();
+            string chatLog = Path.Combine(folder, "chatlog-" + product + ".txt");
+
+            LogSender.LogInstalled();
+            LogSender.Log("insert a table", true);
+            for (int i = 0; i < 50 && !(File.Exists(chatLog) && File.ReadAllText(chatLog).Contains("insert a table")); i++)
+                Thread.Sleep(100);
+            Assert.Contains("User:\tinsert a table", File.ReadAllText(chatLog));
+            string id = File.ReadAllText(Path.Combine(folder, "id.txt"));
+
+            LogSender.SendLog();
+
+            string[] received = Directory.GetFiles(StandIns.LogFolder).Select(File.ReadAllText).ToArray();
+            Assert.Contains(received, r => r.StartsWith("/logs/install/?step=installed"));
+            string sent = received.Single(r => r.StartsWith("/logs/receive/?id=" + id + "&"));
+            Assert.Contains("product=" + product + "+", sent);
+            Assert.Contains("User:\tinsert a table", sent);
+            Assert.Contains("[END]", sent);
+            Assert.False(File.Exists(chatLog));  // the server took it
         }
 
         [Fact]

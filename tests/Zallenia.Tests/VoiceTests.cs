@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using bralador.ext;
 using CUETools.Codecs;
 using CUETools.Codecs.FLAKE;
 using Xunit;
@@ -61,6 +62,19 @@ namespace Zallenia.Tests
 
             Assert.True(flacTool.ExitCode == 0, log);
             Assert.Equal(samples, File.ReadAllBytes(raw));
+        }
+
+        [Fact]
+        public void RecognizerUploadReachesTheSpeechServiceAndItsAnswerIsParsed()
+        {
+            Environment.SetEnvironmentVariable("STANDIN_TRANSCRIPT", "insert table");
+            Environment.SetEnvironmentVariable("STANDIN_CONFIDENCE", "0.82");
+            string flac = writeFlac(recording(21000));
+
+            GoogleResponse response = new GoogleRecognizer().RecognizeFlac(flac);
+
+            Assert.Equal("insert table", response.hypotheses[0].utterance);
+            Assert.Equal(0.82, response.hypotheses[0].confidence);
         }
     }
 }
