@@ -26,6 +26,9 @@ namespace Zallenia.Tests
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             ZalleniaServers.Program.Start(port);
+            // LogSender.LogInstalled leaves its response open, which holds one of the two connections a
+            // host gets; the add-in calls it once a start, the tests more often.
+            ServicePointManager.DefaultConnectionLimit = 20;
 
             string url = "http://127.0.0.1:" + port;
             Environment.SetEnvironmentVariable("ZALLENIA_GOOGLE_URL", url);
