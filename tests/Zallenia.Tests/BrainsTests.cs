@@ -19,7 +19,7 @@ using Word = Microsoft.Office.Interop.Word;
 
 // The brain as the add-in joins it on Word: Globals, Data's static data (chatbots, synonyms) and
 // its command data from the shipped resources, the Searcher and the Runner; the Office host
-// stand-in holds the built-in controls. Data's statics are per process: these tests run one at a time.
+// stand-in holds the built-in controls.
 public class BrainsTests
 {
     static readonly Word.Application word = new Word.Application { Version = "15.0" };
@@ -28,10 +28,6 @@ public class BrainsTests
     static BrainsTests()
     {
         word.Open(@"C:\docs\report.docx");
-        // What the Word add-in's start does (no task panes here); by reflection, as the task-pane
-        // collection is an embedded interop type.
-        typeof(_ThisAddIn).GetMethod("SetThisAddIn").Invoke(Globals.ThisAddIn,
-            new object[] { new Zallenia.AddIns.Word.ThisAddIn(), new OfficeApplication(word), null, "Word" });
         // The Home, Insert and Review tabs are on the ribbon; the table tools tab is not (no table selected).
         foreach (int id in new[] { 19, 21, 22, 113, 114, 115, 120, 121, 122, 123, 253, 2619, 5975, 4151, 1576, 2566 })
         {
@@ -45,7 +41,8 @@ public class BrainsTests
         // The names Data builds: language prefix, product, the host's version year.
         string name = string.Format("Zallenia.data." + format, Globals.ThisAddIn.LanguagePrefix.Replace("-", "_"),
             Globals.ThisAddIn.ProductName, Globals.ThisAddIn.Application.ProductVersionByYear);
-        return new StreamReader(typeof(Data).Assembly.GetManifestResourceStream(name));
+        var stream = typeof(Data).Assembly.GetManifestResourceStream(name);
+        return stream == null ? null : new StreamReader(stream);
     }
 
     /// <summary>
@@ -54,6 +51,10 @@ public class BrainsTests
     /// </summary>
     static Data Start(string languagePrefix, string lemmLanguage)
     {
+        // What the Word add-in's start does (no task panes here); by reflection, as the task-pane
+        // collection is an embedded interop type.
+        typeof(_ThisAddIn).GetMethod("SetThisAddIn").Invoke(Globals.ThisAddIn,
+            new object[] { new Zallenia.AddIns.Word.ThisAddIn(), new OfficeApplication(word), null, "Word" });
         Globals.ThisAddIn.LanguagePrefix = languagePrefix;
         Data.LemmLanguage = lemmLanguage;
         Data.chatbot = new Chatbot();
@@ -69,7 +70,7 @@ public class BrainsTests
         data.commandData = CommandData.Load(Resource("{0}.commandData.{1}.{2}.xml"), Data.LemmLanguage);
         data.commandData.ProcessSearchIndexation();
         Data.hinter = new HintsLister(data.commandData);
-        Data.hinter.LoadSettings(null);
+        Data.hinter.LoadSettings(Resource("{0}.hintsSettings.{1}.{2}.xml"));
         data.commandData.BindApp(Globals.ThisAddIn.Application);
         data.commandData.BindTabs();
         return data;
@@ -176,6 +177,27 @@ public class BrainsTests
     }
 
     [Fact]
+    public void RunnerShowsWhereARibbonCommandIs()
+    {
+        var data = Start("ru-RU", "Russian");
+        var runner = new Runner(data);
+        var reply = Replies(runner);
+        var done = new ManualResetEventSlim();
+        runner.ExecutionCompleted += (sender, e) => done.Set();
+        controls[122].Bounds = new System.Drawing.Rectangle(200, 40, 30, 20);
+        // As the add-in's startup does.
+        Zallenia.Utilities.FingerForm.MakeInstance();
+        Zallenia.Lucene.Utilities.HandPointerHolder.HandPointer = Zallenia.Utilities.FingerForm.Instance;
+
+        runner.ShowHowToRunCommand(data.commandData.First(c => c.Caption == "По центру"));
+        Assert.Equal("Готово: \"По центру\" Она на вкладке «Главная».", reply());
+        Assert.True(done.Wait(20000));
+        Assert.Equal(new System.Drawing.Point(215 - 24, 60), Zallenia.Utilities.FingerForm.Instance.Location);
+        Assert.Equal(0, controls[122].Executed);
+        Zallenia.Utilities.FingerForm.FreeInstance();
+    }
+
+    [Fact]
     public void ChatbotAnswersKeysAndRulesAndNullOtherwise()
     {
         Start("en-US", "English");
@@ -196,5 +218,8 @@ public class BrainsTests
         Assert.Equal(new[] { "вырезать", "выровнять по ширине", "выровнять по левому краю", "выровнять по правому краю" }, hints);
         Assert.Equal(hints, Data.hinter.ListHints("как выр").Select(hint => hint.RawText));
         Assert.Equal(new[] { "выровнять по левому краю" }, Data.hinter.ListHints("выр лев").Select(hint => hint.RawText));
+
+        Start("en-US", "English");
+        Assert.Equal(new[] { "merge cells" }, Data.hinter.ListHints("how to merge").Select(hint => hint.RawText));
     }
 }
