@@ -5,6 +5,7 @@ using bralador.ext;
 using CUETools.Codecs;
 using CUETools.Codecs.FLAKE;
 using Xunit;
+using Zallenia.VoiceRecognition.Core;
 
 namespace Zallenia.Tests
 {
@@ -75,6 +76,28 @@ namespace Zallenia.Tests
 
             Assert.Equal("insert table", response.hypotheses[0].utterance);
             Assert.Equal(0.82, response.hypotheses[0].confidence);
+        }
+
+        [Fact]
+        public void VoiceRequestWithoutConnectionSaysSoAndRecordsNothing()
+        {
+            string url = Environment.GetEnvironmentVariable("ZALLENIA_GOOGLE_URL");
+            Environment.SetEnvironmentVariable("ZALLENIA_GOOGLE_URL", "http://127.0.0.1:1");
+            try
+            {
+                var voiceText = new VoiceText();
+                bool noConnection = false;
+                voiceText.NoConnectionError += (s, e) => noConnection = true;
+
+                VoiceTextData result = voiceText.RecordText(3);
+
+                Assert.True(noConnection);
+                Assert.Null(result.Recognized);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ZALLENIA_GOOGLE_URL", url);
+            }
         }
     }
 }
