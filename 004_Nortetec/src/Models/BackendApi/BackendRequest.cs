@@ -43,6 +43,7 @@ namespace Nortetec.Models.BackendApi
         public BackendRequest(Generic.Coordinates topLeft, Generic.Coordinates bottomRight, Generic.Coordinates positionSort = null)
         {
             query = new Query();
+            size = 1000;
 
             if(positionSort == null)
             {
