@@ -32,12 +32,17 @@ public static class NortetecServer
     public static WebApplication Start(int port, string dataDir = null)
     {
         dataDir ??= Path.Combine(AppContext.BaseDirectory, "data");
-        JsonNode Load(string name) => JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, name)));
-        var stations = Load("stations.json").AsArray().Select(s => s.AsObject()).ToList();
-        var removed = Load("removed.json").AsArray();
+        JsonObject Load(string name)   // each file says what it is under "about", which is not served
+        {
+            var file = JsonNode.Parse(File.ReadAllText(Path.Combine(dataDir, name))).AsObject();
+            file.Remove("about");
+            return file;
+        }
+        var stations = Load("stations.json")["stations"].AsArray().Select(s => s.AsObject()).ToList();
+        var removed = Load("removed.json")["removed"].AsArray();
         var mapping = Load("mapping.json");
         var icons = Load("icons.json");
-        var users = Load("users.json").AsArray();
+        var users = Load("users.json")["users"].AsArray();
         var addresses = Load("addresses.json")["features"].AsArray();
         var gate = new object();
         var notes = new Dictionary<long, JsonObject>();                      // station id -> {key: {"data": value}}

@@ -19,10 +19,11 @@ using DbFilter = Nortetec.Models.Database.Filter;
 namespace Nortetec.Tests
 {
     // The app reads its server addresses once, when Config and AddressSearch are first used, so the settings
-    // point it at the stand-in (stubs/NortetecServer) before any test runs; each test class starts it there.
-    public static class StandInSettings
+    // point it at the stand-in (stubs/NortetecServer) before any test runs; the first test that needs it starts it.
+    public static class StandIn
     {
         public static readonly int Port = FreePort();
+        static readonly Lazy<WebApplication> Server = new Lazy<WebApplication>(() => NortetecServer.Start(Port));
 
         [ModuleInitializer]
         internal static void PointTheAppAtTheStandIn()
@@ -32,6 +33,12 @@ namespace Nortetec.Tests
             Environment.SetEnvironmentVariable("NORTETEC_PORTAL_URL", url + "app/");
             Environment.SetEnvironmentVariable("NORTETEC_PHOTON_URL", url);
             Environment.SetEnvironmentVariable("NORTETEC_CONNECTED", "true");
+        }
+
+        public static void Start()
+        {
+            TestPlatform.Init();
+            _ = Server.Value;
         }
 
         static int FreePort()
@@ -44,18 +51,15 @@ namespace Nortetec.Tests
         }
     }
 
-    public class StandInServer : IDisposable
+    public class StandInServerTests
     {
-        readonly WebApplication _server = NortetecServer.Start(StandInSettings.Port);
+        readonly BackendClient _client;
 
-        public StandInServer() => TestPlatform.Init();
-
-        public void Dispose() => _server.StopAsync().Wait();
-    }
-
-    public class StandInServerTests : IClassFixture<StandInServer>
-    {
-        readonly BackendClient _client = BackendClient.GetInstance();
+        public StandInServerTests()
+        {
+            StandIn.Start();
+            _client = BackendClient.GetInstance();
+        }
 
         // The map's search with the user's connector filter (CCS, plug type 3) over Weimar.
         [Fact]
