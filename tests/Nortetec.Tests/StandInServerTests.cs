@@ -18,12 +18,12 @@ using DbFilter = Nortetec.Models.Database.Filter;
 
 namespace Nortetec.Tests
 {
-    // The app reads its server addresses once, when Config and AddressSearch are first used, so the settings
-    // point it at the stand-in (stubs/NortetecServer) before any test runs; the first test that needs it starts it.
+    // The app reads its server addresses once, when Config and AddressSearch are first used, so these settings
+    // point it at one port on 127.0.0.1 before any test runs. The tests that serve it ("Nortetec servers")
+    // run one class at a time, each holding the port while it runs.
     public static class StandIn
     {
         public static readonly int Port = FreePort();
-        static readonly Lazy<WebApplication> Server = new Lazy<WebApplication>(() => NortetecServer.Start(Port));
 
         [ModuleInitializer]
         internal static void PointTheAppAtTheStandIn()
@@ -33,12 +33,6 @@ namespace Nortetec.Tests
             Environment.SetEnvironmentVariable("NORTETEC_PORTAL_URL", url + "app/");
             Environment.SetEnvironmentVariable("NORTETEC_PHOTON_URL", url);
             Environment.SetEnvironmentVariable("NORTETEC_CONNECTED", "true");
-        }
-
-        public static void Start()
-        {
-            TestPlatform.Init();
-            _ = Server.Value;
         }
 
         static int FreePort()
@@ -51,15 +45,24 @@ namespace Nortetec.Tests
         }
     }
 
-    public class StandInServerTests
+    // The stand-in for Nortetec's servers (stubs/NortetecServer) on that port, with the platform the app's code needs.
+    public class StandInServer : IDisposable
     {
-        readonly BackendClient _client;
+        readonly WebApplication _server = NortetecServer.Start(StandIn.Port);
 
-        public StandInServerTests()
+        public StandInServer()
         {
-            StandIn.Start();
-            _client = BackendClient.GetInstance();
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
         }
+
+        public void Dispose() => _server.DisposeAsync().AsTask().Wait();
+    }
+
+    [Collection("Nortetec servers")]
+    public class StandInServerTests : IClassFixture<StandInServer>
+    {
+        readonly BackendClient _client = BackendClient.GetInstance();
 
         // The map's search with the user's connector filter (CCS, plug type 3) over Weimar.
         [Fact]
