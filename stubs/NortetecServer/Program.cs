@@ -4,11 +4,6 @@
 // icons, users, addresses, attachment images). Notes, busy states and login tokens are kept in memory.
 // Start: dotnet run --project stubs/NortetecServer -- <port>   (listens on 127.0.0.1:<port>)
 using System.Diagnostics;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
@@ -16,6 +11,11 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
 
 public static class NortetecServer
 {
@@ -55,11 +55,12 @@ public static class NortetecServer
         builder.WebHost.UseUrls("http://127.0.0.1:" + port);
         var app = builder.Build();
 
-        // The back end answers only the app's Basic authorization (Config.Application.AuthHeaderValue).
+        // The back end answers only the app's Basic authorization (Config.Application.AuthHeaderValue), except
+        // for attachments: the views load those as image URIs (UriImageSource), which send no header.
         app.Use(async (context, next) =>
         {
             var path = context.Request.Path.Value;
-            if ((path.StartsWith(Backend) || path.StartsWith("/maintenance/"))
+            if ((path.StartsWith(Backend) || path.StartsWith("/maintenance/")) && !path.Contains("/attachments/")
                 && context.Request.Headers.Authorization.ToString() != "Basic " + Nortetec.Config.Application.AuthHeaderValue)
             {
                 context.Response.StatusCode = 401;
