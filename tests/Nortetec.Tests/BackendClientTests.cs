@@ -15,7 +15,6 @@ using DbFilter = Nortetec.Models.Database.Filter;
 
 namespace Nortetec.Tests
 {
-    [Collection("Nortetec servers")]
     public class BackendClientTests
     {
         // The map's search for a bounding box with the user's saved filters: what BackendClient posts to the

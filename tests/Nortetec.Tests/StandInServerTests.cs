@@ -16,11 +16,13 @@ using Xamarin.Forms.Maps;
 using Xunit;
 using DbFilter = Nortetec.Models.Database.Filter;
 
+// The app's database, settings and server addresses are one per process: test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Nortetec.Tests
 {
     // The app reads its server addresses once, when Config and AddressSearch are first used, so these settings
-    // point it at one port on 127.0.0.1 before any test runs. The tests that serve it ("Nortetec servers")
-    // run one class at a time, each holding the port while it runs.
+    // point it at one port on 127.0.0.1 before any test runs; a test class that serves it holds the port while it runs.
     public static class StandIn
     {
         public static readonly int Port = FreePort();
@@ -59,7 +61,6 @@ namespace Nortetec.Tests
         public void Dispose() => _server.DisposeAsync().AsTask().Wait();
     }
 
-    [Collection("Nortetec servers")]
     public class StandInServerTests : IClassFixture<StandInServer>
     {
         readonly BackendClient _client = BackendClient.GetInstance();
