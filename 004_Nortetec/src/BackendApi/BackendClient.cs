@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Nortetec.Models;
 using Nortetec.Models.Station;
-using Nortetec.Models.ChargingStationDetailData;
+using Filter = Nortetec.Models.Database.Filter;
 using Nortetec.Models.BackendApi;
 using Newtonsoft.Json.Linq;
 using Plugin.ExternalMaps.Abstractions;
@@ -22,7 +22,7 @@ using Nortetec.Models.IdsRemoved;
 using Xamarin.Essentials;
 using Plugin.Connectivity;
 using Nortetec.Extensions;
-using static Nortetec.Enums;
+using Nortetec.Enums;
 
 namespace Nortetec.BackendApi
 {
@@ -1304,7 +1304,7 @@ namespace Nortetec.BackendApi
 							// The status is partial until the running count reaches the server
 							// total. The time reported is the last station's lastUpdate in ms
 							// since 1970, or now if there are none yet.
-							DownloadStatus status = (stations.Count < backendResponse.hits.total) ? DownloadStatus.PartialSuccess : DownloadStatus.Success;
+							DownloadStatus status = (stations.Count < backendResponse.hits.total) ? DownloadStatus.Processing : DownloadStatus.Complete;
 							DateTime time = (stations.Count > 0) ? new DateTime(1970, 1, 1).AddMilliseconds(stations[stations.Count-1].lastUpdate) : DateTime.Now;
 							LoadingStationsProgress?.Invoke(this, new DownloadProgress(stations.Count, backendResponse.hits.total, status, time));
 						}
