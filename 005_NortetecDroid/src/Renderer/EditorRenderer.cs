@@ -9,6 +9,7 @@ using Xamarin.Forms.Platform.Android;
 using ColorExtensions = Xamarin.Forms.Platform.Android.ColorExtensions;
 using View = Android.Views.View;
 
+[assembly: ExportRenderer(typeof(CustomEditor), typeof(Nortetec.Droid.Renderer.EditorRenderer))]
 namespace Nortetec.Droid.Renderer
 {
     public class EditorRenderer : Xamarin.Forms.Platform.Android.EditorRenderer
@@ -54,14 +55,14 @@ namespace Nortetec.Droid.Renderer
         }
 
         /// <summary>
-        /// Changes the soft-input mode of the whole hosting window, not only this editor. RESET
-        /// maps to AdjustResize; unknown values fall back to AdjustNothing.
+        /// Changes the soft-input mode of the whole hosting window, not only this editor. Unknown
+        /// values fall back to AdjustNothing.
         /// </summary>
         private void SetInputMode(AndroidEntryInputMode inputMode)
         {
             switch (inputMode)
             {
-                case AndroidEntryInputMode.RESET:
+                case AndroidEntryInputMode.AdjustResize:
                     _context.GetActivity().Window.SetSoftInputMode(Android.Views.SoftInput.AdjustResize);
                     break;
                 case AndroidEntryInputMode.AdjustNothing:

@@ -65,7 +65,7 @@ namespace Nortetec.Droid.Renderer
         {
             switch (inputMode)
             {
-                case AndroidEntryInputMode.RESET:
+                case AndroidEntryInputMode.AdjustResize:
                     _context.GetActivity().Window.SetSoftInputMode(Android.Views.SoftInput.AdjustResize);
                     break;
                 case AndroidEntryInputMode.AdjustNothing:

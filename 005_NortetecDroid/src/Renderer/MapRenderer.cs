@@ -278,7 +278,7 @@ namespace Nortetec.Droid.Renderer
                     return _bitmapLocation;
                 case (CustomPinType.Troubled):
                     return _bitmapTroubled;
-                case (CustomPinType.Search):
+                case (CustomPinType.SearchLocation):
                     return _bitmapSearchLocation;
                 case (CustomPinType.Station):
                     if (!customPin.IsCluster) return _bitmapStation;

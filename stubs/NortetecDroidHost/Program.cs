@@ -1,0 +1,277 @@
+// Stand-in for the Android device that runs NortetecDroid (005), as plain text: it starts the
+// MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
+// Looper, prints the current page (its type and the visible texts of its named elements) and open
+// dialogs after each change, and takes touches from standard input:
+//   tap NAME | type NAME TEXT | back | marker N | answer BUTTON | sleep | resume | show | quit
+// Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
+// Documents), default ~/.nortetec-droid.
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Gms.Maps;
+using Android.OS;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
+using AndroidSwitch = Android.Widget.Switch;
+using Dialog = Xamarin.Forms.Platform.Android.Dialog;
+
+namespace NortetecDroidHost
+{
+    public class Host
+    {
+        private readonly List<Activity> _activities = new List<Activity>();
+        private readonly TextWriter _out;
+        private string _lastScreen;
+
+        public Host(TextWriter output)
+        {
+            _out = output;
+        }
+
+        public bool Closed { get; private set; }
+
+        public static int Main()
+        {
+            var home = Environment.GetEnvironmentVariable("NORTETEC_APP_HOME")
+                ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".nortetec-droid");
+            Directory.CreateDirectory(Path.Combine(home, "Documents"));
+            Environment.SetEnvironmentVariable("HOME", home);
+
+            var host = new Host(Console.Out);
+            host.Start();
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+                {
+                    var command = line;
+                    Looper.MainLooper.Post(() => host.Execute(command));
+                }
+                Looper.MainLooper.Post(() => host.Closed = true);
+            }) { IsBackground = true }.Start();
+            host.RunUntil(() => false, Timeout.InfiniteTimeSpan);
+            return 0;
+        }
+
+        /// <summary>Prepares the main thread and launches the activity marked MainLauncher.</summary>
+        public void Start()
+        {
+            Looper.PrepareMainLooper();
+            Activity.Started += activity => _activities.Add(activity);
+            Activity.Finished += activity =>
+            {
+                _activities.Remove(activity);
+                if (_activities.Count == 0)
+                {
+                    _out.WriteLine("(app closed)");
+                    Closed = true;
+                }
+            };
+            var launcher = typeof(Nortetec.Droid.SplashActivity).Assembly.GetTypes()
+                .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
+            Activity.Launch(launcher);
+        }
+
+        /// <summary>Runs the main thread, printing the screen when it changes, until the condition holds, the app closes or the time is up.</summary>
+        public bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        {
+            var end = timeout == Timeout.InfiniteTimeSpan ? DateTime.MaxValue : DateTime.UtcNow + timeout;
+            while (!Closed && DateTime.UtcNow < end)
+            {
+                Looper.MainLooper.RunPending(TimeSpan.FromMilliseconds(50));
+                var screen = Screen();
+                if (screen != _lastScreen)
+                {
+                    _lastScreen = screen;
+                    _out.Write(screen);
+                }
+                if (condition())
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        public Activity CurrentActivity => _activities.LastOrDefault();
+
+        public static Page CurrentPage
+        {
+            get
+            {
+                var page = Application.Current?.MainPage;
+                if (page == null) return null;
+                if (page.Navigation.ModalStack.Count > 0) page = page.Navigation.ModalStack.Last();
+                return page is NavigationPage navigation ? navigation.CurrentPage : page;
+            }
+        }
+
+        public void Execute(string line)
+        {
+            var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0) return;
+            try
+            {
+                switch (parts[0])
+                {
+                    case "show": _out.Write(_lastScreen = Screen()); break;
+                    case "back": CurrentActivity?.OnBackPressed(); break;
+                    case "sleep": CurrentActivity?.PerformStop(); break;
+                    case "resume": CurrentActivity?.PerformRestart(); break;
+                    case "answer": Answer(line.Trim().Substring(6).Trim()); break;
+                    case "tap": Tap(Find(parts[1])); break;
+                    case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
+                    case "marker": Marker(int.Parse(parts[1])); break;
+                    default: _out.WriteLine("? commands: tap NAME, type NAME TEXT, back, marker N, answer BUTTON, sleep, resume, show, quit"); break;
+                }
+            }
+            catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is IndexOutOfRangeException || e is FormatException)
+            {
+                _out.WriteLine("? " + e.Message);
+            }
+        }
+
+        private static void Answer(string button)
+        {
+            var dialog = Platform.Dialogs.FirstOrDefault() ?? throw new InvalidOperationException("no dialog is open");
+            dialog.Answer(dialog.Buttons.FirstOrDefault(b => string.Equals(b, button, StringComparison.OrdinalIgnoreCase))
+                ?? throw new ArgumentException("no button " + button));
+        }
+
+        /// <summary>A touch on the element: a button clicks, a switch toggles, else the nearest tap gesture (its own, inside it, or around it) fires.</summary>
+        private static void Tap(VisualElement element)
+        {
+            if (element is Button button)
+            {
+                ((IButtonController)button).SendClicked();
+                return;
+            }
+            if (Platform.GetRenderer(element) is ViewRenderer<Nortetec.Controls.CustomSwitch, AndroidSwitch> switchRenderer)
+            {
+                switchRenderer.Control.Checked = !switchRenderer.Control.Checked;
+                return;
+            }
+            if (element is Switch @switch)
+            {
+                @switch.IsToggled = !@switch.IsToggled;
+                return;
+            }
+            var target = Visible(element).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            for (var parent = element as Element; target == null && parent != null; parent = parent.Parent)
+            {
+                if (parent is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) target = view;
+            }
+            if (target == null) throw new InvalidOperationException("nothing to tap there");
+            target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
+        }
+
+        private static void Type(VisualElement element, string text)
+        {
+            switch (element)
+            {
+                case Entry entry: entry.Text = text; break;
+                case Editor editor: editor.Text = text; break;
+                default: throw new InvalidOperationException("not a text field");
+            }
+        }
+
+        private static void Marker(int number)
+        {
+            var map = Visible(CurrentPage).Select(Platform.GetRenderer).OfType<Xamarin.Forms.Maps.Android.MapRenderer>().FirstOrDefault()?.NativeMap
+                ?? throw new InvalidOperationException("no map on this page");
+            map.ClickMarker(map.Markers[number - 1]);
+        }
+
+        private static VisualElement Find(string name)
+            => Names(CurrentPage).FirstOrDefault(n => n.Value == name && IsShown(n.Key)).Key as VisualElement
+                ?? throw new ArgumentException("no visible element " + name);
+
+        /// <summary>The page type, then each visible named element: name, type and text; then the open dialogs.</summary>
+        public static string Screen()
+        {
+            var page = CurrentPage;
+            var lines = new List<string> { "== " + (page == null ? "(no page)" : page.GetType().FullName) };
+            foreach (var named in Names(page).Where(n => IsShown(n.Key)))
+            {
+                var line = "  " + named.Value + " [" + named.Key.GetType().Name + "]";
+                var text = Text(named.Key);
+                if (!string.IsNullOrEmpty(text)) line += ": " + text.Replace("\n", " ");
+                lines.Add(line);
+            }
+            foreach (Dialog dialog in Platform.Dialogs)
+            {
+                lines.Add("  ! " + string.Join(" | ", new[] { dialog.Title, dialog.Message }.Where(t => !string.IsNullOrEmpty(t)))
+                    + "  " + string.Join(" ", dialog.Buttons.Select(b => "[" + b + "]")));
+            }
+            return string.Join(Environment.NewLine, lines) + Environment.NewLine;
+        }
+
+        private static string Text(Element element)
+        {
+            switch (element)
+            {
+                case Label label: return label.FormattedText?.ToString() ?? label.Text;
+                case Switch @switch: return @switch.IsToggled ? "on" : "off";
+                case Map map: return (Visible(map).Select(Platform.GetRenderer).OfType<Xamarin.Forms.Maps.Android.MapRenderer>().FirstOrDefault()?.NativeMap?.Markers.Count ?? 0) + " markers";
+                case Entry entry: return string.IsNullOrEmpty(entry.Text) ? "(" + entry.Placeholder + ")" : entry.Text;
+                default: return element.GetType().GetProperty("Text")?.GetValue(element) as string;
+            }
+        }
+
+        private static bool IsShown(Element element)
+        {
+            for (; element != null; element = element.Parent)
+            {
+                if (element is VisualElement visual && !visual.IsVisible) return false;
+            }
+            return true;
+        }
+
+        /// <summary>The element and its visible descendants, in tree order.</summary>
+        private static IEnumerable<Element> Visible(Element element)
+        {
+            if (element == null || element is VisualElement visual && !visual.IsVisible) yield break;
+            yield return element;
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                foreach (var descendant in Visible(child)) yield return descendant;
+            }
+        }
+
+        /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, in tree order.</summary>
+        private static IEnumerable<KeyValuePair<Element, string>> Names(Element root)
+        {
+            var all = Descendants(root).ToList();
+            var names = new Dictionary<Element, string>();
+            foreach (var owner in all)
+            {
+                for (var type = owner.GetType(); type != null && type.Assembly != typeof(Element).Assembly; type = type.BaseType)
+                {
+                    foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    {
+                        if (field.GetCustomAttribute<GeneratedCodeAttribute>() != null && field.GetValue(owner) is Element named && !names.ContainsKey(named))
+                        {
+                            names[named] = field.Name;
+                        }
+                    }
+                }
+            }
+            return all.Where(names.ContainsKey).Select(e => new KeyValuePair<Element, string>(e, names[e]));
+        }
+
+        private static IEnumerable<Element> Descendants(Element element)
+        {
+            if (element == null) yield break;
+            yield return element;
+            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
+            {
+                foreach (var descendant in Descendants(child)) yield return descendant;
+            }
+        }
+    }
+}
