@@ -49,12 +49,12 @@ namespace Android.App
         {
             Looper.MainLooper.Post(() =>
             {
+                Launch(type);
                 var attribute = (ActivityAttribute)Attribute.GetCustomAttribute(GetType(), typeof(ActivityAttribute));
                 if (attribute != null && attribute.NoHistory)
                 {
                     Finish();
                 }
-                Launch(type);
             });
         }
 

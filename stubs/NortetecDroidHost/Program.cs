@@ -161,7 +161,7 @@ namespace NortetecDroidHost
                 @switch.IsToggled = !@switch.IsToggled;
                 return;
             }
-            var target = Visible(element).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
+            var target = Descendants(element).Where(IsShown).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             for (var parent = element as Element; target == null && parent != null; parent = parent.Parent)
             {
                 if (parent is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) target = view;
@@ -182,8 +182,7 @@ namespace NortetecDroidHost
 
         private static void Marker(int number)
         {
-            var map = Visible(CurrentPage).Select(Platform.GetRenderer).OfType<Xamarin.Forms.Maps.Android.MapRenderer>().FirstOrDefault()?.NativeMap
-                ?? throw new InvalidOperationException("no map on this page");
+            var map = NativeMap(CurrentPage) ?? throw new InvalidOperationException("no map on this page");
             map.ClickMarker(map.Markers[number - 1]);
         }
 
@@ -217,11 +216,16 @@ namespace NortetecDroidHost
             {
                 case Label label: return label.FormattedText?.ToString() ?? label.Text;
                 case Switch @switch: return @switch.IsToggled ? "on" : "off";
-                case Map map: return (Visible(map).Select(Platform.GetRenderer).OfType<Xamarin.Forms.Maps.Android.MapRenderer>().FirstOrDefault()?.NativeMap?.Markers.Count ?? 0) + " markers";
+                case Xamarin.Forms.Maps.Map map: return (NativeMap(map)?.Markers.Count ?? 0) + " markers";
                 case Entry entry: return string.IsNullOrEmpty(entry.Text) ? "(" + entry.Placeholder + ")" : entry.Text;
                 default: return element.GetType().GetProperty("Text")?.GetValue(element) as string;
             }
         }
+
+        /// <summary>The GoogleMap of the first visible map renderer in the element.</summary>
+        private static GoogleMap NativeMap(Element element)
+            => Descendants(element).Where(IsShown).OfType<VisualElement>().Select(Platform.GetRenderer)
+                .OfType<Xamarin.Forms.Maps.Android.MapRenderer>().FirstOrDefault()?.NativeMap;
 
         private static bool IsShown(Element element)
         {
@@ -230,17 +234,6 @@ namespace NortetecDroidHost
                 if (element is VisualElement visual && !visual.IsVisible) return false;
             }
             return true;
-        }
-
-        /// <summary>The element and its visible descendants, in tree order.</summary>
-        private static IEnumerable<Element> Visible(Element element)
-        {
-            if (element == null || element is VisualElement visual && !visual.IsVisible) yield break;
-            yield return element;
-            foreach (var child in ((IElementController)element).LogicalChildren.ToList())
-            {
-                foreach (var descendant in Visible(child)) yield return descendant;
-            }
         }
 
         /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, in tree order.</summary>
