@@ -186,21 +186,22 @@ namespace NortetecDroidHost
             map.ClickMarker(map.Markers[number - 1]);
         }
 
+        /// <summary>The first element on screen with that name, else with that text.</summary>
         private static VisualElement Find(string name)
-            => Names(CurrentPage).FirstOrDefault(n => n.Value == name && IsShown(n.Key)).Key as VisualElement
+        {
+            var shown = Shown(CurrentPage).ToList();
+            return (shown.FirstOrDefault(e => e.Name == name).Element ?? shown.FirstOrDefault(e => e.Text == name).Element) as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
+        }
 
-        /// <summary>The page type, then each visible named element: name, type and text; then the open dialogs.</summary>
+        /// <summary>The page type, then each element on screen: name, type and text; then the open dialogs.</summary>
         public static string Screen()
         {
             var page = CurrentPage;
             var lines = new List<string> { "== " + (page == null ? "(no page)" : page.GetType().FullName) };
-            foreach (var named in Names(page).Where(n => IsShown(n.Key)))
+            foreach (var (element, name, text) in Shown(page))
             {
-                var line = "  " + named.Value + " [" + named.Key.GetType().Name + "]";
-                var text = Text(named.Key);
-                if (!string.IsNullOrEmpty(text)) line += ": " + text.Replace("\n", " ");
-                lines.Add(line);
+                lines.Add("  " + (name == null ? "" : name + " ") + "[" + element.GetType().Name + "]" + (string.IsNullOrEmpty(text) ? "" : ": " + text.Replace("\n", " ")));
             }
             foreach (Dialog dialog in Platform.Dialogs)
             {
@@ -236,12 +237,31 @@ namespace NortetecDroidHost
             return true;
         }
 
-        /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, in tree order.</summary>
-        private static IEnumerable<KeyValuePair<Element, string>> Names(Element root)
+        /// <summary>
+        /// The visible elements that have an x:Name (in the XAML of the page or of a control on it) or a text, in
+        /// tree order; what is inside an element with a text (a button's own label) is part of it.
+        /// </summary>
+        private static IEnumerable<(Element Element, string Name, string Text)> Shown(Element root)
         {
-            var all = Descendants(root).ToList();
+            var names = Names(root);
+            var stack = new Stack<Element>();
+            if (root != null) stack.Push(root);
+            while (stack.Count > 0)
+            {
+                var element = stack.Pop();
+                if (element is VisualElement visual && !visual.IsVisible) continue;
+                var text = Text(element);
+                names.TryGetValue(element, out var name);
+                if (name != null || !string.IsNullOrEmpty(text)) yield return (element, name, text);
+                if (!string.IsNullOrEmpty(text)) continue;
+                foreach (var child in ((IElementController)element).LogicalChildren.Reverse()) stack.Push(child);
+            }
+        }
+
+        private static Dictionary<Element, string> Names(Element root)
+        {
             var names = new Dictionary<Element, string>();
-            foreach (var owner in all)
+            foreach (var owner in Descendants(root))
             {
                 for (var type = owner.GetType(); type != null && type.Assembly != typeof(Element).Assembly; type = type.BaseType)
                 {
@@ -254,7 +274,7 @@ namespace NortetecDroidHost
                     }
                 }
             }
-            return all.Where(names.ContainsKey).Select(e => new KeyValuePair<Element, string>(e, names[e]));
+            return names;
         }
 
         private static IEnumerable<Element> Descendants(Element element)

@@ -1,12 +1,11 @@
 // Stand-in for FormsAppCompatActivity and the Android Platform of Xamarin.Forms
 // (Xamarin.Forms.Platform.Android): the activity runs the Application's lifecycle and Back; the
-// current page appears, and the renderers exported with [assembly: ExportRenderer] are attached to
-// its elements and to those added later; alerts and action sheets become Dialogs that the host
-// shows and answers.
+// current page appears, and each of its elements (and each added later) gets its renderer, the one
+// exported with [assembly: ExportRenderer] or a default one, set as its Renderer property before the
+// renderer gets the element; alerts and action sheets become Dialogs that the host shows and answers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -82,7 +81,9 @@ namespace Xamarin.Forms.Platform.Android
 
     public static class Platform
     {
-        private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> s_renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        /// <summary>Set on each element shown, just before its renderer gets the element.</summary>
+        public static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
+
         private static readonly object s_subscriber = new object();
         private static Page s_page;
         private static Context s_context;
@@ -91,7 +92,7 @@ namespace Xamarin.Forms.Platform.Android
         public static List<Dialog> Dialogs { get; } = new List<Dialog>();
 
         public static IVisualElementRenderer GetRenderer(VisualElement element)
-            => s_renderers.TryGetValue(element, out var renderer) ? renderer : null;
+            => (IVisualElementRenderer)element.GetValue(RendererProperty);
 
         internal static void Subscribe()
         {
@@ -140,7 +141,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static void Attach(Element element)
         {
-            if (!(element is VisualElement visual) || s_renderers.TryGetValue(visual, out _))
+            if (!(element is VisualElement visual) || GetRenderer(visual) != null)
             {
                 return;
             }
@@ -148,12 +149,17 @@ namespace Xamarin.Forms.Platform.Android
             {
                 visual.IsPlatformEnabled = true;
             }
-            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, s_context);
-            if (renderer != null)
-            {
-                s_renderers.Add(visual, renderer);
-                renderer.SetElement(visual);
-            }
+            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, s_context) ?? new DefaultRenderer();
+            visual.SetValue(RendererProperty, renderer);
+            renderer.SetElement(visual);
         }
+    }
+
+    /// <summary>The renderer of an element that no renderer is exported for.</summary>
+    public class DefaultRenderer : IVisualElementRenderer
+    {
+        public VisualElement Element { get; private set; }
+
+        public void SetElement(VisualElement element) => Element = element;
     }
 }
