@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Nortetec.Tests
@@ -14,7 +15,7 @@ namespace Nortetec.Tests
     public class AppStartTests
     {
         [Fact]
-        public void FreshStartReachesOnboardingWhenTheBackEndAnswers()
+        public async Task FreshStartReachesOnboardingWhenTheBackEndAnswers()
         {
             int port = FreePort();
             var server = NortetecServer.Start(port);
@@ -26,7 +27,7 @@ namespace Nortetec.Tests
             }
             finally
             {
-                server.StopAsync().Wait();
+                await server.StopAsync();
             }
         }
 
