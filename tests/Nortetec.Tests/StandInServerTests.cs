@@ -18,9 +18,10 @@ using DbFilter = Nortetec.Models.Database.Filter;
 
 namespace Nortetec.Tests
 {
-    // The app reads its server addresses once, when Config and AddressSearch are first used, so the settings
-    // point it at the stand-in (stubs/NortetecServer) before any test runs; each test class starts it there.
-    public static class StandInSettings
+    // The app reads its server addresses once, when Config and AddressSearch are first used, so these settings
+    // point it at one port on 127.0.0.1 before any test runs. The tests that serve it ("Nortetec servers")
+    // run one class at a time, each holding the port while it runs.
+    public static class StandIn
     {
         public static readonly int Port = FreePort();
 
@@ -44,15 +45,21 @@ namespace Nortetec.Tests
         }
     }
 
+    // The stand-in for Nortetec's servers (stubs/NortetecServer) on that port, with the platform the app's code needs.
     public class StandInServer : IDisposable
     {
-        readonly WebApplication _server = NortetecServer.Start(StandInSettings.Port);
+        readonly WebApplication _server = NortetecServer.Start(StandIn.Port);
 
-        public StandInServer() => TestPlatform.Init();
+        public StandInServer()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+        }
 
-        public void Dispose() => _server.StopAsync().Wait();
+        public void Dispose() => _server.DisposeAsync().AsTask().Wait();
     }
 
+    [Collection("Nortetec servers")]
     public class StandInServerTests : IClassFixture<StandInServer>
     {
         readonly BackendClient _client = BackendClient.GetInstance();
