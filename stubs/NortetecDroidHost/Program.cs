@@ -2,7 +2,7 @@
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
 // Looper, prints the current page (its type and the visible texts of its named elements) and open
 // dialogs after each change, and takes touches from standard input:
-//   tap NAME | type NAME TEXT | back | marker N | answer BUTTON | sleep | resume | show | quit
+//   tap NAME (or its text) | type NAME TEXT | back | marker N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
 // Documents), default ~/.nortetec-droid.
 using System;
@@ -54,7 +54,7 @@ namespace NortetecDroidHost
                 }
                 Looper.MainLooper.Post(() => host.Closed = true);
             }) { IsBackground = true }.Start();
-            host.RunUntil(() => false, Timeout.InfiniteTimeSpan);
+            host.Run();
             return 0;
         }
 
@@ -77,11 +77,10 @@ namespace NortetecDroidHost
             Activity.Launch(launcher);
         }
 
-        /// <summary>Runs the main thread, printing the screen when it changes, until the condition holds, the app closes or the time is up.</summary>
-        public bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        /// <summary>Runs the main thread, printing the screen when it changes, until the app closes.</summary>
+        public void Run()
         {
-            var end = timeout == Timeout.InfiniteTimeSpan ? DateTime.MaxValue : DateTime.UtcNow + timeout;
-            while (!Closed && DateTime.UtcNow < end)
+            while (!Closed)
             {
                 Looper.MainLooper.RunPending(TimeSpan.FromMilliseconds(50));
                 var screen = Screen();
@@ -90,12 +89,7 @@ namespace NortetecDroidHost
                     _lastScreen = screen;
                     _out.Write(screen);
                 }
-                if (condition())
-                {
-                    return true;
-                }
             }
-            return false;
         }
 
         public Activity CurrentActivity => _activities.LastOrDefault();
@@ -115,6 +109,7 @@ namespace NortetecDroidHost
         {
             var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return;
+            var rest = line.Trim().Substring(parts[0].Length).Trim();
             try
             {
                 switch (parts[0])
@@ -123,8 +118,8 @@ namespace NortetecDroidHost
                     case "back": CurrentActivity?.OnBackPressed(); break;
                     case "sleep": CurrentActivity?.PerformStop(); break;
                     case "resume": CurrentActivity?.PerformRestart(); break;
-                    case "answer": Answer(line.Trim().Substring(6).Trim()); break;
-                    case "tap": Tap(Find(parts[1])); break;
+                    case "answer": Answer(rest); break;
+                    case "tap": Tap(Find(rest)); break;
                     case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
                     case "marker": Marker(int.Parse(parts[1])); break;
                     default: _out.WriteLine("? commands: tap NAME, type NAME TEXT, back, marker N, answer BUTTON, sleep, resume, show, quit"); break;
@@ -161,6 +156,11 @@ namespace NortetecDroidHost
                 @switch.IsToggled = !@switch.IsToggled;
                 return;
             }
+            if (element is InputView)
+            {
+                Focus(element);
+                return;
+            }
             var target = Descendants(element).Where(IsShown).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             for (var parent = element as Element; target == null && parent != null; parent = parent.Parent)
             {
@@ -170,8 +170,20 @@ namespace NortetecDroidHost
             target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
         }
 
+        private static VisualElement _focused;
+
+        /// <summary>The field takes the keyboard's focus from the one that had it.</summary>
+        private static void Focus(VisualElement element)
+        {
+            if (_focused == element) return;
+            ((IElementController)_focused)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            _focused = element;
+            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+        }
+
         private static void Type(VisualElement element, string text)
         {
+            Focus(element);
             switch (element)
             {
                 case Entry entry: entry.Text = text; break;
