@@ -1,6 +1,6 @@
 // Stand-in for the Android device that runs NortetecDroid (005), as plain text: it starts the
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
-// Looper, prints the current page (its type and the visible texts of its named elements) and open
+// Looper, prints the current page (its type and its visible elements that have an x:Name or a text) and open
 // dialogs after each change, and takes touches from standard input:
 //   tap NAME (or its text) | type NAME TEXT | back | marker N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
