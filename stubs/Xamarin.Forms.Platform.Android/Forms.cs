@@ -31,9 +31,18 @@ namespace Xamarin.Forms
         {
             Device.PlatformServices = new AndroidPlatformServices();
             Device.SetIdiom(TargetIdiom.Phone);
+            Device.Info = new AndroidDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, ResourcesProvider>();
             Registrar.RegisterAll(new[] { typeof(ExportRendererAttribute) });
             IsInitialized = true;
+        }
+
+        /// <summary>The screen: 1080 x 1920 pixels at 2.625 pixels a unit, as DisplayMetrics gives.</summary>
+        private class AndroidDeviceInfo : DeviceInfo
+        {
+            public override Size PixelScreenSize => new Size(1080, 1920);
+            public override Size ScaledScreenSize => new Size(1080 / ScalingFactor, 1920 / ScalingFactor);
+            public override double ScalingFactor => 2.625;
         }
 
         private class ResourcesProvider : ISystemResourcesProvider

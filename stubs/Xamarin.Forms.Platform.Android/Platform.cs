@@ -117,8 +117,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 page.DescendantAdded += OnDescendantAdded;
                 AttachTree(page);
-                // The screen: 1080 x 1920 pixels at 2.625 pixels a unit.
-                page.Layout(new Rectangle(0, 0, 1080 / 2.625, 1920 / 2.625));
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
                 page.SendAppearing();
             }
         }
