@@ -66,11 +66,7 @@ namespace NortetecDroidHost
             Activity.Finished += activity =>
             {
                 _activities.Remove(activity);
-                if (_activities.Count == 0)
-                {
-                    _out.WriteLine("(app closed)");
-                    Closed = true;
-                }
+                Closed |= _activities.Count == 0;
             };
             var launcher = typeof(Nortetec.Droid.SplashActivity).Assembly.GetTypes()
                 .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
@@ -89,6 +85,10 @@ namespace NortetecDroidHost
                     _lastScreen = screen;
                     _out.Write(screen);
                 }
+            }
+            if (_activities.Count == 0)
+            {
+                _out.WriteLine("(app closed)");
             }
         }
 
