@@ -34,7 +34,10 @@ namespace Nortetec.Tests
         [Fact]
         public void StartWithoutTheBackEndShowsTheConnectionAlertAndCloses()
         {
-            using var app = new HostProcess(FreePort());
+            // A port held but not listening: nothing else can take it, and connections to it are refused.
+            using var unused = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            unused.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            using var app = new HostProcess(((IPEndPoint)unused.LocalEndPoint).Port);
             Assert.True(app.WaitFor("[OK]"), app.Output);
             Assert.Contains("Test Internet connection", app.Output);
             app.Send("answer OK");
