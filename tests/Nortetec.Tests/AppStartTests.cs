@@ -80,15 +80,16 @@ namespace Nortetec.Tests
                 _process.BeginErrorReadLine();
             }
 
-            public string Output { get { lock (_output) return _output.ToString(); } }
+            public string Output { get { lock (_output) return _output.ToString() + (_process.HasExited ? "(exit " + _process.ExitCode + ")" : ""); } }
 
             public bool WaitFor(string text)
             {
-                for (var end = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < end; Thread.Sleep(100))
+                for (var end = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < end && !_process.HasExited; Thread.Sleep(100))
                 {
                     if (Output.Contains(text)) return true;
                 }
-                return false;
+                _process.WaitForExit(1000);
+                return Output.Contains(text);
             }
 
             public void Send(string line) => _process.StandardInput.WriteLine(line);
