@@ -88,7 +88,7 @@ namespace Nortetec.Tests
                 {
                     if (Output.Contains(text)) return true;
                 }
-                _process.WaitForExit(1000);
+                if (_process.HasExited) _process.WaitForExit();
                 return Output.Contains(text);
             }
 
