@@ -117,6 +117,7 @@ namespace Xamarin.Forms.Platform.Android
             {
                 page.DescendantAdded += OnDescendantAdded;
                 AttachTree(page);
+                page.Layout(new Rectangle(Point.Zero, Device.Info.ScaledScreenSize));
                 page.SendAppearing();
             }
         }

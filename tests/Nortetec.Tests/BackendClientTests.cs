@@ -15,6 +15,7 @@ using DbFilter = Nortetec.Models.Database.Filter;
 
 namespace Nortetec.Tests
 {
+    [Collection("Nortetec servers")]
     public class BackendClientTests
     {
         // The map's search for a bounding box with the user's saved filters: what BackendClient posts to the
@@ -22,7 +23,7 @@ namespace Nortetec.Tests
         [Fact]
         public async Task BoundingBoxSearchWithSavedFiltersPostsTheBackendQuery()
         {
-            var port = FreePort();
+            var port = StandIn.Port;
             Environment.SetEnvironmentVariable("NORTETEC_BACKEND_URL", $"http://127.0.0.1:{port}/");
             Environment.SetEnvironmentVariable("NORTETEC_CONNECTED", "true");
             TestPlatform.Init();
@@ -85,15 +86,6 @@ namespace Nortetec.Tests
                 await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }
