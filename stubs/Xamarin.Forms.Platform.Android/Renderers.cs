@@ -10,6 +10,8 @@ using Android.Views;
 using Android.Widget;
 using AView = Android.Views.View;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.ScrollView), typeof(Xamarin.Forms.Platform.Android.ScrollViewRenderer))]
+
 namespace Xamarin.Forms.Platform.Android
 {
     public interface IVisualElementRenderer : IRegisterable
@@ -86,6 +88,26 @@ namespace Xamarin.Forms.Platform.Android
             {
                 SetNativeControl(new EditText(Context));
             }
+        }
+    }
+
+    /// <summary>Scrolls where the element asks (ScrollToAsync) and reports the scroll finished, which the awaiting code waits for.</summary>
+    public class ScrollViewRenderer : ViewRenderer<ScrollView, AView>
+    {
+        public ScrollViewRenderer(Context context) : base(context) { }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<ScrollView> e)
+        {
+            if (e.OldElement != null) e.OldElement.ScrollToRequested -= OnScrollToRequested;
+            if (e.NewElement != null) e.NewElement.ScrollToRequested += OnScrollToRequested;
+        }
+
+        private void OnScrollToRequested(object sender, ScrollToRequestedEventArgs e)
+        {
+            var controller = (IScrollViewController)Element;
+            var position = e.Mode == ScrollToMode.Element ? controller.GetScrollPositionForElement((VisualElement)e.Element, e.Position) : new Point(e.ScrollX, e.ScrollY);
+            controller.SetScrolledPosition(position.X, position.Y);
+            controller.SendScrollFinished();
         }
     }
 
