@@ -3,7 +3,6 @@ using Nortetec.Controls.Popups;
 using Nortetec.Interfaces;
 using Nortetec.Models.Database;
 using Nortetec.Models.Gui;
-using Address = Nortetec.Models.Database.Address;
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
