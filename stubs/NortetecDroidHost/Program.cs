@@ -1,8 +1,8 @@
 // Stand-in for the Android device that runs NortetecDroid (005), as plain text: it starts the
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
-// Looper, prints the current page (its type and the visible texts of its named elements) and open
+// Looper, prints the current page (its type, the visible texts of its named elements, unnamed labels) and open
 // dialogs after each change, and takes touches from standard input:
-//   tap NAME | type NAME TEXT | back | marker N | answer BUTTON | sleep | resume | show | quit
+//   tap NAME-or-label-text | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
 // Documents), default ~/.nortetec-droid.
 using System;
@@ -124,10 +124,11 @@ namespace NortetecDroidHost
                     case "sleep": CurrentActivity?.PerformStop(); break;
                     case "resume": CurrentActivity?.PerformRestart(); break;
                     case "answer": Answer(line.Trim().Substring(6).Trim()); break;
-                    case "tap": Tap(Find(parts[1])); break;
+                    case "tap": Tap(Find(line.Trim().Substring(3).Trim())); break;
                     case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
                     case "marker": Marker(int.Parse(parts[1])); break;
-                    default: _out.WriteLine("? commands: tap NAME, type NAME TEXT, back, marker N, answer BUTTON, sleep, resume, show, quit"); break;
+                    case "select": Select(Find(parts[1]) as ListView ?? throw new InvalidOperationException("not a list"), int.Parse(parts[2])); break;
+                    default: _out.WriteLine("? commands: tap NAME, type NAME TEXT, back, marker N, select LIST N, answer BUTTON, sleep, resume, show, quit"); break;
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is IndexOutOfRangeException || e is FormatException)
@@ -170,6 +171,9 @@ namespace NortetecDroidHost
             target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
         }
 
+        /// <summary>A touch on the N-th row of a list: it becomes the selected item.</summary>
+        private static void Select(ListView list, int number) => list.SelectedItem = list.ItemsSource.Cast<object>().ElementAt(number - 1);
+
         private static void Type(VisualElement element, string text)
         {
             switch (element)
@@ -186,8 +190,9 @@ namespace NortetecDroidHost
             map.ClickMarker(map.Markers[number - 1]);
         }
 
+        /// <summary>The visible element of that name or label text; of several, the last, which lies on top.</summary>
         private static VisualElement Find(string name)
-            => Names(CurrentPage).FirstOrDefault(n => n.Value == name && IsShown(n.Key)).Key as VisualElement
+            => Names(CurrentPage).LastOrDefault(n => (n.Value == name || n.Value == "\"" + name + "\"") && IsShown(n.Key)).Key as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
 
         /// <summary>The page type, then each visible named element: name, type and text; then the open dialogs.</summary>
@@ -199,7 +204,7 @@ namespace NortetecDroidHost
             {
                 var line = "  " + named.Value + " [" + named.Key.GetType().Name + "]";
                 var text = Text(named.Key);
-                if (!string.IsNullOrEmpty(text)) line += ": " + text.Replace("\n", " ");
+                if (!string.IsNullOrEmpty(text) && !named.Value.StartsWith("\"")) line += ": " + text.Replace("\n", " ");
                 lines.Add(line);
             }
             foreach (Dialog dialog in Platform.Dialogs)
@@ -216,7 +221,13 @@ namespace NortetecDroidHost
             {
                 case Label label: return label.FormattedText?.ToString() ?? label.Text;
                 case Switch @switch: return @switch.IsToggled ? "on" : "off";
-                case Xamarin.Forms.Maps.Map map: return (NativeMap(map)?.Markers.Count ?? 0) + " markers";
+                case Xamarin.Forms.Maps.Map map:
+                    var markers = NativeMap(map)?.Markers ?? new List<Android.Gms.Maps.Model.Marker>();
+                    return markers.Count + " markers" + (markers.Count > 0 ? ": " + string.Join(" ", markers.Select(m => m.Title)) : "");
+                case ListView list:
+                    var items = list.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                    return string.Join(" | ", items.Take(15).Select((item, i) => (i + 1) + ". " + (item.GetType().GetProperty("Text")?.GetValue(item) ?? item)))
+                        + (items.Count > 15 ? " | ... " + items.Count + " rows" : "");
                 case Entry entry: return string.IsNullOrEmpty(entry.Text) ? "(" + entry.Placeholder + ")" : entry.Text;
                 default: return element.GetType().GetProperty("Text")?.GetValue(element) as string;
             }
@@ -236,7 +247,7 @@ namespace NortetecDroidHost
             return true;
         }
 
-        /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, in tree order.</summary>
+        /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, and unnamed labels by their "text", in tree order.</summary>
         private static IEnumerable<KeyValuePair<Element, string>> Names(Element root)
         {
             var all = Descendants(root).ToList();
@@ -254,7 +265,8 @@ namespace NortetecDroidHost
                     }
                 }
             }
-            return all.Where(names.ContainsKey).Select(e => new KeyValuePair<Element, string>(e, names[e]));
+            return all.Where(e => names.ContainsKey(e) || e is Label label && !string.IsNullOrEmpty(label.Text))
+                .Select(e => new KeyValuePair<Element, string>(e, names.TryGetValue(e, out var name) ? name : "\"" + ((Label)e).Text + "\""));
         }
 
         private static IEnumerable<Element> Descendants(Element element)

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Content;
 using Android.OS;
@@ -82,7 +81,8 @@ namespace Xamarin.Forms.Platform.Android
 
     public static class Platform
     {
-        private static readonly ConditionalWeakTable<VisualElement, IVisualElementRenderer> s_renderers = new ConditionalWeakTable<VisualElement, IVisualElementRenderer>();
+        /// <summary>Each attached element's renderer, as Android's platform sets it: the exported one, else a plain default.</summary>
+        public static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
         private static readonly object s_subscriber = new object();
         private static Page s_page;
         private static Context s_context;
@@ -91,7 +91,7 @@ namespace Xamarin.Forms.Platform.Android
         public static List<Dialog> Dialogs { get; } = new List<Dialog>();
 
         public static IVisualElementRenderer GetRenderer(VisualElement element)
-            => s_renderers.TryGetValue(element, out var renderer) ? renderer : null;
+            => (IVisualElementRenderer)element.GetValue(RendererProperty);
 
         internal static void Subscribe()
         {
@@ -140,7 +140,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static void Attach(Element element)
         {
-            if (!(element is VisualElement visual) || s_renderers.TryGetValue(visual, out _))
+            if (!(element is VisualElement visual) || visual.IsSet(RendererProperty))
             {
                 return;
             }
@@ -149,11 +149,17 @@ namespace Xamarin.Forms.Platform.Android
                 visual.IsPlatformEnabled = true;
             }
             var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, s_context);
-            if (renderer != null)
-            {
-                s_renderers.Add(visual, renderer);
-                renderer.SetElement(visual);
-            }
+            renderer?.SetElement(visual);
+            visual.SetValue(RendererProperty, renderer ?? new DefaultRenderer(visual));
+        }
+
+        private class DefaultRenderer : IVisualElementRenderer
+        {
+            public DefaultRenderer(VisualElement element) => Element = element;
+
+            public VisualElement Element { get; }
+
+            public void SetElement(VisualElement element) { }
         }
     }
 }
