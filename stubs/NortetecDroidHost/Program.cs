@@ -1,8 +1,8 @@
 // Stand-in for the Android device that runs NortetecDroid (005), as plain text: it starts the
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
-// Looper, prints the current page (its type, the visible texts of its named elements, unnamed labels) and open
+// Looper, prints the current page (its type, the visible texts of its named elements, unnamed labels and buttons) and open
 // dialogs after each change, and takes touches from standard input:
-//   tap NAME-or-label-text | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
+//   tap NAME-or-label-text-or-Clicked-handler | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
 // Documents), default ~/.nortetec-droid.
 using System;
@@ -247,7 +247,8 @@ namespace NortetecDroidHost
             return true;
         }
 
-        /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, and unnamed labels by their "text", in tree order.</summary>
+        /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, unnamed labels by their "text"
+        /// and unnamed buttons by their Clicked handler, in tree order.</summary>
         private static IEnumerable<KeyValuePair<Element, string>> Names(Element root)
         {
             var all = Descendants(root).ToList();
@@ -265,8 +266,12 @@ namespace NortetecDroidHost
                     }
                 }
             }
-            return all.Where(e => names.ContainsKey(e) || e is Label label && !string.IsNullOrEmpty(label.Text))
-                .Select(e => new KeyValuePair<Element, string>(e, names.TryGetValue(e, out var name) ? name : "\"" + ((Label)e).Text + "\""));
+            foreach (var element in all.Where(e => !names.ContainsKey(e)))
+            {
+                if (element is Label label && !string.IsNullOrEmpty(label.Text)) names[element] = "\"" + label.Text + "\"";
+                else if (element.GetType().GetField("Clicked", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(element) is Delegate clicked) names[element] = clicked.GetInvocationList()[0].Method.Name;
+            }
+            return all.Where(names.ContainsKey).Select(e => new KeyValuePair<Element, string>(e, names[e]));
         }
 
         private static IEnumerable<Element> Descendants(Element element)

@@ -139,11 +139,11 @@ namespace Nortetec.Pages
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
-                            // Everything except station and search pins is dropped before the
+                            // Everything except the location and search pins is dropped before the
                             // fresh clustered pins are added. Without this, the clusters and
                             // markers from the previous load would pile up on the map.
                             customPins.RemoveAll(
-                                p => p.Type != CustomPinType.Station && p.Type != CustomPinType.SearchLocation);
+                                p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
                             customPins.AddRange(MapHelper.GetClusteredPins(_chargingStations, region));
                             map.CustomPins = customPins;
                         });
@@ -196,7 +196,7 @@ namespace Nortetec.Pages
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             customPins.RemoveAll(
-                                p => p.Type != CustomPinType.Station && p.Type != CustomPinType.SearchLocation);
+                                p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
                             customPins.AddRange(MapHelper.GetClusteredPins(_chargingStations, map.VisibleRegion));
                             map.CustomPins = customPins;
                         });
@@ -349,9 +349,9 @@ namespace Nortetec.Pages
             };
 
             var custompins = map.CustomPins;
-            // All non-station pins are removed, including an earlier search pin and the clusters.
+            // All pins but the location pin are removed, including an earlier search pin and the clusters.
             // The new search pin is added afterwards, so at most one search pin exists.
-            custompins.RemoveAll(p => p.Type != CustomPinType.Station);
+            custompins.RemoveAll(p => p.Type != CustomPinType.Location);
             custompins.Add(searchPin);
             map.CustomPins = custompins;
 
@@ -398,7 +398,7 @@ namespace Nortetec.Pages
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        customPins.RemoveAll(p => p.Type != CustomPinType.Station && p.Type != CustomPinType.SearchLocation);
+                        customPins.RemoveAll(p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
                         customPins.AddRange(clusteredPins);
                         map.CustomPins = customPins;
                     });
@@ -456,7 +456,7 @@ namespace Nortetec.Pages
                     var customPins = map.CustomPins;
                     // The old cluster pins are removed before the move, so stale clusters are not
                     // shown while the new region reclusters.
-                    customPins.RemoveAll(p => p.Type != CustomPinType.Station && p.Type != CustomPinType.SearchLocation);
+                    customPins.RemoveAll(p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
                     map.CustomPins = customPins;
                     map.MoveToRegion(clusterMapSpan);
                 }
@@ -539,7 +539,7 @@ namespace Nortetec.Pages
                 {
                     var customPins = map.CustomPins;
 
-                    customPins.RemoveAll(p => p.Type != CustomPinType.Station && p.Type != CustomPinType.SearchLocation);
+                    customPins.RemoveAll(p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
                     map.CustomPins = customPins;
                 }
 
@@ -565,7 +565,7 @@ namespace Nortetec.Pages
                 {
                     var customPins = map.CustomPins;
 
-                    customPins.RemoveAll(p => p.Type != CustomPinType.Station && p.Type != CustomPinType.SearchLocation);
+                    customPins.RemoveAll(p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
                     map.CustomPins = customPins;
                 }
 
@@ -811,8 +811,7 @@ namespace Nortetec.Pages
                 if ((isNotWorkingFilterActive && station.is_Active.value != 0 || !isNotWorkingFilterActive) && pin != null)
                 {
                     pin.Position = new Position(station.coordinates.lat, station.coordinates.lon);
-                    // Inactive stations get the Unknown type, not Station. Later cleanups remove
-                    // every non-Station pin, so they are dropped on the next reload.
+                    // Inactive stations get the Troubled type, not Station.
                     pin.Type = station.is_Active.value == 0 ? CustomPinType.Troubled : CustomPinType.Station;
                     pins.Add(pin);
                 }
