@@ -2,7 +2,7 @@
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
 // Looper, prints the current page (its type and its visible elements that have an x:Name or a text) and open
 // dialogs after each change, and takes touches from standard input:
-//   tap NAME (or its text) | type NAME TEXT | back | marker N | answer BUTTON | sleep | resume | show | quit
+//   tap NAME (or its text, or an unnamed button's Clicked handler) | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
 // Documents), default ~/.nortetec-droid.
 using System;
@@ -122,7 +122,8 @@ namespace NortetecDroidHost
                     case "tap": Tap(Find(rest)); break;
                     case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
                     case "marker": Marker(int.Parse(parts[1])); break;
-                    default: _out.WriteLine("? commands: tap NAME, type NAME TEXT, back, marker N, answer BUTTON, sleep, resume, show, quit"); break;
+                    case "select": Select(Find(parts[1]) as ListView ?? throw new InvalidOperationException("not a list"), int.Parse(parts[2])); break;
+                    default: _out.WriteLine("? commands: tap NAME, type NAME TEXT, back, marker N, select LIST N, answer BUTTON, sleep, resume, show, quit"); break;
                 }
             }
             catch (Exception e) when (e is ArgumentException || e is InvalidOperationException || e is IndexOutOfRangeException || e is FormatException)
@@ -181,6 +182,9 @@ namespace NortetecDroidHost
             ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
         }
 
+        /// <summary>A touch on the N-th row of a list: it becomes the selected item.</summary>
+        private static void Select(ListView list, int number) => list.SelectedItem = list.ItemsSource.Cast<object>().ElementAt(number - 1);
+
         private static void Type(VisualElement element, string text)
         {
             Focus(element);
@@ -198,11 +202,11 @@ namespace NortetecDroidHost
             map.ClickMarker(map.Markers[number - 1]);
         }
 
-        /// <summary>The first element on screen with that name, else with that text.</summary>
+        /// <summary>The element on screen with that name, else with that text; of several, the last, which lies on top.</summary>
         private static VisualElement Find(string name)
         {
             var shown = Shown(CurrentPage).ToList();
-            return (shown.FirstOrDefault(e => e.Name == name).Element ?? shown.FirstOrDefault(e => e.Text == name).Element) as VisualElement
+            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text == name).Element) as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
         }
 
@@ -229,7 +233,13 @@ namespace NortetecDroidHost
             {
                 case Label label: return label.FormattedText?.ToString() ?? label.Text;
                 case Switch @switch: return @switch.IsToggled ? "on" : "off";
-                case Xamarin.Forms.Maps.Map map: return (NativeMap(map)?.Markers.Count ?? 0) + " markers";
+                case Xamarin.Forms.Maps.Map map:
+                    var markers = NativeMap(map)?.Markers ?? new List<Android.Gms.Maps.Model.Marker>();
+                    return markers.Count + " markers" + (markers.Count > 0 ? ": " + string.Join(" ", markers.Select(m => m.Title)) : "");
+                case ListView list:
+                    var items = list.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                    return string.Join(" | ", items.Take(15).Select((item, i) => (i + 1) + ". " + (item.GetType().GetProperty("Text")?.GetValue(item) ?? item)))
+                        + (items.Count > 15 ? " | ... " + items.Count + " rows" : "");
                 case Entry entry: return string.IsNullOrEmpty(entry.Text) ? "(" + entry.Placeholder + ")" : entry.Text;
                 default: return element.GetType().GetProperty("Text")?.GetValue(element) as string;
             }
@@ -285,6 +295,10 @@ namespace NortetecDroidHost
                         }
                     }
                 }
+            }
+            foreach (var element in Descendants(root).Where(e => !names.ContainsKey(e)))
+            {
+                if (element.GetType().GetField("Clicked", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(element) is Delegate clicked) names[element] = clicked.GetInvocationList()[0].Method.Name;
             }
             return names;
         }
