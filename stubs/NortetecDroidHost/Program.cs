@@ -260,7 +260,7 @@ namespace NortetecDroidHost
         }
 
         /// <summary>
-        /// The visible elements that have an x:Name (in the XAML of the page or of a control on it) or a text, in
+        /// The visible elements that have an x:Name (in the XAML of the page or of a control on it), a field of the page or a text, in
         /// tree order; what is inside an element with a text (a button's own label) is part of it.
         /// </summary>
         private static IEnumerable<(Element Element, string Name, string Text)> Shown(Element root)
@@ -289,7 +289,7 @@ namespace NortetecDroidHost
                 {
                     foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (field.GetCustomAttribute<GeneratedCodeAttribute>() != null && field.GetValue(owner) is Element named && !names.ContainsKey(named))
+                        if ((field.GetCustomAttribute<GeneratedCodeAttribute>() != null || owner is Page) && field.GetValue(owner) is Element named && !names.ContainsKey(named))
                         {
                             names[named] = field.Name;
                         }

@@ -40,6 +40,8 @@ namespace Nortetec.Pages.Menu
         {
             labelTitle.Text = Localize.GetLocalizedString("Addresses");
             addressLayout.UpdateLanguage();
+            _addressesPopup.UpdateLanguage();
+            _mappingPopup.UpdateLanguage();
         }
 
         private void OnShowAddressPopup(object sender, Address address)
