@@ -289,11 +289,18 @@ namespace NortetecDroidHost
                 {
                     foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if ((field.GetCustomAttribute<GeneratedCodeAttribute>() != null || owner is Page) && field.GetValue(owner) is Element named && !names.ContainsKey(named))
+                        if (field.GetCustomAttribute<GeneratedCodeAttribute>() != null && field.GetValue(owner) is Element named && !names.ContainsKey(named))
                         {
                             names[named] = field.Name;
                         }
                     }
+                }
+            }
+            for (var type = root?.GetType(); root is Page && type.Assembly != typeof(Element).Assembly; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetValue(root) is Element named && !names.ContainsKey(named)) names[named] = field.Name;
                 }
             }
             foreach (var element in Descendants(root).Where(e => !names.ContainsKey(e)))

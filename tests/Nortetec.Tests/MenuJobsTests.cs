@@ -92,6 +92,128 @@ namespace Nortetec.Tests
             }
         }
 
+        [Fact]
+        public void OfflineDataIsDownloadedAndReadWithTheBackEndStopped()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonMyProfile", "labelBackup [CustomLabel]: Never");
+                app.Do("tap buttonUpdateChargingStations", "[Yes] [No]");
+                app.Do("answer Yes", "labelBackup [CustomLabel]: " + DateTime.Now.ToString("dd/MM/yyyy"));
+                Assert.Contains("_loadingIndicator [LoadingIndicator]: 100%", app.Output);
+                app.Do("tap switchUpdateManual", "[Yes] [No]");
+                app.Do("answer Yes", "switchUpdateManual [CustomSwitch]: on");
+                app.Do("back", "== Nortetec.Pages.MenuPage");
+                app.Do("back", "== Nortetec.Pages.MainPage");
+            }
+            _server.StopAsync().Wait();
+            using (var app = Start())
+            {
+                app.Do(null, "map [CustomMap]: 3 markers: 1001 2001 3001");
+                app.Do("marker 1", "map [CustomMap]: 12 markers");
+                app.Do("marker 2", "Address [CustomLabel]: Lindenallee 9 99085 Erfurt");
+                app.Do("tap Address", "operatorLabel [CustomLabel]: Supermarkt Erfurt");
+            }
+        }
+
+        [Fact]
+        public void FilterChoicesAreSavedAndTheMapShowsOnlyMatchingStations()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("marker 1", "map [CustomMap]: 12 markers: 1001 1002 1003 1004 1005 1006 1007 1008 1009 1010 1011 1012");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap filterSwitch", "filterSwitch [CustomSwitch]: on");
+                app.Do("tap buttonFilter", "== Nortetec.Pages.Menu.FilterPage");
+                app.Do("tap activeStationsSwitch", "activeStationsSwitch [CustomSwitch]: on");
+                app.Do("tap connectorLayout", "3. CHAdeMO");
+                app.Do("select mappingDataView 3", "[DropDown]: CHAdeMO");
+                app.Do("tap OnAddButtonClicked", "8. Switzerland");
+                app.Do("select mappingDataView 5", "[DropDown]: Germany");
+                app.Do("back", "== Nortetec.Pages.MenuPage");
+                app.Do("back", "map [CustomMap]: 2 markers: 1003 1012");
+            }
+            using (var app = Start())
+            {
+                app.Do(null, "map [CustomMap]: 3 markers: 1003 2002 3001");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonFilter", "[DropDown]: Germany");
+                Assert.Contains("activeStationsSwitch [CustomSwitch]: on", app.Output);
+                Assert.Contains("[DropDown]: CHAdeMO", app.Output);
+            }
+        }
+
+        [Fact]
+        public void ChosenLanguageChangesEveryPageAndIsKept()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonLanguage", "languageDropDown [DropDown]: English");
+                app.Do("tap languageDropDown", "1. System Language | 2. English | 3. français | 4. Deutsch | 5. español");
+                app.Do("select languageView 4", "labelTextChooseLanguage [CustomLabel]: Wählen Sie eine Sprache");
+                app.Do("back", "buttonMyProfile [CustomButton]: Mein Profil");
+                app.Do("tap buttonAbout", "labelPrivacy [CustomLabel]: Datenschutz");
+            }
+            using (var app = Start())
+            {
+                app.Do(null, "entry [CustomEntry]: (Adresse suchen)");
+                app.Do("tap menuButton", "labelTitle [CustomLabel]: Menü");
+            }
+        }
+
+        [Fact]
+        public void AddressesAreAddedRefusedEditedKeptAndRemoved()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonAddresses", "== Nortetec.Pages.Menu.AddressesPage");
+                foreach (var (name, street, postcode, city) in new[] { ("Work", "Lindenallee 9", "99085", "Erfurt"), ("Nowhere", "Nowhere 1", "12345", "Atlantis") })
+                {
+                    app.Do("tap buttonAddAddress", "labelTitle [CustomLabel]: New Address");
+                    app.Do("type entryName " + name, name);
+                    app.Do("type entryStreet " + street, street);
+                    app.Do("type entryPostCode " + postcode, postcode);
+                    app.Do("type entryCity " + city, city);
+                    app.Do("tap countryDropDown", "5. Germany");
+                    app.Do("select mappingDataView 5", "countryDropDown [DropDown]: Germany");
+                    app.Do("tap buttonOk", name == "Work" ? "labelCity [CustomLabel]: 99085 Erfurt" : "! Address not found  [OK]");
+                }
+                app.Do("answer OK", "countryDropDown");
+                app.Do("back", "labelName [CustomLabel]: Work");
+                app.Do("tap Work", "labelTitle [CustomLabel]: Edit Address");
+                app.Do("type entryName Office", "Office");
+                app.Do("tap buttonOk", "labelName [CustomLabel]: Office");
+                app.Do("back", "== Nortetec.Pages.MenuPage");
+            }
+            using (var app = Start())
+            {
+                app.Do(null, "== Nortetec.Pages.MainPage");
+                app.Do("type entry Offi", "suggestions [ListView]: 1. Lindenallee 9, 99085 Erfurt");
+                app.Do("tap closeButton", "menuButton");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonAddresses", "labelName [CustomLabel]: Office");
+                app.Do("tap OnRemoveClicked", "== Nortetec.Pages.Menu.AddressesPage");
+                Thread.Sleep(1000);
+                Assert.DoesNotContain("labelName", app.Output.Substring(app.Output.LastIndexOf("== Nortetec.Pages.Menu.AddressesPage")));
+            }
+        }
+
+        [Fact]
+        public void AboutShowsVersionContactsAndTheConnectorLegend()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonAbout", "labelVersion [CustomLabel]: Version 1.0.0");
+                app.Do(null, "[CustomLabel]: CHAdeMO");
+                app.Do("tap info@portal.example", "open mailto:info@portal.example");
+                app.Do("tap https://portal.example/", "open https://portal.example/");
+            }
+        }
+
         Host StartToMainPage(string position = null)
         {
             var app = Start(position);
