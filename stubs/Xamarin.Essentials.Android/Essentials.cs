@@ -29,7 +29,7 @@ namespace Xamarin.Essentials
     {
         public static Task OpenAsync(Uri uri)
         {
-            Console.WriteLine("open " + uri.AbsoluteUri);
+            Console.WriteLine("open " + uri.OriginalString);
             return Task.CompletedTask;
         }
     }

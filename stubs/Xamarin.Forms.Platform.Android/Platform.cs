@@ -1,7 +1,7 @@
 // Stand-in for FormsAppCompatActivity and the Android Platform of Xamarin.Forms
 // (Xamarin.Forms.Platform.Android): the activity runs the Application's lifecycle and Back; the
 // current page appears, and the renderers exported with [assembly: ExportRenderer] are attached to
-// its elements and to those added later; alerts and action sheets become Dialogs that the host
+// its elements and to those added later (every element gets its Renderer; a ScrollView scrolls on request); alerts and action sheets become Dialogs that the host
 // shows and answers.
 using System;
 using System.Collections.Generic;
@@ -148,9 +148,25 @@ namespace Xamarin.Forms.Platform.Android
             {
                 visual.IsPlatformEnabled = true;
             }
+            if (visual is ScrollView scrollView)
+            {
+                scrollView.ScrollToRequested += OnScrollToRequested;
+            }
             var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, s_context);
             renderer?.SetElement(visual);
             visual.SetValue(RendererProperty, renderer ?? new DefaultRenderer(visual));
+        }
+
+        /// <summary>As the ScrollView's renderer does: scrolls there, then reports the scroll finished.</summary>
+        private static void OnScrollToRequested(object sender, ScrollToRequestedEventArgs e)
+        {
+            var controller = (IScrollViewController)sender;
+            var position = e.Mode == ScrollToMode.Position ? new Point(e.ScrollX, e.ScrollY) : controller.GetScrollPositionForElement((VisualElement)e.Element, e.Position);
+            Looper.MainLooper.Post(() =>
+            {
+                controller.SetScrolledPosition(position.X, position.Y);
+                controller.SendScrollFinished();
+            });
         }
 
         private class DefaultRenderer : IVisualElementRenderer
