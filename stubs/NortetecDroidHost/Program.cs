@@ -232,7 +232,8 @@ namespace NortetecDroidHost
             switch (element)
             {
                 case Label label: return label.FormattedText?.ToString() ?? label.Text;
-                case Switch @switch: return @switch.IsToggled ? "on" : "off";
+                case Switch @switch: return Platform.GetRenderer(@switch) is ViewRenderer<Nortetec.Controls.CustomSwitch, AndroidSwitch> shown
+                    ? (shown.Control.Checked ? shown.Control.TextOn : shown.Control.TextOff) : @switch.IsToggled ? "on" : "off";
                 case Xamarin.Forms.Maps.Map map:
                     var markers = NativeMap(map)?.Markers ?? new List<Android.Gms.Maps.Model.Marker>();
                     return markers.Count + " markers" + (markers.Count > 0 ? ": " + string.Join(" ", markers.Select(m => m.Title)) : "");

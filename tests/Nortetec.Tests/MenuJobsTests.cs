@@ -153,7 +153,8 @@ namespace Nortetec.Tests
                 app.Do("tap buttonLanguage", "languageDropDown [DropDown]: English");
                 app.Do("tap languageDropDown", "1. System Language | 2. English | 3. français | 4. Deutsch | 5. español");
                 app.Do("select languageView 4", "labelTextChooseLanguage [CustomLabel]: Wählen Sie eine Sprache");
-                app.Do("back", "buttonMyProfile [CustomButton]: Mein Profil");
+                app.Do("back", "filterSwitch [CustomSwitch]: aus");
+                Assert.Contains("buttonMyProfile [CustomButton]: Mein Profil", app.Output);
                 app.Do("tap buttonAbout", "labelPrivacy [CustomLabel]: Datenschutz");
             }
             using (var app = Start())

@@ -23,8 +23,8 @@ namespace Nortetec.Controls
         /// </summary>
         public void UpdateLanguage()
         {
-            _textOn = Localize.GetLocalizedString("On");
-            _textOff = Localize.GetLocalizedString("Off");
+            TextOn = Localize.GetLocalizedString("On");
+            TextOff = Localize.GetLocalizedString("Off");
         }
         public string TextOn
         {
@@ -32,6 +32,7 @@ namespace Nortetec.Controls
             set
             {
                 _textOn = value;
+                OnPropertyChanged();
             }
         }
 
@@ -41,6 +42,7 @@ namespace Nortetec.Controls
             set
             {
                 _textOff = value;
+                OnPropertyChanged();
             }
         }
     }

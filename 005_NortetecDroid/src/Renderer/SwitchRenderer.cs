@@ -48,6 +48,20 @@ namespace Nortetec.Droid.Renderer
         }
 
         /// <summary>
+        /// New captions (after a language change) reach the native switch.
+        /// </summary>
+        protected override void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+
+            if (e.PropertyName == nameof(CustomSwitch.TextOn) || e.PropertyName == nameof(CustomSwitch.TextOff))
+            {
+                Control.TextOn = Element.TextOn;
+                Control.TextOff = Element.TextOff;
+            }
+        }
+
+        /// <summary>
         /// Element to control. Setting Checked raises CheckedChange, which writes back the same
         /// value, so the loop stops there.
         /// </summary>
