@@ -1,8 +1,10 @@
 // Stand-in for Xamarin.Forms.Forms.Init, Xamarin.FormsMaps.Init and the Android platform services
 // of Xamarin.Forms (Xamarin.Forms.Platform.Android): BeginInvokeOnMainThread, timers and the
-// animation ticker post to the main Looper, which the host runs; named sizes are Android's.
+// animation ticker post to the main Looper, which the host runs; named sizes are Android's; the
+// user store is the app's isolated storage.
 using System;
 using System.IO;
+using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Net.Http;
 using System.Reflection;
@@ -80,7 +82,7 @@ namespace Xamarin.Forms
             public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
                 => new HttpClient().GetStreamAsync(uri, cancellationToken);
 
-            public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+            public IIsolatedStorageFile GetUserStoreForApplication() => new IsolatedStorage(IsolatedStorageFile.GetUserStoreForApplication());
 
             public void OpenUriAction(Uri uri) => Console.WriteLine("open " + uri);
 
@@ -104,6 +106,30 @@ namespace Xamarin.Forms
                 var text = (view as Label)?.Text ?? (view as Button)?.Text ?? (view as Entry)?.Text ?? "";
                 return new SizeRequest(new Size(Math.Min(widthConstraint, 8 * text.Length), 20));
             }
+        }
+
+        /// <summary>The app's isolated storage (UriImageSource caches downloaded images there).</summary>
+        private class IsolatedStorage : IIsolatedStorageFile
+        {
+            private readonly IsolatedStorageFile _store;
+
+            public IsolatedStorage(IsolatedStorageFile store) => _store = store;
+
+            public Task CreateDirectoryAsync(string path)
+            {
+                _store.CreateDirectory(path);
+                return Task.CompletedTask;
+            }
+
+            public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(_store.DirectoryExists(path));
+
+            public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(_store.FileExists(path));
+
+            public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(_store.GetLastWriteTime(path));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => Task.FromResult<Stream>(_store.OpenFile(path, mode, access));
+
+            public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(_store.OpenFile(path, mode, access, share));
         }
 
         private class LooperTicker : Ticker
