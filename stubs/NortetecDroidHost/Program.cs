@@ -215,6 +215,7 @@ namespace NortetecDroidHost
         {
             var page = CurrentPage;
             var lines = new List<string> { "== " + (page == null ? "(no page)" : page.GetType().FullName) };
+            if (Nortetec.Droid.MainActivity.Instance?.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn) == true) lines.Add("  (screen kept on)");
             foreach (var (element, name, text) in Shown(page))
             {
                 lines.Add("  " + (name == null ? "" : name + " ") + "[" + element.GetType().Name + "]" + (string.IsNullOrEmpty(text) ? "" : ": " + text.Replace("\n", " ")));

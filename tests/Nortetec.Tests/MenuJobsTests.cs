@@ -101,9 +101,11 @@ namespace Nortetec.Tests
                 app.Do("tap buttonMyProfile", "labelBackup [CustomLabel]: Never");
                 app.Do("tap buttonUpdateChargingStations", "[Yes] [No]");
                 app.Do("answer Yes", "labelBackup [CustomLabel]: " + DateTime.Now.ToString("dd/MM/yyyy"));
-                Assert.Contains("_loadingIndicator [LoadingIndicator]: 100%", app.Output);
+                Assert.Contains("(screen kept on)", app.Output);
+                Assert.Matches(@"_loadingIndicator \[LoadingIndicator\]: \d+%", app.Output);
                 app.Do("tap switchUpdateManual", "[Yes] [No]");
                 app.Do("answer Yes", "switchUpdateManual [CustomSwitch]: on");
+                Assert.DoesNotContain("(screen kept on)", app.Output.Substring(app.Output.LastIndexOf("== ")));
                 app.Do("back", "== Nortetec.Pages.MenuPage");
                 app.Do("back", "== Nortetec.Pages.MainPage");
             }
