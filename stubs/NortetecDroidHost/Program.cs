@@ -190,9 +190,9 @@ namespace NortetecDroidHost
             map.ClickMarker(map.Markers[number - 1]);
         }
 
-        /// <summary>The visible element of that name or label text; of several, the last, which lies on top.</summary>
+        /// <summary>The visible element of that name or text; of several, the last, which lies on top.</summary>
         private static VisualElement Find(string name)
-            => Names(CurrentPage).LastOrDefault(n => (n.Value == name || n.Value == "\"" + name + "\"") && IsShown(n.Key)).Key as VisualElement
+            => Names(CurrentPage).LastOrDefault(n => (n.Value == name || n.Value == "\"" + name + "\"" || Text(n.Key)?.Replace("\n", " ") == name) && IsShown(n.Key)).Key as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
 
         /// <summary>The page type, then each visible named element: name, type and text; then the open dialogs.</summary>
