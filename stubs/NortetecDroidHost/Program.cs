@@ -206,7 +206,7 @@ namespace NortetecDroidHost
         private static VisualElement Find(string name)
         {
             var shown = Shown(CurrentPage).ToList();
-            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text == name).Element) as VisualElement
+            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text?.Replace("\n", " ") == name).Element) as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
         }
 
