@@ -1,0 +1,296 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace Nortetec.Tests
+{
+    // The menu's jobs, each from the app's start: the host program (stubs/NortetecDroidHost) runs the app from
+    // SplashActivity against a stand-in server of the test's own; the onboarding is skipped to reach the main page.
+    public class MenuJobsTests : IDisposable
+    {
+        readonly int _port = FreePort();
+        readonly string _home = Directory.CreateTempSubdirectory("nortetec-droid").FullName;
+        readonly Microsoft.AspNetCore.Builder.WebApplication _server;
+
+        public MenuJobsTests() => _server = NortetecServer.Start(_port);
+
+        public void Dispose() => _server.StopAsync().Wait();
+
+        [Fact]
+        public void MenuOpensEachPageAndKeepsTheFilterSwitch()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                foreach (var (button, page) in new[] { ("buttonMyProfile", "ProfilePage"), ("buttonFilter", "FilterPage"), ("buttonLanguage", "LanguagePage"), ("buttonAddresses", "AddressesPage"), ("buttonAbout", "AboutPage") })
+                {
+                    app.Do("tap " + button, "== Nortetec.Pages.Menu." + page);
+                    app.Do("back", "== Nortetec.Pages.MenuPage");
+                }
+                app.Do("tap filterSwitch", "filterSwitch [CustomSwitch]: on");
+                app.Do("back", "== Nortetec.Pages.MainPage");
+            }
+            using (var app = Start())
+            {
+                app.Do(null, "== Nortetec.Pages.MainPage");
+                app.Do("tap menuButton", "filterSwitch [CustomSwitch]: on");
+            }
+        }
+
+        [Fact]
+        public void LoginFailsWithAWrongPasswordAndStaysEncryptedUntilLogout()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonMyProfile", "_buttonLogin [CustomButton]: Login");
+                app.Do("type _entryEmail anna.berg@example.org", "anna.berg@example.org");
+                app.Do("type _entryPassword wrong", "wrong");
+                app.Do("tap _buttonLogin", "labelState [CustomLabel]: Login failed.");
+                app.Do("type _entryPassword Laden-2026", "Laden-2026");
+                app.Do("tap _buttonLogin", "_labelLoggedInAs [CustomLabel]: Anna Berg");
+            }
+            Assert.DoesNotContain("anna.berg@example.org", File.ReadAllText(Path.Combine(_home, "Documents", "NORTETEC.db3"), Encoding.Latin1));
+            using (var app = Start())
+            {
+                app.Do(null, "== Nortetec.Pages.MainPage");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonMyProfile", "_labelLoggedInAs [CustomLabel]: Anna Berg");
+                app.Do("tap _buttonLogout", "_buttonRegister [CustomButton]: Register");
+                app.Do("tap _buttonRegister", "open https://portal.example/register");
+            }
+        }
+
+        [Fact]
+        public void ProfileSettingsShowOnlyReachableStationsAndComeBackAfterARestart()
+        {
+            using (var app = StartToMainPage("50.9827,11.0328"))
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonMyProfile", "== Nortetec.Pages.Menu.ProfilePage");
+                app.Do("type entryName Zoe", "entryName [CustomEntry]: Zoe");
+                app.Do("type entryReach 5", "entryReach [CustomEntry]: 5");
+                app.Do("tap switchLocationUse", "switchLocationUse [CustomSwitch]: on");
+                app.Do("tap switchShowOnlyReachableStations", "[Yes] [No]");
+                app.Do("answer Yes", "switchShowOnlyReachableStations [CustomSwitch]: on");
+                app.Do("back", "== Nortetec.Pages.MenuPage");
+                app.Do("back", "== Nortetec.Pages.MainPage");
+                app.Do(null, "map [CustomMap]: 2 markers");
+            }
+            using (var app = Start("50.9827,11.0328"))
+            {
+                app.Do(null, "map [CustomMap]: 2 markers");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonMyProfile", "switchShowOnlyReachableStations [CustomSwitch]: on");
+                Assert.Contains("entryName [CustomEntry]: Zoe", app.Output);
+                Assert.Contains("entryReach [CustomEntry]: 5", app.Output);
+            }
+        }
+
+        [Fact]
+        public void OfflineDataIsDownloadedAndReadWithTheBackEndStopped()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonMyProfile", "labelBackup [CustomLabel]: Never");
+                app.Do("tap buttonUpdateChargingStations", "[Yes] [No]");
+                app.Do("answer Yes", "labelBackup [CustomLabel]: " + DateTime.Now.ToString("dd/MM/yyyy"));
+                Assert.Contains("(screen kept on)", app.Output);
+                Assert.Matches(@"_loadingIndicator \[LoadingIndicator\]: \d+%", app.Output);
+                app.Do("tap switchUpdateManual", "[Yes] [No]");
+                app.Do("answer Yes", "switchUpdateManual [CustomSwitch]: on");
+                Assert.DoesNotContain("(screen kept on)", app.Output.Substring(app.Output.LastIndexOf("== ")));
+                app.Do("back", "== Nortetec.Pages.MenuPage");
+                app.Do("back", "== Nortetec.Pages.MainPage");
+            }
+            _server.StopAsync().Wait();
+            using (var app = Start())
+            {
+                app.Do(null, "map [CustomMap]: 3 markers: 1001 2001 3001");
+                app.Do("marker 1", "map [CustomMap]: 12 markers");
+                app.Do("marker 2", "Address [CustomLabel]: Lindenallee 9 99085 Erfurt");
+                app.Do("tap Address", "operatorLabel [CustomLabel]: Supermarkt Erfurt");
+            }
+        }
+
+        [Fact]
+        public void FilterChoicesAreSavedAndTheMapShowsOnlyMatchingStations()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("marker 1", "map [CustomMap]: 12 markers: 1001 1002 1003 1004 1005 1006 1007 1008 1009 1010 1011 1012");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap filterSwitch", "filterSwitch [CustomSwitch]: on");
+                app.Do("tap buttonFilter", "== Nortetec.Pages.Menu.FilterPage");
+                app.Do("tap activeStationsSwitch", "activeStationsSwitch [CustomSwitch]: on");
+                app.Do("tap connectorLayout", "3. CHAdeMO");
+                app.Do("select mappingDataView 3", "[DropDown]: CHAdeMO");
+                app.Do("tap OnAddButtonClicked", "8. Switzerland");
+                app.Do("select mappingDataView 5", "[DropDown]: Germany");
+                app.Do("back", "== Nortetec.Pages.MenuPage");
+                app.Do("back", "map [CustomMap]: 2 markers: 1003 1012");
+            }
+            using (var app = Start())
+            {
+                app.Do(null, "map [CustomMap]: 3 markers: 1003 2002 3001");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonFilter", "[DropDown]: Germany");
+                Assert.Contains("activeStationsSwitch [CustomSwitch]: on", app.Output);
+                Assert.Contains("[DropDown]: CHAdeMO", app.Output);
+            }
+        }
+
+        [Fact]
+        public void ChosenLanguageChangesEveryPageAndIsKept()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonLanguage", "languageDropDown [DropDown]: English");
+                app.Do("tap languageDropDown", "1. System Language | 2. English | 3. français | 4. Deutsch | 5. español");
+                app.Do("select languageView 4", "labelTextChooseLanguage [CustomLabel]: Wählen Sie eine Sprache");
+                app.Do("back", "filterSwitch [CustomSwitch]: aus");
+                Assert.Contains("buttonMyProfile [CustomButton]: Mein Profil", app.Output);
+                app.Do("tap buttonAbout", "labelPrivacy [CustomLabel]: Datenschutz");
+            }
+            using (var app = Start())
+            {
+                app.Do(null, "entry [CustomEntry]: (Adresse suchen)");
+                app.Do("tap menuButton", "labelTitle [CustomLabel]: Menü");
+            }
+        }
+
+        [Fact]
+        public void AddressesAreAddedRefusedEditedKeptAndRemoved()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonAddresses", "== Nortetec.Pages.Menu.AddressesPage");
+                foreach (var (name, street, postcode, city) in new[] { ("Work", "Lindenallee 9", "99085", "Erfurt"), ("Nowhere", "Nowhere 1", "12345", "Atlantis") })
+                {
+                    app.Do("tap buttonAddAddress", "labelTitle [CustomLabel]: New Address");
+                    app.Do("type entryName " + name, name);
+                    app.Do("type entryStreet " + street, street);
+                    app.Do("type entryPostCode " + postcode, postcode);
+                    app.Do("type entryCity " + city, city);
+                    app.Do("tap countryDropDown", "5. Germany");
+                    app.Do("select mappingDataView 5", "countryDropDown [DropDown]: Germany");
+                    app.Do("tap buttonOk", name == "Work" ? "labelCity [CustomLabel]: 99085 Erfurt" : "! Address not found  [OK]");
+                }
+                app.Do("answer OK", "countryDropDown");
+                app.Do("back", "labelName [CustomLabel]: Work");
+                app.Do("tap Work", "labelTitle [CustomLabel]: Edit Address");
+                app.Do("type entryName Office", "Office");
+                app.Do("tap buttonOk", "labelName [CustomLabel]: Office");
+                app.Do("back", "== Nortetec.Pages.MenuPage");
+            }
+            using (var app = Start())
+            {
+                app.Do(null, "== Nortetec.Pages.MainPage");
+                app.Do("type entry Offi", "suggestions [ListView]: 1. Lindenallee 9, 99085 Erfurt");
+                app.Do("tap closeButton", "menuButton");
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonAddresses", "labelName [CustomLabel]: Office");
+                app.Do("tap OnRemoveClicked", "== Nortetec.Pages.Menu.AddressesPage");
+                Thread.Sleep(1000);
+                Assert.DoesNotContain("labelName", app.Output.Substring(app.Output.LastIndexOf("== Nortetec.Pages.Menu.AddressesPage")));
+            }
+        }
+
+        [Fact]
+        public void AboutShowsVersionContactsAndTheConnectorLegend()
+        {
+            using (var app = StartToMainPage())
+            {
+                app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+                app.Do("tap buttonAbout", "labelVersion [CustomLabel]: Version 1.0.0");
+                app.Do(null, "[CustomLabel]: CHAdeMO");
+                app.Do("tap info@portal.example", "open mailto:info@portal.example");
+                app.Do("tap https://portal.example/", "open https://portal.example/");
+            }
+        }
+
+        Host StartToMainPage(string position = null)
+        {
+            var app = Start(position);
+            app.Do(null, "== Nortetec.Pages.OnboardingPage");
+            app.Do("tap Skip", "== Nortetec.Pages.MainPage");
+            return app;
+        }
+
+        Host Start(string position = null) => new Host(_port, _home, position);
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        /// <summary>The host program in its own process; Do sends a command and waits for a text that follows it.</summary>
+        class Host : IDisposable
+        {
+            readonly Process _process;
+            readonly StringBuilder _output = new StringBuilder();
+            int _mark;
+
+            public Host(int port, string home, string position)
+            {
+                var url = "http://127.0.0.1:" + port + "/";
+                var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "NortetecDroidHost.dll"))
+                {
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                };
+                start.Environment["NORTETEC_APP_HOME"] = home;
+                start.Environment["NORTETEC_BACKEND_URL"] = url;
+                start.Environment["NORTETEC_PORTAL_URL"] = url + "app/";
+                start.Environment["NORTETEC_PHOTON_URL"] = url;
+                start.Environment["NORTETEC_CONNECTED"] = "true";
+                if (position != null) start.Environment["NORTETEC_POSITION"] = position;
+                _process = Process.Start(start);
+                _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
+                _process.ErrorDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
+                _process.BeginOutputReadLine();
+                _process.BeginErrorReadLine();
+            }
+
+            public string Output { get { lock (_output) return _output.ToString(); } }
+
+            public void Do(string command, string expected)
+            {
+                if (command != null)
+                {
+                    Thread.Sleep(300);
+                    lock (_output) _mark = _output.Length;
+                    _process.StandardInput.WriteLine(command);
+                }
+                for (var end = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < end; Thread.Sleep(100))
+                {
+                    if (Output.Substring(_mark).Contains(expected)) return;
+                }
+                Assert.Fail("after '" + command + "' no '" + expected + "' in:\n" + Output);
+            }
+
+            public void Dispose()
+            {
+                if (!_process.HasExited)
+                {
+                    _process.StandardInput.WriteLine("quit");
+                    if (!_process.WaitForExit(10000)) _process.Kill();
+                }
+                _process.Dispose();
+            }
+        }
+    }
+}
