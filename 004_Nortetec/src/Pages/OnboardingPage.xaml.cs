@@ -238,6 +238,7 @@ namespace Nortetec.Pages
 
 				_loginPopup.SetEmailText(Database.GetInstance().GetLoginData().Item1);
 				_loginPopup.IsShown = true;
+				_loginPopup.IsVisible = true;
 
 				_loginPopup.ScaleTo(1, 250);
 			});
