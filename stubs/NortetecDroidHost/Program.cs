@@ -1,8 +1,9 @@
 // Stand-in for the Android device that runs NortetecDroid (005), as plain text: it starts the
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
-// Looper, prints the current page (its type, the visible texts of its named elements, unnamed labels and buttons) and open
+// Looper, prints the current page (its type and its visible elements that have an x:Name, a text or, for an
+// unnamed button, a Clicked handler; a map's marker titles; a list's rows) and open
 // dialogs after each change, and takes touches from standard input:
-//   tap NAME-or-label-text-or-Clicked-handler | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
+//   tap NAME (or its text) | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
 // Documents), default ~/.nortetec-droid.
 using System;
@@ -54,7 +55,7 @@ namespace NortetecDroidHost
                 }
                 Looper.MainLooper.Post(() => host.Closed = true);
             }) { IsBackground = true }.Start();
-            host.RunUntil(() => false, Timeout.InfiniteTimeSpan);
+            host.Run();
             return 0;
         }
 
@@ -66,22 +67,17 @@ namespace NortetecDroidHost
             Activity.Finished += activity =>
             {
                 _activities.Remove(activity);
-                if (_activities.Count == 0)
-                {
-                    _out.WriteLine("(app closed)");
-                    Closed = true;
-                }
+                Closed |= _activities.Count == 0;
             };
             var launcher = typeof(Nortetec.Droid.SplashActivity).Assembly.GetTypes()
                 .First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             Activity.Launch(launcher);
         }
 
-        /// <summary>Runs the main thread, printing the screen when it changes, until the condition holds, the app closes or the time is up.</summary>
-        public bool RunUntil(Func<bool> condition, TimeSpan timeout)
+        /// <summary>Runs the main thread, printing the screen when it changes, until the app closes.</summary>
+        public void Run()
         {
-            var end = timeout == Timeout.InfiniteTimeSpan ? DateTime.MaxValue : DateTime.UtcNow + timeout;
-            while (!Closed && DateTime.UtcNow < end)
+            while (!Closed)
             {
                 Looper.MainLooper.RunPending(TimeSpan.FromMilliseconds(50));
                 var screen = Screen();
@@ -90,12 +86,11 @@ namespace NortetecDroidHost
                     _lastScreen = screen;
                     _out.Write(screen);
                 }
-                if (condition())
-                {
-                    return true;
-                }
             }
-            return false;
+            if (_activities.Count == 0)
+            {
+                _out.WriteLine("(app closed)");
+            }
         }
 
         public Activity CurrentActivity => _activities.LastOrDefault();
@@ -115,6 +110,7 @@ namespace NortetecDroidHost
         {
             var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return;
+            var rest = line.Trim().Substring(parts[0].Length).Trim();
             try
             {
                 switch (parts[0])
@@ -123,8 +119,8 @@ namespace NortetecDroidHost
                     case "back": CurrentActivity?.OnBackPressed(); break;
                     case "sleep": CurrentActivity?.PerformStop(); break;
                     case "resume": CurrentActivity?.PerformRestart(); break;
-                    case "answer": Answer(line.Trim().Substring(6).Trim()); break;
-                    case "tap": Tap(Find(line.Trim().Substring(3).Trim())); break;
+                    case "answer": Answer(rest); break;
+                    case "tap": Tap(Find(rest)); break;
                     case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
                     case "marker": Marker(int.Parse(parts[1])); break;
                     case "select": Select(Find(parts[1]) as ListView ?? throw new InvalidOperationException("not a list"), int.Parse(parts[2])); break;
@@ -162,6 +158,11 @@ namespace NortetecDroidHost
                 @switch.IsToggled = !@switch.IsToggled;
                 return;
             }
+            if (element is InputView)
+            {
+                Focus(element);
+                return;
+            }
             var target = Descendants(element).Where(IsShown).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any());
             for (var parent = element as Element; target == null && parent != null; parent = parent.Parent)
             {
@@ -171,11 +172,23 @@ namespace NortetecDroidHost
             target.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(target);
         }
 
+        private static VisualElement _focused;
+
+        /// <summary>The field takes the keyboard's focus from the one that had it.</summary>
+        private static void Focus(VisualElement element)
+        {
+            if (_focused == element) return;
+            ((IElementController)_focused)?.SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            _focused = element;
+            ((IElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+        }
+
         /// <summary>A touch on the N-th row of a list: it becomes the selected item.</summary>
         private static void Select(ListView list, int number) => list.SelectedItem = list.ItemsSource.Cast<object>().ElementAt(number - 1);
 
         private static void Type(VisualElement element, string text)
         {
+            Focus(element);
             switch (element)
             {
                 case Entry entry: entry.Text = text; break;
@@ -190,22 +203,22 @@ namespace NortetecDroidHost
             map.ClickMarker(map.Markers[number - 1]);
         }
 
-        /// <summary>The visible element of that name or text; of several, the last, which lies on top.</summary>
+        /// <summary>The element on screen with that name, else with that text; of several, the last, which lies on top.</summary>
         private static VisualElement Find(string name)
-            => Names(CurrentPage).LastOrDefault(n => (n.Value == name || n.Value == "\"" + name + "\"" || Text(n.Key)?.Replace("\n", " ") == name) && IsShown(n.Key)).Key as VisualElement
+        {
+            var shown = Shown(CurrentPage).ToList();
+            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text?.Replace("\n", " ") == name).Element) as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
+        }
 
-        /// <summary>The page type, then each visible named element: name, type and text; then the open dialogs.</summary>
+        /// <summary>The page type, then each element on screen: name, type and text; then the open dialogs.</summary>
         public static string Screen()
         {
             var page = CurrentPage;
             var lines = new List<string> { "== " + (page == null ? "(no page)" : page.GetType().FullName) };
-            foreach (var named in Names(page).Where(n => IsShown(n.Key)))
+            foreach (var (element, name, text) in Shown(page))
             {
-                var line = "  " + named.Value + " [" + named.Key.GetType().Name + "]";
-                var text = Text(named.Key);
-                if (!string.IsNullOrEmpty(text) && !named.Value.StartsWith("\"")) line += ": " + text.Replace("\n", " ");
-                lines.Add(line);
+                lines.Add("  " + (name == null ? "" : name + " ") + "[" + element.GetType().Name + "]" + (string.IsNullOrEmpty(text) ? "" : ": " + text.Replace("\n", " ")));
             }
             foreach (Dialog dialog in Platform.Dialogs)
             {
@@ -247,13 +260,31 @@ namespace NortetecDroidHost
             return true;
         }
 
-        /// <summary>Elements named with x:Name in the XAML of the page and of the controls on it, unnamed labels by their "text"
-        /// and unnamed buttons by their Clicked handler, in tree order.</summary>
-        private static IEnumerable<KeyValuePair<Element, string>> Names(Element root)
+        /// <summary>
+        /// The visible elements that have an x:Name (in the XAML of the page or of a control on it) or a text, in
+        /// tree order; what is inside an element with a text (a button's own label) is part of it.
+        /// </summary>
+        private static IEnumerable<(Element Element, string Name, string Text)> Shown(Element root)
         {
-            var all = Descendants(root).ToList();
+            var names = Names(root);
+            var stack = new Stack<Element>();
+            if (root != null) stack.Push(root);
+            while (stack.Count > 0)
+            {
+                var element = stack.Pop();
+                if (element is VisualElement visual && !visual.IsVisible) continue;
+                var text = Text(element);
+                names.TryGetValue(element, out var name);
+                if (name != null || !string.IsNullOrEmpty(text)) yield return (element, name, text);
+                if (!string.IsNullOrEmpty(text)) continue;
+                foreach (var child in ((IElementController)element).LogicalChildren.Reverse()) stack.Push(child);
+            }
+        }
+
+        private static Dictionary<Element, string> Names(Element root)
+        {
             var names = new Dictionary<Element, string>();
-            foreach (var owner in all)
+            foreach (var owner in Descendants(root))
             {
                 for (var type = owner.GetType(); type != null && type.Assembly != typeof(Element).Assembly; type = type.BaseType)
                 {
@@ -266,12 +297,15 @@ namespace NortetecDroidHost
                     }
                 }
             }
-            foreach (var element in all.Where(e => !names.ContainsKey(e)))
+            // An unnamed button goes by its Clicked handler.
+            foreach (var element in Descendants(root).Where(e => !names.ContainsKey(e)))
             {
-                if (element is Label label && !string.IsNullOrEmpty(label.Text)) names[element] = "\"" + label.Text + "\"";
-                else if (element.GetType().GetField("Clicked", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(element) is Delegate clicked) names[element] = clicked.GetInvocationList()[0].Method.Name;
+                if (element.GetType().GetField("Clicked", BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(element) is Delegate clicked)
+                {
+                    names[element] = clicked.GetInvocationList()[0].Method.Name;
+                }
             }
-            return all.Where(names.ContainsKey).Select(e => new KeyValuePair<Element, string>(e, names[e]));
+            return names;
         }
 
         private static IEnumerable<Element> Descendants(Element element)

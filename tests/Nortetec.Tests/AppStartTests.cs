@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Nortetec.Tests
@@ -14,7 +15,7 @@ namespace Nortetec.Tests
     public class AppStartTests
     {
         [Fact]
-        public void FreshStartReachesOnboardingWhenTheBackEndAnswers()
+        public async Task FreshStartReachesOnboardingWhenTheBackEndAnswers()
         {
             int port = FreePort();
             var server = NortetecServer.Start(port);
@@ -26,14 +27,17 @@ namespace Nortetec.Tests
             }
             finally
             {
-                server.StopAsync().Wait();
+                await server.StopAsync();
             }
         }
 
         [Fact]
         public void StartWithoutTheBackEndShowsTheConnectionAlertAndCloses()
         {
-            using var app = new HostProcess(FreePort());
+            // A port held but not listening: nothing else can take it, and connections to it are refused.
+            using var unused = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            unused.Bind(new IPEndPoint(IPAddress.Loopback, 0));
+            using var app = new HostProcess(((IPEndPoint)unused.LocalEndPoint).Port);
             Assert.True(app.WaitFor("[OK]"), app.Output);
             Assert.Contains("Test Internet connection", app.Output);
             app.Send("answer OK");
@@ -76,15 +80,16 @@ namespace Nortetec.Tests
                 _process.BeginErrorReadLine();
             }
 
-            public string Output { get { lock (_output) return _output.ToString(); } }
+            public string Output { get { lock (_output) return _output.ToString() + (_process.HasExited ? "(exit " + _process.ExitCode + ")" : ""); } }
 
             public bool WaitFor(string text)
             {
-                for (var end = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < end; Thread.Sleep(100))
+                for (var end = DateTime.UtcNow.AddSeconds(90); DateTime.UtcNow < end && !_process.HasExited; Thread.Sleep(100))
                 {
                     if (Output.Contains(text)) return true;
                 }
-                return false;
+                if (_process.HasExited) _process.WaitForExit();
+                return Output.Contains(text);
             }
 
             public void Send(string line) => _process.StandardInput.WriteLine(line);

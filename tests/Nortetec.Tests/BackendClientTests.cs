@@ -22,7 +22,7 @@ namespace Nortetec.Tests
         [Fact]
         public async Task BoundingBoxSearchWithSavedFiltersPostsTheBackendQuery()
         {
-            var port = FreePort();
+            var port = StandIn.Port;
             Environment.SetEnvironmentVariable("NORTETEC_BACKEND_URL", $"http://127.0.0.1:{port}/");
             Environment.SetEnvironmentVariable("NORTETEC_CONNECTED", "true");
             TestPlatform.Init();
@@ -85,15 +85,6 @@ namespace Nortetec.Tests
                 await context.Response.OutputStream.WriteAsync(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
-        }
-
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
     }
 }

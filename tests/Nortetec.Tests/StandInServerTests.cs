@@ -16,11 +16,14 @@ using Xamarin.Forms.Maps;
 using Xunit;
 using DbFilter = Nortetec.Models.Database.Filter;
 
+// The app's database, settings and server addresses are one per process: test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Nortetec.Tests
 {
-    // The app reads its server addresses once, when Config and AddressSearch are first used, so the settings
-    // point it at the stand-in (stubs/NortetecServer) before any test runs; each test class starts it there.
-    public static class StandInSettings
+    // The app reads its server addresses once, when Config and AddressSearch are first used, so these settings
+    // point it at one port on 127.0.0.1 before any test runs; a test class that serves it holds the port while it runs.
+    public static class StandIn
     {
         public static readonly int Port = FreePort();
 
@@ -44,13 +47,18 @@ namespace Nortetec.Tests
         }
     }
 
+    // The stand-in for Nortetec's servers (stubs/NortetecServer) on that port, with the platform the app's code needs.
     public class StandInServer : IDisposable
     {
-        readonly WebApplication _server = NortetecServer.Start(StandInSettings.Port);
+        readonly WebApplication _server = NortetecServer.Start(StandIn.Port);
 
-        public StandInServer() => TestPlatform.Init();
+        public StandInServer()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+        }
 
-        public void Dispose() => _server.StopAsync().Wait();
+        public void Dispose() => _server.DisposeAsync().AsTask().Wait();
     }
 
     public class StandInServerTests : IClassFixture<StandInServer>
