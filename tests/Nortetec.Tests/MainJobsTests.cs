@@ -45,16 +45,16 @@ namespace Nortetec.Tests
             app.Do("type entryReach 300", "entryReach [CustomEntry]: 300");
             app.Do("tap Continue", "countryLayout");
             app.Do("tap connectorLayout", "1. CCS (Combo 2)");
-            app.Do("select mappingDataView 1", "labelText [Label]: CCS (Combo 2)");
+            app.Do("select mappingDataView 1", "[DropDown]: CCS (Combo 2)");
             app.Do("tap countryLayout", "5. Germany");
-            app.Do("select mappingDataView 5", "labelText [Label]: Germany");
-            app.Do("tap Continue", "\"Register\"");
+            app.Do("select mappingDataView 5", "[DropDown]: Germany");
+            app.Do("tap Continue", "OnRegisterClicked [CustomButton]: Register");
             app.Do("tap Login", "entryPassword");
             app.Do("type entryEmail anna.berg@example.org", "anna.berg@example.org");
             app.Do("type entryPassword wrong", "entryPassword [CustomEntry]: wrong");
             app.Do("tap Login", "labelState [CustomLabel]: Login failed");
             app.Do("type entryPassword Laden-2026", "entryPassword [CustomEntry]: Laden-2026");
-            app.Do("tap Login", "\"Anna Berg\"");
+            app.Do("tap Login", "[CustomLabel]: Anna Berg");
             // Only CCS stations in Germany: four in each town, around the user's position pin.
             app.Do("tap Continue", "map [CustomMap]: 4 markers: -100 1003 2002 3001");
             app.Quit();
@@ -86,7 +86,7 @@ namespace Nortetec.Tests
             app.Do("marker 2", "map [CustomMap]: 13 markers: -100 1001 1002");
             app.Do("marker 2", "Address [CustomLabel]: Bahnhofstraße 2 99084 Erfurt");
             app.WaitFor("Distance [CustomLabel]: 0.4");
-            app.WaitFor("\"22KW\"");
+            app.WaitFor("[CustomLabel]: 22KW");
         }
 
         [Fact]
