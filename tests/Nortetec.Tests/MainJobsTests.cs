@@ -7,6 +7,11 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
+using System.Collections.Generic;
+using Nortetec.Controls;
+using Nortetec.Enums;
+using Nortetec.Helper;
+using Nortetec.Models;
 using Nortetec.Models.Database;
 using SQLite;
 using Xunit;
@@ -113,6 +118,22 @@ namespace Nortetec.Tests
             Assert.Contains("Bahnhofstraße 2 99084 Erfurt", addresses[0]);
             Assert.Contains("Gartenweg 3 99425 Weimar", addresses[12]);
             app.Do("tap Schillerstraße 30 99091 Erfurt", "operatorLabel [CustomLabel]: Thüringer Ladenetz");
+        }
+
+        // In "only reachable stations" mode the list keeps the stations shown as pins; the user's and the search
+        // pin stand for none.
+        [Fact]
+        public void ReachableStationListKeepsTheStationsOfThePinsOnly()
+        {
+            var stations = new[] { 1001L, 1002, 1003 }.Select(id => new ChargingStation { nortetec_id = id }).ToList();
+            var pins = new List<CustomPin>
+            {
+                new CustomPin { Id = -100, Type = CustomPinType.Location },
+                new CustomPin { Id = 1003, Type = CustomPinType.Station, ClusteredPins = new List<CustomPin> { new CustomPin { Id = 1003 }, new CustomPin { Id = 1001 } } },
+                new CustomPin { Id = -666, Type = CustomPinType.SearchLocation },
+            };
+
+            Assert.Equal(new[] { 1001L, 1003 }, MapHelper.GetChargingStationsInCurrentPins(stations, pins).Select(s => s.nortetec_id));
         }
 
         [Fact]

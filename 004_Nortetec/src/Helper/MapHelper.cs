@@ -274,7 +274,7 @@ namespace Nortetec.Helper
     }
 
     /// <summary>
-    /// Keeps the stations whose id matches a member of any non-search pin, in chargingStations
+    /// Keeps the stations whose id matches a member of any station pin (not the search or location pin), in chargingStations
     /// order. chargingStations must not be null.
     /// </summary>
     public static List<ChargingStation> GetChargingStationsInCurrentPins(List<ChargingStation> chargingStations, List<CustomPin> pins)
@@ -286,7 +286,7 @@ namespace Nortetec.Helper
       {
         foreach (var pin in pins)
         {
-          if (pin.Type != CustomPinType.SearchLocation)
+          if (pin.Type != CustomPinType.SearchLocation && pin.Type != CustomPinType.Location)
           {
             customPins.AddRange(pin.ClusteredPins);
           }
