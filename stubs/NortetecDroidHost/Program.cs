@@ -1,7 +1,7 @@
 // Stand-in for the Android device that runs NortetecDroid (005), as plain text: it starts the
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
-// Looper, prints the current page (its type and its visible elements that have an x:Name or a text) and open
-// dialogs after each change, and takes touches from standard input:
+// Looper, prints the current page (its type and its visible elements that have an x:Name, a text or, for an
+// unnamed button, a Clicked handler; a map's marker titles; a list's rows) and open dialogs after each change, and takes touches from standard input:
 //   tap NAME (or its text, or an unnamed button's Clicked handler) | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
 // Documents), default ~/.nortetec-droid.
