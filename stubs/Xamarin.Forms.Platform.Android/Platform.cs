@@ -1,8 +1,8 @@
 // Stand-in for FormsAppCompatActivity and the Android Platform of Xamarin.Forms
 // (Xamarin.Forms.Platform.Android): the activity runs the Application's lifecycle and Back; the
-// current page appears, and each of its elements (and each added later) gets its renderer, the one
-// exported with [assembly: ExportRenderer] or a default one, set as its Renderer property before the
-// renderer gets the element; alerts and action sheets become Dialogs that the host shows and answers.
+// current page appears, and the renderers exported with [assembly: ExportRenderer] are attached to
+// its elements and to those added later; alerts and action sheets become Dialogs that the host
+// shows and answers.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -81,9 +81,8 @@ namespace Xamarin.Forms.Platform.Android
 
     public static class Platform
     {
-        /// <summary>Set on each element shown, just before its renderer gets the element.</summary>
+        /// <summary>Each attached element's renderer, as Android's platform sets it: the exported one, else a plain default.</summary>
         public static readonly BindableProperty RendererProperty = BindableProperty.CreateAttached("Renderer", typeof(IVisualElementRenderer), typeof(Platform), null);
-
         private static readonly object s_subscriber = new object();
         private static Page s_page;
         private static Context s_context;
@@ -141,7 +140,7 @@ namespace Xamarin.Forms.Platform.Android
 
         private static void Attach(Element element)
         {
-            if (!(element is VisualElement visual) || GetRenderer(visual) != null)
+            if (!(element is VisualElement visual) || visual.IsSet(RendererProperty))
             {
                 return;
             }
@@ -149,17 +148,18 @@ namespace Xamarin.Forms.Platform.Android
             {
                 visual.IsPlatformEnabled = true;
             }
-            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, s_context) ?? new DefaultRenderer();
-            visual.SetValue(RendererProperty, renderer);
-            renderer.SetElement(visual);
+            var renderer = Registrar.Registered.GetHandlerForObject<IVisualElementRenderer>(visual, s_context);
+            renderer?.SetElement(visual);
+            visual.SetValue(RendererProperty, renderer ?? new DefaultRenderer(visual));
         }
-    }
 
-    /// <summary>The renderer of an element that no renderer is exported for.</summary>
-    public class DefaultRenderer : IVisualElementRenderer
-    {
-        public VisualElement Element { get; private set; }
+        private class DefaultRenderer : IVisualElementRenderer
+        {
+            public DefaultRenderer(VisualElement element) => Element = element;
 
-        public void SetElement(VisualElement element) => Element = element;
+            public VisualElement Element { get; }
+
+            public void SetElement(VisualElement element) { }
+        }
     }
 }
