@@ -76,7 +76,8 @@ public static class NortetecServer
             try { return Json(Search(stations, await Body(request))); }
             catch (Exception e) { return Json(new JsonObject { ["status"] = 400, ["error"] = e.Message }, 400); }
         });
-        app.MapGet(Backend + "cst/{id}", (long id) => stations.Find(s => (long)s["nortetec_id"] == id) is { } s ? Json(s) : Results.NotFound());
+        // A station without images has an empty image list, which the app reads as "no images (left)".
+        app.MapGet(Backend + "cst/{id}", (long id) => stations.Find(s => (long)s["nortetec_id"] == id) is { } s ? Json(Images(s)) : Results.NotFound());
         app.MapGet(Backend + "cs/{id}/attachments/{name}", (long id, string name) =>
             stations.Find(s => (long)s["nortetec_id"] == id)?["images"]?.AsArray().Any(i => (string)i["name"] == name) == true
                 ? Results.Bytes(File.ReadAllBytes(Path.Combine(dataDir, "attachments", name)), "image/png") : Results.NotFound());
@@ -301,6 +302,7 @@ public static class NortetecServer
 
     static JsonObject Revision(JsonNode doc) => new() { ["_id"] = doc["_id"].DeepClone(), ["_rev"] = doc["_rev"].DeepClone() };
     static JsonObject Data(JsonNode value) => new() { ["data"] = value };
+    static JsonObject Images(JsonObject station) { station["images"] ??= new JsonArray(); return station; }
     static JsonObject Error(string message) => new() { ["error"] = message };
 
     static async Task<JsonNode> Body(HttpRequest request)

@@ -501,12 +501,11 @@ namespace Nortetec.BackendApi
 
 					if (noteData?.images_return != null)
 					{
-						// Both branches drop every note image marked New. When a New note image
-						// has the same name as a station image, that station image is marked
-						// Removed as a side effect of the Exists predicate. Other note images are
-						// appended below.
-						noteData.images_return.RemoveAll(i => (i.newOrRemoved == ImageNewOrRemoved.New && station.images.Exists(s => s.name == i.name ? (s.newOrRemoved = ImageNewOrRemoved.Removed) == ImageNewOrRemoved.Removed : false)) ||
-															  (i.newOrRemoved == ImageNewOrRemoved.New && !station.images.Exists(s => s.name == i.name)));
+						// Both branches drop every note image marked Removed. When it has the same
+						// name as a station image, that station image is marked Removed as a side
+						// effect of the Exists predicate. The new note images are appended below.
+						noteData.images_return.RemoveAll(i => (i.newOrRemoved == ImageNewOrRemoved.Removed && station.images.Exists(s => s.name == i.name ? (s.newOrRemoved = ImageNewOrRemoved.Removed) == ImageNewOrRemoved.Removed : false)) ||
+															  (i.newOrRemoved == ImageNewOrRemoved.Removed && !station.images.Exists(s => s.name == i.name)));
 
 						station.images.AddRange(noteData.images_return);
 					}
