@@ -2,7 +2,7 @@
 // MainLauncher activity, follows StartActivity, runs the activity lifecycle and the main thread's
 // Looper, prints the current page (its type and its visible elements that have an x:Name or a text) and open
 // dialogs after each change, and takes touches from standard input:
-//   tap NAME (or its text, or an unnamed button's Clicked handler) | type NAME TEXT | back | marker N | select LIST N | answer BUTTON | sleep | resume | show | quit
+//   tap NAME (or its text, an unnamed button's Clicked handler, an unnamed element's type) | type NAME TEXT | back | marker N | select LIST-or-CarouselView N | answer BUTTON | sleep | resume | show | quit
 // Setting: NORTETEC_APP_HOME, the app's private folder (HOME; SpecialFolder.Personal is its
 // Documents), default ~/.nortetec-droid.
 using System;
@@ -122,6 +122,7 @@ namespace NortetecDroidHost
                     case "tap": Tap(Find(rest)); break;
                     case "type": Type(Find(parts[1]), parts.Length > 2 ? parts[2] : ""); break;
                     case "marker": Marker(int.Parse(parts[1])); break;
+                    case "select" when Find(parts[1]) is CarouselView carousel: carousel.Position = int.Parse(parts[2]) - 1; break;   // a swipe to the N-th item
                     case "select": Select(Find(parts[1]) as ListView ?? throw new InvalidOperationException("not a list"), int.Parse(parts[2])); break;
                     default: _out.WriteLine("? commands: tap NAME, type NAME TEXT, back, marker N, select LIST N, answer BUTTON, sleep, resume, show, quit"); break;
                 }
@@ -202,11 +203,12 @@ namespace NortetecDroidHost
             map.ClickMarker(map.Markers[number - 1]);
         }
 
-        /// <summary>The element on screen with that name, else with that text; of several, the last, which lies on top.</summary>
+        /// <summary>The element on screen with that name, else with that text, else an unnamed one of that type; of several, the last, which lies on top.</summary>
         private static VisualElement Find(string name)
         {
             var shown = Shown(CurrentPage).ToList();
-            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text == name).Element) as VisualElement
+            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text == name).Element
+                    ?? shown.LastOrDefault(e => e.Name == null && e.Element.GetType().Name == name).Element) as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
         }
 
@@ -240,6 +242,10 @@ namespace NortetecDroidHost
                     var items = list.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
                     return string.Join(" | ", items.Take(15).Select((item, i) => (i + 1) + ". " + (item.GetType().GetProperty("Text")?.GetValue(item) ?? item)))
                         + (items.Count > 15 ? " | ... " + items.Count + " rows" : "");
+                case CarouselView carousel:   // each image as the item's ImageUrl and NewOrRemoved flag show it
+                    var images = carousel.ItemsSource?.Cast<object>().ToList() ?? new List<object>();
+                    return images.Count + " images" + string.Concat(images.Select((item, i) => (i == 0 ? ": " : " | ") + (i == carousel.Position ? "*" : "")
+                        + Path.GetFileName(item.GetType().GetProperty("ImageUrl")?.GetValue(item) as string) + " " + item.GetType().GetProperty("NewOrRemoved")?.GetValue(item)));
                 case Entry entry: return string.IsNullOrEmpty(entry.Text) ? "(" + entry.Placeholder + ")" : entry.Text;
                 default: return element.GetType().GetProperty("Text")?.GetValue(element) as string;
             }

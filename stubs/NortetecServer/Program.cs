@@ -111,6 +111,9 @@ public static class NortetecServer
                     }
                     else stored[key] = Data(newStation && key == "connectors" ? new JsonObject { ["created"] = value.DeepClone() } : value.DeepClone());
                 }
+                // A status report (is_Active) sets the station's state, which its pin and details show.
+                if (!newStation && data["is_Active"] is JsonObject state && stations.Find(s => (long)s["nortetec_id"] == id) is { } station)
+                    station["is_Active"] = state.DeepClone();
                 foreach (var (name, file) in note["_attachments"]?.AsObject() ?? new JsonObject())
                     noteFiles[id + "/" + name] = ((string)file["content_type"], Convert.FromBase64String((string)file["data"]));
             }
