@@ -82,6 +82,7 @@ public static class NortetecServer
             stations.Find(s => (long)s["nortetec_id"] == id)?["images"]?.AsArray().Any(i => (string)i["name"] == name) == true
                 ? Results.Bytes(File.ReadAllBytes(Path.Combine(dataDir, "attachments", name)), "image/png") : Results.NotFound());
 
+        app.MapGet(Backend + "csIdsNote", () => { lock (gate) return Json(new JsonArray(notes.Keys.Select(id => (JsonNode)id).ToArray())); });
         app.MapGet(Backend + "csNotes/{id}", (long id) => { lock (gate) return Json(notes.GetValueOrDefault(id) ?? new JsonObject()); });
         app.MapGet(Backend + "csNotes/{id}/attachments/{name}", (string id, string name) =>
         {

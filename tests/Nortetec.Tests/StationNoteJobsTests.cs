@@ -1,0 +1,246 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using Nortetec.BackendApi;
+using Nortetec.Models;
+using Nortetec.Models.Station;
+using SkiaSharp;
+using Xunit;
+
+namespace Nortetec.Tests
+{
+    // The jobs that send notes (create and edit a station, status, photo, gallery) and show them (corrections), each
+    // from the app's start through the host program (stubs/NortetecDroidHost), logged in on the onboarding's last
+    // step, against the stand-in servers on the tests' port; what the back end stored is read back with the app's
+    // BackendClient.
+    [Collection("Nortetec servers")]
+    public class StationNoteJobsTests : IClassFixture<StandInServer>
+    {
+        readonly BackendClient _client = BackendClient.GetInstance();
+
+        [Fact]
+        public void CreateStationRefusesAMissingStreetThenSendsTheNewStation()
+        {
+            using var app = StartLoggedIn();
+            app.Do("tap menuButton", "== Nortetec.Pages.MenuPage");
+            app.Do("tap buttonAddStation", "labelTitle [CustomLabel]: Add Station");
+            app.Do("tap buttonCommit", "Please enter a valid street.");
+            app.Do("answer OK", "buttonCommit");
+            app.Do("type entry Willy-Brandt-Platz Erfurt", "Willy-Brandt-Platz Erfurt");
+            app.Do("tap searchButton", "entryPostCode [CustomEntry]: 99084");
+            app.Do("tap statusDropDown", "mappingDataView [ListView]: 1. active");
+            app.Do("select mappingDataView 1", "statusDropDown [DropDown]: active");
+            app.Do("type entryOperator Stadtwerke Erfurt", "Stadtwerke Erfurt");
+            app.Do("tap open24DropDown", "3. Yes");
+            app.Do("select mappingDataView 3", "open24DropDown [DropDown]: Yes");
+            app.Do("tap authenticationLayout", "4. RFID card");
+            app.Do("select mappingDataView 4", "]: RFID card");
+            app.Do("tap buttonAddConnector", "labelTitle [CustomLabel]: New Connector");
+            app.Do("tap dropDown", "4. Schuko");
+            app.Do("select mappingDataView 4", "entryWatts [CustomEntry]: 3.7");   // 230 V, 16 A, one phase
+            app.Do("type entryCount 2", "entryCount [CustomEntry]: 2");
+            app.Do("tap buttonOk", "Schuko Count: 2");
+            app.Do("tap buttonCommit", "Thanks for providing a new charging station.");
+            app.Do("answer OK", "== Nortetec.Pages.MenuPage");
+
+            var id = Ids().Single(i => i > 1000000);
+            var note = _client.GetNotesForChargingStation(id).Result;
+            Assert.Equal("Willy-Brandt-Platz", note.address.street);
+            Assert.Equal("Stadtwerke Erfurt", note.details.name);
+            var connector = Assert.Single(note.connectors.created);
+            Assert.Equal((3680, 2), (connector.watts, connector.connectorCount));
+        }
+
+        [Fact]
+        public void EditStationSendsTheChangeAndTheDeletionMark()
+        {
+            using var app = StartLoggedIn();
+            OpenDetails(app, 1002);
+            app.Do("tap editButton", "entryStreet [CustomEntry]: Lindenallee 9");
+            app.Do("type entryStreet Lindenallee 11", "entryStreet [CustomEntry]: Lindenallee 11");
+            app.Do("tap buttonCommit", "It was successfully stored on our server");
+            app.Do("answer OK", "== Nortetec.Pages.StationDetailsPage");
+            Assert.Equal("Lindenallee 11", _client.GetNotesForChargingStation(1002).Result.address.street);
+
+            app.Do("tap editButton", "deletionSwitch [CustomSwitch]: off");
+            app.Do("tap deletionSwitch", "deletionSwitch [CustomSwitch]: on");
+            app.Do("tap buttonCommit", "enter a remark.");
+            app.Do("answer OK", "buttonCommit");
+            app.Do("type editorRemark Abgebaut", "Abgebaut");
+            app.Do("tap buttonCommit", "It was successfully stored on our server");
+            app.Do("answer OK", "== Nortetec.Pages.StationDetailsPage");
+            Assert.Equal(1002, _client.GetNotesForChargingStation(1002).Result.deletecs.nortetec_id);
+        }
+
+        [Fact]
+        public void StatusReportMarksTheStationTroubledInDetailsAndOnTheMap()
+        {
+            using var app = StartLoggedIn();
+            OpenDetails(app, 1001);
+            app.Do("tap statusButton", "statusDropDown [DropDown]: active");
+            app.Do("tap statusDropDown", "2. Troubled");
+            app.Do("select mappingDataView 2", "statusDropDown [DropDown]: Troubled");
+            app.Do("type editorStatusComment Display dunkel", "Display dunkel");
+            app.Do("tap buttonOk", "successfully transmitted");
+            app.Do("answer OK", "Message [CustomLabel]: Failure");
+            app.Do("tap OnCloseButtonClicked", "== Nortetec.Pages.MainPage");
+            app.Do(null, "Message [CustomLabel]: Failure");
+            Assert.Equal((0, "Display dunkel"), (_client.GetNotesForChargingStation(1001).Result.is_Active.value, _client.GetNotesForChargingStation(1001).Result.is_Active.note));
+        }
+
+        [Fact]
+        public void PhotoIsResizedSentAndShownInTheCarousel()
+        {
+            var photo = Path.Combine(Directory.CreateTempSubdirectory("nortetec-photo").FullName, "photo.jpg");
+            using (var bitmap = new SKBitmap(1600, 1200))
+            {
+                using (var canvas = new SKCanvas(bitmap)) canvas.Clear(SKColors.OrangeRed);
+                File.WriteAllBytes(photo, bitmap.Encode(SKEncodedImageFormat.Jpeg, 95).ToArray());
+            }
+            using var app = StartLoggedIn(photo);
+            OpenDetails(app, 1005);
+            app.Do("tap cameraButton", "[Take photo] [Pick photo] [Cancel]");
+            app.Do("answer Take photo", "The image has been uploaded successfully.");
+            app.Do("answer OK", "[CarouselView]: 3 images");
+            var image = _client.GetNotesForChargingStation(1005).Result.images_return.Single();
+            Assert.Contains("| 1005_", app.Output);
+            using var sent = SKBitmap.Decode(new HttpClient().GetByteArrayAsync(image.uri).Result);
+            Assert.Equal((800, 600), (sent.Width, sent.Height));
+        }
+
+        [Fact]
+        public void GalleryDeletesTheNewImageAndClosesWhenNoneIsLeft()
+        {
+            var note = new CsNote(new ChargingStation { nortetec_id = 1003, sourceKey = "lnma" });
+            note.addImage(Convert.ToBase64String(new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 }));
+            Assert.True(_client.SendCsNote(note).Result);
+            using var app = StartLoggedIn();
+            OpenDetails(app, 1003);
+            app.Do(null, "[CarouselView]: 1 images: *1003_");
+            app.Do("tap CarouselView", "== Nortetec.Pages.ImageCarouselPage");
+            app.Do("tap buttonOptions", "buttonDeleteImage [CustomButton]: Delete Image");
+            app.Do("tap buttonDeleteImage", "Do you really want to delete the image");
+            app.Do("answer OK", "The image was deleted successfully.");
+            Assert.Contains("== Nortetec.Pages.StationDetailsPage", app.Output.Substring(app.Output.LastIndexOf("ImageCarouselPage")));
+            app.Do("answer OK", "== Nortetec.Pages.StationDetailsPage");
+            app.Do("show", "operatorLabel");
+            Assert.DoesNotContain("CarouselView", app.Output.Substring(app.Output.LastIndexOf("== ")));
+        }
+
+        [Fact]
+        public void CorrectionsShowTheOldAndNewValuesOfTheNote()
+        {
+            var station = _client.GetChargingStationById(1006).Result;
+            var changed = JsonClone(station);
+            changed.address.zip = "99099";
+            changed.nortetec_data.open24h = "YES";
+            var note = new CsNote(station);
+            Assert.True(note.addFromModifiedStation(changed));
+            Assert.True(_client.SendCsNote(note).Result);
+            using var app = StartLoggedIn();
+            OpenDetails(app, 1006);
+            app.Do("tap buttonCorrections", "== Nortetec.Pages.CorrectionsPage");
+            app.Do("show", "[CustomLabel]: Address");
+            var page = app.Output.Substring(app.Output.LastIndexOf("== Nortetec.Pages.CorrectionsPage"));
+            Assert.Contains("Address | Old: | Goethestraße 37 99094 Erfurt | New: | Goethestraße 37 99099 Erfurt | Open 24 hours | Old: | Unknown | New: | Yes",
+                string.Join(" | ", page.Split('\n').Where(l => l.Contains("[CustomLabel]: ")).Select(l => l.Substring(l.IndexOf("]: ") + 3).Trim())));
+        }
+
+        static ChargingStation JsonClone(ChargingStation station)
+            => Newtonsoft.Json.JsonConvert.DeserializeObject<ChargingStation>(Newtonsoft.Json.JsonConvert.SerializeObject(station));
+
+        long[] Ids()
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, Config.Backend.CsNoteIdsUrl);
+            request.Headers.Add("Authorization", "Basic " + Config.Application.AuthHeaderValue);
+            return Newtonsoft.Json.JsonConvert.DeserializeObject<long[]>(new HttpClient().SendAsync(request).Result.Content.ReadAsStringAsync().Result);
+        }
+
+        // The details page of an Erfurt station: the address search moves the map there, its marker opens the short details.
+        static void OpenDetails(Host app, long id)
+        {
+            app.Do("type entry Lindenallee 9 Erfurt", "Lindenallee 9 Erfurt");
+            app.Do("tap searchButton", "map [CustomMap]: 13 markers: ");
+            var markers = app.Output.Substring(app.Output.LastIndexOf("13 markers: ") + 12).Split('\n')[0].Trim().Split(' ');
+            app.Do("marker " + (Array.IndexOf(markers, id.ToString()) + 1), "stationDetailsShort [StationDetailsShort]");
+            app.Do("tap stationDetailsShort", "operatorLabel [CustomLabel]: ");
+        }
+
+        static Host StartLoggedIn(string photo = null)
+        {
+            var app = new Host(photo);
+            app.Do(null, "== Nortetec.Pages.OnboardingPage");
+            app.Do("tap Later", "entryName");
+            app.Do("tap Continue", "countryLayout");
+            app.Do("tap Continue", "Register");
+            app.Do("tap Login", "entryEmail");
+            app.Do("type entryEmail anna.berg@example.org", "anna.berg@example.org");
+            app.Do("type entryPassword Laden-2026", "Laden-2026");
+            app.Do("tap Login", "Anna Berg");
+            app.Do("tap Continue", "== Nortetec.Pages.MainPage");
+            return app;
+        }
+
+        /// <summary>The host program in its own process; Do sends a command and waits for a text that follows it.</summary>
+        class Host : IDisposable
+        {
+            readonly Process _process;
+            readonly StringBuilder _output = new StringBuilder();
+            int _mark;
+
+            public Host(string photo)
+            {
+                var url = "http://127.0.0.1:" + StandIn.Port + "/";
+                var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "NortetecDroidHost.dll"))
+                {
+                    RedirectStandardInput = true,
+                    RedirectStandardOutput = true,
+                    RedirectStandardError = true
+                };
+                start.Environment["NORTETEC_APP_HOME"] = Directory.CreateTempSubdirectory("nortetec-droid").FullName;
+                start.Environment["NORTETEC_BACKEND_URL"] = url;
+                start.Environment["NORTETEC_PORTAL_URL"] = url + "app/";
+                start.Environment["NORTETEC_PHOTON_URL"] = url;
+                start.Environment["NORTETEC_CONNECTED"] = "true";
+                start.Environment["NORTETEC_POSITION"] = "50.9787,11.0328";
+                if (photo != null) start.Environment["NORTETEC_PHOTO"] = photo;
+                _process = Process.Start(start);
+                _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
+                _process.ErrorDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
+                _process.BeginOutputReadLine();
+                _process.BeginErrorReadLine();
+            }
+
+            public string Output { get { lock (_output) return _output.ToString(); } }
+
+            public void Do(string command, string expected)
+            {
+                if (command != null)
+                {
+                    Thread.Sleep(300);
+                    lock (_output) _mark = _output.Length;
+                    _process.StandardInput.WriteLine(command);
+                }
+                for (var end = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < end; Thread.Sleep(100))
+                {
+                    if (Output.Substring(_mark).Contains(expected)) return;
+                }
+                Assert.Fail("after '" + command + "' no '" + expected + "' in:\n" + Output);
+            }
+
+            public void Dispose()
+            {
+                if (!_process.HasExited)
+                {
+                    _process.StandardInput.WriteLine("quit");
+                    if (!_process.WaitForExit(10000)) _process.Kill();
+                }
+                _process.Dispose();
+            }
+        }
+    }
+}
