@@ -234,7 +234,8 @@ namespace NortetecDroidHost
             switch (element)
             {
                 case Label label: return label.FormattedText?.ToString() ?? label.Text;
-                case Switch @switch: return @switch.IsToggled ? "on" : "off";
+                case Switch @switch: return Platform.GetRenderer(@switch) is ViewRenderer<Nortetec.Controls.CustomSwitch, AndroidSwitch> shown
+                    ? (shown.Control.Checked ? shown.Control.TextOn : shown.Control.TextOff) : @switch.IsToggled ? "on" : "off";
                 case Xamarin.Forms.Maps.Map map:
                     var markers = NativeMap(map)?.Markers ?? new List<Android.Gms.Maps.Model.Marker>();
                     return markers.Count + " markers" + (markers.Count > 0 ? ": " + string.Join(" ", markers.Select(m => m.Title)) : "");
@@ -266,7 +267,7 @@ namespace NortetecDroidHost
         }
 
         /// <summary>
-        /// The visible elements that have an x:Name (in the XAML of the page or of a control on it) or a text, in
+        /// The visible elements that have an x:Name (in the XAML of the page or of a control on it), a field of the page or a text, in
         /// tree order; what is inside an element with a text (a button's own label) is part of it.
         /// </summary>
         private static IEnumerable<(Element Element, string Name, string Text)> Shown(Element root)
@@ -300,6 +301,13 @@ namespace NortetecDroidHost
                             names[named] = field.Name;
                         }
                     }
+                }
+            }
+            for (var type = root?.GetType(); root is Page && type.Assembly != typeof(Element).Assembly; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.GetValue(root) is Element named && !names.ContainsKey(named)) names[named] = field.Name;
                 }
             }
             foreach (var element in Descendants(root).Where(e => !names.ContainsKey(e)))
