@@ -39,6 +39,7 @@ namespace Nortetec.Tests
             app.Do("select mappingDataView 3", "open24DropDown [DropDown]: Yes");
             app.Do("tap authenticationLayout", "4. RFID card");
             app.Do("select mappingDataView 4", "]: RFID card");
+            app.Do("type editorOpeningHours Mo-So 00:00-24:00", "Mo-So 00:00-24:00");
             app.Do("tap buttonAddConnector", "labelTitle [CustomLabel]: New Connector");
             app.Do("tap dropDown", "4. Schuko");
             app.Do("select mappingDataView 4", "entryWatts [CustomEntry]: 3.7");   // 230 V, 16 A, one phase
@@ -50,7 +51,7 @@ namespace Nortetec.Tests
             var id = Ids().Single(i => i > 1000000);
             var note = _client.GetNotesForChargingStation(id).Result;
             Assert.Equal("Willy-Brandt-Platz", note.address.street);
-            Assert.Equal("Stadtwerke Erfurt", note.details.name);
+            Assert.Equal(("Stadtwerke Erfurt", "Mo-So 00:00-24:00"), (note.details.name, note.details.opening));
             var connector = Assert.Single(note.connectors.created);
             Assert.Equal((3680, 2), (connector.watts, connector.connectorCount));
         }
