@@ -207,7 +207,7 @@ namespace NortetecDroidHost
         private static VisualElement Find(string name)
         {
             var shown = Shown(CurrentPage).ToList();
-            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text == name).Element
+            return (shown.LastOrDefault(e => e.Name == name).Element ?? shown.LastOrDefault(e => e.Text?.Replace("\n", " ") == name).Element
                     ?? shown.LastOrDefault(e => e.Name == null && e.Element.GetType().Name == name).Element) as VisualElement
                 ?? throw new ArgumentException("no visible element " + name);
         }
@@ -217,6 +217,7 @@ namespace NortetecDroidHost
         {
             var page = CurrentPage;
             var lines = new List<string> { "== " + (page == null ? "(no page)" : page.GetType().FullName) };
+            if (Nortetec.Droid.MainActivity.Instance?.Window.Flags.HasFlag(Android.Views.WindowManagerFlags.KeepScreenOn) == true) lines.Add("  (screen kept on)");
             foreach (var (element, name, text) in Shown(page))
             {
                 lines.Add("  " + (name == null ? "" : name + " ") + "[" + element.GetType().Name + "]" + (string.IsNullOrEmpty(text) ? "" : ": " + text.Replace("\n", " ")));
