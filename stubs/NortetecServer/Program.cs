@@ -76,11 +76,13 @@ public static class NortetecServer
             try { return Json(Search(stations, await Body(request))); }
             catch (Exception e) { return Json(new JsonObject { ["status"] = 400, ["error"] = e.Message }, 400); }
         });
-        app.MapGet(Backend + "cst/{id}", (long id) => stations.Find(s => (long)s["nortetec_id"] == id) is { } s ? Json(s) : Results.NotFound());
+        // A station without images has an empty image list, which the app reads as "no images (left)".
+        app.MapGet(Backend + "cst/{id}", (long id) => stations.Find(s => (long)s["nortetec_id"] == id) is { } s ? Json(Images(s)) : Results.NotFound());
         app.MapGet(Backend + "cs/{id}/attachments/{name}", (long id, string name) =>
             stations.Find(s => (long)s["nortetec_id"] == id)?["images"]?.AsArray().Any(i => (string)i["name"] == name) == true
                 ? Results.Bytes(File.ReadAllBytes(Path.Combine(dataDir, "attachments", name)), "image/png") : Results.NotFound());
 
+        app.MapGet(Backend + "csIdsNote", () => { lock (gate) return Json(new JsonArray(notes.Keys.Select(id => (JsonNode)id).ToArray())); });
         app.MapGet(Backend + "csNotes/{id}", (long id) => { lock (gate) return Json(notes.GetValueOrDefault(id) ?? new JsonObject()); });
         app.MapGet(Backend + "csNotes/{id}/attachments/{name}", (string id, string name) =>
         {
@@ -110,6 +112,9 @@ public static class NortetecServer
                     }
                     else stored[key] = Data(newStation && key == "connectors" ? new JsonObject { ["created"] = value.DeepClone() } : value.DeepClone());
                 }
+                // A status report (is_Active) sets the station's state, which its pin and details show.
+                if (!newStation && data["is_Active"] is JsonObject state && stations.Find(s => (long)s["nortetec_id"] == id) is { } station)
+                    station["is_Active"] = state.DeepClone();
                 foreach (var (name, file) in note["_attachments"]?.AsObject() ?? new JsonObject())
                     noteFiles[id + "/" + name] = ((string)file["content_type"], Convert.FromBase64String((string)file["data"]));
             }
@@ -301,6 +306,7 @@ public static class NortetecServer
 
     static JsonObject Revision(JsonNode doc) => new() { ["_id"] = doc["_id"].DeepClone(), ["_rev"] = doc["_rev"].DeepClone() };
     static JsonObject Data(JsonNode value) => new() { ["data"] = value };
+    static JsonObject Images(JsonObject station) { station["images"] ??= new JsonArray(); return station; }
     static JsonObject Error(string message) => new() { ["error"] = message };
 
     static async Task<JsonNode> Body(HttpRequest request)
