@@ -83,8 +83,11 @@ namespace Nortetec.Controls
         private void OnRemoveClicked(object sender, EventArgs e)
         {
             // The connector, not the control, is the sender; ConnectorLayout matches on that type
-            // to remove it.
-            RemoveClicked?.Invoke(_connector, e);
+            // to remove it. Only an editable control removes, as only it edits.
+            if (_isEditable)
+            {
+                RemoveClicked?.Invoke(_connector, e);
+            }
         }
 
         private async void OnEditClicked(object sender, EventArgs e)

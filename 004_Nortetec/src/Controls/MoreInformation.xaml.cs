@@ -66,13 +66,15 @@ namespace Nortetec.Controls
 
         /// <summary>
         /// Undoes what AddMoreInformation builds: it empties both stack layouts, blanks the two
-        /// labels and puts rows 5 and 8 back to Auto height. Row indexes 5 and 8 must match the
+        /// labels (the opening hours losing its link look and tap) and puts rows 5 and 8 back to Auto height. Row indexes 5 and 8 must match the
         /// ones AddMoreInformation collapses.
         /// </summary>
         public void ClearValues()
         {
             contactInformationStackLayout.Children.Clear();
             openingHoursLabel.Text = null;
+            openingHoursLabel.TextColor = Config.Colors.TextColor;
+            openingHoursLabel.GestureRecognizers.Clear();
             locationLabel.Text = null;
             additionalInformationStackLayout.Children.Clear();
             // Row 5 is set to zero height when contact entries exist, so it is restored here for

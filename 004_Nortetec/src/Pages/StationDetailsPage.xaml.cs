@@ -152,7 +152,7 @@ namespace Nortetec.Pages
 			labelOperatorTitle.Text = Localize.GetLocalizedString("Operator");
 			labelOpen24Title.Text = Localize.GetLocalizedString("Open24Hours");
 			labelAccessTitle.Text = Localize.GetLocalizedString("Access");
-			buttonMoreInformation.Text = Localize.GetLocalizedString("MoreInformation");
+			buttonMoreInformation.Text = Localize.GetLocalizedString(_moreInformationShown ? "LessInformation" : "MoreInformation");
 			labelConnectorsTitle.Text = Localize.GetLocalizedString("Connectors");
 			buttonBookNow.Text = Localize.GetLocalizedString("BookNow");
 			
