@@ -1,12 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
-using Microsoft.AspNetCore.Builder;
 using System.Collections.Generic;
 using Nortetec.Controls;
 using Nortetec.Enums;
@@ -20,23 +14,23 @@ namespace Nortetec.Tests
 {
     // The jobs of the app's start, onboarding, map, search, list, details and exit, each run from SplashActivity
     // by the host program (stubs/NortetecDroidHost) in its own process, against one back-end stand-in.
-    public class MainJobsTests : IClassFixture<MainJobsTests.Server>
+    public class MainJobsTests : IClassFixture<OwnServer>
     {
         const string Erfurt = "50.9787,11.0328";
         readonly int _port;
 
-        public MainJobsTests(Server server) => _port = server.Port;
+        public MainJobsTests(OwnServer server) => _port = server.Port;
 
         [Fact]
         public void StartAfterFinishedOnboardingOpensTheMainPage()
         {
             var home = Directory.CreateTempSubdirectory("nortetec-droid").FullName;
-            using (var app = new Device(_port, null, home))
+            using (var app = Start(home: home))
             {
                 app.Do("tap Skip", "== Nortetec.Pages.MainPage");
                 app.Quit();
             }
-            using var again = new Device(_port, null, home);
+            using var again = Start(home: home);
             again.WaitFor("map [CustomMap]: 3 markers");
             Assert.DoesNotContain("OnboardingPage", again.Output);
         }
@@ -44,7 +38,7 @@ namespace Nortetec.Tests
         [Fact]
         public void OnboardingSavesEachStepAndLogsIn()
         {
-            using var app = new Device(_port, Erfurt);
+            using var app = Start(Erfurt);
             app.Do("tap Yes", "entryReach");
             app.Do("type entryName Zoe", "entryName [CustomEntry]: Zoe");
             app.Do("type entryReach 300", "entryReach [CustomEntry]: 300");
@@ -75,9 +69,7 @@ namespace Nortetec.Tests
         [Fact]
         public void MainMapShowsClustersAndReloadsThemOnZoom()
         {
-            using var app = new Device(_port, Erfurt);
-            app.Do("tap Yes", "entryReach");
-            app.Do("tap Skip", "map [CustomMap]: 4 markers: -100 1001 2001 3001");
+            using var app = OnTheMapAtErfurt("4 markers: -100 1001 2001 3001");
             app.Do("tap OnMapZoomIn", "map [CustomMap]: 3 markers: -100 1001 2001");
             app.Do("tap OnMapZoomOut", "map [CustomMap]: 4 markers: -100 1001 2001 3001");
         }
@@ -85,9 +77,7 @@ namespace Nortetec.Tests
         [Fact]
         public void PinTapZoomsIntoAClusterAndShowsAStation()
         {
-            using var app = new Device(_port, Erfurt);
-            app.Do("tap Yes", "entryReach");
-            app.Do("tap Skip", "map [CustomMap]: 4 markers: -100 1001 2001 3001");
+            using var app = OnTheMapAtErfurt("4 markers: -100 1001 2001 3001");
             app.Do("marker 2", "map [CustomMap]: 13 markers: -100 1001 1002");
             app.Do("marker 2", "Address [CustomLabel]: Bahnhofstraße 2 99084 Erfurt");
             app.WaitFor("Distance [CustomLabel]: 0.4");
@@ -97,7 +87,7 @@ namespace Nortetec.Tests
         [Fact]
         public void AddressSearchMovesTheMapToTheAddressOrSaysNotFound()
         {
-            using var app = new Device(_port, null);
+            using var app = Start();
             app.Do("tap Skip", "map [CustomMap]: 3 markers");
             app.Do("type entry Lindenallee", "suggestions [ListView]: 1. Lindenallee 9, 99085 Erfurt | 2. Lindenallee 5, 07749 Jena");
             app.Do("select suggestions 1", "map [CustomMap]: 13 markers: -666 1001");
@@ -109,9 +99,7 @@ namespace Nortetec.Tests
         [Fact]
         public void StationListGivesTheNearestStationsAndOpensOne()
         {
-            using var app = new Device(_port, Erfurt);
-            app.Do("tap Yes", "entryReach");
-            app.Do("tap Skip", "map [CustomMap]: 4 markers");
+            using var app = OnTheMapAtErfurt();
             app.Do("tap stationListButton", "== Nortetec.Pages.StationListPage");
             var addresses = app.WaitFor("Wiesenweg 34 99423 Weimar").Split('\n').Where(l => l.Contains("labelAddress")).TakeLast(20).ToList();
             Assert.Equal(20, addresses.Count);
@@ -167,105 +155,36 @@ namespace Nortetec.Tests
         [Fact]
         public void BackOnTheMainPageAsksAndCloses()
         {
-            using var app = new Device(_port, null);
+            using var app = Start();
             app.Do("tap Skip", "map [CustomMap]: 3 markers");
             app.Do("back", "! Do you really want to finish this app?  [Yes] [No]");
             app.Do("answer Yes", "(app closed)");
         }
 
-        Device OnDetailsOfTheStationAtErfurtStation()
+        HostProcess OnDetailsOfTheStationAtErfurtStation()
         {
-            var app = new Device(_port, Erfurt);
-            app.Do("tap Yes", "entryReach");
-            app.Do("tap Skip", "map [CustomMap]: 4 markers");
+            var app = OnTheMapAtErfurt();
             app.Do("marker 2", "map [CustomMap]: 13 markers");
             app.Do("marker 2", "Address [CustomLabel]: Bahnhofstraße 2 99084 Erfurt");
             app.Do("tap stationDetailsShort", "operatorLabel [CustomLabel]: Erfurt Energie");
             return app;
         }
 
-        public class Server : IDisposable
+        // The host from the app's start, on the onboarding or (once it is finished) on the main page.
+        HostProcess Start(string position = null, string home = null)
         {
-            readonly WebApplication _server;
-
-            public Server()
-            {
-                var listener = new TcpListener(IPAddress.Loopback, 0);
-                listener.Start();
-                Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-                listener.Stop();
-                _server = NortetecServer.Start(Port);
-            }
-
-            public int Port { get; }
-
-            public void Dispose() => _server.StopAsync().Wait();
+            var app = new HostProcess(_port, position, home);
+            app.WaitFor("== Nortetec.Pages.OnboardingPage", "== Nortetec.Pages.MainPage");
+            return app;
         }
 
-        // The host in its own process with a fresh app folder (or a given one) and, if given, a GPS position.
-        class Device : IDisposable
+        // From the start at Erfurt with the location allowed and the onboarding skipped, to the map with the given markers.
+        HostProcess OnTheMapAtErfurt(string markers = "4 markers")
         {
-            readonly Process _process;
-            readonly StringBuilder _output = new StringBuilder();
-
-            public Device(int port, string position, string home = null)
-            {
-                Home = home ?? Directory.CreateTempSubdirectory("nortetec-droid").FullName;
-                var url = "http://127.0.0.1:" + port + "/";
-                var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "NortetecDroidHost.dll"))
-                {
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                start.Environment["NORTETEC_APP_HOME"] = Home;
-                start.Environment["NORTETEC_BACKEND_URL"] = url;
-                start.Environment["NORTETEC_PORTAL_URL"] = url + "app/";
-                start.Environment["NORTETEC_PHOTON_URL"] = url;
-                start.Environment["NORTETEC_CONNECTED"] = "true";
-                start.Environment["NORTETEC_POSITION"] = position;
-                _process = Process.Start(start);
-                _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
-                _process.ErrorDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
-                _process.BeginOutputReadLine();
-                _process.BeginErrorReadLine();
-                WaitFor("== Nortetec.Pages.OnboardingPage", "== Nortetec.Pages.MainPage");
-            }
-
-            public string Home { get; }
-
-            public string Output { get { lock (_output) return _output.ToString(); } }
-
-            /// <summary>Waits until the output from the given index on holds one of the texts; returns that output.</summary>
-            public string WaitFor(string text, string orText = null, int from = 0)
-            {
-                for (var end = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < end; Thread.Sleep(100))
-                {
-                    var output = Output.Substring(from);
-                    if (output.Contains(text) || orText != null && output.Contains(orText)) return output;
-                }
-                throw new Xunit.Sdk.XunitException("no \"" + text + "\" in:\n" + Output);
-            }
-
-            /// <summary>Types the command and waits for the text to appear after it.</summary>
-            public void Do(string command, string text)
-            {
-                var from = Output.Length;
-                _process.StandardInput.WriteLine(command);
-                WaitFor(text, null, from);
-            }
-
-            public void Quit()
-            {
-                _process.StandardInput.WriteLine("quit");
-                Assert.True(_process.WaitForExit(30000), Output);
-            }
-
-            public void Dispose()
-            {
-                if (!_process.HasExited) _process.Kill();
-                _process.Dispose();
-            }
+            var app = Start(Erfurt);
+            app.Do("tap Yes", "entryReach");
+            app.Do("tap Skip", "map [CustomMap]: " + markers);
+            return app;
         }
     }
 }

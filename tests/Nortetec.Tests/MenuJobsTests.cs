@@ -1,8 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Xunit;
@@ -13,13 +10,10 @@ namespace Nortetec.Tests
     // SplashActivity against a stand-in server of the test's own; the onboarding is skipped to reach the main page.
     public class MenuJobsTests : IDisposable
     {
-        readonly int _port = FreePort();
         readonly string _home = Directory.CreateTempSubdirectory("nortetec-droid").FullName;
-        readonly Microsoft.AspNetCore.Builder.WebApplication _server;
+        readonly OwnServer _server = new OwnServer();
 
-        public MenuJobsTests() => _server = NortetecServer.Start(_port);
-
-        public void Dispose() => _server.StopAsync().Wait();
+        public void Dispose() => _server.Dispose();
 
         [Fact]
         public void MenuOpensEachPageAndKeepsTheFilterSwitch()
@@ -109,7 +103,7 @@ namespace Nortetec.Tests
                 app.Do("back", "== Nortetec.Pages.MenuPage");
                 app.Do("back", "== Nortetec.Pages.MainPage");
             }
-            _server.StopAsync().Wait();
+            _server.Stop();
             using (var app = Start())
             {
                 app.Do(null, "map [CustomMap]: 3 markers: 1001 2001 3001");
@@ -217,7 +211,7 @@ namespace Nortetec.Tests
             }
         }
 
-        Host StartToMainPage(string position = null)
+        HostProcess StartToMainPage(string position = null)
         {
             var app = Start(position);
             app.Do(null, "== Nortetec.Pages.OnboardingPage");
@@ -225,72 +219,6 @@ namespace Nortetec.Tests
             return app;
         }
 
-        Host Start(string position = null) => new Host(_port, _home, position);
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        /// <summary>The host program in its own process; Do sends a command and waits for a text that follows it.</summary>
-        class Host : IDisposable
-        {
-            readonly Process _process;
-            readonly StringBuilder _output = new StringBuilder();
-            int _mark;
-
-            public Host(int port, string home, string position)
-            {
-                var url = "http://127.0.0.1:" + port + "/";
-                var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "NortetecDroidHost.dll"))
-                {
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                start.Environment["NORTETEC_APP_HOME"] = home;
-                start.Environment["NORTETEC_BACKEND_URL"] = url;
-                start.Environment["NORTETEC_PORTAL_URL"] = url + "app/";
-                start.Environment["NORTETEC_PHOTON_URL"] = url;
-                start.Environment["NORTETEC_CONNECTED"] = "true";
-                if (position != null) start.Environment["NORTETEC_POSITION"] = position;
-                _process = Process.Start(start);
-                _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
-                _process.ErrorDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
-                _process.BeginOutputReadLine();
-                _process.BeginErrorReadLine();
-            }
-
-            public string Output { get { lock (_output) return _output.ToString(); } }
-
-            public void Do(string command, string expected)
-            {
-                if (command != null)
-                {
-                    Thread.Sleep(300);
-                    lock (_output) _mark = _output.Length;
-                    _process.StandardInput.WriteLine(command);
-                }
-                for (var end = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < end; Thread.Sleep(100))
-                {
-                    if (Output.Substring(_mark).Contains(expected)) return;
-                }
-                Assert.Fail("after '" + command + "' no '" + expected + "' in:\n" + Output);
-            }
-
-            public void Dispose()
-            {
-                if (!_process.HasExited)
-                {
-                    _process.StandardInput.WriteLine("quit");
-                    if (!_process.WaitForExit(10000)) _process.Kill();
-                }
-                _process.Dispose();
-            }
-        }
+        HostProcess Start(string position = null) => new HostProcess(_server.Port, position, _home);
     }
 }

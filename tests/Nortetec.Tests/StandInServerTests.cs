@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -25,7 +23,7 @@ namespace Nortetec.Tests
     // point it at one port on 127.0.0.1 before any test runs; a test class that serves it holds the port while it runs.
     public static class StandIn
     {
-        public static readonly int Port = FreePort();
+        public static readonly int Port = OwnServer.FreePort();
 
         [ModuleInitializer]
         internal static void PointTheAppAtTheStandIn()
@@ -35,15 +33,6 @@ namespace Nortetec.Tests
             Environment.SetEnvironmentVariable("NORTETEC_PORTAL_URL", url + "app/");
             Environment.SetEnvironmentVariable("NORTETEC_PHOTON_URL", url);
             Environment.SetEnvironmentVariable("NORTETEC_CONNECTED", "true");
-        }
-
-        static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 

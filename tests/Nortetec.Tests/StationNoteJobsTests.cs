@@ -1,10 +1,7 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Text;
-using System.Threading;
 using Nortetec.BackendApi;
 using Nortetec.Models;
 using Nortetec.Models.Station;
@@ -162,7 +159,7 @@ namespace Nortetec.Tests
         }
 
         // The details page of an Erfurt station: the address search moves the map there, its marker opens the short details.
-        static void OpenDetails(Host app, long id)
+        static void OpenDetails(HostProcess app, long id)
         {
             app.Do("type entry Lindenallee 9 Erfurt", "Lindenallee 9 Erfurt");
             app.Do("tap searchButton", "map [CustomMap]: 13 markers: ");
@@ -171,9 +168,9 @@ namespace Nortetec.Tests
             app.Do("tap stationDetailsShort", "operatorLabel [CustomLabel]: ");
         }
 
-        static Host StartLoggedIn(string photo = null)
+        static HostProcess StartLoggedIn(string photo = null)
         {
-            var app = new Host(photo);
+            var app = new HostProcess(StandIn.Port, "50.9787,11.0328", photo: photo);
             app.Do(null, "== Nortetec.Pages.OnboardingPage");
             app.Do("tap Later", "entryName");
             app.Do("tap Continue", "countryLayout");
@@ -184,64 +181,6 @@ namespace Nortetec.Tests
             app.Do("tap Login", "Anna Berg");
             app.Do("tap Continue", "== Nortetec.Pages.MainPage");
             return app;
-        }
-
-        /// <summary>The host program in its own process; Do sends a command and waits for a text that follows it.</summary>
-        class Host : IDisposable
-        {
-            readonly Process _process;
-            readonly StringBuilder _output = new StringBuilder();
-            int _mark;
-
-            public Host(string photo)
-            {
-                var url = "http://127.0.0.1:" + StandIn.Port + "/";
-                var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "NortetecDroidHost.dll"))
-                {
-                    RedirectStandardInput = true,
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true
-                };
-                start.Environment["NORTETEC_APP_HOME"] = Directory.CreateTempSubdirectory("nortetec-droid").FullName;
-                start.Environment["NORTETEC_BACKEND_URL"] = url;
-                start.Environment["NORTETEC_PORTAL_URL"] = url + "app/";
-                start.Environment["NORTETEC_PHOTON_URL"] = url;
-                start.Environment["NORTETEC_CONNECTED"] = "true";
-                start.Environment["NORTETEC_POSITION"] = "50.9787,11.0328";
-                if (photo != null) start.Environment["NORTETEC_PHOTO"] = photo;
-                _process = Process.Start(start);
-                _process.OutputDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
-                _process.ErrorDataReceived += (sender, e) => { lock (_output) _output.AppendLine(e.Data); };
-                _process.BeginOutputReadLine();
-                _process.BeginErrorReadLine();
-            }
-
-            public string Output { get { lock (_output) return _output.ToString(); } }
-
-            public void Do(string command, string expected)
-            {
-                if (command != null)
-                {
-                    Thread.Sleep(300);
-                    lock (_output) _mark = _output.Length;
-                    _process.StandardInput.WriteLine(command);
-                }
-                for (var end = DateTime.UtcNow.AddSeconds(60); DateTime.UtcNow < end; Thread.Sleep(100))
-                {
-                    if (Output.Substring(_mark).Contains(expected)) return;
-                }
-                Assert.Fail("after '" + command + "' no '" + expected + "' in:\n" + Output);
-            }
-
-            public void Dispose()
-            {
-                if (!_process.HasExited)
-                {
-                    _process.StandardInput.WriteLine("quit");
-                    if (!_process.WaitForExit(10000)) _process.Kill();
-                }
-                _process.Dispose();
-            }
         }
     }
 }
