@@ -3,7 +3,7 @@
 //   <KnowledgeBase>
 //     <Rule Cmd="optional command"><Input>pattern</Input>...<Output>reply with [variable]</Output></Rule>
 //   </KnowledgeBase>
-// An input pattern is a key ("_ok") or words with * wildcards ("hello*"); case, punctuation and
+// An input pattern is a key ("_ok") or words with * wildcards for whole words ("hello *"); case, punctuation and
 // extra spaces are ignored. The rule whose matching pattern has the most fixed text answers.
 using System.Collections;
 using System.Collections.Generic;
@@ -126,14 +126,14 @@ namespace VerbotLibrary
         {
             pattern = Normalize(pattern);
             FixedLength = pattern.Replace("*", "").Replace(" ", "").Length;
-            // A wildcard takes the spaces around it along: "hello *" also matches "hello" alone.
-            var body = string.Join(".*", Regex.Split(pattern, @"\s*\*\s*").Select(part => Regex.Escape(part)));
+            // A wildcard stands for whole words, none or more: "hi *" matches "hi" and "hi there", not "highlight".
+            var body = string.Concat(Regex.Split(pattern.Replace("*", " * ").Trim(), " +").Select(word => word == "*" ? @"(?:\S+ )*" : Regex.Escape(word) + " "));
             regex = new Regex("^" + body + "$", RegexOptions.IgnoreCase);
         }
 
         public bool IsMatch(string normalizedInput)
         {
-            return regex.IsMatch(normalizedInput);
+            return regex.IsMatch(normalizedInput + " ");
         }
 
         /// <summary>

@@ -207,6 +207,7 @@ public class BrainsTests
         Assert.Equal("Hello, " + Environment.UserName + "! How can I help?", Data.chatbot.GetReply("Hello there!"));
         Assert.Equal("more", Data.chatbot.GetReplyWithCommand("Show more, please").Command);
         Assert.Null(Data.chatbot.GetReply("insert a table"));
+        Assert.Null(Data.chatbot.GetReply("hide the ruler"));
         Assert.Null(Data.chatbot.GetReply("_noSuchKey"));
     }
 
