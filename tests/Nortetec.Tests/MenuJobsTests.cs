@@ -108,8 +108,8 @@ namespace Nortetec.Tests
             {
                 app.Do(null, "map [CustomMap]: 3 markers: 1001 2001 3001");
                 app.Do("marker 1", "map [CustomMap]: 12 markers");
-                app.Do("marker 2", "Address [CustomLabel]: Lindenallee 9 99085 Erfurt");
-                app.Do("tap Address", "operatorLabel [CustomLabel]: Supermarkt Erfurt");
+                app.Do("marker 3", "Address [CustomLabel]: Marktstraße 16");
+                app.Do("tap Address", "operatorLabel [CustomLabel]: Autohof Nord");
             }
         }
 

@@ -48,7 +48,7 @@ namespace Nortetec.Tests
             var id = Ids().Single(i => i > 1000000);
             var note = _client.GetNotesForChargingStation(id).Result;
             Assert.Equal("Willy-Brandt-Platz", note.address.street);
-            Assert.Equal(("Stadtwerke Erfurt", "Mo-So 00:00-24:00"), (note.details.name, note.details.opening));
+            Assert.Equal(("Stadtwerke Erfurt", "Mo-So 00:00-24:00", "YES"), (note.details.name, note.details.opening, note.nortetec_data.open24h));
             var connector = Assert.Single(note.connectors.created);
             Assert.Equal((3680, 2), (connector.watts, connector.connectorCount));
         }

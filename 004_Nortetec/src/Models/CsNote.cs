@@ -332,6 +332,7 @@ namespace Nortetec.Models
 			this.data.urls = this.SourceStation.urls;
 			this.data.phones = this.SourceStation.phones;
 			this.data.emails = this.SourceStation.emails;
+			this.data.nortetec_data = this.SourceStation.nortetec_data;
 			// All existing connectors are reported as created, because the station is new.
 			if (this.SourceStation.connectors != null) {
 				this.data.connectors = new ConnectorContainer ();

@@ -148,7 +148,7 @@ namespace Nortetec.Models.Database
                     var val = property.GetValue(chargingStation);
                     if (val != null && property.GetCustomAttribute(typeof(JsonIgnoreAttribute)) == null)
                     {
-                        writer.WritePropertyName(property.Name);
+                        writer.WritePropertyName(property.GetCustomAttribute<JsonPropertyAttribute>()?.PropertyName ?? property.Name);
                         serializer.Serialize(writer, val);
                     }
                 }
