@@ -3,10 +3,14 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using Microsoft.AspNetCore.Builder;
 using Xunit;
+
+// The app's database, settings and server addresses are one per process: test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Nortetec.Tests
 {
@@ -112,5 +116,36 @@ namespace Nortetec.Tests
         public void Stop() => _server.StopAsync().Wait();
 
         public void Dispose() => Stop();
+    }
+
+    // The app reads its server addresses once, when Config and AddressSearch are first used, so these settings
+    // point it at one port on 127.0.0.1 before any test runs; a test class that serves it holds the port while it runs.
+    public static class StandIn
+    {
+        public static readonly int Port = OwnServer.FreePort();
+
+        [ModuleInitializer]
+        internal static void PointTheAppAtTheStandIn()
+        {
+            var url = "http://127.0.0.1:" + Port + "/";
+            Environment.SetEnvironmentVariable("NORTETEC_BACKEND_URL", url);
+            Environment.SetEnvironmentVariable("NORTETEC_PORTAL_URL", url + "app/");
+            Environment.SetEnvironmentVariable("NORTETEC_PHOTON_URL", url);
+            Environment.SetEnvironmentVariable("NORTETEC_CONNECTED", "true");
+        }
+    }
+
+    // The stand-in for Nortetec's servers (stubs/NortetecServer) on that port, with the platform the app's code needs.
+    public class StandInServer : IDisposable
+    {
+        readonly WebApplication _server = NortetecServer.Start(StandIn.Port);
+
+        public StandInServer()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+        }
+
+        public void Dispose() => _server.DisposeAsync().AsTask().Wait();
     }
 }

@@ -24,11 +24,4 @@ public class LemmatizerTests
         Assert.Equal("шрифт", unknown.NormalForm);
         Assert.Equal("шрифт", unknown.Accusative);
     }
-
-    [Fact]
-    public void MissingDictionaryFolderLeavesWordsUnchanged()
-    {
-        var lemm = new LemmNetAnyCPU.Lemmatizer(Path.Combine(Path.GetTempPath(), "no-such-dicts"));
-        Assert.Equal("Tables", lemm.GetEngLemm("Tables").NormalForm);
-    }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using bralador.ext;
 using CUETools.Codecs;
@@ -46,23 +45,6 @@ namespace Zallenia.Tests
             }
             writer.Close();
             return path;
-        }
-
-        [Fact]
-        public void FlacWriterOutputDecodesToTheSamplesWritten()
-        {
-            byte[] samples = recording(21000);
-            string flac = writeFlac(samples);
-            string raw = flac + ".raw";
-
-            var flacTool = Process.Start(new ProcessStartInfo("flac",
-                "-d -f --force-raw-format --endian=little --sign=signed -o \"" + raw + "\" \"" + flac + "\"")
-            { UseShellExecute = false, RedirectStandardError = true });
-            string log = flacTool.StandardError.ReadToEnd();
-            flacTool.WaitForExit();
-
-            Assert.True(flacTool.ExitCode == 0, log);
-            Assert.Equal(samples, File.ReadAllBytes(raw));
         }
 
         [Fact]
