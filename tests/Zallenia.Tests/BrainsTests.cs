@@ -66,7 +66,7 @@ public class BrainsTests
         Data.synonimizer = Synonimizer.Load(Resource("{0}.synonyms.csv"), Data.LemmLanguage);
 
         var data = (Data)FormatterServices.GetUninitializedObject(typeof(Data));
-        typeof(Data).GetField("tabsBindingMutex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(data, new Mutex());
+        typeof(Data).GetField("tabsBindingMutex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(data, new Semaphore(1, 1));
         data.commandData = CommandData.Load(Resource("{0}.commandData.{1}.{2}.xml"), Data.LemmLanguage);
         data.commandData.ProcessSearchIndexation();
         Data.hinter = new HintsLister(data.commandData);
@@ -118,6 +118,10 @@ public class BrainsTests
         Assert.Contains("Вставить таблицу...", Captions(searcher));
         searcher.Search("нарисовать границы таблицы");
         Assert.Equal("Нарисовать таблицу", Captions(searcher).First());
+
+        // Undo and Redo (application commands) rank above the File menu's (backstage) commands.
+        searcher.Search("вернуть сохранить");
+        Assert.Equal(new[] { "Вернуть", "Сохранить", "Сохранить как" }, Captions(searcher));
 
         searcher.Search("абракадабра");
         Assert.Empty(searcher.GetCommands());
@@ -174,6 +178,22 @@ public class BrainsTests
         // A command the host does not have at all.
         runner.RunCommand(command("Статистика"));
         Assert.Equal("Сейчас эта команда недоступна.", reply());
+
+        // A table is selected while the tabs are being bound: the command waits for that binding.
+        var binding = new ManualResetEventSlim();
+        ThreadPool.QueueUserWorkItem(unused =>
+        {
+            data.TabsBindingMutex.WaitOne();
+            binding.Set();
+            Thread.Sleep(300);
+            word.CommandBars.Controls[800] = Dispatch.Wrap(new Control(), typeof(OfficeApplication).Assembly, "Microsoft.Office.Core.CommandBarControl");
+            data.commandData.BindTabs();
+            data.TabsBindingMutex.Release();
+        });
+        binding.Wait();
+        runner.RunCommand(command("Объединить ячейки"));
+        Assert.Equal("Готово: \"Объединить ячейки\"", reply());
+        word.CommandBars.Controls.Remove(800);
     }
 
     [Fact]

@@ -158,6 +158,7 @@ namespace Zallenia
 			{
 				reallocateTaskPane(application.ActiveFile);
 			}
+			if (!IsTaskPaneAvailable) return;
 			
 			UIManager.Dispatcher.BeginInvoke((Action)(() =>
 			{
@@ -206,10 +207,10 @@ namespace Zallenia
 
 			UIManager.Dispatcher.Invoke((Action)(() =>
 			{
-				CurrentDialogBox.PushMessage(tag, !isMe);
 				// Advice: it must be here!
-				// Show box defers PushMessage() method
+				// Show box moves to the active file's pane first and defers showing it after PushMessage() method
 			ShowDialogBox();
+				CurrentDialogBox.PushMessage(tag, !isMe);
 			}));
 			if (log) Utilities.LogSender.Log(tag.ToString(), isMe);
 		}
@@ -227,8 +228,8 @@ namespace Zallenia
 
 			UIManager.Dispatcher.Invoke((Action)(() =>
 			{
-				CurrentDialogBox.PushMessage(message, !isMe);
 				ShowDialogBox();
+				CurrentDialogBox.PushMessage(message, !isMe);
 			}));
 
 			if (log) Utilities.LogSender.Log(message, isMe);

@@ -73,8 +73,8 @@ namespace Zallenia.Brains
 		public static Zallenia.Brains.Chat.Chatbot chatbot = null;
 		public static Zallenia.Brains.Chat.Chatbot unavailabilityReasonsChatbot = null;
 		public static Zallenia.Hinter.HintsLister hinter = null;
-		Mutex tabsBindingMutex = new Mutex();
-		public Mutex TabsBindingMutex { get { return this.tabsBindingMutex; } }
+		Semaphore tabsBindingMutex = new Semaphore(1, 1);
+		public Semaphore TabsBindingMutex { get { return this.tabsBindingMutex; } }
 
 		public Data()
 		{
@@ -86,13 +86,14 @@ namespace Zallenia.Brains
 			// since the table holds only those two prefixes.
 			LemmLanguage = lemmLanguage[languagePrefix];
 
-			// Loading runs on a pool thread while holding the tabs mutex, so WaitForBindingTabs
-			// blocks until the catalogue is loaded and the first bind is queued.
+			// Loading runs on a pool thread while holding the tabs mutex, taken here before it is
+			// queued, so WaitForBindingTabs blocks until the catalogue is loaded and the first bind
+			// is queued.
+			tabsBindingMutex.WaitOne();
 			ThreadPool.QueueUserWorkItem(unused =>
 			{
-				tabsBindingMutex.WaitOne();
 				this.loadCommandData();
-				tabsBindingMutex.ReleaseMutex();
+				tabsBindingMutex.Release();
 			});
 
 		}
@@ -219,7 +220,7 @@ namespace Zallenia.Brains
 				{
 					Thread.Sleep(1000);
 				}
-				tabsBindingMutex.ReleaseMutex();
+				tabsBindingMutex.Release();
 			});
 		}
 
@@ -247,7 +248,7 @@ namespace Zallenia.Brains
 		public void WaitForBindingTabs()
 		{
 			tabsBindingMutex.WaitOne();
-			tabsBindingMutex.ReleaseMutex();
+			tabsBindingMutex.Release();
 		}
 
 

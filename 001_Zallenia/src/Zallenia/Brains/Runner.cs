@@ -207,6 +207,11 @@ namespace Zallenia.Brains
         public void RunCommand(Zallenia.Lucene.Command command)
         {
             lastRunnedCommand = command;
+
+            // Blocks the caller until the tab binding started by the searcher finishes. The
+            // availability check and the execution below rely on that binding.
+            dataSource.WaitForBindingTabs();
+
             if (!CanRun(command))
             {
                 fireReplyToUser(GetReasonWhyCantRun(command));
@@ -219,10 +224,6 @@ namespace Zallenia.Brains
                 fireReplyToUser(Data.chatbot.GetReply("_restoreRibbon"));
                 return;
             }
-
-            // Blocks the caller until the tab binding started by the searcher finishes. The
-            // execution below relies on that binding.
-            dataSource.WaitForBindingTabs();
 
             // Execution and every reply after it happen on a pool thread, so subscribers receive
             // these events off the calling thread.
@@ -243,15 +244,12 @@ namespace Zallenia.Brains
                             command.Caption));
                             break;
 
-                        // The reply texts are swapped on purpose in appearance only. OnSuccess
-                        // pairs with "_functionTurnedOff" and OffSuccess with "_functionTurnedOn",
-                        // and the code keeps that mapping.
                         case ExecutionActionResult.OnSuccess:
-                            fireReplyOk(command, Data.chatbot.GetReply("_functionTurnedOff"));
+                            fireReplyOk(command, Data.chatbot.GetReply("_functionTurnedOn"));
                             break;
 
                         case ExecutionActionResult.OffSuccess:
-                            fireReplyOk(command, Data.chatbot.GetReply("_functionTurnedOn"));
+                            fireReplyOk(command, Data.chatbot.GetReply("_functionTurnedOff"));
                             break;
 
                         case ExecutionActionResult.Dialog:
@@ -271,7 +269,7 @@ namespace Zallenia.Brains
         }
 
         /// <summary>
-        /// Unlike RunCommand, this waits for tab binding before the availability check, because
+        /// Like RunCommand, this waits for tab binding before the availability check, because
         /// CanShow depends on tab state.
         /// </summary>
         public void ShowHowToRunCommand(Zallenia.Lucene.Command command)

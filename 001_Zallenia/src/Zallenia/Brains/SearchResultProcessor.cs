@@ -298,12 +298,12 @@ namespace Zallenia.Brains
             {
                 if (sr.Command is ApplicationCommand)
                 {
-                    // Backstage application commands go to the first group and other application
-                    // commands to the last group.
+                    // Backstage application commands go to the last group and other application
+                    // commands to the first group.
                     if ((sr.Command as ApplicationCommand).IsBackstage)
-                        ribbonCommands.Add(sr);
-                    else
                         backstageCommands.Add(sr);
+                    else
+                        ribbonCommands.Add(sr);
                 }
                 else
                 { 

@@ -68,10 +68,9 @@ namespace Zallenia.Utilities
                     int build = int.Parse( ary[2] );
                     int rev = int.Parse( ary[3] );
 
-                    int newVersion = major * 1000000 + minor * 10000 + build * 100 + rev;
-                    int currentVersion = v.Major * 1000000 + v.Minor * 10000 + v.Build * 100 + v.Revision;
+                    Version newVersion = new Version( major, minor, build, rev );
 
-                    if ( newVersion > currentVersion )
+                    if ( newVersion > v )
                     {
                         if ( UpdatesFound != null )
                             UpdatesFound( null, new UpdatesEventHandler( version ) );

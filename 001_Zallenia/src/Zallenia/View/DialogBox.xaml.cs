@@ -120,18 +120,20 @@ namespace Zallenia.View
             Control controlInside = grid.Children[0] as Control;
 
             DoubleAnimation animationHeight = new DoubleAnimation(animationFrom, animationTo, TimeSpan.FromMilliseconds(400));
-            // On each tick, the inner control's top margin grows by the difference between the
-            // current height and the full height. This uses the cumulative margin, so a 60-unit
-            // grid at height 40 adds -20 to whatever margin the previous tick left.
+            // On each tick, the inner control's top margin is its margin before the animation plus
+            // the difference between the current height and the full height, so a 60-unit grid at
+            // height 40 has -20 added to its own margin; the margin is restored on completion.
+            Thickness margin = controlInside.Margin;
             animationHeight.CurrentTimeInvalidated += delegate
             {
                 controlInside.Margin = new Thickness(
-                    controlInside.Margin.Left, controlInside.Margin.Top + grid.Height - realHeight,
+                    controlInside.Margin.Left, margin.Top + grid.Height - realHeight,
                     controlInside.Margin.Right, controlInside.Margin.Bottom);
             };
             animationHeight.Completed += delegate(object sender, EventArgs args)
             {
                 grid.Height = realHeight;
+                controlInside.Margin = margin;
 
                 if (onCompleted != null)
                 {
@@ -358,10 +360,8 @@ namespace Zallenia.View
                     lock (hintBox)
                     {
                         // The hint list shows when there are several hints, or when the single
-                        // hint differs from the text as typed. The comparison lowercases only the
-                        // hint, so the typed text must already be lowercase to hide a single exact
-                        // match.
-                        if (hints.Count > 1 || (hints.Count > 0 && hints[0].RawText.ToLower() != SayBox.Text))
+                        // hint differs from the text as typed, both lowercased.
+                        if (hints.Count > 1 || (hints.Count > 0 && hints[0].RawText.ToLower() != SayBox.Text.ToLower()))
                         {
                             hintBox.Visibility = Visibility.Visible;
                             hintBox.PutHints(hints);

@@ -55,8 +55,8 @@ namespace Zallenia.VoiceRecognition
 
         private void recognizeWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // A null result changes nothing here.
-            if (recognitionResult != null)
+            // A failed run or a null result changes nothing here.
+            if (e.Error == null && recognitionResult != null)
             {
                 // Only ratings strictly above 0.65 go straight to the chat; exactly 0.65 goes to
                 // the dialog box for editing.

@@ -176,10 +176,10 @@ namespace Zallenia.VoiceRecognition.Core
                     {
                         CantUnderstand( this, new EventArgs() );
                     }
-                    else if ( NoConnectionError != null )
-                    {
-                        NoConnectionError( this, new EventArgs() );
-                    }
+                }
+                else if ( NoConnectionError != null )
+                {
+                    NoConnectionError( this, new EventArgs() );
                 }
                 return null;
             }
