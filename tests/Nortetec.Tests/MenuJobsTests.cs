@@ -198,6 +198,18 @@ namespace Nortetec.Tests
             }
         }
 
+        // An address opened for editing and then replaced by a new one (null) before the countries have loaded.
+        [Fact]
+        public void AddressPopupSetToNullWhileTheCountriesLoadStaysEmpty()
+        {
+            TestPlatform.Init();
+            Nortetec.Data.Database.GetInstance().SaveLanguage("en-GB");
+            var popup = new Nortetec.Controls.Popups.AddressPopup();
+            popup.Address = new Nortetec.Models.Database.Address { Name = "Work", Street = "Lindenallee", Housenumber = "9", Postcode = "99085", City = "Erfurt", Country = "Germany" };
+            popup.Address = null;
+            Assert.Null(((Xamarin.Forms.Entry)popup.FindByName("entryName")).Text);
+        }
+
         [Fact]
         public void AboutShowsVersionContactsAndTheConnectorLegend()
         {

@@ -40,8 +40,24 @@ namespace Nortetec.Tests
             app.Do("tap buttonAddConnector", "labelTitle [CustomLabel]: New Connector");
             app.Do("tap dropDown", "4. Schuko");
             app.Do("select mappingDataView 4", "entryWatts [CustomEntry]: 3.7");   // 230 V, 16 A, one phase
+            app.Do("type entryAmps 1x", "entryWatts [CustomEntry]: ()");
+            app.Do("type entryAmps 16", "entryWatts [CustomEntry]: 3.7");
+            app.Do("type entryVolts 23O", "entryVolts [CustomEntry]: 23O");
+            app.Do("tap buttonOk", "! Wrong input");
+            app.Do("answer OK", "buttonOk");
+            app.Do("type entryVolts 230", "entryVolts [CustomEntry]: 230");
+            app.Do("type entryCount 2.5", "entryCount [CustomEntry]: 2.5");
+            app.Do("tap buttonOk", "! Wrong input");
+            app.Do("answer OK", "buttonOk");
             app.Do("type entryCount 2", "entryCount [CustomEntry]: 2");
             app.Do("tap buttonOk", "Schuko Count: 2");
+            app.Do("tap buttonAddConnector", "labelTitle [CustomLabel]: New Connector");
+            app.Do("tap dropDown", "1. CCS (Combo 2)");
+            app.Do("select mappingDataView 1", "entryWatts [CustomEntry]: 100");
+            app.Do("type entryWatts 7.5", "entryWatts [CustomEntry]: 7.5");
+            app.Do("tap buttonOk", "CCS (Combo 2) Count: 1");
+            app.Do("tap CCS (Combo 2) Count: 1", "entryWatts [CustomEntry]: 7.5");
+            app.Do("tap buttonOk", "CCS (Combo 2) Count: 1");
             app.Do("tap buttonCommit", "Thanks for providing a new charging station.");
             app.Do("answer OK", "== Nortetec.Pages.MenuPage");
 
@@ -49,8 +65,7 @@ namespace Nortetec.Tests
             var note = _client.GetNotesForChargingStation(id).Result;
             Assert.Equal("Willy-Brandt-Platz", note.address.street);
             Assert.Equal(("Stadtwerke Erfurt", "Mo-So 00:00-24:00", "YES"), (note.details.name, note.details.opening, note.nortetec_data.open24h));
-            var connector = Assert.Single(note.connectors.created);
-            Assert.Equal((3680, 2), (connector.watts, connector.connectorCount));
+            Assert.Equal(new (int?, int)[] { (3680, 2), (7500, 1) }, note.connectors.created.Select(c => (c.watts, c.connectorCount)).OrderBy(c => c.watts));
         }
 
         [Fact]

@@ -87,14 +87,18 @@ namespace Nortetec.Controls.Popups
 
         /// <summary>
         /// async void so the property setter can start it without awaiting; the entries are filled
-        /// only after the drop-down data has loaded, so a second Address assignment during that
-        /// wait can be overwritten by the earlier call.
+        /// only after the drop-down data has loaded, from the address assigned last, and not at all
+        /// when that is null (the fields were cleared then).
         /// </summary>
         private async void FillInputFields()
         {
             if(_address != null)
             {
                 var mappingData = await DropDownDataHelper.GetDropDownData();
+                if (_address == null)
+                {
+                    return;
+                }
 
                 this.entryName.Text = _address.Name;
                 this.entryStreet.Text = _address.Street;
@@ -225,9 +229,7 @@ namespace Nortetec.Controls.Popups
 
         public void UpdateLanguage()
         {
-            // Always resets the title to "NewAddress", even while an existing address is being
-            // edited.
-            this.labelTitle.Text = Localize.GetLocalizedString("NewAddress");
+            this.labelTitle.Text = Localize.GetLocalizedString(_address == null ? "NewAddress" : "EditAddress");
                     
             this.entryName.Placeholder = Localize.GetLocalizedString("AddressName");
             this.entryStreet.Placeholder = Localize.GetLocalizedString("Street");
@@ -259,6 +261,7 @@ namespace Nortetec.Controls.Popups
             paint.Color = Config.Colors.ControlBorderColor.ToSKColor().WithAlpha(Config.Colors.BorderAlpha);
             e.Surface.Canvas.DrawRect(rect, paint);
             e.Surface.Canvas.Flush();
+            paint.Dispose();
         }
 
         private void OnShowDropDown(object sender, DropDownEventArgs e)

@@ -113,7 +113,7 @@ namespace Nortetec.Controls.Popups
                         // An empty kW field on a DC outlet reports the "too high" message, not a
                         // separate "missing" one.
                         if ((string.IsNullOrWhiteSpace(entryWatts.Text)) ||
-                            (maxAmp > 0 && int.Parse(entryWatts.Text, CultureInfo.InvariantCulture) > maxAmp))
+                            (double.Parse(entryWatts.Text) > maxAmp && maxAmp > 0))
                         {
                             return new Tuple<bool, string>(false, Localize.GetLocalizedString("KwAreToHigh") + " (" + maxAmp + ")");
                         }
@@ -127,6 +127,10 @@ namespace Nortetec.Controls.Popups
                         else if (string.IsNullOrWhiteSpace(entryAmps.Text))
                         {
                             return new Tuple<bool, string>(false, Localize.GetLocalizedString("PleaseEnterAmps"));
+                        }
+                        else if (!double.TryParse(entryVolts.Text, out _) || !double.TryParse(entryAmps.Text, out _))
+                        {
+                            return new Tuple<bool, string>(false, Localize.GetLocalizedString("WrongInput"));
                         }
                         else
                         {
@@ -149,6 +153,10 @@ namespace Nortetec.Controls.Popups
             if (string.IsNullOrWhiteSpace(entryCount.Text))
             {
                 return new Tuple<bool, string>(false, Localize.GetLocalizedString("PleaseEnterConnectorCount"));
+            }
+            else if (!int.TryParse(entryCount.Text, NumberStyles.Integer, CultureInfo.InvariantCulture, out _))
+            {
+                return new Tuple<bool, string>(false, Localize.GetLocalizedString("WrongInput"));
             }
 
             return new Tuple<bool, string>(true, null);
@@ -176,6 +184,10 @@ namespace Nortetec.Controls.Popups
                 // The outlet defaults are written first, and the stored connector values then
                 // overwrite them, so saved values win over defaults.
                 await UpdateInputFields(dropDown.Key);
+                if (_connector == null)
+                {
+                    return;
+                }
 
                 plugOutlet = await Nortetec.Helper.ConnectorHelper.GetPlugOutlet(_connector.lnmaPlugTypeClientId);
                 if (plugOutlet != null)
@@ -204,8 +216,8 @@ namespace Nortetec.Controls.Popups
                         double? kw = connectorWatts / 1000d;
                         if (kw < 10)
                         {
-                            // The format uses the current culture, so the decimal separator may be
-                            // a comma, which the invariant int.Parse in validation then rejects.
+                            // The format uses the current culture, as do validation and
+                            // BuildConnector when they read the field back.
                             entryWatts.Text = Math.Round(kw.Value, 1, MidpointRounding.ToEven).ToString("0.0");
                         }
                         else
@@ -566,9 +578,7 @@ namespace Nortetec.Controls.Popups
 
         public void UpdateLanguage()
         {
-            // The title always resets to the new-connector text; the Connector setter changes it
-            // for editing.
-            labelTitle.Text = Localize.GetLocalizedString("NewConnector");
+            labelTitle.Text = Localize.GetLocalizedString(_connector == null ? "NewConnector" : "EditConnector");
             dropDown.Placeholder = Localize.GetLocalizedString("SelectConnectorType");
             labelVolts.Text = Localize.GetLocalizedString("VoltageInV");
             labelAmps.Text = Localize.GetLocalizedString("AmperageInA");
@@ -602,6 +612,7 @@ namespace Nortetec.Controls.Popups
             e.Surface.Canvas.DrawRect(bounds, paint);
 
             e.Surface.Canvas.Flush();
+            paint.Dispose();
         }
 
         private void OnShowDropDown(object sender, DropDownEventArgs e)
@@ -617,9 +628,9 @@ namespace Nortetec.Controls.Popups
         private async void OnAmpsVoltsChanged(object sender, EventArgs e)
         {
             // Decimal input is truncated to whole amps and volts before power is derived; text
-            // that is not a number throws inside this async void handler.
-            int? amps = string.IsNullOrWhiteSpace(entryAmps.Text) ? null : (int?)double.Parse(entryAmps.Text);
-            int? volts = string.IsNullOrWhiteSpace(entryVolts.Text) ? null : (int?)double.Parse(entryVolts.Text);
+            // that is not a number counts as empty.
+            int? amps = double.TryParse(entryAmps.Text, out double ampsValue) ? (int?)ampsValue : null;
+            int? volts = double.TryParse(entryVolts.Text, out double voltsValue) ? (int?)voltsValue : null;
 
             if (amps != null && dropDown.Key != null)
             {

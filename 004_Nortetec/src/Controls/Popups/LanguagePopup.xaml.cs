@@ -134,6 +134,7 @@ namespace Nortetec.Controls.Popups
             canvasPaint.Color = Config.Colors.ControlBorderColor.ToSKColor().WithAlpha(Config.Colors.BorderAlpha);
             e.Surface.Canvas.DrawRect(dirtyRegion, canvasPaint);
             e.Surface.Canvas.Flush();
+            canvasPaint.Dispose();
         }
 
         /// <summary>
@@ -198,8 +199,12 @@ namespace Nortetec.Controls.Popups
         /// <param name="e">The SelectedItemChangedEventArgs.</param>
         private void OnListSelection(object sender, SelectedItemChangedEventArgs e)
         {
-            // This is also reached after SelectedItem is reset to null, so subscribers may get a
-            // null Language from that reset as well as from closing.
+            // Also reached after SelectedItem is reset to null; that reset is no choice of the user.
+            if (e.SelectedItem == null)
+            {
+                return;
+            }
+
             LanguageSelected?.Invoke(this, e.SelectedItem as Language);
 
             languageView.SelectedItem = null;

@@ -1,5 +1,6 @@
 using System;
 using Nortetec.Enums;
+using Nortetec.Extensions;
 using Nortetec.Helper;
 using Nortetec.Interfaces;
 using Nortetec.Models.Database;
@@ -16,8 +17,8 @@ namespace Nortetec.Controls.Popups
     public partial class StatusPopup : ContentView
     {
         /// <summary>
-        /// Raised with the new status when OK is pressed, and with null when the popup is closed
-        /// without submitting.
+        /// Raised with the new status when OK is pressed with a status chosen, and with null when the
+        /// popup is closed without submitting.
         /// </summary>
         public event EventHandler<IsActive> StatusPopupClosed;
         public event EventHandler<DropDownEventArgs> ShowDropDown;
@@ -84,11 +85,17 @@ namespace Nortetec.Controls.Popups
             e.Surface.Canvas.DrawRect(bounds, paint);
 
             e.Surface.Canvas.Flush();
+            paint.Dispose();
         }
 
-        private void OnOkClicked(object sender, EventArgs e)
+        private async void OnOkClicked(object sender, EventArgs e)
         {
-            // int.Parse throws if no status has been chosen and the key is empty or not numeric.
+            if (statusDropDown.Key == null)
+            {
+                await this.DisplayAlert(null, Localize.GetLocalizedString("PleaseSelectValidState"), Localize.GetLocalizedString("OK"));
+                return;
+            }
+
             var status = new IsActive
             {
                 note = !string.IsNullOrWhiteSpace(editorStatusComment.Text) ? editorStatusComment.Text.Trim() : null,
