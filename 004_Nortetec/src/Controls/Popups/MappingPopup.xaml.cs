@@ -237,6 +237,7 @@ namespace Nortetec.Controls.Popups
             canvasPaint.Color = Config.Colors.ControlBorderColor.ToSKColor().WithAlpha(Config.Colors.BorderAlpha);
             e.Surface.Canvas.DrawRect(dirtyRegion, canvasPaint);
             e.Surface.Canvas.Flush();
+            canvasPaint.Dispose();
         }
 
         /// <summary>
