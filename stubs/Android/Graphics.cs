@@ -69,8 +69,9 @@ namespace Android.Graphics
         public static Bitmap CreateBitmap(int width, int height, Config config)
             => new Bitmap(new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul));
 
+        // As on Android, a bitmap already of the asked size is returned itself.
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
-            => new Bitmap(src.SKBitmap.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? SKFilterQuality.Medium : SKFilterQuality.None));
+            => src.Width == dstWidth && src.Height == dstHeight ? src : new Bitmap(src.SKBitmap.Resize(new SKImageInfo(dstWidth, dstHeight), filter ? SKFilterQuality.Medium : SKFilterQuality.None));
 
         public void Recycle()
         {

@@ -60,9 +60,12 @@ namespace Nortetec.Tests
             OpenDetails(app, 1002);
             app.Do("tap editButton", "entryStreet [CustomEntry]: Lindenallee 9");
             app.Do("type entryStreet Lindenallee 11", "entryStreet [CustomEntry]: Lindenallee 11");
+            app.Do("tap App", "4. RFID card");   // RFID card once more, for App
+            app.Do("select mappingDataView 4", "_selectedControl [DropDown]: RFID card");
             app.Do("tap buttonCommit", "It was successfully stored on our server");
             app.Do("answer OK", "== Nortetec.Pages.StationDetailsPage");
             Assert.Equal("Lindenallee 11", _client.GetNotesForChargingStation(1002).Result.address.street);
+            Assert.Equal(new[] { "RFID" }, _client.GetNotesForChargingStation(1002).Result.authentications);
 
             app.Do("tap editButton", "deletionSwitch [CustomSwitch]: off");
             app.Do("tap deletionSwitch", "deletionSwitch [CustomSwitch]: on");
@@ -94,20 +97,32 @@ namespace Nortetec.Tests
         public void PhotoIsResizedSentAndShownInTheCarousel()
         {
             var photo = Path.Combine(Directory.CreateTempSubdirectory("nortetec-photo").FullName, "photo.jpg");
-            using (var bitmap = new SKBitmap(1600, 1200))
-            {
-                using (var canvas = new SKCanvas(bitmap)) canvas.Clear(SKColors.OrangeRed);
-                File.WriteAllBytes(photo, bitmap.Encode(SKEncodedImageFormat.Jpeg, 95).ToArray());
-            }
+            WritePhoto(photo, 1600, 1200);
             using var app = StartLoggedIn(photo);
             OpenDetails(app, 1005);
             app.Do("tap cameraButton", "[Take photo] [Pick photo] [Cancel]");
             app.Do("answer Take photo", "The image has been uploaded successfully.");
             app.Do("answer OK", "[CarouselView]: 3 images");
-            var image = _client.GetNotesForChargingStation(1005).Result.images_return.Single();
             Assert.Contains("| 1005_", app.Output);
-            using var sent = SKBitmap.Decode(new HttpClient().GetByteArrayAsync(image.uri).Result);
-            Assert.Equal((800, 600), (sent.Width, sent.Height));
+            // A photo already of the size sent goes as it is.
+            WritePhoto(photo, 800, 600);
+            app.Do("tap cameraButton", "[Take photo] [Pick photo] [Cancel]");
+            app.Do("answer Take photo", "The image has been uploaded successfully.");
+            app.Do("answer OK", "[CarouselView]: 4 images");
+            var images = _client.GetNotesForChargingStation(1005).Result.images_return;
+            Assert.Equal(2, images.Count);
+            foreach (var image in images)
+            {
+                using var sent = SKBitmap.Decode(new HttpClient().GetByteArrayAsync(image.uri).Result);
+                Assert.Equal((800, 600), (sent.Width, sent.Height));
+            }
+        }
+
+        static void WritePhoto(string path, int width, int height)
+        {
+            using var bitmap = new SKBitmap(width, height);
+            using (var canvas = new SKCanvas(bitmap)) canvas.Clear(SKColors.OrangeRed);
+            File.WriteAllBytes(path, bitmap.Encode(SKEncodedImageFormat.Jpeg, 95).ToArray());
         }
 
         [Fact]
@@ -146,6 +161,16 @@ namespace Nortetec.Tests
             var page = app.Output.Substring(app.Output.LastIndexOf("== Nortetec.Pages.CorrectionsPage"));
             Assert.Contains("Address | Old: | Goethestraße 37 99094 Erfurt | New: | Goethestraße 37 99099 Erfurt | Open 24 hours | Old: | Unknown | New: | Yes",
                 string.Join(" | ", page.Split('\n').Where(l => l.Contains("[CustomLabel]: ")).Select(l => l.Substring(l.IndexOf("]: ") + 3).Trim())));
+        }
+
+        // A proposed operator with a blank name, for a station with neither operator nor details: no name on either side.
+        [Fact]
+        public void CorrectionsShowABlankOperatorOfAStationWithoutDetails()
+        {
+            var page = new Pages.CorrectionsPage(null);
+            page.ChargingStation = new ChargingStation { nortetec_id = 1006, noteData = new Models.Note.NoteData { cs_operator = new Operator { name = " " } } };
+            var rows = ((Xamarin.Forms.StackLayout)page.FindByName("stackLayout")).Children.Cast<Xamarin.Forms.StackLayout>();
+            Assert.Equal("Operator (eg. ENBW)", ((Xamarin.Forms.Label)Assert.Single(rows).Children[0]).Text);
         }
 
         static ChargingStation JsonClone(ChargingStation station)

@@ -130,12 +130,12 @@ namespace Nortetec.Pages
                 }
 
                 // The operator block appears when either an operator or a station name is
-                // proposed. On both sides the operator name wins, and details.name is used only
-                // when the operator is null or its name is blank.
+                // proposed. On both sides the operator name wins, and details.name (if any) is used
+                // only when the operator is null or its name is blank.
                 if (correctionData.cs_operator != null || (correctionData.details != null && correctionData.details.name != null))
                 {
-                    oldValue = _chargingStation.cs_operator == null || string.IsNullOrWhiteSpace(_chargingStation.cs_operator.name) ? _chargingStation.details.name : _chargingStation.cs_operator.name;
-                    newValue = correctionData.cs_operator == null || string.IsNullOrWhiteSpace(correctionData.cs_operator.name) ? correctionData.details.name : correctionData.cs_operator.name;
+                    oldValue = _chargingStation.cs_operator == null || string.IsNullOrWhiteSpace(_chargingStation.cs_operator.name) ? _chargingStation.details?.name : _chargingStation.cs_operator.name;
+                    newValue = correctionData.cs_operator == null || string.IsNullOrWhiteSpace(correctionData.cs_operator.name) ? correctionData.details?.name : correctionData.cs_operator.name;
 
                     string oldPhone = null;
                     string newPhone = null;

@@ -89,8 +89,8 @@ namespace Nortetec.Pages {
             // A null result and false are both reported as a failure.
             if (csNoteSend == true) {
                 await UpdateImages();
-                // The short delay gives the fire-and-forget reload a moment before the alert; it
-                // does not guarantee the reload has finished.
+                // The short delay lets the queued main-thread update of the reload run before the
+                // alert.
                 await Task.Delay(250);
                 await DisplayAlert(null, Localize.GetLocalizedString("ImageDeleteSuccessful"), Localize.GetLocalizedString("OK"));
             }
@@ -101,15 +101,14 @@ namespace Nortetec.Pages {
         }
 
         private async Task UpdateImages() {
-            // Task.Factory.StartNew with an async lambda returns as soon as the lambda reaches its
-            // first await, so callers awaiting this method do not wait for the fetch or the
-            // main-thread update to finish.
-            await Task.Factory.StartNew(async () => {
+            // Task.Run waits for the async lambda, so callers awaiting this method wait for the
+            // fetch; the main-thread update is queued by then.
+            await Task.Run(async () => {
                 var backendClient = BackendClient.GetInstance();
                 ObservableCollection<CarouselImage> imageCollection = null;
                 ChargingStation station = await backendClient.GetChargingStationById(ChargingStation.nortetec_id);
                 if (station?.images != null) {
-                    var images = station.images;
+                    var images = station.images.FindAll(i => i != null);
                     imageCollection = new ObservableCollection<CarouselImage>();
                     // Images are ordered by their sort field so the carousel order follows the
                     // backend's ordering.

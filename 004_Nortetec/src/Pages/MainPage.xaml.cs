@@ -37,6 +37,7 @@ namespace Nortetec.Pages
         private int _currentZoom = -1;
         private bool _locatorPositionFound = false;
         private bool _searchPositionChanged = false;
+        private CustomPin _selectedPin;
 
         public MainPage(IAppController appController) : base(appController)
         {
@@ -136,6 +137,7 @@ namespace Nortetec.Pages
                     if (_chargingStations != null)
                     {
                         var customPins = map.CustomPins;
+                        var clusteredPins = MapHelper.GetClusteredPins(_chargingStations, region);
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
@@ -144,15 +146,14 @@ namespace Nortetec.Pages
                             // markers from the previous load would pile up on the map.
                             customPins.RemoveAll(
                                 p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
-                            customPins.AddRange(MapHelper.GetClusteredPins(_chargingStations, region));
+                            customPins.AddRange(clusteredPins);
                             map.CustomPins = customPins;
                         });
 
-                        // The pin list is read before the main-thread update runs, and the same
-                        // list instance is changed inside that callback. Which pins get cached
-                        // depends on whether the callback has run yet. Negative ids belong to the
-                        // special location and search pins and are never sent for caching.
-                        await _backendClient.CacheChargingStationsByIds(customPins.Where(p => !p.IsCluster && p.Id >= 0).Select(p => p.Id).ToList());
+                        // The new pins are cached from their own list, not from the pin list that
+                        // the main-thread update changes. Negative ids belong to the special
+                        // location and search pins and are never sent for caching.
+                        await _backendClient.CacheChargingStationsByIds(clusteredPins.Where(p => !p.IsCluster && p.Id >= 0).Select(p => p.Id).ToList());
                     }
                     else
                     {
@@ -192,16 +193,17 @@ namespace Nortetec.Pages
                     if (_chargingStations != null)
                     {
                         var customPins = map.CustomPins;
+                        var clusteredPins = MapHelper.GetClusteredPins(_chargingStations, map.VisibleRegion);
 
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             customPins.RemoveAll(
                                 p => p.Type != CustomPinType.Location && p.Type != CustomPinType.SearchLocation);
-                            customPins.AddRange(MapHelper.GetClusteredPins(_chargingStations, map.VisibleRegion));
+                            customPins.AddRange(clusteredPins);
                             map.CustomPins = customPins;
                         });
 
-                        await _backendClient.CacheChargingStationsByIds(customPins.Where(p => !p.IsCluster && p.Id >= 0).Select(p => p.Id).ToList());
+                        await _backendClient.CacheChargingStationsByIds(clusteredPins.Where(p => !p.IsCluster && p.Id >= 0).Select(p => p.Id).ToList());
                     }
                 }
                 catch (Exception)
@@ -418,6 +420,7 @@ namespace Nortetec.Pages
 
         private async void OnMapPinSelected(object sender, CustomPin customPin)
         {
+            _selectedPin = customPin;
             if (customPin.Type == CustomPinType.SearchLocation)
             {
                 stationDetailsShort.IsVisible = false;
@@ -490,8 +493,8 @@ namespace Nortetec.Pages
                 {
                     chargingStation = await _backendClient.GetChargingStationByIdWithoutDetails(customPin.Id, false);
                     // The second request finishes later, so its result is shown only if the pin is
-                    // still the one it was made for.
-                    if (chargingStation != null && chargingStation.nortetec_id == customPin.Id)
+                    // still the selected one.
+                    if (chargingStation != null && customPin == _selectedPin)
                     {
                         stationDetailsShort.ChargingStation = chargingStation;
                     }

@@ -17,10 +17,10 @@ namespace Nortetec.Pages
 	public partial class OnboardingPage : AppPage
 	{
 		/// <summary>
-		/// Static, so the same step views are reused by every page instance. Keys 0 to 3 must match
-		/// the four indicator dots.
+		/// The page's own step views, released with it. Keys 0 to 3 must match the four indicator
+		/// dots.
 		/// </summary>
-		private static readonly Dictionary<int, IOnboarding> _onboardingSteps = new Dictionary<int, IOnboarding>
+		private readonly Dictionary<int, IOnboarding> _onboardingSteps = new Dictionary<int, IOnboarding>
 		{
 			{ 0, new OnboardingStep1() },
 			{ 1, new OnboardingStep2() },
@@ -99,7 +99,7 @@ namespace Nortetec.Pages
 
 		private void SetContent(int index)
 		{
-			// Step instances are shared and reused, so handlers must be detached before swapping.
+			// Step instances are reused, so handlers must be detached before swapping.
 			// Otherwise revisiting a step would stack duplicate handlers.
 			if (_currentStep != null)
 			{

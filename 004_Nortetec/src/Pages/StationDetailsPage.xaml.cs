@@ -206,7 +206,8 @@ namespace Nortetec.Pages
 			{
 				// give the server a break :)
 				await Task.Delay(750);
-				_fullStation = await client.GetChargingStationById(_chargingStation.nortetec_id);
+				// A failed fetch keeps the station loaded before.
+				_fullStation = await client.GetChargingStationById(_chargingStation.nortetec_id) ?? _fullStation;
 
 				// the station has no images (anymore), so the image area is reset
 				if (_fullStation?.images?.Count == 0)
@@ -235,8 +236,6 @@ namespace Nortetec.Pages
 				}
 				
 				stationDetailsShort.ChargingStation = _fullStation;
-				// Unlike the initial load, _fullStation is not checked for null here, so a failed
-				// fetch throws at this point.
 				if (_fullStation.noteData != null && _fullStation.noteData.hasNoteData)
 				{
 					contentGrid.RowDefinitions[1].Height = new GridLength(Device.RuntimePlatform == Device.iOS ? 32 : 40);
@@ -473,15 +472,13 @@ namespace Nortetec.Pages
 		/// </summary>
 		private async Task UpdateImages()
 		{
-			// StartNew with an async lambda returns a Task<Task>. Awaiting it waits only until the
-			// lambda reaches its first await, not until the images are fetched and shown.
-			await Task.Factory.StartNew(async () =>
+			// Task.Run waits for the async lambda, so the images are fetched and their update is
+			// queued before this returns.
+			await Task.Run(async () =>
 			{
 				var station = await BackendClient.GetInstance().GetChargingStationById(_chargingStation.nortetec_id);
 
-				// station.images is dereferenced without a null check here, unlike the
-				// IsNullOrEmpty checks in AddDetails.
-				if (station != null && station.images.Count > 0)
+				if (station != null && !station.images.IsNullOrEmpty())
 				{
 					// The fetch runs on a pool thread, so every layout change is marshalled back
 					// to the UI thread.

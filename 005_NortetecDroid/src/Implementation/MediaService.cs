@@ -38,9 +38,9 @@ namespace Nortetec.Droid.Implementation
             }
 
             Bitmap scaled = Bitmap.CreateScaledBitmap(bitmap, (int)newWidth, (int)newHeight, true);
-            // The source is recycled right after scaling to free native memory early; neither
-            // bitmap is used afterwards.
-            bitmap.Recycle();
+            // The source is recycled right after scaling to free native memory early, unless
+            // scaling returned the source itself (already of that size); it is not used afterwards.
+            if (scaled != bitmap) bitmap.Recycle();
 
             using (MemoryStream stream = new MemoryStream())
             {

@@ -16,12 +16,13 @@ namespace Nortetec.Pages.Menu
     public partial class AboutPage : AppPage
     {
         List<PlugOutlet> _plugOutlets;
+        // Counts the InitContent runs; a run that a later one has overtaken adds no rows.
+        private int _contentRun;
         /// <summary>
-        /// Both language codes are read once when the page is created, so later language changes do
-        /// not alter plug names on this page.
+        /// Both language codes are read at each use, so a language change renames the plugs.
         /// </summary>
-        private string _language = Localize.GetCultureInfo().TwoLetterISOLanguageName;
-        private string _defaultLanguage = Localize.GetDefaultLanguage().TwoLetterISOLanguageName;
+        private string _language => Localize.GetCultureInfo().TwoLetterISOLanguageName;
+        private string _defaultLanguage => Localize.GetDefaultLanguage().TwoLetterISOLanguageName;
 
         public AboutPage(IAppController appController)
             : base (appController)
@@ -68,6 +69,7 @@ namespace Nortetec.Pages.Menu
         {
             labelAppName.Text = Localize.GetLocalizedString("AppName") + " " + Localize.GetLocalizedString("App");
             labelVersion.Text = GetVersionString();
+            var run = ++_contentRun;
 
             // When the mapping is null, only the closing "other" row is added.
             Dictionary<int, string> imageMapping = await ConnectorHelper.GetIconMapping();
@@ -80,13 +82,14 @@ namespace Nortetec.Pages.Menu
                     // Ignore other, will be added at the end
                     if (key != -1) 
                     {
-                        // A key with no matching plug outlet ranks -1 and so sorts ahead of every
-                        // ranked plug.
                         imageList.Add(Tuple.Create(await GetPlugRanking(key), key));
                     }
                 }
+                // A key with no matching plug outlet ranks -1 and has no name: it is left out.
+                imageList.RemoveAll(t => t.Item1 == -1);
                 // sort by 1st item, the plug ranking, ascending
                 imageList.Sort((Tuple<int, int> t1, Tuple<int, int> t2) => { return t1.Item1.CompareTo(t2.Item1); });
+                if (run != _contentRun) return;
 
                 // Build labels & icons into layout
                 foreach (Tuple<int, int> t in imageList)
@@ -99,6 +102,7 @@ namespace Nortetec.Pages.Menu
                 }
             }
 
+            if (run != _contentRun) return;
             // Finally add other
             this.layoutConnectors.Children.Add(new StackLayout { Orientation = StackOrientation.Horizontal, MinimumHeightRequest = (Device.RuntimePlatform == Device.iOS ? 30 : 36), 
                 Children = {

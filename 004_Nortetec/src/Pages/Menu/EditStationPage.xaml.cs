@@ -192,10 +192,9 @@ namespace Nortetec.Pages.Menu
                 SetDropDownData(countryDropDown, DropDownDataHelper.FindDropDownMappingDataByKey(_chargingStation.address?.country, dropDownData, DropDownDataType.Country, false));
                 entryLatitude.Text = _chargingStation.coordinates?.lat.ToString(CultureInfo.CurrentUICulture);
                 entryLongitude.Text = _chargingStation.coordinates?.lon.ToString(CultureInfo.CurrentUICulture);
-                // is_Active is dereferenced without a null check, unlike address and coordinates.
-                // A station without it stops the fill here.
-                SetDropDownData(statusDropDown, DropDownDataHelper.FindDropDownMappingDataByKey(_chargingStation.is_Active.value.ToString(), dropDownData, DropDownDataType.ActiveState, false));
-                editorStatusComment.Text = _chargingStation.is_Active.note;
+                // Like address and coordinates, a missing is_Active leaves its fields empty.
+                SetDropDownData(statusDropDown, DropDownDataHelper.FindDropDownMappingDataByKey(_chargingStation.is_Active?.value.ToString(), dropDownData, DropDownDataType.ActiveState, false));
+                editorStatusComment.Text = _chargingStation.is_Active?.note;
 
                 // The operator name falls back to details.name when the operator is missing or
                 // blank. This matches commit, which writes the entry into both cs_operator.name
@@ -658,7 +657,8 @@ namespace Nortetec.Pages.Menu
                 {
                     if (child is DropDown dropDown)
                     {
-                        if (dropDown.Key != null)
+                        // An access type chosen twice is sent once.
+                        if (dropDown.Key != null && updatedCharchingStation.auth_labels?.ContainsKey(dropDown.Key) != true)
                         {
                             if (updatedCharchingStation.authentications == null)
                             {
@@ -669,8 +669,6 @@ namespace Nortetec.Pages.Menu
                                 updatedCharchingStation.auth_labels = new Dictionary<string, string>();
                             }
                             updatedCharchingStation.authentications.Add(dropDown.Key);
-                            // Adding the same authentication key twice throws, because
-                            // Dictionary.Add rejects duplicate keys.
                             updatedCharchingStation.auth_labels.Add(dropDown.Key, dropDown.Text);
                         }
                     }

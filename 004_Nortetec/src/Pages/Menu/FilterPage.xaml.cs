@@ -112,18 +112,18 @@ namespace Nortetec.Pages.Menu
                                 dropDown.DropDownDataType = DropDownDataType.Authentication;
                                 // When no mapping data matches the key, SetDropDownData removes
                                 // the dropdown again because its text is still empty.
-                                SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Authentication, true));
                                 authenticationLayout.Children.Add(dropDown);
+                                SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Authentication, true));
                                 break;
                             case 2:
                                 dropDown.DropDownDataType = DropDownDataType.Connector;
-                                SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Connector, true));
                                 connectorLayout.Children.Add(dropDown);
+                                SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Connector, true));
                                 break;
                             case 3:
                                 dropDown.DropDownDataType = DropDownDataType.Country;
-                                SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Country, true));
                                 countryLayout.Children.Add(dropDown);
+                                SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Country, true));
                                 break;
                         }
                     }
