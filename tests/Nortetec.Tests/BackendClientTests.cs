@@ -66,6 +66,37 @@ namespace Nortetec.Tests
             var sortCenter = search["sort"][0]["_geo_distance"]["lsdetails.coordinates"];
             Assert.Equal(48.2, (double)sortCenter["lat"], 9);
             Assert.Equal(16.4, (double)sortCenter["lon"], 9);
+
+            // The station list asks for as many stations as it shows; an image lookup without a station finds none.
+            await BackendClient.GetInstance().GetChargingStationsForListView(new Coordinates(48.2, 16.4), 20);
+            Assert.Equal(20, (int)JObject.Parse(searches[1])["size"]);
+            Assert.Empty(await BackendClient.GetInstance().GetChargingStationImages(null));
+        }
+
+        // The address search and the geocoding send the typed address as the q parameter, & # + included.
+        [Fact]
+        public async Task AddressSearchSendsTheTypedAddressAsItsQuery()
+        {
+            TestPlatform.Init();
+            Database.GetInstance().SaveLanguage("en-GB");
+            var queries = new List<string>();
+            using var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{StandIn.Port}/");
+            listener.Start();
+            _ = Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = await listener.GetContextAsync();
+                    queries.Add(context.Request.QueryString["q"]);
+                    context.Response.Close();
+                }
+            });
+
+            await Nortetec.API.AddressSearch.GetInstance().GetAddresses("Lindenallee 9+11");
+            await Nortetec.API.AddressSearch.GetInstance().GeoCodeAddress("Hof & Garten #2, Erfurt");
+
+            Assert.Equal(new[] { "Lindenallee 9+11", "Hof & Garten #2, Erfurt" }, queries);
         }
 
         // Answers the maintenance check with "no maintenance" and each search with no hits, keeping the search bodies.

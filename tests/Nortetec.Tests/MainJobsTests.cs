@@ -124,6 +124,59 @@ namespace Nortetec.Tests
             Assert.Equal(new[] { 1001L, 1003 }, MapHelper.GetChargingStationsInCurrentPins(stations, pins).Select(s => s.nortetec_id));
         }
 
+        // Re-clustering makes new cluster pins: a troubled station that anchors a cluster keeps its own type and
+        // position, and shows them again once a closer view splits the cluster.
+        [Fact]
+        public void ReclusteringKeepsEachStationsOwnTypeAndPosition()
+        {
+            TestPlatform.Init();
+            var troubled = new CustomPin(1001, CustomPinType.Troubled, new Xamarin.Forms.Maps.Position(50.9787, 11.0328));
+            var station = new CustomPin(1002, CustomPinType.Station, new Xamarin.Forms.Maps.Position(50.9790, 11.0330));
+            var pins = new List<CustomPin> { new CustomPin { ClusteredPins = new List<CustomPin> { troubled } }, new CustomPin { ClusteredPins = new List<CustomPin> { station } } };
+
+            var cluster = Assert.Single(MapHelper.GetClusteredPins(pins, new Xamarin.Forms.Maps.MapSpan(troubled.Position, 0.5, 0.5)));
+            Assert.Equal((CustomPinType.Station, 2), (cluster.Type, cluster.ClusteredPins.Count));
+            Assert.Equal((CustomPinType.Troubled, 50.9787, 11.0328), (troubled.Type, troubled.Position.Latitude, troubled.Position.Longitude));
+            var split = MapHelper.GetClusteredPins(new List<CustomPin> { cluster }, new Xamarin.Forms.Maps.MapSpan(troubled.Position, 0.001, 0.001));
+            Assert.Equal(new[] { CustomPinType.Troubled, CustomPinType.Station }, split.Select(p => p.Type));
+        }
+
+        // The offline list and distance search skip a search row whose station row is missing (the three databases
+        // are written one after another), and the database stays usable.
+        [Fact]
+        public void OfflineSearchesSkipASearchRowWithoutItsStation()
+        {
+            TestPlatform.Init();
+            var database = Data.Database.GetInstance();
+            using (var search = Xamarin.Forms.DependencyService.Get<Interfaces.ISQLite>().GetSearchDBConnection())
+                search.InsertOrReplace(new SearchDB { nortetec_id = 4712, lat = 50.98, lon = 11.03, country = "DE", active_value = 1 });
+            var germany = new List<Filter> { new Filter { type = 3, filter = "DE" } };
+            var position = new Models.Generic.Coordinates(50.98, 11.03);
+
+            Assert.DoesNotContain(database.GetChargingStationsForListView(position, 20, germany), s => s.nortetec_id == 4712);
+            Assert.DoesNotContain(database.GetChargingStationsByDistance(position, 10, germany), s => s.nortetec_id == 4712);
+        }
+
+        // A changed station that comes without its activity replaces the cached one instead of leaving none.
+        [Fact]
+        public void ChangedStationWithoutActivityIsCachedAgain()
+        {
+            TestPlatform.Init();
+            ChargingStation Station(long lastUpdate) => new ChargingStation
+            {
+                nortetec_id = 4711, lastUpdate = lastUpdate, coordinates = new Models.Generic.Coordinates(50.98, 11.03),
+                address = new Models.Station.Address("99084", "Erfurt", "Bahnhofstraße 2", "DE"),
+                connectors = new List<Models.Station.Connector> { new Models.Station.Connector { lnmaPlugTypeKey = 2 } }
+            };
+            var stored = Station(1);
+            stored.is_Active = new Models.Station.IsActive { value = 1 };
+            Data.Database.GetInstance().SaveChargingStations(new List<ChargingStation> { stored });
+
+            Data.Database.GetInstance().SaveChargingStations(new List<ChargingStation> { Station(2) });
+
+            Assert.Equal(2, Assert.Single(Data.Database.GetInstance().GetChargingStationsByIds(new List<long> { 4711 })).lastUpdate);
+        }
+
         [Fact]
         public void StationDetailsShowTheStationAndBookNowIsNotImplemented()
         {

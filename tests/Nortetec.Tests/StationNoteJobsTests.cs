@@ -148,6 +148,28 @@ namespace Nortetec.Tests
                 string.Join(" | ", page.Split('\n').Where(l => l.Contains("[CustomLabel]: ")).Select(l => l.Substring(l.IndexOf("]: ") + 3).Trim())));
         }
 
+        // The plug images of details and corrections, asked for on the main thread before the icon mapping is loaded:
+        // the mapping loads without waiting for that thread.
+        [Fact]
+        public void PlugImageOnTheMainThreadLoadsTheIconMapping()
+        {
+            Xamarin.Forms.ImageSource image = null;
+            var main = new System.Threading.Thread(() =>
+            {
+                System.Threading.SynchronizationContext.SetSynchronizationContext(new BusyMainThread());
+                image = Nortetec.Helper.ConnectorHelper.GetPlugImage(2);
+            }) { IsBackground = true };
+            main.Start();
+            Assert.True(main.Join(TimeSpan.FromSeconds(30)), "the main thread hangs");
+            Assert.NotNull(image);
+        }
+
+        // The main thread's context while it waits: what is posted to it would run after the wait, so never here.
+        class BusyMainThread : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state) { }
+        }
+
         static ChargingStation JsonClone(ChargingStation station)
             => Newtonsoft.Json.JsonConvert.DeserializeObject<ChargingStation>(Newtonsoft.Json.JsonConvert.SerializeObject(station));
 

@@ -44,8 +44,8 @@ namespace Nortetec.API
 
             CancellationTokenSource cts = new CancellationTokenSource();
             HttpClientHandler handler = new HttpClientHandler();            
-            // The search text is inserted into the query without URL encoding, so spaces and
-            // reserved characters reach the URL as given.
+            // The search text is URL-encoded into the query, so reserved characters such as & # +
+            // stay part of the text.
             string requestUrl = PhotonUrl + "api/?q={0}&lang={1}";
 
             try
@@ -62,7 +62,7 @@ namespace Nortetec.API
                 // culture, e.g. "de".
                 string tag = culture.TwoLetterISOLanguageName;
 
-                HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, string.Format(requestUrl, searchString, tag));              
+                HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, string.Format(requestUrl, Uri.EscapeDataString(searchString), tag));              
 
                 message.Headers.TryAddWithoutValidation("Accept", "text/html,application/json");                
                 // The service expects an identifying User-Agent, so every request sends one.
@@ -127,7 +127,7 @@ namespace Nortetec.API
                 
                 string tag = culture.TwoLetterISOLanguageName;
 
-                HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, string.Format(requestUrl, addressString, tag));
+                HttpRequestMessage message = new HttpRequestMessage(HttpMethod.Get, string.Format(requestUrl, Uri.EscapeDataString(addressString), tag));
 
                 message.Headers.TryAddWithoutValidation("Accept", "text/html,application/json");                
                 message.Headers.TryAddWithoutValidation("User-Agent", "NORTETEC-App");

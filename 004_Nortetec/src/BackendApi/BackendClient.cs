@@ -715,7 +715,7 @@ namespace Nortetec.BackendApi
 						break;
 					}
 				}
-			} else if (station.images == null && !station.isCompleteInLocalDb) {
+			} else if (station != null && station.images == null && !station.isCompleteInLocalDb) {
 				var cs = await GetChargingStationById(station.nortetec_id);
 
 				if(cs?.images != null)

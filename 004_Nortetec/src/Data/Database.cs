@@ -782,10 +782,12 @@ namespace Nortetec.Data {
 
 
                     foreach (var dbSearch in dbSearches) {
-                        // Assumes every search row has a matching ChargingStationDB row; if the
-                        // two databases disagree, FirstOrDefault returns null and this call throws
-                        // while the semaphore is still held.
-                        ChargingStation station = dbStations.FirstOrDefault(s => s.nortetec_id == dbSearch.search.nortetec_id).convertToStationModel();
+                        // A search row without a matching ChargingStationDB row (the two databases
+                        // can disagree) is skipped, as in the other station queries.
+                        ChargingStation station = dbStations.FirstOrDefault(s => s.nortetec_id == dbSearch.search.nortetec_id)?.convertToStationModel();
+                        if (station == null) {
+                            continue;
+                        }
                         station.current_distance = dbSearch.distance;
                         station.connectors = new List<Connector>();
                         station.authentications = new List<string>();
@@ -940,7 +942,10 @@ namespace Nortetec.Data {
 
 
                     foreach (var dbSearch in dbSearches) {
-                        ChargingStation station = dbStations.FirstOrDefault(s => s.nortetec_id == dbSearch.search.nortetec_id).convertToStationModel();
+                        ChargingStation station = dbStations.FirstOrDefault(s => s.nortetec_id == dbSearch.search.nortetec_id)?.convertToStationModel();
+                        if (station == null) {
+                            continue;
+                        }
                         station.current_distance = dbSearch.distance;
                         station.connectors = new List<Connector>();
                         station.authentications = new List<string>();
@@ -1178,10 +1183,9 @@ namespace Nortetec.Data {
                             search.nortetec_id = station.nortetec_id;
                             search.lat = station.coordinates.lat;
                             search.lon = station.coordinates.lon;
-                            // is_Active is read without a null check here, unlike in the
-                            // comparison above, so every station that reaches toAdd must carry an
-                            // is_Active value.
-                            search.active_value = station.is_Active.value;
+                            // A station without is_Active gets active value 0, as in its
+                            // ChargingStationDB row.
+                            search.active_value = station.is_Active?.value ?? 0;
                             search.country = station.address?.country;
                             if (!station.connectors.IsNullOrEmpty()) {
                                 foreach (Connector connector in station.connectors) {
@@ -1261,7 +1265,7 @@ namespace Nortetec.Data {
                     search.nortetec_id = station.nortetec_id;
                     search.lat = station.coordinates.lat;
                     search.lon = station.coordinates.lon;
-                    search.active_value = station.is_Active.value;
+                    search.active_value = station.is_Active?.value ?? 0;
                     search.country = station.address?.country;
                     _waitHandle.Wait();
                     _chargingStationConnection.Insert(dbStation2);

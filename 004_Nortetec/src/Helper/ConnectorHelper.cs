@@ -38,7 +38,7 @@ namespace Nortetec.Helper
         public static ImageSource GetPlugImage(int lnmaPlugTypeKey)
         {
             String base64 = null;
-            Dictionary<int, string> mapping = GetIconMapping().Result;
+            Dictionary<int, string> mapping = Task.Run(GetIconMapping).Result;
 
             if (mapping.ContainsKey(lnmaPlugTypeKey))
             {

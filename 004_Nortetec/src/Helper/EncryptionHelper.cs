@@ -12,6 +12,7 @@ namespace Nortetec.Helper
         // ATTRIBUTES
         static String _key = "YOUR_16_BYTE_KEY";
         private static readonly Encoding _encoding = Encoding.UTF8;
+        [ThreadStatic]
         private static PaddedBufferedBlockCipher _cipher;
 
         // METHODS

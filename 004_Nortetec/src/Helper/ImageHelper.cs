@@ -337,6 +337,8 @@ namespace Nortetec.Helper
       surface.Canvas.Flush();
       var snapshot = surface.Snapshot();
       var data = snapshot.Encode();
+      snapshot.Dispose();
+      surface.Dispose();
       // The lambda opens a fresh stream over the same encoded data on each call, so the image
       // source can be read more than once.
       return ImageSource.FromStream(() => data.AsStream());
@@ -369,8 +371,9 @@ namespace Nortetec.Helper
         
         SKRect textBounds = new SKRect();
         paint.MeasureText(text, ref textBounds);
-        // The text shrinks or grows in 5% steps until it crosses 60% of the width. The branch is
-        // chosen by comparing against the full width, not against 60%.
+        // The text shrinks or grows in 5% steps until it crosses 60% of the width; a text without
+        // width (empty or blank) keeps its size. The branch is chosen by comparing against the
+        // full width, not against 60%.
         if (textBounds.Width > rect.Width)
         {
           while (textBounds.Width > rect.Width * 0.6f)
@@ -381,7 +384,7 @@ namespace Nortetec.Helper
         }
         else
         {
-          while (textBounds.Width < rect.Width * 0.6f)
+          while (textBounds.Width > 0 && textBounds.Width < rect.Width * 0.6f)
           {
             paint.TextSize *= 1.05f;
             paint.MeasureText(text, ref textBounds);

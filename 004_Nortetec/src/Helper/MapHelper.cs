@@ -167,8 +167,8 @@ namespace Nortetec.Helper
 
     /// <summary>
     /// Re-clusters existing pins, for example after the region changes. Existing clusters are
-    /// flattened into their members, and search pins are dropped. The members are changed in place.
-    /// region must not be null.
+    /// flattened into their members, and search pins are dropped. The members are left as they are;
+    /// each cluster is a new pin. region must not be null.
     /// </summary>
     public static List<CustomPin> GetClusteredPins(List<CustomPin> pins, MapSpan region)
     {
@@ -219,11 +219,13 @@ namespace Nortetec.Helper
 
         if (!inCluster)
         {
-          pin.IsCluster = false;
-          // The pin becomes its own single-member cluster and serves as the anchor for later pins.
-          pin.ClusteredPins = new List<CustomPin>() { pin };
-          pin.ScreenCoordinates = position;
-          regroupedPins.Add(pin);
+          // A copy of the pin becomes a single-member cluster and serves as the anchor for later
+          // pins, so the pin itself keeps its own type and position.
+          var anchor = new CustomPin(pin.Id, pin.Type, pin.Position);
+          anchor.IsCluster = false;
+          anchor.ClusteredPins = new List<CustomPin>() { pin };
+          anchor.ScreenCoordinates = position;
+          regroupedPins.Add(anchor);
         }
       }
 

@@ -451,8 +451,8 @@ namespace Nortetec.Models
 					return true;
 				}
 			} else {
-				// Other types are compared by reference. Any distinct instance counts as changed.
-				return sourceNote != modifiedNote;
+				// Other types are compared by value, so equal boxed values count as unchanged.
+				return !Equals(sourceNote, modifiedNote);
 			}
 			return false;
 		}

@@ -24,8 +24,8 @@ namespace Nortetec.Models.BackendApi
         {
             query = new Query();
             query.filtered.filter = null;
-            size = limit;
             init(query, position, BackendRequestType.ByDistance);
+            size = limit;
         }
 
         public BackendRequest(Generic.Coordinates position, string distance)

@@ -53,7 +53,7 @@ namespace Nortetec.Models.Gui
         public static readonly BindableProperty NewOrRemovedProperty = BindableProperty.Create(
             nameof(NewOrRemoved),
             typeof(Station.ImageNewOrRemoved),
-            typeof(ImageCarouselModel),
+            typeof(CarouselImage),
             Existing,
             BindingMode.OneWay);
 
@@ -70,7 +70,7 @@ namespace Nortetec.Models.Gui
         public static readonly BindableProperty NameProperty = BindableProperty.Create(
             nameof(Name),
             typeof(string),
-            typeof(ImageCarouselModel),
+            typeof(CarouselImage),
             null,
             BindingMode.OneWay);
 
@@ -85,7 +85,7 @@ namespace Nortetec.Models.Gui
         public static readonly BindableProperty ImageFlagProperty = BindableProperty.Create(
             nameof(ImageFlag),
             typeof(ImageSource),
-            typeof(ImageCarouselModel),
+            typeof(CarouselImage),
             null,
             BindingMode.OneWay);
 

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace Nortetec.Models.Station
 {
 	/// <summary>
-	/// Compared by value and type. GetHashCode throws if either field is null.
+	/// Compared by value and type; a null field hashes as 0.
 	/// </summary>
 	public class Email
 	{
@@ -12,8 +12,8 @@ namespace Nortetec.Models.Station
 
 		public override int GetHashCode()
 		{
-			return value.GetHashCode()
-				^ type.GetHashCode();
+			return (value?.GetHashCode() ?? 0)
+				^ (type?.GetHashCode() ?? 0);
 		}
 
 		public override bool Equals(object obj)
