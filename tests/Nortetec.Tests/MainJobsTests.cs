@@ -2,12 +2,22 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Collections.Generic;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Hosting;
 using Nortetec.Controls;
 using Nortetec.Enums;
 using Nortetec.Helper;
 using Nortetec.Models;
 using Nortetec.Models.Database;
+using Plugin.Geolocator;
 using SQLite;
+using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 
 namespace Nortetec.Tests
@@ -96,6 +106,65 @@ namespace Nortetec.Tests
             app.Do("tap searchButton", "! Address not found  [OK]");
         }
 
+        // The lookup for "Linden" answers after the one for the text typed on: the list keeps the later text's rows.
+        [Fact]
+        public void AddressSuggestionsAreThoseOfTheLatestText()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+            var builder = WebApplication.CreateBuilder();
+            builder.WebHost.UseUrls("http://127.0.0.1:" + StandIn.Port);
+            using var photon = builder.Build();
+            var server = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + _port + "/") };
+            photon.MapGet("/api/", async (string q, string lang) =>
+            {
+                if (q == "Linden") await Task.Delay(2000);
+                return Results.Content(await server.GetStringAsync("api/?q=" + q + "&lang=" + lang), "application/json");
+            });
+            photon.Start();
+            var search = new AddressSearch();
+            var entry = search.FindByName<CustomEntry>("entry");
+
+            entry.Text = "Linden";
+            entry.Text = "Lindenallee 5";
+            Thread.Sleep(4000);
+
+            var rows = search.FindByName<ListView>("suggestions").ItemsSource.Cast<Models.Gui.Address>();
+            Assert.Equal(new[] { "Lindenallee 5, 07749 Jena" }, rows.Select(a => a.ToString()));
+        }
+
+        // The suggestions' selection cleared: no address is picked, and the one picked before stays.
+        [Fact]
+        public void ClearedSuggestionSelectionPicksNoAddress()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+            var search = new AddressSearch();
+            var suggestions = search.FindByName<ListView>("suggestions");
+
+            suggestions.SelectedItem = new Models.Gui.Address { Street = "Lindenallee", Housenumber = "9", Postcode = "99085", City = "Erfurt", Latitude = 50.99, Longitude = 11.04 };
+            suggestions.SelectedItem = null;
+
+            Assert.Equal("Lindenallee 9, 99085 Erfurt", search.FindByName<CustomEntry>("entry").Text);
+        }
+
+        // A cluster's callout set again while it still looks its stations up lists each station once.
+        [Fact]
+        public void ClusterCalloutSetAgainListsEachStationOnce()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+            var callout = new ClusterPinCallout();
+            var pins = new List<CustomPin> { new CustomPin { Id = 999001 }, new CustomPin { Id = 999002 } };
+
+            callout.Pins = pins;
+            callout.Pins = pins;
+            Thread.Sleep(2000);
+
+            var grid = callout.FindByName<Grid>("grid");
+            Assert.Equal((6, 11), (grid.Children.Count, grid.RowDefinitions.Count));
+        }
+
         [Fact]
         public void StationListGivesTheNearestStationsAndOpensOne()
         {
@@ -122,6 +191,89 @@ namespace Nortetec.Tests
             };
 
             Assert.Equal(new[] { 1001L, 1003 }, MapHelper.GetChargingStationsInCurrentPins(stations, pins).Select(s => s.nortetec_id));
+        }
+
+        // Cards taken off their layout no longer follow the GPS position; the ones shown still do.
+        [Fact]
+        public void CardsOffTheirLayoutNoLongerFollowThePosition()
+        {
+            TestPlatform.Init();
+            var database = Data.Database.GetInstance();
+            database.SaveLanguage("en-GB");
+            database.SaveAllowGeoLocation(true);
+            var station = new ChargingStation
+            {
+                coordinates = new Models.Generic.Coordinates { lat = 50.9827, lon = 11.0328 },
+                address = new Models.Station.Address { street = "Bahnhofstraße 2", zip = "99084", city = "Erfurt" },
+                is_Active = new Models.Station.IsActive()
+            };
+            var layout = new StackLayout();
+            var cards = new View[]
+            {
+                new StationDetailsShort { ChargingStation = station }, new StationDetailsShort { ChargingStation = station },
+                new StationListDetails { ChargingStation = station }, new StationListDetails { ChargingStation = station }
+            };
+            string Distance(View card) => card.FindByName<Label>(card is StationListDetails ? "labelDistance" : "Distance").Text;
+            foreach (var card in cards) layout.Children.Add(card);
+            foreach (var card in cards.Where((card, i) => i % 2 == 1)) layout.Children.Remove(card);
+            var before = cards.Select(Distance).ToList();
+
+            Environment.SetEnvironmentVariable("NORTETEC_POSITION", Erfurt);
+            try
+            {
+                CrossGeolocator.Current.StartListeningAsync(TimeSpan.FromSeconds(2), 20).Wait();
+                CrossGeolocator.Current.StopListeningAsync().Wait();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("NORTETEC_POSITION", null);
+                database.SaveAllowGeoLocation(false);
+            }
+
+            Assert.Equal(new[] { true, false, true, false }, cards.Select((card, i) => Distance(card) != before[i]));
+        }
+
+        // A station's image list with a missing entry: the carousel shows the others, in their order.
+        [Fact]
+        public void CarouselSkipsAMissingImage()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+            Models.Station.Image Image(string name, int sort) => new Models.Station.Image { name = name, sort = sort, uri = new Uri("http://127.0.0.1/" + name) };
+            var carousel = new ImageCarousel { Images = new List<Models.Station.Image> { Image("b.jpg", 2), null, Image("a.jpg", 1) } };
+
+            Assert.Equal(new[] { "a.jpg", "b.jpg" }, ((Models.Gui.ImageCarouselModel)carousel.BindingContext).Images.Select(i => i.Name));
+        }
+
+        // Opening hours shown as a link, then a station's plain ones: the label is plain text again.
+        [Fact]
+        public void OpeningHoursOfTheNextStationAreNoLink()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+            ChargingStation Station(string opening) => new ChargingStation { details = new Models.Station.Details { opening = opening } };
+            var information = new MoreInformation(Station("www.erfurt-energie.example"));
+            var label = information.FindByName<Label>("openingHoursLabel");
+
+            information.ClearValues();
+            information.ChargingStation = Station("Mo-So 00:00-24:00");
+
+            Assert.Empty(label.GestureRecognizers);
+            Assert.Equal(Config.Colors.TextColor, label.TextColor);
+        }
+
+        // A button built with no text shows the text set later.
+        [Fact]
+        public void ButtonShowsTheTextSetAfterItIsBuilt()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+            var button = new CustomButton();
+            button.SetValue(Platform.RendererProperty, new DefaultRenderer());
+
+            button.Text = "Go";
+
+            Assert.Contains(button.FindByName<StackLayout>("layout").Children, view => view is CustomLabel label && label.Text == "Go");
         }
 
         [Fact]

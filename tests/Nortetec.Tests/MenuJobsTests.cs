@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
+using Nortetec.Controls;
+using Nortetec.Models.Database;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Nortetec.Tests
@@ -196,6 +201,18 @@ namespace Nortetec.Tests
                 Thread.Sleep(1000);
                 Assert.DoesNotContain("labelName", app.Output.Substring(app.Output.LastIndexOf("== Nortetec.Pages.Menu.AddressesPage")));
             }
+        }
+
+        // A list with a missing address and one without a name: the others are still shown, in name order.
+        [Fact]
+        public void AddressCardsSkipAMissingAddress()
+        {
+            TestPlatform.Init();
+            Data.Database.GetInstance().SaveLanguage("en-GB");
+            var layout = new AddressLayout { Addresses = new List<Address> { new Address { Name = "Work" }, null, new Address(), new Address { Name = "Home" } } };
+
+            var cards = layout.FindByName<Grid>("grid").Children.OfType<AddressControl>();
+            Assert.Equal(new[] { null, "Home", "Work" }, cards.Select(card => card.Address.Name));
         }
 
         [Fact]

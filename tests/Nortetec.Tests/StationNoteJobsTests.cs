@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Nortetec.BackendApi;
+using Nortetec.Controls;
 using Nortetec.Models;
 using Nortetec.Models.Station;
 using SkiaSharp;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Nortetec.Tests
@@ -51,6 +53,16 @@ namespace Nortetec.Tests
             Assert.Equal(("Stadtwerke Erfurt", "Mo-So 00:00-24:00", "YES"), (note.details.name, note.details.opening, note.nortetec_data.open24h));
             var connector = Assert.Single(note.connectors.created);
             Assert.Equal((3680, 2), (connector.watts, connector.connectorCount));
+        }
+
+        // Connectors laid out one to a row (no width yet): every row takes the connector's fixed height.
+        [Fact]
+        public void ConnectorsOneToARowGetTheirRowHeight()
+        {
+            var layout = new ConnectorLayout(new[] { 1, 2, 3 }.Select(ranking => new Connector { ranking = ranking }).ToList());
+
+            var rows = layout.FindByName<Grid>("grid").RowDefinitions.Take(3);
+            Assert.All(rows, row => Assert.True(row.Height.IsAbsolute));
         }
 
         [Fact]

@@ -48,12 +48,12 @@ namespace Nortetec.Controls
 
             if (!_addresses.IsNullOrEmpty())
             {
-                // Sorting changes the caller's list in place, and a null entry or null Name in the
-                // list throws here before the null check in the loop is reached.
+                // Sorting changes the caller's list in place; a null entry or null Name sorts
+                // first, and the loop below skips null entries.
                 _addresses.Sort(
                     (Address c1, Address c2) =>
                     {
-                        return c1.Name.CompareTo(c2.Name);
+                        return string.Compare(c1?.Name, c2?.Name);
                     }
                 );
                 var columnNo = 1;

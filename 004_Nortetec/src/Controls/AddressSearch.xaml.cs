@@ -234,10 +234,10 @@ namespace Nortetec.Controls
             {
                 ObservableCollection<Address> addresses = await Nortetec.API.AddressSearch.GetInstance().GetAddresses(searchString);
                 List<Nortetec.Models.Database.Address> databaseAddresses = Database.GetInstance().GetAddresses();
-                // The entry is checked again after the await, because the user may have cleared it
-                // while the lookup ran. A cleared entry must not get a list filled from the old
-                // search.
-                if (!string.IsNullOrWhiteSpace(entry.Text))
+                // The entry is checked again after the await, because the user may have cleared or
+                // changed it while the lookup ran. A cleared or changed entry must not get a list
+                // filled from the old search.
+                if (entry.Text == searchString)
                 {
                     if (!addresses.IsNullOrEmpty() || !databaseAddresses.IsNullOrEmpty())
                     {
@@ -382,13 +382,19 @@ namespace Nortetec.Controls
         }
         private async void OnListSelection(object sender, SelectedItemChangedEventArgs e)
         {
+            // A cleared selection picks no address.
+            if (e.SelectedItem == null)
+            {
+                return;
+            }
             // Set before the text is replaced below, so the resulting TextChanged does not start a
             // new suggestion lookup for the picked address. OnEntryTextChanged clears the flag
-            // again.
+            // again, or it is cleared here when the text was already the same.
             _listSelection = true;
             entry.Unfocus();
             var address = (Address)e.SelectedItem;
             entry.Text = address.ToString();
+            _listSelection = false;
             Address searchAddress = null;
             HideSuggestions();
             // A latitude or longitude of exactly zero is treated as "no position". Such an entry
@@ -441,10 +447,11 @@ namespace Nortetec.Controls
                 if (address != null)
                 {
                     // Set before the entry is overwritten with the geocoded address, so that text
-                    // change does not open the suggestion list again. It is cleared by the next
-                    // TextChanged.
+                    // change does not open the suggestion list again. It is cleared by that
+                    // TextChanged, or here when the text was already the same.
                     _addressSearch = true;
                     entry.Text = address.ToString();
+                    _addressSearch = false;
                     SearchPositionChanged?.Invoke(this, address);
                 }
                 else

@@ -12,6 +12,7 @@ namespace Nortetec.Controls
     public partial class ClusterPinCallout : ContentView
     {
         private List<CustomPin> _pins;
+        private int _rebuild;
 
         public event EventHandler<CustomPin> PinSelected;
 
@@ -24,7 +25,8 @@ namespace Nortetec.Controls
 
         /// <summary>
         /// Setting the list starts the rebuild at once. The setter returns at the first awaited
-        /// station lookup, before all entries exist.
+        /// station lookup, before all entries exist; a rebuild still awaiting one when the list
+        /// is set again stops there.
         /// </summary>
         public List<CustomPin> Pins
         {
@@ -45,6 +47,7 @@ namespace Nortetec.Controls
         /// </summary>
         private async void AddInformation()
         {
+            var rebuild = ++_rebuild;
             grid.Children.Clear();
             grid.RowDefinitions.Clear();
             
@@ -131,6 +134,11 @@ namespace Nortetec.Controls
                                 });
                             }
                         });
+                    }
+
+                    if (rebuild != _rebuild)
+                    {
+                        return;
                     }
 
                     grid.Children.Add(biv);

@@ -109,6 +109,7 @@ namespace Nortetec.Controls
                         // appended row gets its fixed height only once an item is placed in it.
                         if (index % numberItemsPerRow == 0)
                         {
+                            grid.RowDefinitions[rowNumber].Height = Device.Idiom == TargetIdiom.Phone ? 90 : 110;
                             grid.Children.Add(control, columnNumber, rowNumber);
                             grid.RowDefinitions.Add(new RowDefinition());
                             rowNumber++;

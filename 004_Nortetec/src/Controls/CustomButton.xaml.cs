@@ -73,6 +73,10 @@ namespace Nortetec.Controls
                 {
                     _label.Text = value;
                 }
+                else
+                {
+                    OnPropertyChanged(nameof(Text));
+                }
             }
         }
 
@@ -164,8 +168,8 @@ namespace Nortetec.Controls
             {
                 if (Device.RuntimePlatform == Device.UWP)
                 {
-                    // This is the same Assets prefix used when the image is built, so on UWP the
-                    // stored source already carries the prefix.
+                    // UWP loads bundled images from the Assets folder, so the stored source carries
+                    // the prefix and the image is built from it as it is.
                     _imageSource = ImageSource.FromFile("Assets/" + ((FileImageSource)value).File);
                 }
                 else
@@ -256,10 +260,13 @@ namespace Nortetec.Controls
             set
             {
                 _controlImageType = value;
-                // Unlike the other setters, this one does not raise OnPropertyChanged, so the
-                // layout is not rebuilt. An icon canvas is only created if the type was not None
-                // at the last rebuild; otherwise only the existing canvas is repainted.
+                // An existing icon canvas is only repainted. Without one (the type was None at
+                // the last rebuild), the layout is rebuilt so that the canvas is created.
                 _control?.InvalidateSurface();
+                if (_control == null)
+                {
+                    OnPropertyChanged(nameof(ControlImageType));
+                }
             }
         }
 
@@ -477,7 +484,7 @@ namespace Nortetec.Controls
             }
 
             // A label is created only for non-blank text. Blank text leaves _label null, so the
-            // Text and Enabled setters then update nothing.
+            // Enabled setter then updates nothing and the Text setter rebuilds.
             if (!string.IsNullOrWhiteSpace(_text))
             {
                 _label = new CustomLabel
@@ -545,9 +552,7 @@ namespace Nortetec.Controls
 
                 _image = new Image
                 {
-                    Source = Device.RuntimePlatform == Device.UWP
-                        ? ImageSource.FromFile("Assets/" + ((FileImageSource)_imageSource).File)
-                        : _imageSource,
+                    Source = _imageSource,
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.Center,
                     GestureRecognizers = { tapGestureRecognizer }

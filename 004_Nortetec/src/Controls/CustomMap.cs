@@ -107,18 +107,25 @@ namespace Nortetec.Controls
             {
                 if (_timerIsRunning)
                 {
-                    // Change(-1, -1) stops the old timer from ever firing, so a superseded region
-                    // is never reported.
-                    _timer.Change(-1, -1);
+                    // Dispose stops the old timer from ever firing, so a superseded region is
+                    // never reported, and releases it.
+                    _timer?.Dispose();
                     _timer = null;
                 }
                 _timerIsRunning = true;
-                _timer = new Timer(
+                Timer timer = null;
+                timer = _timer = new Timer(
                     state =>
                     {
                         VisibleRegionChanged?.Invoke(this, VisibleRegion);
-                        _timerIsRunning = false;
-                        _timer = null;                    
+                        timer.Dispose();
+                        // A timer started while this one fired keeps its state, so it can still
+                        // be stopped.
+                        if (_timer == timer)
+                        {
+                            _timerIsRunning = false;
+                            _timer = null;
+                        }
                     }, null, 500, Timeout.Infinite);
             }
 

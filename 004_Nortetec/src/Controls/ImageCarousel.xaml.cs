@@ -43,7 +43,7 @@ namespace Nortetec.Controls
                     var images = new ObservableCollection<CarouselImage>();
                     value.Sort((Image i1, Image i2) =>
                     {
-                        return i1.sort.CompareTo(i2.sort);
+                        return Nullable.Compare(i1?.sort, i2?.sort);
                     });
                     foreach (Image img in value)
                     {

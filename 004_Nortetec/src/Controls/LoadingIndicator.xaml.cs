@@ -22,7 +22,7 @@ namespace Nortetec.Controls
         /// </summary>
         public string Text {
             get {
-                return labelText.Text;
+                return Device.RuntimePlatform == Device.iOS ? labelTextIOS.Text : labelText.Text;
             }
             set {
                 if(Device.RuntimePlatform == Device.iOS)

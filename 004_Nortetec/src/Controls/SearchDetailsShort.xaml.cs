@@ -23,7 +23,7 @@ namespace Nortetec.Controls
         {
             InitializeComponent();
             // The position handler is hooked up only if geolocation was allowed when the card was
-            // built; it is never unhooked here.
+            // built; OnParentSet unhooks it when the card leaves its layout.
             if (Database.GetInstance().GetAllowGeoLocation())
             {
                 CrossGeolocator.Current.PositionChanged += this.OnLocatorPositionChanged;
@@ -103,6 +103,20 @@ namespace Nortetec.Controls
             {
                 double distance = Math.Abs(MapHelper.CalculateDistanceInKM(e.Position.Latitude, e.Position.Longitude, _searchAddress.Latitude, _searchAddress.Longitude));
                 Distance.Text = distance.ToString("0.0", Localize.GetCultureInfo());
+            }
+        }
+
+        /// <summary>
+        /// Taken off its layout, the card stops following the position (the geolocator would
+        /// keep it alive); put on one again, it follows it again.
+        /// </summary>
+        protected override void OnParentSet()
+        {
+            base.OnParentSet();
+            CrossGeolocator.Current.PositionChanged -= this.OnLocatorPositionChanged;
+            if (Parent != null && Database.GetInstance().GetAllowGeoLocation())
+            {
+                CrossGeolocator.Current.PositionChanged += this.OnLocatorPositionChanged;
             }
         }
     }

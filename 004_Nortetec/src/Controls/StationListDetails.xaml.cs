@@ -190,5 +190,19 @@ namespace Nortetec.Controls
         labelDistance.Text = distance.ToString("0.0", Localize.GetCultureInfo());
       }
     }
+
+    /// <summary>
+    /// Taken off its layout, the card stops following the position (the geolocator would keep it
+    /// alive); put on one again, it follows it again.
+    /// </summary>
+    protected override void OnParentSet()
+    {
+      base.OnParentSet();
+      CrossGeolocator.Current.PositionChanged -= this.OnLocatorPositionChanged;
+      if (Parent != null && Database.GetInstance().GetAllowGeoLocation())
+      {
+        CrossGeolocator.Current.PositionChanged += this.OnLocatorPositionChanged;
+      }
+    }
   }
 }
