@@ -3,9 +3,11 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Nortetec.BackendApi;
+using Nortetec.Controls;
 using Nortetec.Models;
 using Nortetec.Models.Station;
 using SkiaSharp;
+using Xamarin.Forms;
 using Xunit;
 
 namespace Nortetec.Tests
@@ -66,6 +68,16 @@ namespace Nortetec.Tests
             Assert.Equal("Willy-Brandt-Platz", note.address.street);
             Assert.Equal(("Stadtwerke Erfurt", "Mo-So 00:00-24:00", "YES"), (note.details.name, note.details.opening, note.nortetec_data.open24h));
             Assert.Equal(new (int?, int)[] { (3680, 2), (7500, 1) }, note.connectors.created.Select(c => (c.watts, c.connectorCount)).OrderBy(c => c.watts));
+        }
+
+        // Connectors laid out one to a row (no width yet): every row takes the connector's fixed height.
+        [Fact]
+        public void ConnectorsOneToARowGetTheirRowHeight()
+        {
+            var layout = new ConnectorLayout(new[] { 1, 2, 3 }.Select(ranking => new Connector { ranking = ranking }).ToList());
+
+            var rows = layout.FindByName<Grid>("grid").RowDefinitions.Take(3);
+            Assert.All(rows, row => Assert.True(row.Height.IsAbsolute));
         }
 
         [Fact]
