@@ -25,12 +25,12 @@ public class CrossProductTests
         Assert.Equal(new[] { @"C:\docs\old.doc" }, activated);
         Assert.Equal(1, selections);
         Assert.Equal(@"C:\docs\old.doc", app.ActiveFile.FullName());
-        Assert.True(app.ActiveFile.IsComaptibilityMode());
+        Assert.True(app.ActiveFile.IsCompatibilityMode());
         Assert.Equal("2013", app.ProductVersionByYear);
         Assert.False(app.IsProtectedView);
 
         word.Open(@"C:\docs\new.docx");
-        Assert.False(app.ActiveFile.IsComaptibilityMode());
+        Assert.False(app.ActiveFile.IsCompatibilityMode());
         word.OpenProtected();
         Assert.Equal(1, protectedViews);
         Assert.True(app.IsProtectedView);
@@ -52,7 +52,7 @@ public class CrossProductTests
         var excel = new Excel.Application { Version = "14.0" };
         var app = new OfficeApplication(excel);
         excel.Open(@"C:\books\old.xls", compatibilityMode: true);
-        Assert.True(app.ActiveFile.IsComaptibilityMode());
+        Assert.True(app.ActiveFile.IsCompatibilityMode());
         Assert.Equal("2010", app.ProductVersionByYear);
         Assert.NotNull(app.excelApp);
 

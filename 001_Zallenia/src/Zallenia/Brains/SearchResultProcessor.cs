@@ -60,7 +60,7 @@ namespace Zallenia.Brains
 
         public void FilterCompatibilityModeCommands()
         {
-            bool isCompatible = Globals.ThisAddIn.Application.ActiveFile.IsComaptibilityMode();
+            bool isCompatible = Globals.ThisAddIn.Application.ActiveFile.IsCompatibilityMode();
 
             for (int i = 0; i < commands.Count; ++i)
             {

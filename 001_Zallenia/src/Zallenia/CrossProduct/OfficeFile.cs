@@ -30,7 +30,7 @@ namespace Zallenia.CrossProduct
 		/// <summary>
 		/// True when the file is open in the format of an older version
 		/// </summary>
-		public bool IsComaptibilityMode()
+		public bool IsCompatibilityMode()
 		{
 			if (file is Word.Document) return ((Word.Document)file).CompatibilityMode < currentWordMode;
 			if (file is Excel.Workbook) return ((Excel.Workbook)file).Excel8CompatibilityMode;
