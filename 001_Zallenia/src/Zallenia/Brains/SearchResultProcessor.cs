@@ -265,7 +265,7 @@ namespace Zallenia.Brains
         /// A stable partition: enabled commands whose parent tab is available, or that are not
         /// ribbon commands, come first; the rest follow.
         /// </summary>
-        public static void ReorderingComandsByEnabling(List<SearchResult> commands)
+        public static void ReorderingCommandsByEnabling(List<SearchResult> commands)
         {
             List<SearchResult> enabledCommands = new List<SearchResult>();
             List<SearchResult> disabledCommands = new List<SearchResult>();
@@ -289,7 +289,7 @@ namespace Zallenia.Brains
             commands.AddRange(disabledCommands);
         }
 
-        public static void ReorderingCommandsByRang(List<SearchResult> commands, bool workingWithExactCommands)
+        public static void ReorderingCommandsByRank(List<SearchResult> commands, bool workingWithExactCommands)
         {
             List<SearchResult> ribbonCommands = new List<SearchResult>();
             List<SearchResult> innerRibbonCommands = new List<SearchResult>();
@@ -320,9 +320,9 @@ namespace Zallenia.Brains
             // first.
             if (!workingWithExactCommands)
             {
-                ReorderingComandsByEnabling(ribbonCommands);
-                ReorderingComandsByEnabling(innerRibbonCommands);
-                ReorderingComandsByEnabling(backstageCommands);
+                ReorderingCommandsByEnabling(ribbonCommands);
+                ReorderingCommandsByEnabling(innerRibbonCommands);
+                ReorderingCommandsByEnabling(backstageCommands);
             }
 
             commands.Clear();

@@ -75,15 +75,15 @@ namespace Zallenia.Brains
             commandsWithExactCaptions =
                 SearchResultProcessor.PullExactCaptionsToTop(currentCommands, stringQuery);
 
-            SearchResultProcessor.ReorderingCommandsByRang(commandsWithExactCaptions, true);
-            SearchResultProcessor.ReorderingComandsByEnabling(commandsWithExactCaptions);
+            SearchResultProcessor.ReorderingCommandsByRank(commandsWithExactCaptions, true);
+            SearchResultProcessor.ReorderingCommandsByEnabling(commandsWithExactCaptions);
 
             for (int i = 0; i <= percentLevel; i++)
             {
                 commandsWithDifferenceRank[i] =
                     SearchResultProcessor.ReorderByEqualKeywordsCount(
                         currentCommands, query, percentLevel - i);
-                SearchResultProcessor.ReorderingCommandsByRang(commandsWithDifferenceRank[i], false);
+                SearchResultProcessor.ReorderingCommandsByRank(commandsWithDifferenceRank[i], false);
             }
 
             currentCommands.Clear();
