@@ -39,7 +39,7 @@ namespace Zallenia.VoiceRecognition
             recognizeWorker.DoWork += new DoWorkEventHandler(recognizeWorker_DoWork);
             recognizeWorker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(recognizeWorker_RunWorkerCompleted);
 
-            voiceToText.RecordeingStarted += new EventHandler(voiceToText_RecordeingStarted);
+            voiceToText.RecordingStarted += new EventHandler(voiceToText_RecordingStarted);
             voiceToText.RecordingStopped += new EventHandler(voiceToText_RecordingStopped);
             voiceToText.CantUnderstand += new EventHandler(voiceToText_CantUnderstand);
             voiceToText.NoConnectionError += new EventHandler(voiceToText_NoConnectionError);
@@ -83,7 +83,7 @@ namespace Zallenia.VoiceRecognition
         /// Each VoiceText event hides the progress indicator first, then pushes the chatbot reply
         /// for its own key.
         /// </summary>
-        private void voiceToText_RecordeingStarted(object sender, EventArgs e)
+        private void voiceToText_RecordingStarted(object sender, EventArgs e)
         {
             Globals.ThisAddIn.TaskPaneManager.HideProgressIndicator();
             Globals.ThisAddIn.TaskPaneManager.PushMessageToDialog(Brains.Data.chatbot.GetReply("_listening"), false, true);

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 namespace bralador.ext
 {
     [JsonObject(MemberSerialization.OptIn)]
-    public class GoogleHypothesa
+    public class GoogleHypothesis
     {
         [JsonProperty]
         public string utterance { get; set; }
@@ -22,6 +22,6 @@ namespace bralador.ext
         public string id { get; set; }
 
         [JsonProperty]
-        public GoogleHypothesa[] hypotheses { get; set; }
+        public GoogleHypothesis[] hypotheses { get; set; }
     }
 }

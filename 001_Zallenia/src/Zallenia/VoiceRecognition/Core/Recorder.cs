@@ -11,7 +11,7 @@ namespace Zallenia.VoiceRecognition.Core
 {
     public class Recorder
     {
-        const short LEVEL_THREASHOLD = 140;
+        const short LEVEL_THRESHOLD = 140;
         const int LEVEL_STEPS_TO_STOP = 12;
 
         WaveInEvent waveInStream;
@@ -75,10 +75,10 @@ namespace Zallenia.VoiceRecognition.Core
                 if ( stepsCounter < -1 )
                     stepsCounter++;
 
-                if ( stepsCounter >= -1 && val > LEVEL_THREASHOLD )
+                if ( stepsCounter >= -1 && val > LEVEL_THRESHOLD )
                     stepsCounter = 0;
 
-                if ( stepsCounter >= 0 && val < LEVEL_THREASHOLD )
+                if ( stepsCounter >= 0 && val < LEVEL_THRESHOLD )
                     stepsCounter++;
 
                 if ( stepsCounter == LEVEL_STEPS_TO_STOP )
@@ -110,7 +110,7 @@ namespace Zallenia.VoiceRecognition.Core
 
     public class VoiceText
     {
-        public event EventHandler RecordeingStarted;
+        public event EventHandler RecordingStarted;
         public event EventHandler RecordingStopped;
         public event EventHandler CantUnderstand;
         public event EventHandler CantHear;
@@ -135,8 +135,8 @@ namespace Zallenia.VoiceRecognition.Core
 
             Recorder recorder = new Recorder();
             recorder.Start( fileTofill );
-            if ( RecordeingStarted != null )
-                RecordeingStarted( this, new EventArgs() );
+            if ( RecordingStarted != null )
+                RecordingStarted( this, new EventArgs() );
 
             int cnt = 0;
             while ( !this.stopFlag && !recorder.StopFlag && ( cnt * 100 < max_seconds * 1000 || recorder.Talking ) )
