@@ -63,7 +63,7 @@ public class BrainsTests
         Data.chatbot.SetVariable("product", Globals.ThisAddIn.ProductName);
         Data.unavailabilityReasonsChatbot = new Chatbot();
         Data.unavailabilityReasonsChatbot.LoadKnowledgeBase(Resource("{0}.unavailabilityReasons.{1}.{2}.vkb"));
-        Data.synonimizer = Synonimizer.Load(Resource("{0}.synonyms.csv"), Data.LemmLanguage);
+        Data.synonymizer = Synonymizer.Load(Resource("{0}.synonyms.csv"), Data.LemmLanguage);
 
         var data = (Data)FormatterServices.GetUninitializedObject(typeof(Data));
         typeof(Data).GetField("tabsBindingMutex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(data, new Semaphore(1, 1));

@@ -69,7 +69,7 @@ namespace Zallenia.Brains
 		public static string LemmLanguage = "Russian";
 
 		public Zallenia.Lucene.CommandData commandData;
-		public static Zallenia.Lucene.Searcher.Synonimizer synonimizer = null;
+		public static Zallenia.Lucene.Searcher.Synonymizer synonymizer = null;
 		public static Zallenia.Brains.Chat.Chatbot chatbot = null;
 		public static Zallenia.Brains.Chat.Chatbot unavailabilityReasonsChatbot = null;
 		public static Zallenia.Hinter.HintsLister hinter = null;
@@ -266,7 +266,7 @@ namespace Zallenia.Brains
 
 			using (var streamReader = new StreamReader(stream))
 			{
-				synonimizer = Lucene.Searcher.Synonimizer.Load(streamReader, LemmLanguage);
+				synonymizer = Lucene.Searcher.Synonymizer.Load(streamReader, LemmLanguage);
 			}
 		}
 		private static void loadChatBot()
@@ -334,7 +334,7 @@ namespace Zallenia.Brains
 			if (unavailabilityReasonsChatbot == null)
 				loadUnavailabilityChatBot();
 
-			if (synonimizer == null)
+			if (synonymizer == null)
 				loadSynonyms();
 		}
 

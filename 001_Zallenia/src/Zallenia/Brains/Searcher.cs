@@ -47,7 +47,7 @@ namespace Zallenia.Brains
             Query query = new Query(stringQuery);
             SpellQueryExtender.Extend(query, Data.LemmLanguage);
             
-            Data.synonimizer.ExtendQuery(query);
+            Data.synonymizer.ExtendQuery(query);
 
             // Polls every 100 ms until the command data appears. There is no timeout, so the call
             // blocks for as long as the data stays null.

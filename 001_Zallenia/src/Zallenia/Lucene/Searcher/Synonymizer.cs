@@ -9,23 +9,23 @@ namespace Zallenia.Lucene.Searcher
     /// <summary>
     /// Synonyms from a csv file, one group a line, words separated by ';'. Words match by normal form.
     /// </summary>
-    public class Synonimizer
+    public class Synonymizer
     {
         private readonly Dictionary<string, string[]> groups = new Dictionary<string, string[]>();
         private Lemmatizer lemmatizer;
 
-        public static Synonimizer Load(TextReader reader, string language)
+        public static Synonymizer Load(TextReader reader, string language)
         {
-            var synonimizer = new Synonimizer { lemmatizer = Lemmatizer.GetInstance(language) };
+            var synonymizer = new Synonymizer { lemmatizer = Lemmatizer.GetInstance(language) };
             string line;
             while ((line = reader.ReadLine()) != null)
             {
                 var group = line.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(word => word.Trim().ToLower()).Where(word => word.Length > 0).ToArray();
                 foreach (var word in group)
-                    synonimizer.groups[synonimizer.normalForm(word)] = group;
+                    synonymizer.groups[synonymizer.normalForm(word)] = group;
             }
-            return synonimizer;
+            return synonymizer;
         }
 
         private string normalForm(string word)
