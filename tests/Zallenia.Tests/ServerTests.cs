@@ -21,8 +21,8 @@ namespace Zallenia.Tests
             Version current = typeof(Updates).Assembly.GetName().Version;
             string newer = new Version(current.Major, current.Minor, current.Build, current.Revision + 1).ToString();
             string found = null, error = null;
-            EventHandler<UpdatesEventHandler> onFound = (s, e) => found = e.Version;
-            EventHandler<UpdateErrorEventHandler> onError = (s, e) => error = e.Error;
+            EventHandler<UpdatesEventArgs> onFound = (s, e) => found = e.Version;
+            EventHandler<UpdateErrorEventArgs> onError = (s, e) => error = e.Error;
             Updates.UpdatesFound += onFound;
             Updates.UpdateError += onError;
             try

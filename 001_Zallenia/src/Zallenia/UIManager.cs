@@ -116,12 +116,12 @@ namespace Zallenia
 
 		#region Update events
 
-		void Updates_UpdateError(object sender, UpdateErrorEventHandler e)
+		void Updates_UpdateError(object sender, UpdateErrorEventArgs e)
 		{
 			Globals.ThisAddIn.TaskPaneManager.PushMessageToDialog(Data.chatbot.GetReply("_updateError"), false);
 		}
 
-		void Updates_UpdatesFound(object sender, UpdatesEventHandler e)
+		void Updates_UpdatesFound(object sender, UpdatesEventArgs e)
 		{
 			BalloonTag tag = null;
 			tag = new BalloonTag(string.Format(Data.chatbot.GetReply("_updatesAvailable"), e.Version));

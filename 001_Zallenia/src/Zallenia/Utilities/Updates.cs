@@ -7,21 +7,21 @@ using System.Windows;
 
 namespace Zallenia.Utilities
 {
-    public class UpdatesEventHandler : EventArgs
+    public class UpdatesEventArgs : EventArgs
     {
         public string Version { get; private set; }
 
-        public UpdatesEventHandler( string version )
+        public UpdatesEventArgs( string version )
         {
             this.Version = version;
         }
     }
 
-    public class UpdateErrorEventHandler : EventArgs
+    public class UpdateErrorEventArgs : EventArgs
     {
         public string Error { get; private set; }
 
-        public UpdateErrorEventHandler( string error )
+        public UpdateErrorEventArgs( string error )
         {
             this.Error = error;
         }
@@ -36,9 +36,9 @@ namespace Zallenia.Utilities
 
         private static string urlToDownload = null;
 
-        public static event EventHandler<UpdatesEventHandler> UpdatesFound;
+        public static event EventHandler<UpdatesEventArgs> UpdatesFound;
             
-        public static event EventHandler<UpdateErrorEventHandler> UpdateError;
+        public static event EventHandler<UpdateErrorEventArgs> UpdateError;
             
         
 
@@ -73,7 +73,7 @@ namespace Zallenia.Utilities
                     if ( newVersion > v )
                     {
                         if ( UpdatesFound != null )
-                            UpdatesFound( null, new UpdatesEventHandler( version ) );
+                            UpdatesFound( null, new UpdatesEventArgs( version ) );
                     }
                 }
             }
@@ -95,7 +95,7 @@ namespace Zallenia.Utilities
             catch ( Exception e )
             {
                 if ( UpdateError != null )
-                    UpdateError( null, new UpdateErrorEventHandler( e.Message ) );
+                    UpdateError( null, new UpdateErrorEventArgs( e.Message ) );
 
                 return false;
             }
