@@ -137,7 +137,7 @@ namespace Zallenia.Brains
 			if (hinter == null)
 			{
 				hinter = new Zallenia.Hinter.HintsLister(commandData);
-				var hinternerLoadStream =
+				var hintsSettingsStream =
 					assembly.GetManifestResourceStream(
 						String.Format("Zallenia.data.{0}.hintsSettings.{1}.{2}.xml",
 							languagePrefix,
@@ -146,11 +146,11 @@ namespace Zallenia.Brains
 
 				// A missing hints settings resource is allowed; LoadSettings receives null
 				// instead.
-				if (hinternerLoadStream == null)
+				if (hintsSettingsStream == null)
 					hinter.LoadSettings(null);
 				else
 				{
-					using (var streamReader = new StreamReader(hinternerLoadStream))
+					using (var streamReader = new StreamReader(hintsSettingsStream))
 					{
 						hinter.LoadSettings(streamReader);
 					}

@@ -147,17 +147,17 @@ namespace Zallenia.Hinter
                 var queryTokens = query.ToLower().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var queryToken in queryTokens)
                 {
-                    bool tokenMathces = false;
+                    bool tokenMatches = false;
                     foreach (var token in tokens)
                     {
                         if (token.StartsWith(queryToken))
                         {
-                            tokenMathces = true;
+                            tokenMatches = true;
                             break;
                         }
                     }
 
-                    if (!tokenMathces)
+                    if (!tokenMatches)
                         return false;
                 }
 

@@ -56,15 +56,15 @@ namespace Zallenia.Utilities
 
         private static void logSynchroniously( string text )
         {
-            string afolder = AppData.GetFolder();
-            string file = Path.Combine( afolder, string.Format( "chatlog-{0}.txt", Globals.ThisAddIn.Application.ProductName ) );
+            string appDataFolder = AppData.GetFolder();
+            string file = Path.Combine( appDataFolder, string.Format( "chatlog-{0}.txt", Globals.ThisAddIn.Application.ProductName ) );
             lock ( logFileMutex )
                 try
                 {
                     using ( StreamWriter sw = File.AppendText( file ) )
                         sw.WriteLine( DateTime.Now.ToString( "hh:mm:ss" ) + ":\t " + text );
                     
-                    string idFile = Path.Combine( afolder, "id.txt" );
+                    string idFile = Path.Combine( appDataFolder, "id.txt" );
                     if (!File.Exists(idFile))
                     {
                         File.WriteAllText(idFile, Guid.NewGuid().ToString());
@@ -85,11 +85,11 @@ namespace Zallenia.Utilities
             lock ( logFileMutex )
                 try
                 {
-                    string afolder = AppData.GetFolder();
-                    string file = Path.Combine(afolder, 
+                    string appDataFolder = AppData.GetFolder();
+                    string file = Path.Combine(appDataFolder, 
                         string.Format("chatlog-{0}.txt", Globals.ThisAddIn.Application.ProductName));
 
-                    string idFile = Path.Combine(afolder, "id.txt");
+                    string idFile = Path.Combine(appDataFolder, "id.txt");
 
                     string id = File.ReadAllText(idFile);
 

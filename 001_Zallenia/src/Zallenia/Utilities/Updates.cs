@@ -60,17 +60,17 @@ namespace Zallenia.Utilities
 
                 if ( !string.IsNullOrEmpty( version ) && isWebUrl( urlToDownload ) )
                 {
-                    string[] ary = version.Split( new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries );
-                    Version v = Assembly.GetExecutingAssembly().GetName().Version;
+                    string[] versionParts = version.Split( new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries );
+                    Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
-                    int major = int.Parse( ary[0] );
-                    int minor = int.Parse( ary[1] );
-                    int build = int.Parse( ary[2] );
-                    int rev = int.Parse( ary[3] );
+                    int major = int.Parse( versionParts[0] );
+                    int minor = int.Parse( versionParts[1] );
+                    int build = int.Parse( versionParts[2] );
+                    int rev = int.Parse( versionParts[3] );
 
                     Version newVersion = new Version( major, minor, build, rev );
 
-                    if ( newVersion > v )
+                    if ( newVersion > currentVersion )
                     {
                         if ( UpdatesFound != null )
                             UpdatesFound( null, new UpdatesEventArgs( version ) );
