@@ -70,15 +70,15 @@ namespace Zallenia.VoiceRecognition.Core
                     flakeWriter.Write( new AudioBuffer( pcm, e.Buffer, e.BytesRecorded / 2 ) );
                 }
 
-                short val = Math.Abs( BitConverter.ToInt16( e.Buffer, 0 ) );
+                short level = Math.Abs( BitConverter.ToInt16( e.Buffer, 0 ) );
 
                 if ( stepsCounter < -1 )
                     stepsCounter++;
 
-                if ( stepsCounter >= -1 && val > LEVEL_THRESHOLD )
+                if ( stepsCounter >= -1 && level > LEVEL_THRESHOLD )
                     stepsCounter = 0;
 
-                if ( stepsCounter >= 0 && val < LEVEL_THRESHOLD )
+                if ( stepsCounter >= 0 && level < LEVEL_THRESHOLD )
                     stepsCounter++;
 
                 if ( stepsCounter == LEVEL_STEPS_TO_STOP )
@@ -119,7 +119,7 @@ namespace Zallenia.VoiceRecognition.Core
 
         bool stopFlag = false;
 
-        public VoiceTextData RecordText( int max_seconds )
+        public VoiceTextData RecordText( int maxSeconds )
         {
             VoiceTextData res = new VoiceTextData();
             this.stopFlag = false;
@@ -131,23 +131,23 @@ namespace Zallenia.VoiceRecognition.Core
                 return res;
             }
 
-            string fileTofill = Path.GetTempFileName();
+            string flacFile = Path.GetTempFileName();
 
             Recorder recorder = new Recorder();
-            recorder.Start( fileTofill );
+            recorder.Start( flacFile );
             if ( RecordingStarted != null )
                 RecordingStarted( this, new EventArgs() );
 
-            int cnt = 0;
-            while ( !this.stopFlag && !recorder.StopFlag && ( cnt * 100 < max_seconds * 1000 || recorder.Talking ) )
+            int ticks = 0;
+            while ( !this.stopFlag && !recorder.StopFlag && ( ticks * 100 < maxSeconds * 1000 || recorder.Talking ) )
             {
                 Thread.Sleep( 100 );
-                cnt++;
+                ticks++;
             }
 
             recorder.Stop();
 
-            if ( cnt < 15 )
+            if ( ticks < 15 )
                 return null;
 
             if ( !recorder.Talked )
@@ -166,7 +166,7 @@ namespace Zallenia.VoiceRecognition.Core
             GoogleResponse recognized = null;
             try
             {
-                recognized = recognizer.RecognizeFlac( fileTofill );
+                recognized = recognizer.RecognizeFlac( flacFile );
             }
             catch ( System.Net.WebException ex )
             {
@@ -198,19 +198,19 @@ namespace Zallenia.VoiceRecognition.Core
                 return null;
             }
 
-            File.Delete( fileTofill );
+            File.Delete( flacFile );
 
-            string res_word = string.Empty;
+            string recognizedText = string.Empty;
             if ( recognized.hypotheses.Length > 0 )
             {
-                res_word = recognized.hypotheses[0].utterance;
-                res_word = res_word.Replace("стас", "вставь");
+                recognizedText = recognized.hypotheses[0].utterance;
+                recognizedText = recognizedText.Replace("стас", "вставь");
             }
 
             try
             {
                 res.Rating = recognized.hypotheses[0].confidence;
-                res.Recognized = res_word;
+                res.Recognized = recognizedText;
             }
             catch
             {
