@@ -13,7 +13,7 @@ namespace Zallenia.Brains
 {
     public class Runner
     {
-        private Zallenia.Lucene.Command lastRunnedCommand;
+        private Zallenia.Lucene.Command lastCommand;
         private Data dataSource;
 
         public event EventHandler<AIMessageEventArgs> ReplyToUser;
@@ -206,7 +206,7 @@ namespace Zallenia.Brains
         /// </summary>
         public void RunCommand(Zallenia.Lucene.Command command)
         {
-            lastRunnedCommand = command;
+            lastCommand = command;
 
             // Blocks the caller until the tab binding started by the searcher finishes. The
             // availability check and the execution below rely on that binding.
@@ -274,7 +274,7 @@ namespace Zallenia.Brains
         /// </summary>
         public void ShowHowToRunCommand(Zallenia.Lucene.Command command)
         {
-            lastRunnedCommand = command;
+            lastCommand = command;
             if (!Globals.ThisAddIn.Application.ShowRibbon())
             {
                 fireReplyToUser(Data.chatbot.GetReply("_restoreRibbon"));
@@ -307,10 +307,10 @@ namespace Zallenia.Brains
         {
             if (command is RibbonCommand)
             {
-                RibbonCommand rset = command as RibbonCommand;
-                if (!rset.IsParentTabAvailable())
+                RibbonCommand ribbonCommand = command as RibbonCommand;
+                if (!ribbonCommand.IsParentTabAvailable())
                     return false;
-                return command.IsEnabled() && rset.IsVisible();
+                return command.IsEnabled() && ribbonCommand.IsVisible();
             }
             else
                 return command.IsEnabled();
@@ -330,14 +330,14 @@ namespace Zallenia.Brains
             }
             else if (command is RibbonCommand)
             {
-                RibbonCommand setCommand = command as RibbonCommand;
-                string contextObject = setCommand.ContextObject;
+                RibbonCommand ribbonCommand = command as RibbonCommand;
+                string contextObject = ribbonCommand.ContextObject;
                 string reason;
-                if (setCommand.IsParentTabAvailable()) 
+                if (ribbonCommand.IsParentTabAvailable()) 
                 {
                     reason = null;
-                    if (setCommand.ControlName != null) // WARNING условие нераспространяется на non-ribbon комманд
-                        reason = Data.unavailabilityReasonsChatbot.GetReply(setCommand.ControlName);
+                    if (ribbonCommand.ControlName != null) // WARNING условие нераспространяется на non-ribbon комманд
+                        reason = Data.unavailabilityReasonsChatbot.GetReply(ribbonCommand.ControlName);
 
                     if (reason != null)
                             return reason;
@@ -348,9 +348,9 @@ namespace Zallenia.Brains
                 else
                 {
                     string retVal = null;
-                    if (setCommand.ContextObject == null) 
+                    if (ribbonCommand.ContextObject == null) 
                     {
-                        retVal = string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), setCommand.ParentTabName);
+                        retVal = string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), ribbonCommand.ParentTabName);
                         return retVal;
                     }
                     // A reply keyed per context object takes precedence. Only when none exists is
@@ -376,27 +376,27 @@ namespace Zallenia.Brains
 
             if (command is RibbonCommand)
             {
-                RibbonCommand setCommand = command as RibbonCommand;
-                if (!setCommand.IsParentTabAvailable())
+                RibbonCommand ribbonCommand = command as RibbonCommand;
+                if (!ribbonCommand.IsParentTabAvailable())
                 {
-                    if (setCommand.ContextObject == null)
+                    if (ribbonCommand.ContextObject == null)
                     {
-                        reason = string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), setCommand.ParentTabName);
+                        reason = string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), ribbonCommand.ParentTabName);
                     }
                     else
                     {
-                        reason = Data.chatbot.GetReply("_showRibbonUnavailable:" + setCommand.ContextObject);
+                        reason = Data.chatbot.GetReply("_showRibbonUnavailable:" + ribbonCommand.ContextObject);
                         if (reason == null)
                         {
-                            string contextObject = Lemmatizer.GetInstance(Data.LemmLanguage).GetAccusative(setCommand.ContextObject);
+                            string contextObject = Lemmatizer.GetInstance(Data.LemmLanguage).GetAccusative(ribbonCommand.ContextObject);
                             reason = string.Format(
                                         Data.chatbot.GetReply("_showRibbonUnavailable"),
-                                        setCommand.ParentTabName,
+                                        ribbonCommand.ParentTabName,
                                         contextObject);
                         }
                     }
                 }
-                else if (!setCommand.IsVisible())
+                else if (!ribbonCommand.IsVisible())
                 {
                     reason = Data.chatbot.GetReply("_cantShowApplicationCommand");
                 }
@@ -419,8 +419,8 @@ namespace Zallenia.Brains
 
         public void Redo()
         {
-            if (lastRunnedCommand != null)
-                RunCommand(lastRunnedCommand);
+            if (lastCommand != null)
+                RunCommand(lastCommand);
         }
     }
 
