@@ -174,25 +174,23 @@ namespace Zallenia.Brains
             return backstageCommands;
         }
 
-        public static int GetCountOfGroups(string s1)
+        public static int GetCountOfGroups(string text)
         {
-            string[] s1sep;
-            s1sep = SimpleTokenizer.DivideToWords(s1).ToArray();
-            return s1sep.Length;
+            return SimpleTokenizer.DivideToWords(text).Count();
         }
 
         /// <summary>
-        /// Counts query words of four or more characters whose lemma matches a word in s2. Each
-        /// word of s2 counts once, because a matched word is blanked, and each query row adds at
+        /// Counts query words of four or more characters whose lemma matches a word in text. Each
+        /// word of text counts once, because a matched word is blanked, and each query row adds at
         /// most one match.
         /// </summary>
-        static int countEqualKeyWordsInTokens(List<string> query, string s2)
+        static int countEqualKeyWordsInTokens(List<string> query, string text)
         {
             List<string[]> queryTokens = new List<string[]>();
             foreach(var row in query) 
                         queryTokens.Add(SimpleTokenizer.DivideToWords(row).ToArray());
 
-            var tokensStr2 = SimpleTokenizer.DivideToWords(s2).ToArray();
+            var textTokens = SimpleTokenizer.DivideToWords(text).ToArray();
 
             int counter = 0;
             for (int i = 0; i < queryTokens.Count; i++)
@@ -203,17 +201,17 @@ namespace Zallenia.Brains
                     if (tokensQueryRow[j].Length < 4)
                         continue;
 
-                    string s = Lemmatizer.GetInstance(Data.LemmLanguage).GetNormalForm(tokensQueryRow[j]).ToLower();
-                    for (int k = 0; k < tokensStr2.Length; k++)
+                    string queryLemma = Lemmatizer.GetInstance(Data.LemmLanguage).GetNormalForm(tokensQueryRow[j]).ToLower();
+                    for (int k = 0; k < textTokens.Length; k++)
                     {
-                        if (string.IsNullOrEmpty(tokensStr2[k]))
+                        if (string.IsNullOrEmpty(textTokens[k]))
                             continue;
 
-                        string s1 = Lemmatizer.GetInstance(Data.LemmLanguage).GetNormalForm(tokensStr2[k]).ToLower();
-                        if (s == s1)
+                        string textLemma = Lemmatizer.GetInstance(Data.LemmLanguage).GetNormalForm(textTokens[k]).ToLower();
+                        if (queryLemma == textLemma)
                         {
                             counter += 1;
-                            tokensStr2[k] = "";
+                            textTokens[k] = "";
                             // Setting j to the row length ends the loop over this row after the
                             // first match.
                             j = tokensQueryRow.Length; //go to next word in query
@@ -238,11 +236,8 @@ namespace Zallenia.Brains
             List<SearchResult> reorderedCommands = new List<SearchResult>();
             for (int i = 0; i < count; i++)
             {                
-                int countEqualKeyWordsInCaption = 0;
-                int countEqualKeyWordsInDescription = 0;
-
-                countEqualKeyWordsInCaption = countEqualKeyWordsInTokens(query.CompileWithoutJoining(), commands[i].Command.Caption);
-                countEqualKeyWordsInDescription = countEqualKeyWordsInTokens(query.CompileWithoutJoining(), commands[i].Command.Description);
+                int countEqualKeyWordsInCaption = countEqualKeyWordsInTokens(query.CompileWithoutJoining(), commands[i].Command.Caption);
+                int countEqualKeyWordsInDescription = countEqualKeyWordsInTokens(query.CompileWithoutJoining(), commands[i].Command.Description);
 
                 if (countEqualKeyWordsInCaption < countEqualKeyWordsInDescription)
                     countEqualKeyWordsInCaption = countEqualKeyWordsInDescription;
@@ -273,7 +268,7 @@ namespace Zallenia.Brains
             for (int i=0; i<commands.Count; i++)
             {
                 SearchResult sr = commands[i];
-                if ((sr.Command as Lucene.Command).IsEnabled())
+                if (sr.Command.IsEnabled())
                 {
                     if (!(sr.Command is RibbonCommand) || (sr.Command as RibbonCommand).IsParentTabAvailable())
                     {
