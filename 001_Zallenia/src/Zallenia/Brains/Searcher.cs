@@ -57,13 +57,13 @@ namespace Zallenia.Brains
             queuedCommands.Clear();
             currentCommands = dataSource.commandData.Search(query).ToList();
 
-            SearchResultProcessor srp = new SearchResultProcessor(
-                currentCommands.Select(result => result.Command as Zallenia.Lucene.Command));
-            srp.FilterDisabledDuplicates();
-            srp.FilterCompatibilityModeCommands();
-            srp.RemoveInvisibleRibbonCommands();
-            srp.RemoveFilteredItems(currentCommands);
-            wereAnyCommandsFiltered = srp.WereAnyCommandsFiltered;
+            SearchResultProcessor processor = new SearchResultProcessor(
+                currentCommands.Select(result => result.Command));
+            processor.FilterDisabledDuplicates();
+            processor.FilterCompatibilityModeCommands();
+            processor.RemoveInvisibleRibbonCommands();
+            processor.RemoveFilteredItems(currentCommands);
+            wereAnyCommandsFiltered = processor.WereAnyCommandsFiltered;
 
             int percentLevel = SearchResultProcessor.GetCountOfGroups(stringQuery);
             // Holds percentLevel + 1 groups. The loop below fills each index from percentLevel
@@ -100,7 +100,7 @@ namespace Zallenia.Brains
 
         public IEnumerable<Zallenia.Lucene.Command> GetCommands()
         {
-            return currentCommands.Select(command => command.Command as Zallenia.Lucene.Command);
+            return currentCommands.Select(command => command.Command);
         }
 
         public void GetMore()
@@ -122,29 +122,29 @@ namespace Zallenia.Brains
         {
             if (currentCommands.Count <= MaxCommandsPerServing)
                 return;
-            float[] differKoef = new float[currentCommands.Count - 1];
-            float maxKoef = 0;
+            float[] differences = new float[currentCommands.Count - 1];
+            float maxDifference = 0;
             // When every gap is zero, no cut point is found and the index stays at Count. The
             // fallback then caps the list at MaxCommandsPerServing.
-            int maxKoefIndex = currentCommands.Count;
+            int cutIndex = currentCommands.Count;
             for (int i = 0; i < currentCommands.Count - 1; ++i)
             {
-                differKoef[i] = Math.Abs(currentCommands[i].Confidence 
+                differences[i] = Math.Abs(currentCommands[i].Confidence 
                     - currentCommands[i + 1].Confidence);
-                if (differKoef[i] > maxKoef)
+                if (differences[i] > maxDifference)
                 {
-                    maxKoef = differKoef[i];
-                    maxKoefIndex = i + 1;
+                    maxDifference = differences[i];
+                    cutIndex = i + 1;
                 }
             }
 
-            if (maxKoefIndex == currentCommands.Count)//если не было обнаружено точки разрыва
-                if (maxKoefIndex > MaxCommandsPerServing)
-                    maxKoefIndex = MaxCommandsPerServing;//максимум три результата будет выводиться
+            if (cutIndex == currentCommands.Count)//если не было обнаружено точки разрыва
+                if (cutIndex > MaxCommandsPerServing)
+                    cutIndex = MaxCommandsPerServing;//максимум три результата будет выводиться
 
-            if (maxKoefIndex < currentCommands.Count)
+            if (cutIndex < currentCommands.Count)
             {
-                for (int i = currentCommands.Count - 1; i >= maxKoefIndex; --i)
+                for (int i = currentCommands.Count - 1; i >= cutIndex; --i)
                 {
                     // Inserting at index 0 while walking backward keeps the queued items in their
                     // original order, ahead of items queued earlier.
