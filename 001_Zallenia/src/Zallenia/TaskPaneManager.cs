@@ -63,7 +63,7 @@ namespace Zallenia
 				}
 				dialogBox = (((control.Controls[0] as System.Windows.Forms.Integration.ElementHost).Child) as DialogBox);
 				docDialogTaskPane = Globals.ThisAddIn.CustomTaskPanes.Add(control, ZalleniaDialogBoxCaption, activeWindow);
-			docDialogTaskPane.VisibleChanged += (param0, param1) =>
+			docDialogTaskPane.VisibleChanged += (sender, e) =>
 			{
 					if (docDialogTaskPane.Visible)
 					{
@@ -108,8 +108,7 @@ namespace Zallenia
 			if (!forceReallocate)
 				currentTaskPane.CustomTaskPane.Visible = false;
 
-			TaskPane tp = getNewTaskPane(file);
-			currentTaskPane = tp;
+			currentTaskPane = getNewTaskPane(file);
 		}
 
 		#region Events

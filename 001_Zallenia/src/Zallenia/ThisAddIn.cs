@@ -24,7 +24,7 @@ using Zallenia.Security;
 	{
 		public OfficeApplication Application { get; private set; }
 		public TaskPaneManager TaskPaneManager { get; private set; }
-		public void SetThisAddIn(AddInBase addin, OfficeApplication app, CustomTaskPaneCollection customTaskPanes, string ProductName)
+		public void SetThisAddIn(AddInBase addin, OfficeApplication app, CustomTaskPaneCollection customTaskPanes, string productName)
 		{
 			addin.Startup += new System.EventHandler(ThisAddIn_Startup);
 			addin.Shutdown += new System.EventHandler(ThisAddIn_Shutdown);
@@ -33,7 +33,7 @@ using Zallenia.Security;
 			CustomTaskPanes = customTaskPanes;
 			this.TaskPaneManager = new TaskPaneManager(Application);
 
-			this.ProductName = ProductName;
+			this.ProductName = productName;
 			
 		}
 
@@ -124,8 +124,7 @@ using Zallenia.Security;
 
 		public void StartTracing()
 		{
-			string pathToDebugFolder = string.Empty;
-			pathToDebugFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Zallenia_debug");
+			string pathToDebugFolder = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "Zallenia_debug");
 			if (!System.IO.Directory.Exists(pathToDebugFolder))
 			{
 				System.IO.Directory.CreateDirectory(pathToDebugFolder);

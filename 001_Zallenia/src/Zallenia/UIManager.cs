@@ -123,27 +123,26 @@ namespace Zallenia
 
 		void Updates_UpdatesFound(object sender, UpdatesEventArgs e)
 		{
-			BalloonTag tag = null;
-			tag = new BalloonTag(string.Format(Data.chatbot.GetReply("_updatesAvailable"), e.Version));
-			var lYes = new Link(-100, Data.chatbot.GetReply("_yes"));
-			var lNo = new Link(-101, Data.chatbot.GetReply("_no"));
+			var tag = new BalloonTag(string.Format(Data.chatbot.GetReply("_updatesAvailable"), e.Version));
+			var yes = new Link(-100, Data.chatbot.GetReply("_yes"));
+			var no = new Link(-101, Data.chatbot.GetReply("_no"));
 
 			// как на клик по ссылкам
-			lYes.OnClick += () =>
+			yes.OnClick += () =>
 			{
 				ThreadPool.QueueUserWorkItem((unused) =>
 				{
 					Updates.InstallUpdates();
 				});
 			};
-			lNo.OnClick += () =>
+			no.OnClick += () =>
 			{
 				Globals.ThisAddIn.TaskPaneManager.PushMessageToDialog(
 				string.Format(Data.chatbot.GetReply("_ok"), ""), false);
 			};
 
-			tag.AddLink(lYes);
-			tag.AddLink(lNo);
+			tag.AddLink(yes);
+			tag.AddLink(no);
 
 			Dispatcher.BeginInvoke((Action)(() =>
 			{

@@ -238,7 +238,7 @@ namespace Zallenia.Brains
 			}
 			// Each tick queues another BindTabs, so bindings keep running periodically until the
 			// timer is replaced.
-			bindingTimer = new System.Threading.Timer(dumb => { BindTabs(); });
+			bindingTimer = new System.Threading.Timer(unused => { BindTabs(); });
 			bindingTimer.Change((int)(seconds * 1000.0), 8000);
 		}
 

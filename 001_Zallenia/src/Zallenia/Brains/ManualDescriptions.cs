@@ -26,12 +26,12 @@ namespace Zallenia.Brains
         {
             ManualDescriptions manual = new ManualDescriptions();
 
-            var attr = new XmlRootAttribute();
-            attr.ElementName = "ManualDescriptions";
+            var root = new XmlRootAttribute();
+            root.ElementName = "ManualDescriptions";
 
             // The root element is "ManualDescriptions", containing an array of Command items.
-            var s = new XmlSerializer(typeof(Command[]), attr);
-            var commands = (Command[])s.Deserialize(reader);
+            var serializer = new XmlSerializer(typeof(Command[]), root);
+            var commands = (Command[])serializer.Deserialize(reader);
 
             // ToDictionary throws on a repeated ControlId, so each id may appear only once in the
             // file.

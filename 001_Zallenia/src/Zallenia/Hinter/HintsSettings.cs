@@ -27,8 +27,7 @@ namespace Zallenia.Hinter
         public static HintsSettings LoadFromXml(TextReader reader)
         {
             var serializer = new XmlSerializer(typeof(HintsSettings));
-            var hintSettings = (HintsSettings) serializer.Deserialize(reader);
-            return hintSettings;
+            return (HintsSettings) serializer.Deserialize(reader);
         }
     }
 }
