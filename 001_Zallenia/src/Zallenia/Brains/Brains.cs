@@ -61,7 +61,7 @@ namespace Zallenia.Brains
 		private static string myDocsPath = null;
 		private static Assembly assembly = null;
 		private static string languagePrefix = String.Empty;
-		private static readonly IDictionary<string, string> lemmLanguage = new Dictionary<string, string>
+		private static readonly IDictionary<string, string> lemmLanguageByPrefix = new Dictionary<string, string>
 		{
 			{ "ru_RU", "Russian" },
 			{ "en_US", "English" }
@@ -84,7 +84,7 @@ namespace Zallenia.Brains
 
 			// Throws KeyNotFoundException for any interface language other than ru_RU or en_US,
 			// since the table holds only those two prefixes.
-			LemmLanguage = lemmLanguage[languagePrefix];
+			LemmLanguage = lemmLanguageByPrefix[languagePrefix];
 
 			// Loading runs on a pool thread while holding the tabs mutex, taken here before it is
 			// queued, so WaitForBindingTabs blocks until the catalogue is loaded and the first bind
@@ -326,7 +326,7 @@ namespace Zallenia.Brains
 				= new CultureInfo(Globals.ThisAddIn.Application.LanguageSettings[Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI]);
 			Globals.ThisAddIn.SetLanguage();
 			languagePrefix = Globals.ThisAddIn.LanguagePrefix.Replace("-", "_");
-			LemmLanguage = lemmLanguage[languagePrefix];
+			LemmLanguage = lemmLanguageByPrefix[languagePrefix];
 			// Each bot and the synonyms load once per process; later calls keep the existing
 			// instances.
 			if (chatbot == null)

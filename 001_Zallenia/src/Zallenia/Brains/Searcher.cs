@@ -65,11 +65,11 @@ namespace Zallenia.Brains
             processor.RemoveFilteredItems(currentCommands);
             wereAnyCommandsFiltered = processor.WereAnyCommandsFiltered;
 
-            int percentLevel = SearchResultProcessor.GetCountOfGroups(stringQuery);
-            // Holds percentLevel + 1 groups. The loop below fills each index from percentLevel
+            int wordCount = SearchResultProcessor.GetCountOfGroups(stringQuery);
+            // Holds wordCount + 1 groups. The loop below fills each index from wordCount
             // down to 0 matching keywords.
-            commandsWithDifferenceRank = new List<SearchResult>[percentLevel + 1];
-            for (int i = 0; i < percentLevel; i++)
+            commandsWithDifferenceRank = new List<SearchResult>[wordCount + 1];
+            for (int i = 0; i < wordCount; i++)
                 commandsWithDifferenceRank[i] = new List<SearchResult>();
 
             commandsWithExactCaptions =
@@ -78,11 +78,11 @@ namespace Zallenia.Brains
             SearchResultProcessor.ReorderingCommandsByRank(commandsWithExactCaptions, true);
             SearchResultProcessor.ReorderingCommandsByEnabling(commandsWithExactCaptions);
 
-            for (int i = 0; i <= percentLevel; i++)
+            for (int i = 0; i <= wordCount; i++)
             {
                 commandsWithDifferenceRank[i] =
                     SearchResultProcessor.ReorderByEqualKeywordsCount(
-                        currentCommands, query, percentLevel - i);
+                        currentCommands, query, wordCount - i);
                 SearchResultProcessor.ReorderingCommandsByRank(commandsWithDifferenceRank[i], false);
             }
 
