@@ -116,34 +116,33 @@ namespace Zallenia
 
 		#region Update events
 
-		void Updates_UpdateError(object sender, UpdateErrorEventHandler e)
+		void Updates_UpdateError(object sender, UpdateErrorEventArgs e)
 		{
 			Globals.ThisAddIn.TaskPaneManager.PushMessageToDialog(Data.chatbot.GetReply("_updateError"), false);
 		}
 
-		void Updates_UpdatesFound(object sender, UpdatesEventHandler e)
+		void Updates_UpdatesFound(object sender, UpdatesEventArgs e)
 		{
-			BalloonTag tag = null;
-			tag = new BalloonTag(string.Format(Data.chatbot.GetReply("_updatesAvailable"), e.Version));
-			var lYes = new Link(-100, Data.chatbot.GetReply("_yes"));
-			var lNo = new Link(-101, Data.chatbot.GetReply("_no"));
+			var tag = new BalloonTag(string.Format(Data.chatbot.GetReply("_updatesAvailable"), e.Version));
+			var yes = new Link(-100, Data.chatbot.GetReply("_yes"));
+			var no = new Link(-101, Data.chatbot.GetReply("_no"));
 
 			// как на клик по ссылкам
-			lYes.OnClick += () =>
+			yes.OnClick += () =>
 			{
 				ThreadPool.QueueUserWorkItem((unused) =>
 				{
 					Updates.InstallUpdates();
 				});
 			};
-			lNo.OnClick += () =>
+			no.OnClick += () =>
 			{
 				Globals.ThisAddIn.TaskPaneManager.PushMessageToDialog(
 				string.Format(Data.chatbot.GetReply("_ok"), ""), false);
 			};
 
-			tag.AddLink(lYes);
-			tag.AddLink(lNo);
+			tag.AddLink(yes);
+			tag.AddLink(no);
 
 			Dispatcher.BeginInvoke((Action)(() =>
 			{

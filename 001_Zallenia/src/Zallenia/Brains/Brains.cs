@@ -61,7 +61,7 @@ namespace Zallenia.Brains
 		private static string myDocsPath = null;
 		private static Assembly assembly = null;
 		private static string languagePrefix = String.Empty;
-		private static readonly IDictionary<string, string> lemmLanguage = new Dictionary<string, string>
+		private static readonly IDictionary<string, string> lemmLanguageByPrefix = new Dictionary<string, string>
 		{
 			{ "ru_RU", "Russian" },
 			{ "en_US", "English" }
@@ -69,7 +69,7 @@ namespace Zallenia.Brains
 		public static string LemmLanguage = "Russian";
 
 		public Zallenia.Lucene.CommandData commandData;
-		public static Zallenia.Lucene.Searcher.Synonimizer synonimizer = null;
+		public static Zallenia.Lucene.Searcher.Synonymizer synonymizer = null;
 		public static Zallenia.Brains.Chat.Chatbot chatbot = null;
 		public static Zallenia.Brains.Chat.Chatbot unavailabilityReasonsChatbot = null;
 		public static Zallenia.Hinter.HintsLister hinter = null;
@@ -84,7 +84,7 @@ namespace Zallenia.Brains
 
 			// Throws KeyNotFoundException for any interface language other than ru_RU or en_US,
 			// since the table holds only those two prefixes.
-			LemmLanguage = lemmLanguage[languagePrefix];
+			LemmLanguage = lemmLanguageByPrefix[languagePrefix];
 
 			// Loading runs on a pool thread while holding the tabs mutex, taken here before it is
 			// queued, so WaitForBindingTabs blocks until the catalogue is loaded and the first bind
@@ -137,7 +137,7 @@ namespace Zallenia.Brains
 			if (hinter == null)
 			{
 				hinter = new Zallenia.Hinter.HintsLister(commandData);
-				var hinternerLoadStream =
+				var hintsSettingsStream =
 					assembly.GetManifestResourceStream(
 						String.Format("Zallenia.data.{0}.hintsSettings.{1}.{2}.xml",
 							languagePrefix,
@@ -146,11 +146,11 @@ namespace Zallenia.Brains
 
 				// A missing hints settings resource is allowed; LoadSettings receives null
 				// instead.
-				if (hinternerLoadStream == null)
+				if (hintsSettingsStream == null)
 					hinter.LoadSettings(null);
 				else
 				{
-					using (var streamReader = new StreamReader(hinternerLoadStream))
+					using (var streamReader = new StreamReader(hintsSettingsStream))
 					{
 						hinter.LoadSettings(streamReader);
 					}
@@ -238,7 +238,7 @@ namespace Zallenia.Brains
 			}
 			// Each tick queues another BindTabs, so bindings keep running periodically until the
 			// timer is replaced.
-			bindingTimer = new System.Threading.Timer(dumb => { BindTabs(); });
+			bindingTimer = new System.Threading.Timer(unused => { BindTabs(); });
 			bindingTimer.Change((int)(seconds * 1000.0), 8000);
 		}
 
@@ -266,7 +266,7 @@ namespace Zallenia.Brains
 
 			using (var streamReader = new StreamReader(stream))
 			{
-				synonimizer = Lucene.Searcher.Synonimizer.Load(streamReader, LemmLanguage);
+				synonymizer = Lucene.Searcher.Synonymizer.Load(streamReader, LemmLanguage);
 			}
 		}
 		private static void loadChatBot()
@@ -326,7 +326,7 @@ namespace Zallenia.Brains
 				= new CultureInfo(Globals.ThisAddIn.Application.LanguageSettings[Microsoft.Office.Core.MsoAppLanguageID.msoLanguageIDUI]);
 			Globals.ThisAddIn.SetLanguage();
 			languagePrefix = Globals.ThisAddIn.LanguagePrefix.Replace("-", "_");
-			LemmLanguage = lemmLanguage[languagePrefix];
+			LemmLanguage = lemmLanguageByPrefix[languagePrefix];
 			// Each bot and the synonyms load once per process; later calls keep the existing
 			// instances.
 			if (chatbot == null)
@@ -334,7 +334,7 @@ namespace Zallenia.Brains
 			if (unavailabilityReasonsChatbot == null)
 				loadUnavailabilityChatBot();
 
-			if (synonimizer == null)
+			if (synonymizer == null)
 				loadSynonyms();
 		}
 

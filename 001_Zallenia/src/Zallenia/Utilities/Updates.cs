@@ -7,21 +7,21 @@ using System.Windows;
 
 namespace Zallenia.Utilities
 {
-    public class UpdatesEventHandler : EventArgs
+    public class UpdatesEventArgs : EventArgs
     {
         public string Version { get; private set; }
 
-        public UpdatesEventHandler( string version )
+        public UpdatesEventArgs( string version )
         {
             this.Version = version;
         }
     }
 
-    public class UpdateErrorEventHandler : EventArgs
+    public class UpdateErrorEventArgs : EventArgs
     {
         public string Error { get; private set; }
 
-        public UpdateErrorEventHandler( string error )
+        public UpdateErrorEventArgs( string error )
         {
             this.Error = error;
         }
@@ -36,9 +36,9 @@ namespace Zallenia.Utilities
 
         private static string urlToDownload = null;
 
-        public static event EventHandler<UpdatesEventHandler> UpdatesFound;
+        public static event EventHandler<UpdatesEventArgs> UpdatesFound;
             
-        public static event EventHandler<UpdateErrorEventHandler> UpdateError;
+        public static event EventHandler<UpdateErrorEventArgs> UpdateError;
             
         
 
@@ -60,20 +60,20 @@ namespace Zallenia.Utilities
 
                 if ( !string.IsNullOrEmpty( version ) && isWebUrl( urlToDownload ) )
                 {
-                    string[] ary = version.Split( new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries );
-                    Version v = Assembly.GetExecutingAssembly().GetName().Version;
+                    string[] versionParts = version.Split( new char[] { '.' }, StringSplitOptions.RemoveEmptyEntries );
+                    Version currentVersion = Assembly.GetExecutingAssembly().GetName().Version;
 
-                    int major = int.Parse( ary[0] );
-                    int minor = int.Parse( ary[1] );
-                    int build = int.Parse( ary[2] );
-                    int rev = int.Parse( ary[3] );
+                    int major = int.Parse( versionParts[0] );
+                    int minor = int.Parse( versionParts[1] );
+                    int build = int.Parse( versionParts[2] );
+                    int rev = int.Parse( versionParts[3] );
 
                     Version newVersion = new Version( major, minor, build, rev );
 
-                    if ( newVersion > v )
+                    if ( newVersion > currentVersion )
                     {
                         if ( UpdatesFound != null )
-                            UpdatesFound( null, new UpdatesEventHandler( version ) );
+                            UpdatesFound( null, new UpdatesEventArgs( version ) );
                     }
                 }
             }
@@ -95,7 +95,7 @@ namespace Zallenia.Utilities
             catch ( Exception e )
             {
                 if ( UpdateError != null )
-                    UpdateError( null, new UpdateErrorEventHandler( e.Message ) );
+                    UpdateError( null, new UpdateErrorEventArgs( e.Message ) );
 
                 return false;
             }
