@@ -286,10 +286,10 @@ namespace Nortetec.Droid.Renderer
             }
 
             Bitmap toReturn = Bitmap.CreateBitmap((int)_bitmapNumber.Width, (int)_bitmapNumber.Height, Bitmap.Config.Argb8888);
-            Canvas canvas1 = new Canvas(toReturn);
+            Canvas canvas = new Canvas(toReturn);
 
-            canvas1.DrawARGB(0, 0, 0, 0);
-            canvas1.DrawBitmap(_bitmapNumber, 0, 0, null);
+            canvas.DrawARGB(0, 0, 0, 0);
+            canvas.DrawBitmap(_bitmapNumber, 0, 0, null);
 
             Paint paint = new Paint()
             {
@@ -307,12 +307,12 @@ namespace Nortetec.Droid.Renderer
             // Example: a 100 px badge gives text 44 px high.
             paint.TextSize = bounds.Height() * 0.44f;
 
-            Rect bounds2 = new Rect();
-            paint.GetTextBounds(text, 0, text.Length, bounds2);
+            Rect textBounds = new Rect();
+            paint.GetTextBounds(text, 0, text.Length, textBounds);
 
             // Adding half the text height to the centre line puts the baseline where the glyphs
             // appear vertically centred.
-            canvas1.DrawText(text, bounds.Width() / 2, (bounds.Height() / 2) + (bounds2.Height() / 2), paint);
+            canvas.DrawText(text, bounds.Width() / 2, (bounds.Height() / 2) + (textBounds.Height() / 2), paint);
 
             return toReturn;
         }
