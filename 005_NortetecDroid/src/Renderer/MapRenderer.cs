@@ -231,7 +231,6 @@ namespace Nortetec.Droid.Renderer
         /// </summary>
         public bool OnMarkerClick(Marker marker)
         {
-            var position = marker.Position;
             if (Element != null)
             {
                 CustomMap customMap = (CustomMap)Element;
@@ -285,7 +284,7 @@ namespace Nortetec.Droid.Renderer
                     break;
             }
 
-            Bitmap toReturn = Bitmap.CreateBitmap((int)_bitmapNumber.Width, (int)_bitmapNumber.Height, Bitmap.Config.Argb8888);
+            Bitmap toReturn = Bitmap.CreateBitmap(_bitmapNumber.Width, _bitmapNumber.Height, Bitmap.Config.Argb8888);
             Canvas canvas = new Canvas(toReturn);
 
             canvas.DrawARGB(0, 0, 0, 0);
