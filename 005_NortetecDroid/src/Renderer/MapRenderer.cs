@@ -273,13 +273,13 @@ namespace Nortetec.Droid.Renderer
         {
             switch (customPin.Type)
             {
-                case (CustomPinType.Location):
+                case CustomPinType.Location:
                     return _bitmapLocation;
-                case (CustomPinType.Troubled):
+                case CustomPinType.Troubled:
                     return _bitmapTroubled;
-                case (CustomPinType.SearchLocation):
+                case CustomPinType.SearchLocation:
                     return _bitmapSearchLocation;
-                case (CustomPinType.Station):
+                case CustomPinType.Station:
                     if (!customPin.IsCluster) return _bitmapStation;
                     break;
             }
