@@ -321,10 +321,10 @@ namespace Nortetec.Droid.Renderer
         /// </summary>
         private bool IsInTolerance(double down, double up, double tolerance)
         {
-            double topTolerance = down - tolerance;
-            double bottomTolerance = down + tolerance;
+            double lowerBound = down - tolerance;
+            double upperBound = down + tolerance;
 
-            if (up < topTolerance || up > bottomTolerance)
+            if (up < lowerBound || up > upperBound)
             {
                 return false;
             }
