@@ -22,9 +22,7 @@ namespace Nortetec.Droid.Implementation
             var path = Path.Combine(documentsPath, sqliteFilename);
             // The false argument stores DateTime values as ticks instead of strings, and files
             // must keep the same setting.
-            var conn = new SQLiteConnection(path, false);
-
-            return conn;
+            return new SQLiteConnection(path, false);
         }
 
         public SQLiteConnection GetChargingStationConnection()
@@ -32,9 +30,7 @@ namespace Nortetec.Droid.Implementation
             var sqliteFilename = "NORTETEC_CHARGINGSTATIONS.db3";
             string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal); // Documents folder
             var path = Path.Combine(documentsPath, sqliteFilename);
-            var conn = new SQLiteConnection(path, false);
-
-            return conn;
+            return new SQLiteConnection(path, false);
         }
 
         public SQLiteConnection GetSearchDBConnection()
@@ -42,9 +38,7 @@ namespace Nortetec.Droid.Implementation
             var sqliteFilename = "NORTETEC_SEARCHDB.db3";
             string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal); // Documents folder
             var path = Path.Combine(documentsPath, sqliteFilename);
-            var conn = new SQLiteConnection(path, false);
-
-            return conn;
+            return new SQLiteConnection(path, false);
         }
     }
 }
