@@ -20,7 +20,7 @@ namespace Nortetec.Droid.Implementation
             var sqliteFilename = "NORTETEC.db3";
             string documentsPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal); // Documents folder
             var path = Path.Combine(documentsPath, sqliteFilename);
-            // The false argument stores DateTime values as ticks instead of strings, and files
+            // The false argument stores DateTime values as strings instead of ticks, and files
             // must keep the same setting.
             return new SQLiteConnection(path, false);
         }
