@@ -231,7 +231,6 @@ namespace Nortetec.Droid.Renderer
         /// </summary>
         public bool OnMarkerClick(Marker marker)
         {
-            var position = marker.Position;
             if (Element != null)
             {
                 CustomMap customMap = (CustomMap)Element;
@@ -274,22 +273,22 @@ namespace Nortetec.Droid.Renderer
         {
             switch (customPin.Type)
             {
-                case (CustomPinType.Location):
+                case CustomPinType.Location:
                     return _bitmapLocation;
-                case (CustomPinType.Troubled):
+                case CustomPinType.Troubled:
                     return _bitmapTroubled;
-                case (CustomPinType.SearchLocation):
+                case CustomPinType.SearchLocation:
                     return _bitmapSearchLocation;
-                case (CustomPinType.Station):
+                case CustomPinType.Station:
                     if (!customPin.IsCluster) return _bitmapStation;
                     break;
             }
 
-            Bitmap toReturn = Bitmap.CreateBitmap((int)_bitmapNumber.Width, (int)_bitmapNumber.Height, Bitmap.Config.Argb8888);
-            Canvas canvas1 = new Canvas(toReturn);
+            Bitmap toReturn = Bitmap.CreateBitmap(_bitmapNumber.Width, _bitmapNumber.Height, Bitmap.Config.Argb8888);
+            Canvas canvas = new Canvas(toReturn);
 
-            canvas1.DrawARGB(0, 0, 0, 0);
-            canvas1.DrawBitmap(_bitmapNumber, 0, 0, null);
+            canvas.DrawARGB(0, 0, 0, 0);
+            canvas.DrawBitmap(_bitmapNumber, 0, 0, null);
 
             Paint paint = new Paint()
             {
@@ -307,12 +306,12 @@ namespace Nortetec.Droid.Renderer
             // Example: a 100 px badge gives text 44 px high.
             paint.TextSize = bounds.Height() * 0.44f;
 
-            Rect bounds2 = new Rect();
-            paint.GetTextBounds(text, 0, text.Length, bounds2);
+            Rect textBounds = new Rect();
+            paint.GetTextBounds(text, 0, text.Length, textBounds);
 
             // Adding half the text height to the centre line puts the baseline where the glyphs
             // appear vertically centred.
-            canvas1.DrawText(text, bounds.Width() / 2, (bounds.Height() / 2) + (bounds2.Height() / 2), paint);
+            canvas.DrawText(text, bounds.Width() / 2, (bounds.Height() / 2) + (textBounds.Height() / 2), paint);
 
             return toReturn;
         }
@@ -322,10 +321,10 @@ namespace Nortetec.Droid.Renderer
         /// </summary>
         private bool IsInTolerance(double down, double up, double tolerance)
         {
-            double topTolerance = down - tolerance;
-            double bottomTolerance = down + tolerance;
+            double lowerBound = down - tolerance;
+            double upperBound = down + tolerance;
 
-            if (up < topTolerance || up > bottomTolerance)
+            if (up < lowerBound || up > upperBound)
             {
                 return false;
             }
