@@ -24,12 +24,6 @@ namespace Android.Content
 
 namespace Android.Content.Res
 {
-    [Flags]
-    public enum KeyboardFlags
-    {
-        None = 0
-    }
-
     public class Resources
     {
         private readonly Assembly _package;

@@ -7,7 +7,6 @@ using Nortetec.Controls;
 using Nortetec.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
-using KeyboardFlags = Android.Content.Res.KeyboardFlags;
 using View = Android.Views.View;
 
 [assembly: ExportRenderer(typeof(CustomEntry), typeof(Nortetec.Droid.Renderer.EntryRenderer))]
