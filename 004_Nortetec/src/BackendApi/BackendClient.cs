@@ -105,9 +105,7 @@ namespace Nortetec.BackendApi
 
             string backendRequest = JsonConvert.SerializeObject(request);
 
-            var loginResponse = await SendRequestNortetecAuth(Config.Application.NortetecAuthLoginUrl, backendRequest);
-
-            return loginResponse;
+            return await SendRequestNortetecAuth(Config.Application.NortetecAuthLoginUrl, backendRequest);
         }
 
 		public async Task<Login> NortetecLogout(string token)
@@ -121,9 +119,7 @@ namespace Nortetec.BackendApi
 
 			string backendRequest = JsonConvert.SerializeObject(request);
 
-			var logoutResponse = await SendRequestNortetecAuth(Config.Application.NortetecAuthLogoutUrl, backendRequest);
-
-			return logoutResponse;
+			return await SendRequestNortetecAuth(Config.Application.NortetecAuthLogoutUrl, backendRequest);
 		}
 
         public async Task<Login> NortetecValidateLogin(string token)
@@ -137,9 +133,7 @@ namespace Nortetec.BackendApi
 
 			string backendRequest = JsonConvert.SerializeObject(request);
 
-			var loginValidationResponse = await SendRequestNortetecAuth(Config.Application.NortetecAuthValidateTokenUrl, backendRequest);
-
-			return loginValidationResponse;
+			return await SendRequestNortetecAuth(Config.Application.NortetecAuthValidateTokenUrl, backendRequest);
 		}
 
         #endregion
@@ -438,10 +432,10 @@ namespace Nortetec.BackendApi
                 {
                     _waitHandle.WaitOne();
 
-                    List<long> ids_request = Data.Database.GetInstance().GetChargingStationIdsNotInDB(ids);
+                    List<long> idsToRequest = Data.Database.GetInstance().GetChargingStationIdsNotInDB(ids);
                     List<ChargingStation> stations = new List<ChargingStation>();
 
-                    if (!ids_request.IsNullOrEmpty())
+                    if (!idsToRequest.IsNullOrEmpty())
                     {
                         // Manual update mode counts as offline, so no request is made and missing
                         // stations stay uncached.
@@ -452,7 +446,7 @@ namespace Nortetec.BackendApi
                         if (!hadError)
                         {
                             // The result saved next may be null if the list build fails.
-                            BackendRequest request = new BackendRequest(ids_request);
+                            BackendRequest request = new BackendRequest(idsToRequest);
                             stations = await BuildChargingStationList(request, 0, false, false);
 
                             Data.Database.GetInstance().SaveChargingStations(stations);
@@ -729,30 +723,28 @@ namespace Nortetec.BackendApi
 
 		/// <summary>
 		/// Returns an empty NoteData when offline or in maintenance, and null if fetching or
-		/// parsing fails. The variable named hadError is actually true when the backend is usable.
+		/// parsing fails.
 		/// </summary>
 		public async Task<NoteData> GetNotesForChargingStation(long id)
 		{
 			_waitHandle.WaitOne();
 
-			bool hadError = CrossConnectivity.Current.IsConnected;
+			bool isConnected = CrossConnectivity.Current.IsConnected;
 			
-			hadError = hadError && await IsBackendReachable();
+			isConnected = isConnected && await IsBackendReachable();
 
-			if (hadError) {
+			if (isConnected) {
 				try {
 					var response = await SendRequest(string.Format(Config.Backend.CsNoteGetUrl, id), null, HttpMethod.Get);
 
-					NoteData noteData = JsonConvert.DeserializeObject<NoteData>(response);
-					return noteData;
+					return JsonConvert.DeserializeObject<NoteData>(response);
 				}
 				catch (Exception ex) {
 					return null;
 				}
 			}
 			else {
-				NoteData noteData = new NoteData();
-				return noteData;
+				return new NoteData();
 			}
 		}
 
@@ -904,7 +896,7 @@ namespace Nortetec.BackendApi
 				return null;
 			}
 
-			string cultureInfo = Localize.GetCultureInfo().TwoLetterISOLanguageName;
+			string language = Localize.GetCultureInfo().TwoLetterISOLanguageName;
 			string defaultLanguage = Localize.GetDefaultLanguage().TwoLetterISOLanguageName;
 
 			if (station.connectors != null) {
@@ -917,8 +909,8 @@ namespace Nortetec.BackendApi
 
 						string label = plugOut.displayLabel;
 						if (plugOut.languages != null) {
-							if (plugOut.languages.ContainsKey (cultureInfo)) {
-								label = plugOut.languages [cultureInfo];
+							if (plugOut.languages.ContainsKey (language)) {
+								label = plugOut.languages [language];
 							} else if (plugOut.languages.ContainsKey (defaultLanguage)) {
 								label = plugOut.languages [defaultLanguage];
 							}
@@ -949,8 +941,8 @@ namespace Nortetec.BackendApi
 
 						string label = authMethod.displayLabel;
 						if (authMethod.languages != null) {
-							if (authMethod.languages.ContainsKey (cultureInfo)) {
-								label = authMethod.languages [cultureInfo];
+							if (authMethod.languages.ContainsKey (language)) {
+								label = authMethod.languages [language];
 							} else if (authMethod.languages.ContainsKey (defaultLanguage)) {
 								label = authMethod.languages [defaultLanguage];
 							}
@@ -970,8 +962,8 @@ namespace Nortetec.BackendApi
 						
 						string label = payMethod.displayLabel;
 						if (payMethod.languages != null) {
-							if (payMethod.languages.ContainsKey (cultureInfo)) {
-								label = payMethod.languages [cultureInfo];
+							if (payMethod.languages.ContainsKey (language)) {
+								label = payMethod.languages [language];
 							} else if (payMethod.languages.ContainsKey (defaultLanguage)) {
 								label = payMethod.languages [defaultLanguage];
 							}
@@ -993,8 +985,8 @@ namespace Nortetec.BackendApi
 							
 							string label = authMethod.displayLabel;
 							if (authMethod.languages != null) {
-								if (authMethod.languages.ContainsKey (cultureInfo)) {
-									label = authMethod.languages [cultureInfo];
+								if (authMethod.languages.ContainsKey (language)) {
+									label = authMethod.languages [language];
 								} else if (authMethod.languages.ContainsKey (defaultLanguage)) {
 									label = authMethod.languages [defaultLanguage];
 								}
@@ -1013,8 +1005,8 @@ namespace Nortetec.BackendApi
 
 							string label = payMethod.displayLabel;
 							if (payMethod.languages != null) {
-								if (payMethod.languages.ContainsKey (cultureInfo)) {
-									label = payMethod.languages [cultureInfo];
+								if (payMethod.languages.ContainsKey (language)) {
+									label = payMethod.languages [language];
 								} else if (payMethod.languages.ContainsKey (defaultLanguage)) {
 									label = payMethod.languages [defaultLanguage];
 								}
@@ -1033,8 +1025,8 @@ namespace Nortetec.BackendApi
 
 								string label = plugOut.displayLabel;
 								if (plugOut.languages != null) {
-									if (plugOut.languages.ContainsKey (cultureInfo)) {
-										label = plugOut.languages [cultureInfo];
+									if (plugOut.languages.ContainsKey (language)) {
+										label = plugOut.languages [language];
 									} else if (plugOut.languages.ContainsKey (defaultLanguage)) {
 										label = plugOut.languages [defaultLanguage];
 									}
@@ -1053,8 +1045,8 @@ namespace Nortetec.BackendApi
 
 								string label = plugOut.displayLabel;
 								if (plugOut.languages != null) {
-									if (plugOut.languages.ContainsKey (cultureInfo)) {
-										label = plugOut.languages [cultureInfo];
+									if (plugOut.languages.ContainsKey (language)) {
+										label = plugOut.languages [language];
 									} else if (plugOut.languages.ContainsKey (defaultLanguage)) {
 										label = plugOut.languages [defaultLanguage];
 									}
@@ -1073,8 +1065,8 @@ namespace Nortetec.BackendApi
 
 								string label = plugOut.displayLabel;
 								if (plugOut.languages != null) {
-									if (plugOut.languages.ContainsKey (cultureInfo)) {
-										label = plugOut.languages [cultureInfo];
+									if (plugOut.languages.ContainsKey (language)) {
+										label = plugOut.languages [language];
 									} else if (plugOut.languages.ContainsKey (defaultLanguage)) {
 										label = plugOut.languages [defaultLanguage];
 									}
@@ -1093,8 +1085,8 @@ namespace Nortetec.BackendApi
 
 								string label = plugOut.displayLabel;
 								if (plugOut.languages != null) {
-									if (plugOut.languages.ContainsKey (cultureInfo)) {
-										label = plugOut.languages [cultureInfo];
+									if (plugOut.languages.ContainsKey (language)) {
+										label = plugOut.languages [language];
 									} else if (plugOut.languages.ContainsKey (defaultLanguage)) {
 										label = plugOut.languages [defaultLanguage];
 									}
@@ -1182,9 +1174,9 @@ namespace Nortetec.BackendApi
 		/// </summary>
 		public async Task<bool> IsBackendReachable()
 		{
-			bool? isAvailable = await this.IsBackendMaintenance();
+			bool? isMaintenance = await this.IsBackendMaintenance();
 
-			if (isAvailable == false) {
+			if (isMaintenance == false) {
 				return true;
 			}
 
@@ -1269,7 +1261,7 @@ namespace Nortetec.BackendApi
 					if (backendResponse.hits != null) {
 						_waitHandle.WaitOne();
 
-						var _stations = new List<ChargingStation>();
+						var pageStations = new List<ChargingStation>();
 
 						foreach (var hit in backendResponse.hits.hits) {
 							ChargingStation station = hit.getStation ();	
@@ -1277,10 +1269,10 @@ namespace Nortetec.BackendApi
 							//add mapping data
 							station = AddMappingDataToChargingStation(station);
 
-							_stations.Add(station);
+							pageStations.Add(station);
 						}
 
-						stations.AddRange(_stations);
+						stations.AddRange(pageStations);
 
 						// For example, with a total of 600 and a size of 250, the offsets go 0,
 						// 250 and 500. The third page ends the loop because 600 is not greater
@@ -1299,7 +1291,7 @@ namespace Nortetec.BackendApi
 
 						if (getDetails) {
 							_waitHandle.WaitOne();
-							Data.Database.GetInstance().SaveChargingStations(_stations, true);
+							Data.Database.GetInstance().SaveChargingStations(pageStations, true);
 							// The status is partial until the running count reaches the server
 							// total. The time reported is the last station's lastUpdate in ms
 							// since 1970, or now if there are none yet.
@@ -1422,9 +1414,7 @@ namespace Nortetec.BackendApi
 				}
 
 				var response = await httpClient.SendAsync(requestMessage, source.Token);
-				var responseContent = await response.Content.ReadAsStringAsync();
-
-				return responseContent;
+				return await response.Content.ReadAsStringAsync();
 			} 
 			catch (TaskCanceledException ex) {
 				return null;
