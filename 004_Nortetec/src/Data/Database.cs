@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Globalization;
 using Nortetec.Extensions;
+using Nortetec.Enums;
 
 namespace Nortetec.Data {
     /// <summary>
@@ -727,16 +728,16 @@ namespace Nortetec.Data {
             if (filters == null) {
                 filters = new List<Filter>();
             }
-            IEnumerable<string> filterCountries = filters.Where(f => f.type == 3).Select(f => f.filter);
-            IEnumerable<string> filterConnector = filters.Where(f => f.type == 2).Select(f => f.filter);
-            IEnumerable<string> showStationsWaitingForAct = filters.Where(f => f.type == 4).Select(f => f.filter);
-            IEnumerable<string> filterAuthentication = filters.Where(f => f.type == 0).Select(f => f.filter);
-            IEnumerable<string> filterPayment = filters.Where(f => f.type == 1).Select(f => f.filter);
+            IEnumerable<string> filterCountries = filters.Where(f => f.type == (int)FilterType.Country).Select(f => f.filter);
+            IEnumerable<string> filterConnector = filters.Where(f => f.type == (int)FilterType.Connector).Select(f => f.filter);
+            IEnumerable<string> filterIsActive = filters.Where(f => f.type == (int)FilterType.IsActive).Select(f => f.filter);
+            IEnumerable<string> filterAuthentication = filters.Where(f => f.type == (int)FilterType.Authentication).Select(f => f.filter);
+            IEnumerable<string> filterPayment = filters.Where(f => f.type == (int)FilterType.Payment).Select(f => f.filter);
 
             _waitHandle.Wait();
             // A type-4 filter of "1" raises the threshold to active_value >= 1; otherwise -1 lets
             // every active_value of -1 or above through.
-            int activeValue = showStationsWaitingForAct.Count() > 0 && showStationsWaitingForAct.FirstOrDefault() == "1" ? 1 : -1;
+            int activeValue = filterIsActive.Count() > 0 && filterIsActive.FirstOrDefault() == "1" ? (int)ActiveState.Active : (int)ActiveState.Unknown;
 
             // With no country filter, every key in the Country table is allowed. If that table is
             // empty, no station matches and the result is empty.
@@ -773,8 +774,8 @@ namespace Nortetec.Data {
                     // stays under SQLite's limit on bound parameters. For example, 1,234 ids make
                     // slices of 500, 500 and 234.
                     for (int i = 0; i < dbSearches.Count; i += 500) {
-                        int scale = Math.Min(500, dbSearches.Count() - i);
-                        IEnumerable<long> rangeNortetecIds = dbSearches.GetRange(i, scale).Select(s => s.search.nortetec_id);
+                        int sliceSize = Math.Min(500, dbSearches.Count() - i);
+                        IEnumerable<long> rangeNortetecIds = dbSearches.GetRange(i, sliceSize).Select(s => s.search.nortetec_id);
 
                         dbStations.AddRange(_chargingStationConnection.Table<ChargingStationDB>().Where(s => rangeNortetecIds.Contains(s.nortetec_id)).ToList());
                         connectors.AddRange(_connection.Table<Connector>().Where(c => rangeNortetecIds.Contains(c._foreign)).ToList());
@@ -815,14 +816,14 @@ namespace Nortetec.Data {
             if (filters == null) {
                 filters = new List<Filter>();
             }
-            IEnumerable<string> filterCountries = filters.Where(f => f.type == 3).Select(f => f.filter);
-            IEnumerable<string> filterConnector = filters.Where(f => f.type == 2).Select(f => f.filter);
-            IEnumerable<string> showStationsWaitingForAct = filters.Where(f => f.type == 4).Select(f => f.filter);
-            IEnumerable<string> filterAuthentication = filters.Where(f => f.type == 0).Select(f => f.filter);
-            IEnumerable<string> filterPayment = filters.Where(f => f.type == 1).Select(f => f.filter);
+            IEnumerable<string> filterCountries = filters.Where(f => f.type == (int)FilterType.Country).Select(f => f.filter);
+            IEnumerable<string> filterConnector = filters.Where(f => f.type == (int)FilterType.Connector).Select(f => f.filter);
+            IEnumerable<string> filterIsActive = filters.Where(f => f.type == (int)FilterType.IsActive).Select(f => f.filter);
+            IEnumerable<string> filterAuthentication = filters.Where(f => f.type == (int)FilterType.Authentication).Select(f => f.filter);
+            IEnumerable<string> filterPayment = filters.Where(f => f.type == (int)FilterType.Payment).Select(f => f.filter);
 
             _waitHandle.Wait();
-            int activeValue = showStationsWaitingForAct.Count() > 0 && showStationsWaitingForAct.FirstOrDefault() == "1" ? 1 : -1;
+            int activeValue = filterIsActive.Count() > 0 && filterIsActive.FirstOrDefault() == "1" ? (int)ActiveState.Active : (int)ActiveState.Unknown;
 
             IEnumerable<string> countryFilter = filterCountries.Count() > 0 ? filterCountries : _connection.Table<Country>().AsEnumerable().Select(c => c.key);
             List<SearchDB> dbSearches = _searchDBConnection.Table<SearchDB>()
@@ -861,8 +862,8 @@ namespace Nortetec.Data {
                     List<ChargingStationPayment> payments = new List<ChargingStationPayment>();
 
                     for (int i = 0; i < dbSearches.Count; i += 500) {
-                        int scale = Math.Min(500, dbSearches.Count() - i);
-                        IEnumerable<long> rangeNortetecIds = dbSearches.GetRange(i, scale).Select(s => s.nortetec_id);
+                        int sliceSize = Math.Min(500, dbSearches.Count() - i);
+                        IEnumerable<long> rangeNortetecIds = dbSearches.GetRange(i, sliceSize).Select(s => s.nortetec_id);
 
                         dbStations.AddRange(_chargingStationConnection.Table<ChargingStationDB>().Where(s => rangeNortetecIds.Contains(s.nortetec_id)).ToList());
                         connectors.AddRange(_connection.Table<Connector>().Where(c => rangeNortetecIds.Contains(c._foreign)).ToList());
@@ -900,14 +901,14 @@ namespace Nortetec.Data {
             if (filters == null) {
                 filters = new List<Filter>();
             }
-            IEnumerable<string> filterCountries = filters.Where(f => f.type == 3).Select(f => f.filter);
-            IEnumerable<string> filterConnector = filters.Where(f => f.type == 2).Select(f => f.filter);
-            IEnumerable<string> showStationsWaitingForAct = filters.Where(f => f.type == 4).Select(f => f.filter);
-            IEnumerable<string> filterAuthentication = filters.Where(f => f.type == 0).Select(f => f.filter);
-            IEnumerable<string> filterPayment = filters.Where(f => f.type == 1).Select(f => f.filter);
+            IEnumerable<string> filterCountries = filters.Where(f => f.type == (int)FilterType.Country).Select(f => f.filter);
+            IEnumerable<string> filterConnector = filters.Where(f => f.type == (int)FilterType.Connector).Select(f => f.filter);
+            IEnumerable<string> filterIsActive = filters.Where(f => f.type == (int)FilterType.IsActive).Select(f => f.filter);
+            IEnumerable<string> filterAuthentication = filters.Where(f => f.type == (int)FilterType.Authentication).Select(f => f.filter);
+            IEnumerable<string> filterPayment = filters.Where(f => f.type == (int)FilterType.Payment).Select(f => f.filter);
 
             _waitHandle.Wait();
-            int activeValue = showStationsWaitingForAct.Count() > 0 && showStationsWaitingForAct.FirstOrDefault() == "1" ? 1 : -1;
+            int activeValue = filterIsActive.Count() > 0 && filterIsActive.FirstOrDefault() == "1" ? (int)ActiveState.Active : (int)ActiveState.Unknown;
 
             IEnumerable<string> countryFilter = filterCountries.Count() > 0 ? filterCountries : _connection.Table<Country>().AsEnumerable().Select(c => c.key);
             List<(SearchDB search, double distance)> dbSearches = _searchDBConnection.Table<SearchDB>()
@@ -933,8 +934,8 @@ namespace Nortetec.Data {
                     List<Connector> connectors = new List<Connector>();
 
                     for (int i = 0; i < dbSearches.Count; i += 500) {
-                        int scale = Math.Min(500, dbSearches.Count() - i);
-                        IEnumerable<long> rangeNortetecIds = dbSearches.GetRange(i, scale).Select(s => s.search.nortetec_id);
+                        int sliceSize = Math.Min(500, dbSearches.Count() - i);
+                        IEnumerable<long> rangeNortetecIds = dbSearches.GetRange(i, sliceSize).Select(s => s.search.nortetec_id);
 
                         dbStations.AddRange(_chargingStationConnection.Table<ChargingStationDB>().Where(s => rangeNortetecIds.Contains(s.nortetec_id)).ToList());
                         connectors.AddRange(_connection.Table<Connector>().Where(c => rangeNortetecIds.Contains(c._foreign)).ToList());
@@ -970,17 +971,17 @@ namespace Nortetec.Data {
             List<long> notInDB = new List<long>();
             if (!ids.IsNullOrEmpty()) {
                 _waitHandle.Wait();
-                List<long> dbSearchs = new List<long>();
+                List<long> storedIds = new List<long>();
 
                 for (int i = 0; i < ids.Count; i += 500) {
-                    int scale = Math.Min(500, ids.Count() - i);
-                    List<long> rangeIds = ids.GetRange(i, scale);
-                    dbSearchs.AddRange(_searchDBConnection.Table<SearchDB>().Where(s => rangeIds.Contains(s.nortetec_id)).AsEnumerable().Select(s => s.nortetec_id).ToList());
+                    int sliceSize = Math.Min(500, ids.Count() - i);
+                    List<long> rangeIds = ids.GetRange(i, sliceSize);
+                    storedIds.AddRange(_searchDBConnection.Table<SearchDB>().Where(s => rangeIds.Contains(s.nortetec_id)).AsEnumerable().Select(s => s.nortetec_id).ToList());
                 }
 
                 // List.Contains makes this quadratic in the number of ids, which matters for large
                 // batches.
-                notInDB.AddRange(ids.Where(s => !dbSearchs.Contains(s)).ToList());
+                notInDB.AddRange(ids.Where(s => !storedIds.Contains(s)).ToList());
 
                 _waitHandle.Release();
             }
@@ -1000,8 +1001,8 @@ namespace Nortetec.Data {
                 List<ChargingStationDB> dbStations = new List<ChargingStationDB>();
 
                 for (int i = 0; i < ids.Count; i += 500) {
-                    int scale = Math.Min(500, ids.Count() - i);
-                    List<long> rangeNortetecIds = ids.GetRange(i, scale);
+                    int sliceSize = Math.Min(500, ids.Count() - i);
+                    List<long> rangeNortetecIds = ids.GetRange(i, sliceSize);
                     dbStations.AddRange(_chargingStationConnection.Table<ChargingStationDB>().Where(s => rangeNortetecIds.Contains(s.nortetec_id)).ToList());
                 }
                 if (!dbStations.IsNullOrEmpty()) {
@@ -1010,8 +1011,8 @@ namespace Nortetec.Data {
                     List<ChargingStationPayment> payments = new List<ChargingStationPayment>();
 
                     for (int i = 0; i < dbStations.Count; i += 500) {
-                        int scale = Math.Min(500, dbStations.Count() - i);
-                        IEnumerable<long> rangeNortetecIds = dbStations.GetRange(i, scale).Select(s => s.nortetec_id);
+                        int sliceSize = Math.Min(500, dbStations.Count() - i);
+                        IEnumerable<long> rangeNortetecIds = dbStations.GetRange(i, sliceSize).Select(s => s.nortetec_id);
 
                         connectors.AddRange(_connection.Table<Connector>().Where(c => rangeNortetecIds.Contains(c._foreign)).ToList());
                         authentications.AddRange(_connection.Table<ChargingStationAuthentication>().Where(a => rangeNortetecIds.Contains(a.chargingStation)).ToList());
@@ -1096,8 +1097,8 @@ namespace Nortetec.Data {
                 int start = 0;
                 _waitHandle.Wait();
                 while (start < ids.Count) {
-                    int scale = Math.Min(500, ids.Count() - start);
-                    List<long> rangeIds = ids.GetRange(start, scale);
+                    int sliceSize = Math.Min(500, ids.Count() - start);
+                    List<long> rangeIds = ids.GetRange(start, sliceSize);
 
                     _chargingStationConnection.Table<ChargingStationDB>().Delete(q => rangeIds.Contains(q.nortetec_id));
                     _connection.Table<Connector>().Delete(q => rangeIds.Contains(q._foreign));
@@ -1105,7 +1106,7 @@ namespace Nortetec.Data {
                     _connection.Table<ChargingStationPayment>().Delete(q => rangeIds.Contains(q.chargingStation));
                     _searchDBConnection.Table<SearchDB>().Delete(q => rangeIds.Contains(q.nortetec_id));
 
-                    start += scale;
+                    start += sliceSize;
                 }
 
                 _connection.Commit();
@@ -1135,8 +1136,8 @@ namespace Nortetec.Data {
                 // would deadlock.
                 _waitHandle.Wait();
                 for (int i = 0; i < nortetecIds.Count; i += 500) {
-                    int scale = Math.Min(500, nortetecIds.Count() - i);
-                    List<long> rangeNortetecIds = nortetecIds.GetRange(i, scale);
+                    int sliceSize = Math.Min(500, nortetecIds.Count() - i);
+                    List<long> rangeNortetecIds = nortetecIds.GetRange(i, sliceSize);
                     dbStations.AddRange(_chargingStationConnection.Table<ChargingStationDB>().Where(q => rangeNortetecIds.Contains(q.nortetec_id)).ToList());
                 }
                 _waitHandle.Release();
@@ -1260,7 +1261,7 @@ namespace Nortetec.Data {
                     }
                 }
                 if (needsSaving) {
-                    ChargingStationDB dbStation2 = new ChargingStationDB(station);
+                    ChargingStationDB newDbStation = new ChargingStationDB(station);
                     SearchDB search = new SearchDB();
                     search.nortetec_id = station.nortetec_id;
                     search.lat = station.coordinates.lat;
@@ -1268,7 +1269,7 @@ namespace Nortetec.Data {
                     search.active_value = station.is_Active?.value ?? 0;
                     search.country = station.address?.country;
                     _waitHandle.Wait();
-                    _chargingStationConnection.Insert(dbStation2);
+                    _chargingStationConnection.Insert(newDbStation);
                     if (!station.connectors.IsNullOrEmpty()) {
                         List<Connector> connectors = new List<Connector>();
                         foreach (Connector connector in station.connectors) {
