@@ -22,9 +22,9 @@ namespace Nortetec.Models.BackendApi
 
         public void addDateTime(DateTime after)
         {
-            long uTicks = after.Ticks - new DateTime(1970, 1, 1).Ticks;
-			long nSeconds = uTicks / 10000000;
-			and.Add(new Range<RangePre<GtePre<long>>>(new RangePre<GtePre<long>>(new GtePre<long>(nSeconds * 1000))));
+            long epochTicks = after.Ticks - new DateTime(1970, 1, 1).Ticks;
+			long epochSeconds = epochTicks / TimeSpan.TicksPerSecond;
+			and.Add(new Range<RangePre<GtePre<long>>>(new RangePre<GtePre<long>>(new GtePre<long>(epochSeconds * 1000))));
         }
 
         public void addGeoDistanceRange(GeoDistanceRange geoDistanceRange)
@@ -70,10 +70,10 @@ namespace Nortetec.Models.BackendApi
             if (filters != null)
             {
                 List<Int32> connectors = new List<int>();
-                List<String> availabilities = new List<String>();
-                List<String> payment_methods = new List<String>();
-                List<String> operators = new List<String>();
-                int? free_of_charge = null;
+                List<String> authentications = new List<String>();
+                List<String> paymentMethods = new List<String>();
+                List<String> countries = new List<String>();
+                int? activeValue = null;
 
                 foreach (Database.Filter filter in filters)
                 {
@@ -92,17 +92,17 @@ namespace Nortetec.Models.BackendApi
 
                         case (int)FilterType.Authentication:
 
-                            availabilities.Add(filter.filter.ToLower());
+                            authentications.Add(filter.filter.ToLower());
                             break;
 
                         case (int)FilterType.Payment:
 
-                            payment_methods.Add(filter.filter.ToLower());
+                            paymentMethods.Add(filter.filter.ToLower());
                             break;
 
                         case (int)FilterType.Country:
 
-                            operators.Add(filter.filter);
+                            countries.Add(filter.filter);
                             break;
 
                         case (int)FilterType.IsActive:
@@ -110,7 +110,7 @@ namespace Nortetec.Models.BackendApi
                             //Parsing should always be possible
                             if (Int32.TryParse(filter.filter, out parsedInt))
                             {
-                                free_of_charge = parsedInt;
+                                activeValue = parsedInt;
                             }
                             break;
                     }
@@ -121,28 +121,28 @@ namespace Nortetec.Models.BackendApi
                     and.Add(new Terms<ConnectorTermsPre<List<Int32>>>(new ConnectorTermsPre<List<Int32>>(connectors)));
                 }
 
-                if (operators.Count > 0)
+                if (countries.Count > 0)
                 {
-                    and.Add(new Terms<OperatorTermsPre<List<String>>>(new OperatorTermsPre<List<String>>(operators)));
+                    and.Add(new Terms<OperatorTermsPre<List<String>>>(new OperatorTermsPre<List<String>>(countries)));
                 }
 
-                if (free_of_charge.HasValue)
+                if (activeValue.HasValue)
                 {
-                    if(free_of_charge == (int) ActiveState.Active)
+                    if(activeValue == (int) ActiveState.Active)
                     {
                         and.Add(new Match<MatchPre<Int32>>(new MatchPre<Int32>((int)ActiveState.Active)));
                     }
                     //else: UNKNOWN = dont add it to the filter -> We want every charging station
                 }
 
-                if (availabilities.Count > 0)
+                if (authentications.Count > 0)
                 {
-                    and.Add(new Terms<AvailabilityTermsPre<List<String>>>(new AvailabilityTermsPre<List<String>>(availabilities)));
+                    and.Add(new Terms<AvailabilityTermsPre<List<String>>>(new AvailabilityTermsPre<List<String>>(authentications)));
                 }
 
-                if(payment_methods.Count > 0)
+                if(paymentMethods.Count > 0)
                 {
-                    and.Add(new Terms<PaymentMethodTermsPre<List<String>>>(new PaymentMethodTermsPre<List<String>>(payment_methods)));
+                    and.Add(new Terms<PaymentMethodTermsPre<List<String>>>(new PaymentMethodTermsPre<List<String>>(paymentMethods)));
                 }
                 
             }
