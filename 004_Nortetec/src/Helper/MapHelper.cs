@@ -62,7 +62,7 @@ namespace Nortetec.Helper
     /// </summary>
     public static Position GetMapSpanTopLeft(this MapSpan region)
     {
-      Position growingPosition = new Position();
+      Position topLeft = new Position();
       if (region != null)
       {
         var center = region.Center;
@@ -70,14 +70,14 @@ namespace Nortetec.Helper
         var longitudeDegrees = region.LongitudeDegrees / 2;
         var leftLong = center.Longitude - longitudeDegrees;
         var topLat = center.Latitude + latitudeDegrees;
-        growingPosition = new Position(topLat, leftLong);
+        topLeft = new Position(topLat, leftLong);
       }
-      return growingPosition;
+      return topLeft;
     }
 
     public static Position GetMapSpanBottomRight(this MapSpan region)
     {
-      Position growingPosition = new Position();
+      Position bottomRight = new Position();
       if (region != null)
       {
         var center = region.Center;
@@ -85,9 +85,9 @@ namespace Nortetec.Helper
         var longitudeDegrees = region.LongitudeDegrees / 2;
         var rightLong = center.Longitude + longitudeDegrees;
         var bottomLat = center.Latitude - latitudeDegrees;
-        growingPosition = new Position(bottomLat, rightLong);
+        bottomRight = new Position(bottomLat, rightLong);
       }
-      return growingPosition;
+      return bottomRight;
     }
 
     /// <summary>
@@ -129,7 +129,7 @@ namespace Nortetec.Helper
             {
               cluster.IsCluster = true;
               // is_Active value 0 maps to Troubled, every other value to Station.
-              cluster.ClusteredPins.Add(new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)));
+              cluster.ClusteredPins.Add(new CustomPin(station.nortetec_id, (station.is_Active.value == (int)ActiveState.Troubled) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)));
               // A cluster with more than one member is always shown as Station.
               cluster.Type = CustomPinType.Station;
               inCluster = true;
@@ -143,10 +143,10 @@ namespace Nortetec.Helper
             {
               Id = station.nortetec_id,
               IsCluster = false,
-              ClusteredPins = new List<CustomPin>() { new CustomPin(station.nortetec_id, (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)) },
+              ClusteredPins = new List<CustomPin>() { new CustomPin(station.nortetec_id, (station.is_Active.value == (int)ActiveState.Troubled) ? CustomPinType.Troubled : CustomPinType.Station, new Position(station.coordinates.lat, station.coordinates.lon)) },
               Position = new Position(station.coordinates.lat, station.coordinates.lon),
               ScreenCoordinates = position,
-              Type = (station.is_Active.value == 0) ? CustomPinType.Troubled : CustomPinType.Station
+              Type = (station.is_Active.value == (int)ActiveState.Troubled) ? CustomPinType.Troubled : CustomPinType.Station
             });
           }
         }
@@ -263,11 +263,11 @@ namespace Nortetec.Helper
         }
 
         // The Rectangle is used with X as latitude and Y as longitude, so Center.X is a latitude.
-        var thingy = new Rectangle(minLat, minLong, maxLat - minLat, maxLong - minLong);
-        var middle = new Position(thingy.Center.X, thingy.Center.Y);
+        var bounds = new Rectangle(minLat, minLong, maxLat - minLat, maxLong - minLong);
+        var middle = new Position(bounds.Center.X, bounds.Center.Y);
 
-        var latDegAdjust = thingy.Right - thingy.Left;
-        var longDegAdjust = thingy.Bottom - thingy.Top;
+        var latDegAdjust = bounds.Right - bounds.Left;
+        var longDegAdjust = bounds.Bottom - bounds.Top;
 
         zoomSpan = new MapSpan(middle, latDegAdjust * 1.2, longDegAdjust * 1.2);
       }
@@ -321,9 +321,9 @@ namespace Nortetec.Helper
           minLat = Math.Min(minLat, pin.Position.Latitude);
         }
 
-        var thingy = new Rectangle(minLat, minLong, maxLat - minLat, maxLong - minLong);
+        var bounds = new Rectangle(minLat, minLong, maxLat - minLat, maxLong - minLong);
 
-        position = new Position(thingy.Center.X, thingy.Center.Y);
+        position = new Position(bounds.Center.X, bounds.Center.Y);
       }
 
       return position;
