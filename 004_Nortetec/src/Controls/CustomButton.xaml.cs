@@ -955,16 +955,16 @@ namespace Nortetec.Controls
                     case ControlImageType.Fault:
                         paint.StrokeWidth = tolerance / 2;
 
-                        e.Surface.Canvas.DrawPath(ImageHelper.GetFaultPath1(clipBounds, paint.StrokeWidth), paint);
+                        e.Surface.Canvas.DrawPath(ImageHelper.GetFaultTrianglePath(clipBounds, paint.StrokeWidth), paint);
                         paint.IsStroke = false;
 
-                        e.Surface.Canvas.DrawPath(ImageHelper.GetFaultPath2(clipBounds, paint.StrokeWidth), paint);
+                        e.Surface.Canvas.DrawPath(ImageHelper.GetFaultLightningPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Navigation:
 
-                        e.Surface.Canvas.DrawPath(ImageHelper.GetNavigationPath1(clipBounds, paint.StrokeWidth), paint);
+                        e.Surface.Canvas.DrawPath(ImageHelper.GetNavigationLinePath(clipBounds, paint.StrokeWidth), paint);
                         paint.IsStroke = false;
-                        e.Surface.Canvas.DrawPath(ImageHelper.GetNavigationPath2(clipBounds, paint.StrokeWidth), paint);
+                        e.Surface.Canvas.DrawPath(ImageHelper.GetNavigationArrowHeadPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                 }
 

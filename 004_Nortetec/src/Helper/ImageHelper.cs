@@ -242,7 +242,7 @@ namespace Nortetec.Helper
     /// Closed triangle filling the rect, inset by one stroke at the top and sides and by half a
     /// stroke at the base.
     /// </summary>
-    internal static SKPath GetFaultPath1(SKRect rect, float strokeWidth)
+    internal static SKPath GetFaultTrianglePath(SKRect rect, float strokeWidth)
     {
       var offset = strokeWidth / 2f;
       var width = rect.Right;
@@ -257,9 +257,9 @@ namespace Nortetec.Helper
 
     /// <summary>
     /// Lightning bolt shifted down by a tenth of the height, sized to sit inside the triangle from
-    /// GetFaultPath1.
+    /// GetFaultTrianglePath.
     /// </summary>
-    internal static SKPath GetFaultPath2(SKRect rect, float strokeWidth)
+    internal static SKPath GetFaultLightningPath(SKRect rect, float strokeWidth)
     {
       var offset = strokeWidth / 2f;
       var width = rect.Right;
@@ -277,10 +277,10 @@ namespace Nortetec.Helper
     }
 
     /// <summary>
-    /// First part of the navigation icon: an open bent line. GetNavigationPath2 adds the arrow
+    /// First part of the navigation icon: an open bent line. GetNavigationArrowHeadPath adds the arrow
     /// head.
     /// </summary>
-    internal static SKPath GetNavigationPath1(SKRect rect, float strokeWidth)
+    internal static SKPath GetNavigationLinePath(SKRect rect, float strokeWidth)
     {
       var offset = strokeWidth / 2f;
       var size = rect.Right <= rect.Bottom ? rect.Right : rect.Bottom;
@@ -292,9 +292,9 @@ namespace Nortetec.Helper
     }
 
     /// <summary>
-    /// Closed arrow head whose vertical edge starts where GetNavigationPath1 ends.
+    /// Closed arrow head whose vertical edge starts where GetNavigationLinePath ends.
     /// </summary>
-    internal static SKPath GetNavigationPath2(SKRect rect, float strokeWidth)
+    internal static SKPath GetNavigationArrowHeadPath(SKRect rect, float strokeWidth)
     {
       var offset = strokeWidth / 2f;
       var size = rect.Right <= rect.Bottom ? rect.Right : rect.Bottom;
@@ -355,8 +355,8 @@ namespace Nortetec.Helper
       var rect = surface.Canvas.LocalClipBounds;
       using (var paint = new SKPaint())
       {
-        var offset = rect.Right;
-        var height2 = rect.Bottom;
+        var rectWidth = rect.Right;
+        var rectHeight = rect.Bottom;
 
         SKPoint color1Position = new SKPoint(0, 0);
         SKPoint color2Position = new SKPoint(rect.Width, 0);
@@ -364,7 +364,7 @@ namespace Nortetec.Helper
         paint.IsAntialias = true;
         paint.IsStroke = false;
         paint.Shader = SKShader.CreateLinearGradient(color1Position, color2Position, new SKColor[] { color1.ToSKColor().WithAlpha(alpha), color2.ToSKColor().WithAlpha(alpha) }, new float[] { 0, 1 }, SKShaderTileMode.Repeat);
-        surface.Canvas.DrawOval(rect.MidX, rect.MidY, offset / 2f - (offset / 16f), height2 / 2f - (height2 / 16f), paint);
+        surface.Canvas.DrawOval(rect.MidX, rect.MidY, rectWidth / 2f - (rectWidth / 16f), rectHeight / 2f - (rectHeight / 16f), paint);
         paint.Shader = null;
         paint.TextAlign = SKTextAlign.Center;
         paint.Color = Color.White.ToSKColor();
