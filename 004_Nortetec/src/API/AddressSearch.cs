@@ -79,15 +79,15 @@ namespace Nortetec.API
                     if (json != null)
                     {
                         // The false flag keeps the full result list for the search view.
-                        Addresses adresses = JsonConvert.DeserializeObject<Addresses>(json, new PhotonConverter(false));
+                        Addresses parsedAddresses = JsonConvert.DeserializeObject<Addresses>(json, new PhotonConverter(false));
 
-                        if (adresses != null)
+                        if (parsedAddresses != null)
                         {
                             addresses = new ObservableCollection<Address>();
 
                             // Null entries produced by the converter are dropped so the list only
                             // holds usable addresses.
-                            foreach (var address in adresses.AddressList)
+                            foreach (var address in parsedAddresses.AddressList)
                             {
                                 if (address != null)
                                 {
@@ -142,11 +142,11 @@ namespace Nortetec.API
                     if (json != null)
                     {
                         // Only the first, best-ranked match is used as the geocoded address.
-                        Addresses adresses = JsonConvert.DeserializeObject<Addresses>(json, new PhotonConverter(true));
+                        Addresses parsedAddresses = JsonConvert.DeserializeObject<Addresses>(json, new PhotonConverter(true));
 
-                        if (adresses != null && adresses.AddressList.Count > 0)
+                        if (parsedAddresses != null && parsedAddresses.AddressList.Count > 0)
                         {
-                            address = adresses.AddressList[0];                            
+                            address = parsedAddresses.AddressList[0];                            
                         }
                     }
                 }
@@ -196,11 +196,11 @@ namespace Nortetec.API
 
                     if (json != null)
                     {
-                        Addresses adresses = JsonConvert.DeserializeObject<Addresses>(json, new PhotonConverter(true));
+                        Addresses parsedAddresses = JsonConvert.DeserializeObject<Addresses>(json, new PhotonConverter(true));
 
-                        if (adresses != null && adresses.AddressList.Count > 0)
+                        if (parsedAddresses != null && parsedAddresses.AddressList.Count > 0)
                         {
-                            address = adresses.AddressList[0];
+                            address = parsedAddresses.AddressList[0];
                         }
                     }
                 }
