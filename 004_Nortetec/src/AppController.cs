@@ -430,7 +430,7 @@ namespace Nortetec
             }
             if (obj is Address address)
             {
-                name = address.AddressString1;
+                name = address.FirstLine;
                 street = address.Street;
                 city = address.City;
                 zip = address.Postcode;

@@ -186,7 +186,7 @@ namespace Nortetec.Controls
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(5, 0) : new Thickness(3, 0)
                 };
-                adress1.SetBinding(Label.TextProperty, nameof(Address.AddressString1));
+                adress1.SetBinding(Label.TextProperty, nameof(Address.FirstLine));
                 adress1.SetValue(Grid.RowProperty, 0);
                 adress1.SetValue(Grid.ColumnProperty, 1);
 
@@ -202,7 +202,7 @@ namespace Nortetec.Controls
                         Device.GetNamedSize(NamedSize.Small, typeof(Xamarin.Forms.Label)),
                     Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(5, 0) : new Thickness(3, 0)
                 };
-                adress2.SetBinding(Label.TextProperty, nameof(Address.AddressString2));
+                adress2.SetBinding(Label.TextProperty, nameof(Address.SecondLine));
                 adress2.SetValue(Grid.RowProperty, 1);
                 adress2.SetValue(Grid.ColumnProperty, 1);
 

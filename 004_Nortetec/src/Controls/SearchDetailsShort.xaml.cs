@@ -47,7 +47,7 @@ namespace Nortetec.Controls
                 if (_searchAddress != null)
                 {
                     Xamarin.Forms.Maps.Position curPosition = new Xamarin.Forms.Maps.Position();
-                    Address.Text = _searchAddress.AddressString3;
+                    Address.Text = _searchAddress.BothLines;
 
                     // Without geolocation the distance is measured from the last map position,
                     // otherwise from the last stored user location.

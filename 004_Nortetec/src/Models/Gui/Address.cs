@@ -34,7 +34,7 @@ namespace Nortetec.Models.Gui
         /// just the city when there is no street.
         /// </summary>
         [JsonIgnore]
-        public string AddressString1 {
+        public string FirstLine {
 
             get
             {
@@ -61,7 +61,7 @@ namespace Nortetec.Models.Gui
         /// "Bavaria, Germany".
         /// </summary>
         [JsonIgnore]
-        public string AddressString2 {
+        public string SecondLine {
 
             get
             {
@@ -86,7 +86,7 @@ namespace Nortetec.Models.Gui
         /// addresses.
         /// </summary>
         [JsonIgnore]
-        public string AddressString3
+        public string BothLines
         {
 
             get
