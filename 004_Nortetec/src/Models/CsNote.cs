@@ -154,79 +154,79 @@ namespace Nortetec.Models
 				this.data.details = new Details();
 				// The comparison is against the localized view, since that is what the user saw
 				// and edited.
-				var bsd = this.SourceStation.details?.GetLocalizedDetails();
-				if (NoteHasChanged(bsd?.opening, modifiedStation.details.opening)) {
+				var sourceDetails = this.SourceStation.details?.GetLocalizedDetails();
+				if (NoteHasChanged(sourceDetails?.opening, modifiedStation.details.opening)) {
 					this.data.details.opening = modifiedStation.details.opening;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.locality, modifiedStation.details.locality)) {
+				if (NoteHasChanged(sourceDetails?.locality, modifiedStation.details.locality)) {
 					this.data.details.locality = modifiedStation.details.locality;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.notification, modifiedStation.details.notification)) {
+				if (NoteHasChanged(sourceDetails?.notification, modifiedStation.details.notification)) {
 					this.data.details.notification = modifiedStation.details.notification;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.parking, modifiedStation.details.parking)) {
+				if (NoteHasChanged(sourceDetails?.parking, modifiedStation.details.parking)) {
 					this.data.details.parking = modifiedStation.details.parking;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.eat, modifiedStation.details.eat)) {
+				if (NoteHasChanged(sourceDetails?.eat, modifiedStation.details.eat)) {
 					this.data.details.eat = modifiedStation.details.eat;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.sleep, modifiedStation.details.sleep)) {
+				if (NoteHasChanged(sourceDetails?.sleep, modifiedStation.details.sleep)) {
 					this.data.details.sleep = modifiedStation.details.sleep;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.costs, modifiedStation.details.costs)) {
+				if (NoteHasChanged(sourceDetails?.costs, modifiedStation.details.costs)) {
 					this.data.details.costs = modifiedStation.details.costs;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.interesting, modifiedStation.details.interesting)) {
+				if (NoteHasChanged(sourceDetails?.interesting, modifiedStation.details.interesting)) {
 					this.data.details.interesting = modifiedStation.details.interesting;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.notes, modifiedStation.details.notes)) {
+				if (NoteHasChanged(sourceDetails?.notes, modifiedStation.details.notes)) {
 					this.data.details.notes = modifiedStation.details.notes;
 					edits++;
 				}
-				if (NoteHasChanged(bsd?.name, modifiedStation.details.name)) {
+				if (NoteHasChanged(sourceDetails?.name, modifiedStation.details.name)) {
 					this.data.details.name = modifiedStation.details.name;
 					edits++;
 				}
 			}
 
 			// URLS
-			var bsu = this.SourceStation.urls == null ? new List<Url> () : this.SourceStation.urls;
-			var msu = modifiedStation.urls == null ? new List<Url> () : modifiedStation.urls;
-			var s_urlDiff = bsu.Except (msu).ToList ();
-			if (s_urlDiff.IsNullOrEmpty ())
-				s_urlDiff = msu.Except (bsu).ToList ();
-			if (!s_urlDiff.IsNullOrEmpty ()) {
-				this.data.urls = msu;
+			var sourceUrls = this.SourceStation.urls == null ? new List<Url> () : this.SourceStation.urls;
+			var modifiedUrls = modifiedStation.urls == null ? new List<Url> () : modifiedStation.urls;
+			var urlDiff = sourceUrls.Except (modifiedUrls).ToList ();
+			if (urlDiff.IsNullOrEmpty ())
+				urlDiff = modifiedUrls.Except (sourceUrls).ToList ();
+			if (!urlDiff.IsNullOrEmpty ()) {
+				this.data.urls = modifiedUrls;
 				edits++;
 			}
 
 			// PHONES
-			var bsp = this.SourceStation.phones == null ? new List<Phone> () : this.SourceStation.phones;
-			var msp = modifiedStation.phones == null ? new List<Phone> () : modifiedStation.phones;
-			var phoneDiff = bsp.Except (msp).ToList ();
+			var sourcePhones = this.SourceStation.phones == null ? new List<Phone> () : this.SourceStation.phones;
+			var modifiedPhones = modifiedStation.phones == null ? new List<Phone> () : modifiedStation.phones;
+			var phoneDiff = sourcePhones.Except (modifiedPhones).ToList ();
 			if (phoneDiff.IsNullOrEmpty ())
-				phoneDiff = msp.Except (bsp).ToList ();
+				phoneDiff = modifiedPhones.Except (sourcePhones).ToList ();
 			if (!phoneDiff.IsNullOrEmpty ()) {
-				this.data.phones = msp;
+				this.data.phones = modifiedPhones;
 				edits++;
 			}
 
 			// EMAILS
-			var bse = this.SourceStation.emails == null ? new List<Email> () : this.SourceStation.emails;
-			var mse = modifiedStation.emails == null ? new List<Email> () : modifiedStation.emails;
-			var emailDiff = bse.Except (mse).ToList ();
+			var sourceEmails = this.SourceStation.emails == null ? new List<Email> () : this.SourceStation.emails;
+			var modifiedEmails = modifiedStation.emails == null ? new List<Email> () : modifiedStation.emails;
+			var emailDiff = sourceEmails.Except (modifiedEmails).ToList ();
 			if (emailDiff.IsNullOrEmpty ())
-				emailDiff = mse.Except (bse).ToList ();
+				emailDiff = modifiedEmails.Except (sourceEmails).ToList ();
 			if (!emailDiff.IsNullOrEmpty ()) {
-				this.data.emails = mse;
+				this.data.emails = modifiedEmails;
 				edits++;
 			}
 

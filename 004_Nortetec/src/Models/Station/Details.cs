@@ -29,8 +29,8 @@ namespace Nortetec.Models.Station
 		/// </summary>
 		public Details GetLocalizedDetails() {
 			var localizedDetails = new Details ();
-			var currCivIso = Localize.GetCultureInfo ().TwoLetterISOLanguageName;
-			var defaultCivIso = Localize.GetDefaultLanguage ().TwoLetterISOLanguageName;
+			var currentLanguage = Localize.GetCultureInfo ().TwoLetterISOLanguageName;
+			var defaultLanguage = Localize.GetDefaultLanguage ().TwoLetterISOLanguageName;
 			foreach (var property in this.GetType().GetRuntimeProperties()) {
 				// languages itself is skipped, so the result has no translations.
 				if("languages".Equals(property.Name)) {
@@ -40,14 +40,14 @@ namespace Nortetec.Models.Station
 
 				property.SetValue (localizedDetails, property.GetValue (this));
 				if (this.languages != null) {
-					if (this.languages.ContainsKey (currCivIso)) {
-						localizedValue = property.GetValue (this.languages [currCivIso]);
+					if (this.languages.ContainsKey (currentLanguage)) {
+						localizedValue = property.GetValue (this.languages [currentLanguage]);
 						if (localizedValue == null
-						    && this.languages.ContainsKey (defaultCivIso)) {
-							localizedValue = property.GetValue (this.languages [defaultCivIso]);
+						    && this.languages.ContainsKey (defaultLanguage)) {
+							localizedValue = property.GetValue (this.languages [defaultLanguage]);
 						}
-					} else if (this.languages.ContainsKey (defaultCivIso)) {
-						localizedValue = property.GetValue (this.languages [defaultCivIso]);
+					} else if (this.languages.ContainsKey (defaultLanguage)) {
+						localizedValue = property.GetValue (this.languages [defaultLanguage]);
 					}
 					if (localizedValue != null) {
 						property.SetValue (localizedDetails, localizedValue);
