@@ -22,7 +22,7 @@ namespace Nortetec.Models.Gui
         {
             JObject obj = JObject.Load(reader);
 
-            Address add = null;
+            Address result = null;
 
             // Unlike Photon, boundary results are kept too.
             List<string> includeOsmTags = new List<string> { "place", "highway", "landuse", "building", "boundary" };
@@ -36,12 +36,12 @@ namespace Nortetec.Models.Gui
                 double lat = ((JValue)obj["lat"]).ToObject<double>();
                 double lon = ((JValue)obj["lon"]).ToObject<double>();
 
-                string street = null, housenr = null, city = null, postcode = null, state = null, country = null;
+                string street = null, houseNumber = null, city = null, postcode = null, state = null, country = null;
 
                 JObject address = obj["address"]?.Value<JObject>();
                 if (address != null)
                 {
-                    housenr = (address["house_number"] as JValue)?.Value as string;
+                    houseNumber = (address["house_number"] as JValue)?.Value as string;
 
                     city = (address["city"] as JValue)?.Value as string;
                     // City falls back to town, then village.
@@ -59,18 +59,18 @@ namespace Nortetec.Models.Gui
                     country = (address["country"] as JValue)?.Value as string;
                 }
 
-                add = new Address();
-                add.Latitude = lat;
-                add.Longitude = lon;
-                add.Street = street;
-                add.Housenumber = housenr;
-                add.City = city;
-                add.Postcode = postcode;
-                add.State = state;
-                add.Country = country;
+                result = new Address();
+                result.Latitude = lat;
+                result.Longitude = lon;
+                result.Street = street;
+                result.Housenumber = houseNumber;
+                result.City = city;
+                result.Postcode = postcode;
+                result.State = state;
+                result.Country = country;
             }
 
-            return add;
+            return result;
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

@@ -25,7 +25,7 @@ namespace Nortetec.Models.Gui
         {
             JObject obj = JObject.Load(reader);
 
-            Address add = null;
+            Address result = null;
 
             // Only these osm_key values are kept unless every result was asked for.
             List<string> includeOsmTags = new List<string> { "place", "highway", "landuse", "building" };
@@ -55,27 +55,27 @@ namespace Nortetec.Models.Gui
                     string street = (properties["street"] as JValue)?.Value as string;
                     // Name stands in for both street and city, so a place name may fill both.
                     if (street == null) street = (properties["name"] as JValue)?.Value as string;
-                    string housenr = (properties["housenumber"] as JValue)?.Value as string;
+                    string houseNumber = (properties["housenumber"] as JValue)?.Value as string;
                     string city = (properties["city"] as JValue)?.Value as string;
                     if (city == null) city = (properties["name"] as JValue)?.Value as string;
                     string postcode = (properties["postcode"] as JValue)?.Value as string;
                     string state = (properties["state"] as JValue)?.Value as string;
                     string country = (properties["country"] as JValue)?.Value as string;
 
-                    add = new Address();
-                    add.Latitude = lat;
-                    add.Longitude = lon;
-                    add.Street = street;
-                    add.Housenumber = housenr;
-                    add.City = city;
-                    add.Postcode = postcode;
-                    add.State = state;
-                    add.Country = country;
+                    result = new Address();
+                    result.Latitude = lat;
+                    result.Longitude = lon;
+                    result.Street = street;
+                    result.Housenumber = houseNumber;
+                    result.City = city;
+                    result.Postcode = postcode;
+                    result.State = state;
+                    result.Country = country;
                 }
             }
 
 
-            return add;
+            return result;
         }
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

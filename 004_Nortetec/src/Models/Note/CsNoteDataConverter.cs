@@ -164,11 +164,11 @@ namespace Nortetec.Models.Note
 
                                     if (conInfo.GetCustomAttribute(typeof(JsonIgnoreAttribute)) == null)
                                     {
-                                        object value1 = conInfo.GetValue(con);
-                                        if (value1 != null)
+                                        object conValue = conInfo.GetValue(con);
+                                        if (conValue != null)
                                         {
                                             writer.WritePropertyName(conInfo.Name);
-                                            serializer.Serialize(writer, value1);
+                                            serializer.Serialize(writer, conValue);
                                         }
                                     }
                                 }
@@ -268,7 +268,7 @@ namespace Nortetec.Models.Note
                                 string name = token["name"].Value<string>();
                                 img.name = name;
                                 img.source = source;
-                                img.uri = img.uri = new Uri(String.Format(Config.Backend.CsNoteAttachmentUrl, source, name));
+                                img.uri = new Uri(String.Format(Config.Backend.CsNoteAttachmentUrl, source, name));
                                 img.newOrRemoved = ImageNewOrRemoved.New;
 
                                 if (cs.images_return == null) cs.images_return = new List<Image>();
