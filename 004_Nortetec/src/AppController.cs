@@ -157,13 +157,13 @@ namespace Nortetec
 
                         locator.DesiredAccuracy = 20d;
 
-                        ListenerSettings s = new ListenerSettings();
+                        ListenerSettings listenerSettings = new ListenerSettings();
 
                         // Listening starts with a 2 second interval and 20 metre distance only if
                         // not already running, avoiding a second start after resume.
                         if (!locator.IsListening)
                         {
-                            await locator.StartListeningAsync(TimeSpan.FromSeconds(2), 20d, false, s);
+                            await locator.StartListeningAsync(TimeSpan.FromSeconds(2), 20d, false, listenerSettings);
                         }
                             
                         try
@@ -698,11 +698,11 @@ namespace Nortetec
                 {
                     locator.DesiredAccuracy = 20d;
 
-                    ListenerSettings s = new ListenerSettings();
+                    ListenerSettings listenerSettings = new ListenerSettings();
 
                     if (!locator.IsListening)
                     {
-                        locator.StartListeningAsync(TimeSpan.FromSeconds(2), 20d, false, s);
+                        locator.StartListeningAsync(TimeSpan.FromSeconds(2), 20d, false, listenerSettings);
                     }
                 }
             }
