@@ -153,7 +153,7 @@ namespace Nortetec.Helper
             return null;
         }
 
-        public static async Task<String> getPhase(int lnmaPlugTypeClientId)
+        public static async Task<String> GetPhase(int lnmaPlugTypeClientId)
         {
             Models.MappingData mappingData = await Helper.DropDownDataHelper.GetMappingData();
             if (mappingData != null)

@@ -40,26 +40,26 @@ namespace Nortetec.Helper
 
                 if (_mappingData.plugsAndOutlets != null)
                 {
-                    foreach (PlugOutlet plugsAndOutlet in _mappingData.plugsAndOutlets)
+                    foreach (PlugOutlet plugOutlet in _mappingData.plugsAndOutlets)
                     {
-                        if (!plugsAndOutlet.plugType.Equals("UNSPECIFIC"))
+                        if (!plugOutlet.plugType.Equals("UNSPECIFIC"))
                         {
                             DropDownData data = new DropDownData()
                             {
-                                Key = plugsAndOutlet.lnmaPlugTypeClientId + "|" + plugsAndOutlet.lnmaPlugTypeKey,
-                                Image = ConnectorHelper.GetPlugImage(plugsAndOutlet.lnmaPlugTypeKey),
+                                Key = plugOutlet.lnmaPlugTypeClientId + "|" + plugOutlet.lnmaPlugTypeKey,
+                                Image = ConnectorHelper.GetPlugImage(plugOutlet.lnmaPlugTypeKey),
                                 DropDownDataType = DropDownDataType.Connector
                             };
-                            String displayLabelText = plugsAndOutlet.displayLabel;
-                            if(plugsAndOutlet.languages != null)
+                            String displayLabelText = plugOutlet.displayLabel;
+                            if(plugOutlet.languages != null)
                             {
-                                if (plugsAndOutlet.languages.ContainsKey(language))
+                                if (plugOutlet.languages.ContainsKey(language))
                                 {
-                                    displayLabelText = plugsAndOutlet.languages[language];
+                                    displayLabelText = plugOutlet.languages[language];
                                 }
-                                else if (plugsAndOutlet.languages.ContainsKey(defaultLanguage))
+                                else if (plugOutlet.languages.ContainsKey(defaultLanguage))
                                 {
-                                    displayLabelText = plugsAndOutlet.languages[defaultLanguage];
+                                    displayLabelText = plugOutlet.languages[defaultLanguage];
                                 }
                             }
                             data.Text = displayLabelText;
