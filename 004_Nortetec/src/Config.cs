@@ -439,8 +439,7 @@ namespace Nortetec
                     {
                         padding = 20;
                     }
-                    Thickness mapPadding = new Thickness(0, padding, 0, offset);
-                    return mapPadding;
+                    return new Thickness(0, padding, 0, offset);
                 }
             }
         }
