@@ -127,11 +127,11 @@ namespace Nortetec.Models
 			}
 
 			// NORTETEC-DATA
-			var o_nortetec_data = this.SourceStation.nortetec_data?.open24h;
+			var sourceOpen24h = this.SourceStation.nortetec_data?.open24h;
 			// Only open24h is compared. The other NortetecData fields are never reported.
-			var m_nortetec_data = modifiedStation.nortetec_data?.open24h;
-			if (this.NoteHasChanged(o_nortetec_data, m_nortetec_data)) {
-				this.data.nortetec_data = new NortetecData { open24h = m_nortetec_data };
+			var modifiedOpen24h = modifiedStation.nortetec_data?.open24h;
+			if (this.NoteHasChanged(sourceOpen24h, modifiedOpen24h)) {
+				this.data.nortetec_data = new NortetecData { open24h = modifiedOpen24h };
 				edits++;
 			}
 
