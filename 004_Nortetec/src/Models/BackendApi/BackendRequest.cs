@@ -14,7 +14,7 @@ namespace Nortetec.Models.BackendApi
         public Query query { get; set; }
 
         private string[] includes = { "nortetec_id", "address.*", "connectors.*", "is_Active.*", "coordinates.*", "nortetec_data.freeForCharge", "nortetec_data.open24h", "lifecyclestate.value", "lastUpdate", "authentications", "images.*" };
-        private string[] includes_minimal = { "nortetec_id", "coordinates.*", "is_Active.*" };
+        private string[] includesMinimal = { "nortetec_id", "coordinates.*", "is_Active.*" };
         private string[] excludes = { "connectors.mode", "connectors.plugType" };
 
         public BackendRequest() {
@@ -98,7 +98,7 @@ namespace Nortetec.Models.BackendApi
         {
             partial_fields.mapData.include = new List<string>();
             partial_fields.mapData.exclude = new List<string>();
-            partial_fields.mapData.include.AddRange(includes_minimal);
+            partial_fields.mapData.include.AddRange(includesMinimal);
         }
 
         private void init(Query query, Generic.Coordinates positionSort, BackendRequestType type = BackendRequestType.ByBoundingBox)
