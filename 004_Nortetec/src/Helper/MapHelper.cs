@@ -172,7 +172,7 @@ namespace Nortetec.Helper
     /// </summary>
     public static List<CustomPin> GetClusteredPins(List<CustomPin> pins, MapSpan region)
     {
-      var pinsWithoutClusterRegroup = new List<CustomPin>();
+      var memberPins = new List<CustomPin>();
       var regroupedPins = new List<CustomPin>();
 
       if (pins != null)
@@ -180,7 +180,7 @@ namespace Nortetec.Helper
         foreach (var pin in pins)
         { 
           if (pin.Type != CustomPinType.SearchLocation)
-            pinsWithoutClusterRegroup.AddRange(pin.ClusteredPins);
+            memberPins.AddRange(pin.ClusteredPins);
         }        
       }
 
@@ -191,9 +191,9 @@ namespace Nortetec.Helper
       var screenWidth = displayInfo.Width / displayInfo.Density;
       var screenHeight = displayInfo.Height / displayInfo.Density;
 
-      pinsWithoutClusterRegroup.Sort((p1, p2) => p1.Id.CompareTo(p2.Id));
+      memberPins.Sort((p1, p2) => p1.Id.CompareTo(p2.Id));
 
-      foreach (var pin in pinsWithoutClusterRegroup)
+      foreach (var pin in memberPins)
       {
         bool inCluster = false;
         Point position = new Point
