@@ -30,7 +30,7 @@ namespace Nortetec
             // Nortetec-Passwort-vergessen-URL
             public static string NortetecPasswordForgottenUrl { get; } = "https://portal.example/pw_forgotten";
 
-            // Úlr zum Nortetec-Profil des Nutzers
+            // Url zum Nortetec-Profil des Nutzers
             public static string NortetecProfile { get; } = "";
 
             // Minimale Anzahl Stationen, die zurückgemeldet werden soll bei einer initialen Anfrage: 100

@@ -44,7 +44,7 @@ namespace Nortetec.Models.Gui
 
         #endregion ImageUrl
 
-        #region NewOrremoved
+        #region NewOrRemoved
 
         /// <summary>
         /// Defaults to Existing, which makes ImageFlag return null until a station image sets
@@ -63,7 +63,7 @@ namespace Nortetec.Models.Gui
             set => SetValue(NewOrRemovedProperty, value);
         }
 
-        #endregion NewOrremoved
+        #endregion NewOrRemoved
 
         #region Name
 

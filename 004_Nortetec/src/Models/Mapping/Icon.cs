@@ -32,12 +32,12 @@ namespace Nortetec.Models.Mapping
                 if (!string.IsNullOrEmpty(_idList))
                 {
                     string[] idSplit = idList.Split(',');
-                    int[] ret = new int[idSplit.Length];
+                    int[] parsedIds = new int[idSplit.Length];
                     for (int i = 0; i < idSplit.Length; i++)
                     {
-                        ret[i] = int.Parse(idSplit[i]);
+                        parsedIds[i] = int.Parse(idSplit[i]);
                     }
-                    return ret;
+                    return parsedIds;
                 }
                 else
                 {
