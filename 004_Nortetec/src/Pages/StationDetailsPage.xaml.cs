@@ -417,8 +417,8 @@ namespace Nortetec.Pages
 					var csNote = new CsNote(_chargingStation, Database.GetInstance().GetUserToken(), "");
 					// The photo is scaled to fit 800 by 800 and encoded at quality 80 before the
 					// base64 text goes into the note.
-					var image64Sting = AppController.ConvertToBase64(file.GetStream(), 800, 800, 80);
-					csNote.addImage(image64Sting);
+					var image64String = AppController.ConvertToBase64(file.GetStream(), 800, 800, 80);
+					csNote.addImage(image64String);
 					result = await client.SendCsNote(csNote);
 				});
 				// result stays null if the upload never completed. Only an explicit true counts as

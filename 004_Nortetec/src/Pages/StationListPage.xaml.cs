@@ -16,7 +16,7 @@ namespace Nortetec.Pages
         /// most twenty stations can ever be shown.
         /// </summary>
         private List<StationListDetails> _chargingStationDetails;
-        private List<ChargingStation> _charchingStations;
+        private List<ChargingStation> _chargingStations;
 
         public StationListPage(IAppController appController)
             :base(appController)
@@ -52,11 +52,11 @@ namespace Nortetec.Pages
         {
             get
             {
-                return _charchingStations;
+                return _chargingStations;
             }
             set
             {
-                _charchingStations = value;
+                _chargingStations = value;
                 // Setting the list only adds views and never clears the layout, so InitPage must
                 // run first or the same views get added again.
                 AddChargingStations();

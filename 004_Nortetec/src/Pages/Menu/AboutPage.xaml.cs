@@ -165,7 +165,7 @@ namespace Nortetec.Pages.Menu
 
             if (plugO != null)
             {
-                string dispayLabel = plugO.displayLabel;
+                string displayLabel = plugO.displayLabel;
 
                 if (plugO.languages != null)
                 {
@@ -173,21 +173,21 @@ namespace Nortetec.Pages.Menu
                     // the outlet's displayLabel.
                     if (plugO.languages.ContainsKey(_language))
                     {
-                        dispayLabel = plugO.languages[_language];
+                        displayLabel = plugO.languages[_language];
                     }
                     else if (plugO.languages.ContainsKey(_defaultLanguage))
                     {
-                        dispayLabel = plugO.languages[_defaultLanguage];
+                        displayLabel = plugO.languages[_defaultLanguage];
                     }
                 }
 
                 // Only the text before the first hyphen is kept, so "Type 2 - Socket" becomes
                 // "Type 2".
-                if (dispayLabel.Contains("-"))
+                if (displayLabel.Contains("-"))
                 {
-                    return dispayLabel.Substring(0, dispayLabel.IndexOf("-")).Trim();
+                    return displayLabel.Substring(0, displayLabel.IndexOf("-")).Trim();
                 }
-                return dispayLabel.Trim();
+                return displayLabel.Trim();
             }
             return null;
         }

@@ -92,7 +92,7 @@ namespace Nortetec.Pages.Menu
             set
             {
                 _chargingStation = value;
-                AddCharchingStation();
+                AddChargingStation();
             }
         }
         
@@ -179,7 +179,7 @@ namespace Nortetec.Pages.Menu
         /// the fields are filled; the dropdown data is loaded first because every dropdown is
         /// looked up by key in it.
         /// </summary>
-        private async void AddCharchingStation()
+        private async void AddChargingStation()
         {
             if (_chargingStation != null)
             {
@@ -626,7 +626,7 @@ namespace Nortetec.Pages.Menu
             if (isDataValid)
             {
                 this.ShowLoading();
-                ChargingStation updatedCharchingStation = new ChargingStation
+                ChargingStation updatedChargingStation = new ChargingStation
                 {
                     coordinates = new Coordinates()
                     {
@@ -658,22 +658,22 @@ namespace Nortetec.Pages.Menu
                     if (child is DropDown dropDown)
                     {
                         // An access type chosen twice is sent once.
-                        if (dropDown.Key != null && updatedCharchingStation.auth_labels?.ContainsKey(dropDown.Key) != true)
+                        if (dropDown.Key != null && updatedChargingStation.auth_labels?.ContainsKey(dropDown.Key) != true)
                         {
-                            if (updatedCharchingStation.authentications == null)
+                            if (updatedChargingStation.authentications == null)
                             {
-                                updatedCharchingStation.authentications = new List<string>();
+                                updatedChargingStation.authentications = new List<string>();
                             }
-                            if (updatedCharchingStation.auth_labels == null)
+                            if (updatedChargingStation.auth_labels == null)
                             {
-                                updatedCharchingStation.auth_labels = new Dictionary<string, string>();
+                                updatedChargingStation.auth_labels = new Dictionary<string, string>();
                             }
-                            updatedCharchingStation.authentications.Add(dropDown.Key);
-                            updatedCharchingStation.auth_labels.Add(dropDown.Key, dropDown.Text);
+                            updatedChargingStation.authentications.Add(dropDown.Key);
+                            updatedChargingStation.auth_labels.Add(dropDown.Key, dropDown.Text);
                         }
                     }
                 }
-                updatedCharchingStation.details = new Details
+                updatedChargingStation.details = new Details
                 {
                     opening = moreInformation.getOpeningHours(),
                     locality = moreInformation.getLocality(),
@@ -734,10 +734,10 @@ namespace Nortetec.Pages.Menu
                     });
                 }
                 
-                updatedCharchingStation.urls = urls;
-                updatedCharchingStation.phones = phones;
-                updatedCharchingStation.emails = emails;
-                updatedCharchingStation.connectors = connectorLayout.Connectors;
+                updatedChargingStation.urls = urls;
+                updatedChargingStation.phones = phones;
+                updatedChargingStation.emails = emails;
+                updatedChargingStation.connectors = connectorLayout.Connectors;
                 
                 BackendClient backendClient = BackendClient.GetInstance();
                 CsNote note = null;
@@ -750,7 +750,7 @@ namespace Nortetec.Pages.Menu
                 {
                     if (_chargingStation == null)
                     {
-                        note = new CsNote(updatedCharchingStation, Database.GetInstance().GetUserToken(),string.IsNullOrWhiteSpace(editorRemark.Text) ? "" : editorRemark.Text);
+                        note = new CsNote(updatedChargingStation, Database.GetInstance().GetUserToken(),string.IsNullOrWhiteSpace(editorRemark.Text) ? "" : editorRemark.Text);
                         hasChanges = note.useBaseStationData();
                     }
                     else
@@ -766,8 +766,8 @@ namespace Nortetec.Pages.Menu
                         {
                             // The existing id is carried over so the modified station is compared
                             // against the same station.
-                            updatedCharchingStation.nortetec_id = _chargingStation.nortetec_id;
-                            hasChanges = note.addFromModifiedStation(updatedCharchingStation);
+                            updatedChargingStation.nortetec_id = _chargingStation.nortetec_id;
+                            hasChanges = note.addFromModifiedStation(updatedChargingStation);
                         }
                     }
                     if (hasChanges)
