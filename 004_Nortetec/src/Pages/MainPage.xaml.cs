@@ -803,7 +803,7 @@ namespace Nortetec.Pages
                     {
                         // Filter type 4 with value "1" is treated as the filter that hides
                         // stations with is_Active value 0.
-                        if (fil.type == 4 && "1".Equals(fil.filter))
+                        if (fil.type == (int)FilterType.IsActive && "1".Equals(fil.filter))
                         {
                             isNotWorkingFilterActive = true;
                             break;
@@ -811,11 +811,11 @@ namespace Nortetec.Pages
                     }
                 }
 
-                if ((isNotWorkingFilterActive && station.is_Active.value != 0 || !isNotWorkingFilterActive) && pin != null)
+                if ((isNotWorkingFilterActive && station.is_Active.value != (int)ActiveState.Troubled || !isNotWorkingFilterActive) && pin != null)
                 {
                     pin.Position = new Position(station.coordinates.lat, station.coordinates.lon);
                     // Inactive stations get the Troubled type, not Station.
-                    pin.Type = station.is_Active.value == 0 ? CustomPinType.Troubled : CustomPinType.Station;
+                    pin.Type = station.is_Active.value == (int)ActiveState.Troubled ? CustomPinType.Troubled : CustomPinType.Station;
                     pins.Add(pin);
                 }
                 else

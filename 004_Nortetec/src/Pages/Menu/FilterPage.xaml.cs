@@ -94,7 +94,7 @@ namespace Nortetec.Pages.Menu
                     // longer maps to data still counts as an old value and its loss on close
                     // reports a change.
                     _oldFilterValues.Add(Tuple.Create(filter.type, filter.filter));
-                    if (filter.type == 4)
+                    if (filter.type == (int)FilterType.IsActive)
                     {
                         // The switch row is only ever saved with "1"; any other value leaves the
                         // switch off.
@@ -108,19 +108,19 @@ namespace Nortetec.Pages.Menu
                         dropDown.IsRemoveable = true;
                         switch (filter.type)
                         {
-                            case 0:
+                            case (int)FilterType.Authentication:
                                 dropDown.DropDownDataType = DropDownDataType.Authentication;
                                 // When no mapping data matches the key, SetDropDownData removes
                                 // the dropdown again because its text is still empty.
                                 authenticationLayout.Children.Add(dropDown);
                                 SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Authentication, true));
                                 break;
-                            case 2:
+                            case (int)FilterType.Connector:
                                 dropDown.DropDownDataType = DropDownDataType.Connector;
                                 connectorLayout.Children.Add(dropDown);
                                 SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Connector, true));
                                 break;
-                            case 3:
+                            case (int)FilterType.Country:
                                 dropDown.DropDownDataType = DropDownDataType.Country;
                                 countryLayout.Children.Add(dropDown);
                                 SetDropDownData(dropDown, DropDownDataHelper.FindDropDownMappingDataByKey(filter.filter, dropDownData, DropDownDataType.Country, true));
@@ -285,7 +285,7 @@ namespace Nortetec.Pages.Menu
             children.AddRange(countryLayout.Children);
             if (activeStationsSwitch.IsToggled)
             {
-                Filter filter = new Filter { type = 4, filter = "1" };
+                Filter filter = new Filter { type = (int)FilterType.IsActive, filter = "1" };
                 saveFilterValues.Add(filter);
                 _newFilterValues.Add(Tuple.Create(filter.type, filter.filter));
             }
@@ -304,13 +304,13 @@ namespace Nortetec.Pages.Menu
 		                switch (dropDown.DropDownDataType)
 		                {
 			                case DropDownDataType.Authentication:
-				                filter.type = 0;
+				                filter.type = (int)FilterType.Authentication;
 				                break;
 			                case DropDownDataType.Connector:
-				                filter.type = 2;
+				                filter.type = (int)FilterType.Connector;
 				                break;
 			                case DropDownDataType.Country:
-				                filter.type = 3;
+				                filter.type = (int)FilterType.Country;
 				                break;
 		                }
 		                saveFilterValues.Add(filter);
