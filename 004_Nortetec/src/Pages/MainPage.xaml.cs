@@ -87,7 +87,7 @@ namespace Nortetec.Pages
 
             var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
             var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-            var tuple = Database.GetInstance().GetCarInfo();
+            var carInfo = Database.GetInstance().GetCarInfo();
 
             if (!allowGeoLocation)
             {
@@ -100,13 +100,13 @@ namespace Nortetec.Pages
             // Stations for the visible region are loaded unless geolocation is allowed, the car
             // info has a range value and only reachable stations are wanted. In that case stations
             // are loaded by distance instead, and only when forced.
-            if (!allowGeoLocation || !tuple.Item2.HasValue || !showOnlyReachableStations)
+            if (!allowGeoLocation || !carInfo.Item2.HasValue || !showOnlyReachableStations)
             {
                 await AddPinsToMap(regionToShow);
             }
-            else if (force && showOnlyReachableStations && tuple.Item2 != null && _currentPosition != null && allowGeoLocation)
+            else if (force && showOnlyReachableStations && carInfo.Item2 != null && _currentPosition != null && allowGeoLocation)
             {
-                await AddPinsToMap(_currentPosition, tuple.Item2.Value);
+                await AddPinsToMap(_currentPosition, carInfo.Item2.Value);
             }
         }
 
@@ -224,15 +224,15 @@ namespace Nortetec.Pages
         {
             if (map != null && map.VisibleRegion != null)
             {
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    if (tuple.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
+                    if (carInfo.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
                     {
                         // The fault-only continuation observes any exception, so this
                         // fire-and-forget call cannot end up as an unobserved faulted task.
-                        AddPinsToMap(_currentPosition, tuple.Item2.Value, true).ContinueWith(_ => { }, TaskContinuationOptions.OnlyOnFaulted);
+                        AddPinsToMap(_currentPosition, carInfo.Item2.Value, true).ContinueWith(_ => { }, TaskContinuationOptions.OnlyOnFaulted);
                         return;
                     }
                 }
@@ -314,15 +314,15 @@ namespace Nortetec.Pages
                     {
                         _updatePosition = _currentPosition;
 
-                        var tuple = Database.GetInstance().GetCarInfo();
+                        var carInfo = Database.GetInstance().GetCarInfo();
 
                         // Locator updates trigger a reload only in reachable-stations mode. In
                         // region mode, loading follows map movement instead.
                         if (Database.GetInstance().GetAllowGeoLocation())
                         {
-                            if (tuple.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
+                            if (carInfo.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
                             {
-                                await AddPinsToMap(_currentPosition, tuple.Item2.Value);
+                                await AddPinsToMap(_currentPosition, carInfo.Item2.Value);
                             }
                         }
                     }
@@ -373,12 +373,12 @@ namespace Nortetec.Pages
 
                 // The zoom level comes from the average span in degrees. For example, a 22.5°
                 // average span gives log2(360 / 22.5) = 4.
-                var mapZoom = (map.VisibleRegion.LatitudeDegrees + map.VisibleRegion.LongitudeDegrees) / 2;
-                var zoom = (int)Math.Round(Math.Log(360 / mapZoom, 2), MidpointRounding.AwayFromZero);
+                var averageSpan = (map.VisibleRegion.LatitudeDegrees + map.VisibleRegion.LongitudeDegrees) / 2;
+                var zoom = (int)Math.Round(Math.Log(360 / averageSpan, 2), MidpointRounding.AwayFromZero);
 
                 var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                 var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
                 if (!allowGeoLocation)
                 {
@@ -388,11 +388,11 @@ namespace Nortetec.Pages
                 // In reachable-stations mode the station set depends on the car position, not the
                 // viewport. A pan only reclusters the loaded stations, and only when the zoom
                 // level has changed.
-                if (!allowGeoLocation || !tuple.Item2.HasValue || !showOnlyReachableStations)
+                if (!allowGeoLocation || !carInfo.Item2.HasValue || !showOnlyReachableStations)
                 {
                     AddPinsToMap(region).ContinueWith(_ => { }, TaskContinuationOptions.OnlyOnFaulted);
                 }
-                else if (tuple.Item2 != null && showOnlyReachableStations && _currentZoom != zoom)
+                else if (carInfo.Item2 != null && showOnlyReachableStations && _currentZoom != zoom)
                 {
                     var customPins = map.CustomPins;
 
@@ -534,11 +534,11 @@ namespace Nortetec.Pages
             {
                 var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                 var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
                 // Outside reachable-stations mode the region change reloads pins, so the old ones
                 // are cleared before zooming.
-                if (!allowGeoLocation || tuple.Item2 == null || !showOnlyReachableStations)
+                if (!allowGeoLocation || carInfo.Item2 == null || !showOnlyReachableStations)
                 {
                     var customPins = map.CustomPins;
 
@@ -562,9 +562,9 @@ namespace Nortetec.Pages
             {
                 var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                 var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
-                if (!allowGeoLocation || tuple.Item2 == null || !showOnlyReachableStations)
+                if (!allowGeoLocation || carInfo.Item2 == null || !showOnlyReachableStations)
                 {
                     var customPins = map.CustomPins;
 
@@ -715,18 +715,18 @@ namespace Nortetec.Pages
 
                     var position = await geolocator.GetPositionAsync(TimeSpan.FromSeconds(15), cts.Token);
 
-                    var position2 = new Position(position.Latitude, position.Longitude);
+                    var mapPosition = new Position(position.Latitude, position.Longitude);
 
                     var latDegrees = map.VisibleRegion.LatitudeDegrees;
                     var lonDegrees = map.VisibleRegion.LongitudeDegrees;
 
-                    var regionBigger = new MapSpan(position2, latDegrees, lonDegrees);
+                    var region = new MapSpan(mapPosition, latDegrees, lonDegrees);
 
                     // The fresh fix goes through the same handler as locator events, so the
                     // marker, saved location and reload rules apply here too.
                     OnLocatorPositionChanged(this, new PositionEventArgs(position));
 
-                    map.MoveToRegion(regionBigger);
+                    map.MoveToRegion(region);
                 }
                 catch (Exception)
                 {
@@ -755,11 +755,11 @@ namespace Nortetec.Pages
                         // Show only reachable stations to user
                         var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                         var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                        var tuple = Database.GetInstance().GetCarInfo();
+                        var carInfo = Database.GetInstance().GetCarInfo();
 
                         // In reachable-stations mode the list keeps only stations that are
                         // currently shown as pins.
-                        if ((allowGeoLocation && tuple.Item2 != null) && showOnlyReachableStations)
+                        if ((allowGeoLocation && carInfo.Item2 != null) && showOnlyReachableStations)
                         {
                             var customPins = map.CustomPins;
                             chargingStations = MapHelper.GetChargingStationsInCurrentPins(chargingStations, customPins);
@@ -794,16 +794,16 @@ namespace Nortetec.Pages
 
                 pins.RemoveAll(p => p.Id == station.nortetec_id);
 
-                var pFilters = Database.GetInstance().GetFilters(false);
+                var filters = Database.GetInstance().GetFilters(false);
                 bool isNotWorkingFilterActive = false;
 
-                if (pFilters != null)
+                if (filters != null)
                 {
-                    foreach (Filter fil in pFilters)
+                    foreach (Filter filter in filters)
                     {
                         // Filter type 4 with value "1" is treated as the filter that hides
                         // stations with is_Active value 0.
-                        if (fil.type == (int)FilterType.IsActive && "1".Equals(fil.filter))
+                        if (filter.type == (int)FilterType.IsActive && "1".Equals(filter.filter))
                         {
                             isNotWorkingFilterActive = true;
                             break;

@@ -380,11 +380,11 @@ namespace Nortetec.Pages
 					// access
 					if (!_fullStation.auth_labels.IsNullOrEmpty())
 					{
-						foreach (var id in _fullStation.auth_labels.Values)
+						foreach (var authLabel in _fullStation.auth_labels.Values)
 						{
 							// One access method per line, with no separator before the first.
 							if (sb.Length > 0) sb.Append("\n");
-							sb.Append(id);
+							sb.Append(authLabel);
 						}
 						accessLabel.Text = sb.ToString();
 						sb.Clear();
@@ -681,18 +681,18 @@ namespace Nortetec.Pages
 				var backgroundColor = Config.Colors.BackgroundColor;
 				var titleColor = Config.Colors.TitleColor;
 				// Fraction of the image-header height scrolled so far. The denominator is the
-				// header height less the space kept visible below it, so calc reaches 1 once the
+				// header height less the space kept visible below it, so scrollFraction reaches 1 once the
 				// carousel has scrolled under the title bar. Example: a 380 header minus a 100
 				// remainder gives 280; ScrollY 140 yields 0.5, a half-opaque title bar.
-				var calc = scrollViewContent.ScrollY / (contentGrid.RowDefinitions[0].Height.Value - 
+				var scrollFraction = scrollViewContent.ScrollY / (contentGrid.RowDefinitions[0].Height.Value - 
 				                                        Config.Sizes.DetailsHeight - 
 				                                        (Config.Sizes.NavButtonWidth / 2) - Config.Sizes.NavBarSize - (Device.RuntimePlatform == Device.iOS ? 16 : 0));
-				// Below 1 the title bar fades in with calc as its alpha. Above 1 it stays fully
+				// Below 1 the title bar fades in with scrollFraction as its alpha. Above 1 it stays fully
 				// opaque, which also caps values past the end of the header.
-				if (calc <= 1)
+				if (scrollFraction <= 1)
 				{
-					pageControl.BackgroundColor = new Color(backgroundColor.R, backgroundColor.G, backgroundColor.B, calc);
-					pageControlLabel.TextColor = new Color(titleColor.R, titleColor.G, titleColor.B, calc);
+					pageControl.BackgroundColor = new Color(backgroundColor.R, backgroundColor.G, backgroundColor.B, scrollFraction);
+					pageControlLabel.TextColor = new Color(titleColor.R, titleColor.G, titleColor.B, scrollFraction);
 				}
 				else
 				{
@@ -700,9 +700,9 @@ namespace Nortetec.Pages
 					pageControlLabel.TextColor = titleColor;
 				}
 
-				// While nearly transparent (calc at or below 0.2), the title bar lets touches pass
+				// While nearly transparent (scrollFraction at or below 0.2), the title bar lets touches pass
 				// through to the carousel beneath it. Past 0.2 it takes input again.
-				if (calc > 0.2)
+				if (scrollFraction > 0.2)
 				{
 					pageControl.InputTransparent = false;
 					pageControlLabel.InputTransparent = false;

@@ -116,12 +116,12 @@ namespace Nortetec.Pages.Menu
             // an empty list, so later lookups stay unranked until the page is recreated.
             if (_plugOutlets == null)
             {
-                MappingData map = await BackendClient.GetInstance().GetMappingData();
+                MappingData mappingData = await BackendClient.GetInstance().GetMappingData();
                 this._plugOutlets = new List<PlugOutlet>();
 
-                if (map != null && map.plugsAndOutlets != null)
+                if (mappingData != null && mappingData.plugsAndOutlets != null)
                 {
-                    foreach (PlugOutlet plugOutlet in map.plugsAndOutlets)
+                    foreach (PlugOutlet plugOutlet in mappingData.plugsAndOutlets)
                     {
                         // Outlets of type "UNSPECIFIC" are left out of both ranking and naming.
                         if (!plugOutlet.plugType.Equals("UNSPECIFIC"))
@@ -132,11 +132,11 @@ namespace Nortetec.Pages.Menu
                 }
             }
             // Find returns the first outlet with this key, so duplicate keys use the first match.
-            PlugOutlet plugO = _plugOutlets.Find(p => { return p.lnmaPlugTypeKey == plugTypeKey; });
+            PlugOutlet outlet = _plugOutlets.Find(p => { return p.lnmaPlugTypeKey == plugTypeKey; });
 
-            if (plugO != null)
+            if (outlet != null)
             {
-                return plugO.ranking;
+                return outlet.ranking;
             }
             return -1;
         }
@@ -147,12 +147,12 @@ namespace Nortetec.Pages.Menu
             // shared list.
             if (_plugOutlets == null)
             {
-                MappingData map = await BackendClient.GetInstance().GetMappingData();
+                MappingData mappingData = await BackendClient.GetInstance().GetMappingData();
                 this._plugOutlets = new List<PlugOutlet>();
 
-                if (map != null && map.plugsAndOutlets != null)
+                if (mappingData != null && mappingData.plugsAndOutlets != null)
                 {
-                    foreach (PlugOutlet plugOutlet in map.plugsAndOutlets)
+                    foreach (PlugOutlet plugOutlet in mappingData.plugsAndOutlets)
                     {
                         if (!plugOutlet.plugType.Equals("UNSPECIFIC"))
                         {
@@ -161,23 +161,23 @@ namespace Nortetec.Pages.Menu
                     }
                 }
             }
-            PlugOutlet plugO = _plugOutlets.Find(p => { return p.lnmaPlugTypeKey == plugTypeKey; });
+            PlugOutlet outlet = _plugOutlets.Find(p => { return p.lnmaPlugTypeKey == plugTypeKey; });
 
-            if (plugO != null)
+            if (outlet != null)
             {
-                string displayLabel = plugO.displayLabel;
+                string displayLabel = outlet.displayLabel;
 
-                if (plugO.languages != null)
+                if (outlet.languages != null)
                 {
                     // The label uses the current language first, then the default language, then
                     // the outlet's displayLabel.
-                    if (plugO.languages.ContainsKey(_language))
+                    if (outlet.languages.ContainsKey(_language))
                     {
-                        displayLabel = plugO.languages[_language];
+                        displayLabel = outlet.languages[_language];
                     }
-                    else if (plugO.languages.ContainsKey(_defaultLanguage))
+                    else if (outlet.languages.ContainsKey(_defaultLanguage))
                     {
-                        displayLabel = plugO.languages[_defaultLanguage];
+                        displayLabel = outlet.languages[_defaultLanguage];
                     }
                 }
 

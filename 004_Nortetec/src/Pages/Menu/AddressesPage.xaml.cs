@@ -61,16 +61,16 @@ namespace Nortetec.Pages.Menu
             });
         }
 
-        private void OnAddressPopupClosed(object sender, Address e)
+        private void OnAddressPopupClosed(object sender, Address address)
         {
-            if (e != null)
+            if (address != null)
             {
                 List<Address> addresses = addressLayout.Addresses ?? new List<Address>();
 
                 // Edited addresses are not added again; only a new one is appended to the list.
                 if (_addressesPopup.IsNewAddress)
                 {
-                    addresses.Add(e);
+                    addresses.Add(address);
                 }
 
                 // The property is assigned again even when the list object is unchanged, so the

@@ -612,8 +612,8 @@ namespace Nortetec.Pages.Menu
         /// </summary>
         private void OnAddButtonClicked(object sender, EventArgs e)
         {
-            var dropDown = sender as CustomButton;
-            authenticationLayout.Children.Remove(dropDown.Parent as Grid);
+            var addButton = sender as CustomButton;
+            authenticationLayout.Children.Remove(addButton.Parent as Grid);
             AddDropDown(DropDownDataType.Authentication);
             _authenticationAddShown = false;
         }
@@ -831,9 +831,9 @@ namespace Nortetec.Pages.Menu
         /// an id one above the highest id in the list, which includes its own current id, so an
         /// empty list plus one connector with id 0 gives 1.
         /// </summary>
-        private void OnConnectorPopupClosed(object sender, Connector e)
+        private void OnConnectorPopupClosed(object sender, Connector connector)
         {
-            if (e != null)
+            if (connector != null)
             {
                 List<Connector> connectors = connectorLayout.Connectors;
                 if (connectors == null)
@@ -843,13 +843,13 @@ namespace Nortetec.Pages.Menu
 
                 if (_connectorPopup.IsNewConnector)
                 {
-                    connectors.Add(e);
+                    connectors.Add(connector);
                     int currentId = -1;
                     foreach (Connector con in connectors)
                     {
                         currentId = Math.Max(currentId, con.id);
                     }
-                    e.id = currentId + 1;
+                    connector.id = currentId + 1;
                 }
 
                 connectorLayout.Connectors = connectors;
