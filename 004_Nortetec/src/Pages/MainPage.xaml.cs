@@ -125,14 +125,12 @@ namespace Nortetec.Pages
                     var topLeft = region.GetMapSpanTopLeft();
                     var bottomRight = region.GetMapSpanBottomRight();
 
-                    var chargingStations = await _backendClient.GetChargingStationsByBoundingBox(new Coordinates(topLeft.Latitude, topLeft.Longitude),
+                    // The loaded list is kept in a field so a later zoom change can recluster the
+                    // same stations without asking the backend again.
+                    _chargingStations = await _backendClient.GetChargingStationsByBoundingBox(new Coordinates(topLeft.Latitude, topLeft.Longitude),
                             new Coordinates(bottomRight.Latitude, bottomRight.Longitude),
                             new Coordinates(_currentPosition.Latitude, _currentPosition.Longitude),
                             force);
-
-                    // The loaded list is kept in a field so a later zoom change can recluster the
-                    // same stations without asking the backend again.
-                    _chargingStations = chargingStations;
 
                     if (_chargingStations != null)
                     {
@@ -186,9 +184,7 @@ namespace Nortetec.Pages
                         this.ShowLoading();
                     }
 
-                    var chargingStations = await _backendClient.GetChargingStationsByDistance(new Coordinates(position.Latitude, position.Longitude), distance);
-
-                    _chargingStations = chargingStations;
+                    _chargingStations = await _backendClient.GetChargingStationsByDistance(new Coordinates(position.Latitude, position.Longitude), distance);
 
                     if (_chargingStations != null)
                     {

@@ -196,7 +196,7 @@ namespace Nortetec.Pages
 				return;
 			}
 			
-			Extensions.Extensions.ShowLoading(this);
+			this.ShowLoading();
 
 			var client = BackendClient.GetInstance();
 			var sb = new StringBuilder();
@@ -397,7 +397,7 @@ namespace Nortetec.Pages
 				}
 			}
 			
-			Extensions.Extensions.HideLoading(this);
+			this.HideLoading();
 		}
 
 		/// <summary>
@@ -409,7 +409,7 @@ namespace Nortetec.Pages
 			{
 				// Short delay before the loading indicator is shown and the upload starts.
 				await Task.Delay(250);
-				Extensions.Extensions.ShowLoading(this);
+				this.ShowLoading();
 				bool? result = null;
 				await Task.Run(async () =>
 				{
@@ -432,7 +432,7 @@ namespace Nortetec.Pages
 				{
 					await DisplayAlert(null, Localize.GetLocalizedString("ImageUploadFailed"),Localize.GetLocalizedString("OK"));
 				}
-				Extensions.Extensions.HideLoading(this);
+				this.HideLoading();
 			}
 		}
 
@@ -445,7 +445,7 @@ namespace Nortetec.Pages
 			if (isActive != null)
 			{
 				await Task.Delay(250);
-				Extensions.Extensions.ShowLoading(this);
+				this.ShowLoading();
 				bool? result = null;
 				await Task.Run(async () =>
 				{
@@ -463,7 +463,7 @@ namespace Nortetec.Pages
 				{
 					await DisplayAlert(null, Localize.GetLocalizedString("StatusTransmitFailed"),Localize.GetLocalizedString("OK"));
 				}
-				Extensions.Extensions.HideLoading(this);
+				this.HideLoading();
 			}
 		}
 
