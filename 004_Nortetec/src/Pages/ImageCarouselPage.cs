@@ -74,8 +74,8 @@ namespace Nortetec.Pages {
 
         private async void DeleteImage() {
             this.ShowLoading();
-            bool? csNoteSend = null;
-            // The request runs off the UI thread while the loading indicator stays up; csNoteSend
+            bool? csNoteSent = null;
+            // The request runs off the UI thread while the loading indicator stays up; csNoteSent
             // stays null if the lambda never assigns it.
             await Task.Run(async () => {
                 BackendClient backendClient = BackendClient.GetInstance();
@@ -84,10 +84,10 @@ namespace Nortetec.Pages {
                 // rather than when the user confirmed.
                 string imageName = _imageCarouselModel.Images[_imageCarouselModel.Position].Name;
                 csNote.removeImage(imageName);
-                csNoteSend = await backendClient.SendCsNote(csNote);
+                csNoteSent = await backendClient.SendCsNote(csNote);
             });
             // A null result and false are both reported as a failure.
-            if (csNoteSend == true) {
+            if (csNoteSent == true) {
                 await UpdateImages();
                 // The short delay lets the queued main-thread update of the reload run before the
                 // alert.
@@ -144,16 +144,16 @@ namespace Nortetec.Pages {
         private void OnMenuPaint(object sender, SKPaintSurfaceEventArgs e) {
             SKPaint paint = new SKPaint();
             e.Surface.Canvas.Clear();
-            SKRect surface = e.Surface.Canvas.LocalClipBounds;
+            SKRect bounds = e.Surface.Canvas.LocalClipBounds;
             paint.IsAntialias = true;
             paint.Color = _color.ToSKColor().WithAlpha(_colorAlpha);
             if (Device.Idiom == TargetIdiom.Tablet) {
                 // The corner radius scales with the width, so the rounding stays proportional: a
                 // 400-wide menu gets a radius of 10 on tablets and about 13.3 elsewhere.
-                e.Surface.Canvas.DrawRoundRect(surface, surface.Width / 40.0f, surface.Width / 40.0f, paint);
+                e.Surface.Canvas.DrawRoundRect(bounds, bounds.Width / 40.0f, bounds.Width / 40.0f, paint);
             }
             else {
-                e.Surface.Canvas.DrawRoundRect(surface, surface.Width / 30.0f, surface.Width / 30.0f, paint);
+                e.Surface.Canvas.DrawRoundRect(bounds, bounds.Width / 30.0f, bounds.Width / 30.0f, paint);
             }
             e.Surface.Canvas.Flush();
         }

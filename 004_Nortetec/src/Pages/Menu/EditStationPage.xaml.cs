@@ -20,7 +20,7 @@ using Plugin.Geolocator.Abstractions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Address = Nortetec.Models.Station.Address;
-using CSPosition = Xamarin.Forms.Maps.Position;
+using MapPosition = Xamarin.Forms.Maps.Position;
 using Nortetec.API;
 
 namespace Nortetec.Pages.Menu
@@ -485,7 +485,7 @@ namespace Nortetec.Pages.Menu
                     
                     Plugin.Geolocator.Abstractions.Position locPosition = await locator.GetPositionAsync(new TimeSpan(0, 0, 15), source.Token, false);
                         
-                    Nortetec.Models.Gui.Address address = await Nortetec.API.AddressSearch.GetInstance().ReverseGeoCode(new CSPosition(locPosition.Latitude, locPosition.Longitude));
+                    Nortetec.Models.Gui.Address address = await Nortetec.API.AddressSearch.GetInstance().ReverseGeoCode(new MapPosition(locPosition.Latitude, locPosition.Longitude));
 
                     if (address == null)
                     {
