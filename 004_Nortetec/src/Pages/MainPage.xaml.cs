@@ -47,7 +47,7 @@ namespace Nortetec.Pages
 
             if (!Database.GetInstance().GetAllowGeoLocation())
             {
-                locationButton2.IsVisible = false;
+                sideLocationButton.IsVisible = false;
                 stationListButton.SetValue(Grid.RowProperty, 6);
                 stationListButton.SetValue(Grid.RowSpanProperty, 3);
             }
@@ -241,8 +241,8 @@ namespace Nortetec.Pages
         {
             if (!locationInUse)
             {
-                locationButton1.IsVisible = false;
-                locationButton2.IsVisible = false;
+                bottomLocationButton.IsVisible = false;
+                sideLocationButton.IsVisible = false;
                 stationListButton.SetValue(Grid.RowProperty, 6);
                 stationListButton.SetValue(Grid.RowSpanProperty, 3);
 
@@ -255,13 +255,13 @@ namespace Nortetec.Pages
 
             if (stationDetailsShort.IsVisible)
             {
-                locationButton1.IsVisible = true;
-                locationButton2.IsVisible = false;
+                bottomLocationButton.IsVisible = true;
+                sideLocationButton.IsVisible = false;
             }
             else
             {
-                locationButton1.IsVisible = false;
-                locationButton2.IsVisible = true;
+                bottomLocationButton.IsVisible = false;
+                sideLocationButton.IsVisible = true;
             }
 
             stationListButton.SetValue(Grid.RowProperty, 3);
@@ -424,8 +424,8 @@ namespace Nortetec.Pages
 
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = true;
-                    locationButton2.IsVisible = false;
+                    bottomLocationButton.IsVisible = true;
+                    sideLocationButton.IsVisible = false;
                 }
 
                 stationListButton.IsVisible = false;
@@ -436,8 +436,8 @@ namespace Nortetec.Pages
             {
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = false;
-                    locationButton2.IsVisible = true;
+                    bottomLocationButton.IsVisible = false;
+                    sideLocationButton.IsVisible = true;
                 }
 
                 stationListButton.IsVisible = true;
@@ -476,8 +476,8 @@ namespace Nortetec.Pages
 
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = true;
-                    locationButton2.IsVisible = false;
+                    bottomLocationButton.IsVisible = true;
+                    sideLocationButton.IsVisible = false;
                 }
 
                 navigationButton.IsVisible = true;
@@ -504,8 +504,8 @@ namespace Nortetec.Pages
 
             if (Database.GetInstance().GetAllowGeoLocation())
             {
-                locationButton1.IsVisible = false;
-                locationButton2.IsVisible = true;
+                bottomLocationButton.IsVisible = false;
+                sideLocationButton.IsVisible = true;
             }
 
             stationListButton.IsVisible = true;
@@ -850,8 +850,8 @@ namespace Nortetec.Pages
             {
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = false;
-                    locationButton2.IsVisible = true;
+                    bottomLocationButton.IsVisible = false;
+                    sideLocationButton.IsVisible = true;
                 }
 
                 HideClusterPinCallout();
