@@ -47,7 +47,7 @@ namespace Nortetec.Pages
 
             if (!Database.GetInstance().GetAllowGeoLocation())
             {
-                locationButton2.IsVisible = false;
+                sideLocationButton.IsVisible = false;
                 stationListButton.SetValue(Grid.RowProperty, 6);
                 stationListButton.SetValue(Grid.RowSpanProperty, 3);
             }
@@ -87,7 +87,7 @@ namespace Nortetec.Pages
 
             var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
             var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-            var tuple = Database.GetInstance().GetCarInfo();
+            var carInfo = Database.GetInstance().GetCarInfo();
 
             if (!allowGeoLocation)
             {
@@ -100,13 +100,13 @@ namespace Nortetec.Pages
             // Stations for the visible region are loaded unless geolocation is allowed, the car
             // info has a range value and only reachable stations are wanted. In that case stations
             // are loaded by distance instead, and only when forced.
-            if (!allowGeoLocation || !tuple.Item2.HasValue || !showOnlyReachableStations)
+            if (!allowGeoLocation || !carInfo.Item2.HasValue || !showOnlyReachableStations)
             {
                 await AddPinsToMap(regionToShow);
             }
-            else if (force && showOnlyReachableStations && tuple.Item2 != null && _currentPosition != null && allowGeoLocation)
+            else if (force && showOnlyReachableStations && carInfo.Item2 != null && _currentPosition != null && allowGeoLocation)
             {
-                await AddPinsToMap(_currentPosition, tuple.Item2.Value);
+                await AddPinsToMap(_currentPosition, carInfo.Item2.Value);
             }
         }
 
@@ -125,14 +125,12 @@ namespace Nortetec.Pages
                     var topLeft = region.GetMapSpanTopLeft();
                     var bottomRight = region.GetMapSpanBottomRight();
 
-                    var chargingStations = await _backendClient.GetChargingStationsByBoundingBox(new Coordinates(topLeft.Latitude, topLeft.Longitude),
+                    // The loaded list is kept in a field so a later zoom change can recluster the
+                    // same stations without asking the backend again.
+                    _chargingStations = await _backendClient.GetChargingStationsByBoundingBox(new Coordinates(topLeft.Latitude, topLeft.Longitude),
                             new Coordinates(bottomRight.Latitude, bottomRight.Longitude),
                             new Coordinates(_currentPosition.Latitude, _currentPosition.Longitude),
                             force);
-
-                    // The loaded list is kept in a field so a later zoom change can recluster the
-                    // same stations without asking the backend again.
-                    _chargingStations = chargingStations;
 
                     if (_chargingStations != null)
                     {
@@ -186,9 +184,7 @@ namespace Nortetec.Pages
                         this.ShowLoading();
                     }
 
-                    var chargingStations = await _backendClient.GetChargingStationsByDistance(new Coordinates(position.Latitude, position.Longitude), distance);
-
-                    _chargingStations = chargingStations;
+                    _chargingStations = await _backendClient.GetChargingStationsByDistance(new Coordinates(position.Latitude, position.Longitude), distance);
 
                     if (_chargingStations != null)
                     {
@@ -224,15 +220,15 @@ namespace Nortetec.Pages
         {
             if (map != null && map.VisibleRegion != null)
             {
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    if (tuple.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
+                    if (carInfo.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
                     {
                         // The fault-only continuation observes any exception, so this
                         // fire-and-forget call cannot end up as an unobserved faulted task.
-                        AddPinsToMap(_currentPosition, tuple.Item2.Value, true).ContinueWith(_ => { }, TaskContinuationOptions.OnlyOnFaulted);
+                        AddPinsToMap(_currentPosition, carInfo.Item2.Value, true).ContinueWith(_ => { }, TaskContinuationOptions.OnlyOnFaulted);
                         return;
                     }
                 }
@@ -245,8 +241,8 @@ namespace Nortetec.Pages
         {
             if (!locationInUse)
             {
-                locationButton1.IsVisible = false;
-                locationButton2.IsVisible = false;
+                bottomLocationButton.IsVisible = false;
+                sideLocationButton.IsVisible = false;
                 stationListButton.SetValue(Grid.RowProperty, 6);
                 stationListButton.SetValue(Grid.RowSpanProperty, 3);
 
@@ -259,13 +255,13 @@ namespace Nortetec.Pages
 
             if (stationDetailsShort.IsVisible)
             {
-                locationButton1.IsVisible = true;
-                locationButton2.IsVisible = false;
+                bottomLocationButton.IsVisible = true;
+                sideLocationButton.IsVisible = false;
             }
             else
             {
-                locationButton1.IsVisible = false;
-                locationButton2.IsVisible = true;
+                bottomLocationButton.IsVisible = false;
+                sideLocationButton.IsVisible = true;
             }
 
             stationListButton.SetValue(Grid.RowProperty, 3);
@@ -314,15 +310,15 @@ namespace Nortetec.Pages
                     {
                         _updatePosition = _currentPosition;
 
-                        var tuple = Database.GetInstance().GetCarInfo();
+                        var carInfo = Database.GetInstance().GetCarInfo();
 
                         // Locator updates trigger a reload only in reachable-stations mode. In
                         // region mode, loading follows map movement instead.
                         if (Database.GetInstance().GetAllowGeoLocation())
                         {
-                            if (tuple.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
+                            if (carInfo.Item2.HasValue && Database.GetInstance().GetShowOnlyReachableStations())
                             {
-                                await AddPinsToMap(_currentPosition, tuple.Item2.Value);
+                                await AddPinsToMap(_currentPosition, carInfo.Item2.Value);
                             }
                         }
                     }
@@ -373,12 +369,12 @@ namespace Nortetec.Pages
 
                 // The zoom level comes from the average span in degrees. For example, a 22.5°
                 // average span gives log2(360 / 22.5) = 4.
-                var mapZoom = (map.VisibleRegion.LatitudeDegrees + map.VisibleRegion.LongitudeDegrees) / 2;
-                var zoom = (int)Math.Round(Math.Log(360 / mapZoom, 2), MidpointRounding.AwayFromZero);
+                var averageSpan = (map.VisibleRegion.LatitudeDegrees + map.VisibleRegion.LongitudeDegrees) / 2;
+                var zoom = (int)Math.Round(Math.Log(360 / averageSpan, 2), MidpointRounding.AwayFromZero);
 
                 var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                 var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
                 if (!allowGeoLocation)
                 {
@@ -388,11 +384,11 @@ namespace Nortetec.Pages
                 // In reachable-stations mode the station set depends on the car position, not the
                 // viewport. A pan only reclusters the loaded stations, and only when the zoom
                 // level has changed.
-                if (!allowGeoLocation || !tuple.Item2.HasValue || !showOnlyReachableStations)
+                if (!allowGeoLocation || !carInfo.Item2.HasValue || !showOnlyReachableStations)
                 {
                     AddPinsToMap(region).ContinueWith(_ => { }, TaskContinuationOptions.OnlyOnFaulted);
                 }
-                else if (tuple.Item2 != null && showOnlyReachableStations && _currentZoom != zoom)
+                else if (carInfo.Item2 != null && showOnlyReachableStations && _currentZoom != zoom)
                 {
                     var customPins = map.CustomPins;
 
@@ -428,8 +424,8 @@ namespace Nortetec.Pages
 
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = true;
-                    locationButton2.IsVisible = false;
+                    bottomLocationButton.IsVisible = true;
+                    sideLocationButton.IsVisible = false;
                 }
 
                 stationListButton.IsVisible = false;
@@ -440,8 +436,8 @@ namespace Nortetec.Pages
             {
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = false;
-                    locationButton2.IsVisible = true;
+                    bottomLocationButton.IsVisible = false;
+                    sideLocationButton.IsVisible = true;
                 }
 
                 stationListButton.IsVisible = true;
@@ -480,8 +476,8 @@ namespace Nortetec.Pages
 
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = true;
-                    locationButton2.IsVisible = false;
+                    bottomLocationButton.IsVisible = true;
+                    sideLocationButton.IsVisible = false;
                 }
 
                 navigationButton.IsVisible = true;
@@ -508,8 +504,8 @@ namespace Nortetec.Pages
 
             if (Database.GetInstance().GetAllowGeoLocation())
             {
-                locationButton1.IsVisible = false;
-                locationButton2.IsVisible = true;
+                bottomLocationButton.IsVisible = false;
+                sideLocationButton.IsVisible = true;
             }
 
             stationListButton.IsVisible = true;
@@ -534,11 +530,11 @@ namespace Nortetec.Pages
             {
                 var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                 var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
                 // Outside reachable-stations mode the region change reloads pins, so the old ones
                 // are cleared before zooming.
-                if (!allowGeoLocation || tuple.Item2 == null || !showOnlyReachableStations)
+                if (!allowGeoLocation || carInfo.Item2 == null || !showOnlyReachableStations)
                 {
                     var customPins = map.CustomPins;
 
@@ -562,9 +558,9 @@ namespace Nortetec.Pages
             {
                 var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                 var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                var tuple = Database.GetInstance().GetCarInfo();
+                var carInfo = Database.GetInstance().GetCarInfo();
 
-                if (!allowGeoLocation || tuple.Item2 == null || !showOnlyReachableStations)
+                if (!allowGeoLocation || carInfo.Item2 == null || !showOnlyReachableStations)
                 {
                     var customPins = map.CustomPins;
 
@@ -715,18 +711,18 @@ namespace Nortetec.Pages
 
                     var position = await geolocator.GetPositionAsync(TimeSpan.FromSeconds(15), cts.Token);
 
-                    var position2 = new Position(position.Latitude, position.Longitude);
+                    var mapPosition = new Position(position.Latitude, position.Longitude);
 
                     var latDegrees = map.VisibleRegion.LatitudeDegrees;
                     var lonDegrees = map.VisibleRegion.LongitudeDegrees;
 
-                    var regionBigger = new MapSpan(position2, latDegrees, lonDegrees);
+                    var region = new MapSpan(mapPosition, latDegrees, lonDegrees);
 
                     // The fresh fix goes through the same handler as locator events, so the
                     // marker, saved location and reload rules apply here too.
                     OnLocatorPositionChanged(this, new PositionEventArgs(position));
 
-                    map.MoveToRegion(regionBigger);
+                    map.MoveToRegion(region);
                 }
                 catch (Exception)
                 {
@@ -755,11 +751,11 @@ namespace Nortetec.Pages
                         // Show only reachable stations to user
                         var allowGeoLocation = Database.GetInstance().GetAllowGeoLocation();
                         var showOnlyReachableStations = Database.GetInstance().GetShowOnlyReachableStations();
-                        var tuple = Database.GetInstance().GetCarInfo();
+                        var carInfo = Database.GetInstance().GetCarInfo();
 
                         // In reachable-stations mode the list keeps only stations that are
                         // currently shown as pins.
-                        if ((allowGeoLocation && tuple.Item2 != null) && showOnlyReachableStations)
+                        if ((allowGeoLocation && carInfo.Item2 != null) && showOnlyReachableStations)
                         {
                             var customPins = map.CustomPins;
                             chargingStations = MapHelper.GetChargingStationsInCurrentPins(chargingStations, customPins);
@@ -794,16 +790,16 @@ namespace Nortetec.Pages
 
                 pins.RemoveAll(p => p.Id == station.nortetec_id);
 
-                var pFilters = Database.GetInstance().GetFilters(false);
+                var filters = Database.GetInstance().GetFilters(false);
                 bool isNotWorkingFilterActive = false;
 
-                if (pFilters != null)
+                if (filters != null)
                 {
-                    foreach (Filter fil in pFilters)
+                    foreach (Filter filter in filters)
                     {
                         // Filter type 4 with value "1" is treated as the filter that hides
                         // stations with is_Active value 0.
-                        if (fil.type == 4 && "1".Equals(fil.filter))
+                        if (filter.type == (int)FilterType.IsActive && "1".Equals(filter.filter))
                         {
                             isNotWorkingFilterActive = true;
                             break;
@@ -811,11 +807,11 @@ namespace Nortetec.Pages
                     }
                 }
 
-                if ((isNotWorkingFilterActive && station.is_Active.value != 0 || !isNotWorkingFilterActive) && pin != null)
+                if ((isNotWorkingFilterActive && station.is_Active.value != (int)ActiveState.Troubled || !isNotWorkingFilterActive) && pin != null)
                 {
                     pin.Position = new Position(station.coordinates.lat, station.coordinates.lon);
                     // Inactive stations get the Troubled type, not Station.
-                    pin.Type = station.is_Active.value == 0 ? CustomPinType.Troubled : CustomPinType.Station;
+                    pin.Type = station.is_Active.value == (int)ActiveState.Troubled ? CustomPinType.Troubled : CustomPinType.Station;
                     pins.Add(pin);
                 }
                 else
@@ -854,8 +850,8 @@ namespace Nortetec.Pages
             {
                 if (Database.GetInstance().GetAllowGeoLocation())
                 {
-                    locationButton1.IsVisible = false;
-                    locationButton2.IsVisible = true;
+                    bottomLocationButton.IsVisible = false;
+                    sideLocationButton.IsVisible = true;
                 }
 
                 HideClusterPinCallout();
