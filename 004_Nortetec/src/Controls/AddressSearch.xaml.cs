@@ -110,7 +110,7 @@ namespace Nortetec.Controls
             set
             {
                 grid.BackgroundColor = value;
-                entry.UnterlineColor = Config.Colors.Topaz;
+                entry.UnderlineColor = Config.Colors.Topaz;
             }
         }
         public Color SuggestionsBackColor

@@ -23,7 +23,7 @@ namespace Nortetec.Controls
 
         public AndroidEntryInputMode InputMode { get; set; }
 
-        public Color UnterlineColor { get; set; } = Config.Colors.Topaz;
+        public Color UnderlineColor { get; set; } = Config.Colors.Topaz;
         public void setWidth(double width) {
             WidthRequest = width;
         }

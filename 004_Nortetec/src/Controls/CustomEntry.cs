@@ -29,6 +29,6 @@ namespace Nortetec.Controls
 
         public AndroidEntryInputMode InputMode { get; set; }
 
-        public Color UnterlineColor { get; set; } = Config.Colors.Topaz;
+        public Color UnderlineColor { get; set; } = Config.Colors.Topaz;
     }
 }

@@ -75,15 +75,15 @@ namespace Nortetec.Controls
             }
         }
 
-        public Color UnterlineColor
+        public Color UnderlineColor
         {
             get
             {
-                return this._editor.UnterlineColor;
+                return this._editor.UnderlineColor;
             }
             set
             {
-                this._editor.UnterlineColor = value;
+                this._editor.UnderlineColor = value;
             }
         }
 

@@ -33,7 +33,7 @@ namespace Nortetec.Droid.Renderer
             {
                 CustomEditor customEditor = e.NewElement as CustomEditor;
                 SetInputMode(customEditor.InputMode);
-                SetUnderlineColor(customEditor.UnterlineColor);
+                SetUnderlineColor(customEditor.UnderlineColor);
             }
         }
 
@@ -42,14 +42,14 @@ namespace Nortetec.Droid.Renderer
             base.OnElementPropertyChanged(sender, e);
 
             // Only focus changes trigger a restyle: the underline turns Topaz while focused and
-            // reverts to UnterlineColor on blur.
+            // reverts to UnderlineColor on blur.
             if (e.PropertyName.Equals(VisualElement.IsFocusedProperty.PropertyName))
             {
                 CustomEditor customEditor = sender as CustomEditor;
                 if (customEditor != null)
                 {
                     SetInputMode(customEditor.InputMode);
-                    SetUnderlineColor(customEditor.IsFocused ? Config.Colors.Topaz : customEditor.UnterlineColor);
+                    SetUnderlineColor(customEditor.IsFocused ? Config.Colors.Topaz : customEditor.UnderlineColor);
                 }
             }
         }

@@ -36,7 +36,7 @@ namespace Nortetec.Droid.Renderer
             {
                 CustomEntry customEntry = e.NewElement as CustomEntry;
                 SetInputMode(customEntry.InputMode);
-                SetUnderlineColor(customEntry.UnterlineColor);
+                SetUnderlineColor(customEntry.UnderlineColor);
             }
         }
 
@@ -52,7 +52,7 @@ namespace Nortetec.Droid.Renderer
                 if (customEntry != null)
                 {
                     SetInputMode(customEntry.InputMode);
-                    SetUnderlineColor(customEntry.IsFocused ? Config.Colors.Topaz : customEntry.UnterlineColor);
+                    SetUnderlineColor(customEntry.IsFocused ? Config.Colors.Topaz : customEntry.UnderlineColor);
                 }
             }
         }
