@@ -20,7 +20,7 @@ namespace Nortetec.Controls
         /// </summary>
         public event EventHandler<ChargingStation> StationDetailsClicked;
 
-        private ChargingStation _charchingStation;
+        private ChargingStation _chargingStation;
         private bool _enabled = true;
 
         public StationDetailsShort()
@@ -38,19 +38,19 @@ namespace Nortetec.Controls
         {
             get
             {
-                return _charchingStation;
+                return _chargingStation;
             }
             set
             {
-                _charchingStation = value;
-                if (_charchingStation != null)
+                _chargingStation = value;
+                if (_chargingStation != null)
                 {
                     Xamarin.Forms.Maps.Position curPosition = new Xamarin.Forms.Maps.Position();
                     // A station without an address is treated as still loading; the connector row
                     // is cleared instead of built.
-                    if (_charchingStation.address != null)
+                    if (_chargingStation.address != null)
                     {
-                        Address.Text = _charchingStation.address.street + "\n" + _charchingStation.address.zip + " " + _charchingStation.address.city;
+                        Address.Text = _chargingStation.address.street + "\n" + _chargingStation.address.zip + " " + _chargingStation.address.city;
                         AddConnectors();
                     }
                     else
@@ -74,7 +74,7 @@ namespace Nortetec.Controls
 
                     // Coordinates are read even when the address is missing, so they must be set
                     // on every station passed in.
-                    double distance = Math.Abs(MapHelper.CalculateDistanceInKM(curPosition.Latitude, curPosition.Longitude, _charchingStation.coordinates.lat, _charchingStation.coordinates.lon));
+                    double distance = Math.Abs(MapHelper.CalculateDistanceInKM(curPosition.Latitude, curPosition.Longitude, _chargingStation.coordinates.lat, _chargingStation.coordinates.lon));
                     Distance.Text = distance.ToString("0.0", Localize.GetCultureInfo());
                     Distance.HorizontalTextAlignment = TextAlignment.Center;
                     DistanceUnit.Text = Localize.GetLocalizedString("km");
@@ -94,7 +94,7 @@ namespace Nortetec.Controls
 
         public void Refresh()
         {
-            ChargingStation = _charchingStation;
+            ChargingStation = _chargingStation;
         }
 
         public bool Enabled
@@ -114,29 +114,29 @@ namespace Nortetec.Controls
             Connectors.BeginUpdate();
             Connectors.Children.Clear();
 
-            if (_charchingStation != null)
+            if (_chargingStation != null)
             {
                 // An is_Active value of 0 shows only the fault notice, not the connectors; tapping
                 // the notice goes through the same tap handler.
-                if (_charchingStation.is_Active.value == 0)
+                if (_chargingStation.is_Active.value == 0)
                 {
                     var faultInfo = new FaultInfo();
-                    faultInfo.ValidationDate = _charchingStation.is_Active.validationDate;
+                    faultInfo.ValidationDate = _chargingStation.is_Active.validationDate;
                     faultInfo.Clicked += this.OnDetailsTapped;
                     Connectors.Children.Add(faultInfo);
                 }
-                else if (!_charchingStation.connectors.IsNullOrEmpty())
+                else if (!_chargingStation.connectors.IsNullOrEmpty())
                 {
                     // Sorts the station's own list in place by ranking, so the caller's list order
                     // changes too.
-                    _charchingStation.connectors.Sort((c1, c2) => c1.ranking.CompareTo(c2.ranking));
+                    _chargingStation.connectors.Sort((c1, c2) => c1.ranking.CompareTo(c2.ranking));
 
                     // One recognizer is shared by every label and image, so a tap on any connector
                     // part opens the details.
                     TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
                     tapGestureRecognizer.Tapped += this.OnDetailsTapped;
 
-                    foreach (var connector in _charchingStation.connectors)
+                    foreach (var connector in _chargingStation.connectors)
                     {
                         var connectorStackLayout = new StackLayout()
                         {
@@ -197,7 +197,7 @@ namespace Nortetec.Controls
                 await this.ScaleTo(desiredScaleFactor, 50, Easing.CubicOut);
                 await this.ScaleTo(1, 50, Easing.CubicIn);
                 await Task.Delay(10);
-                StationDetailsClicked?.Invoke(this, _charchingStation);
+                StationDetailsClicked?.Invoke(this, _chargingStation);
             }
         }
 
@@ -206,9 +206,9 @@ namespace Nortetec.Controls
         /// </summary>
         public void OnLocatorPositionChanged(object sender, PositionEventArgs e)
         {
-            if (_charchingStation != null)
+            if (_chargingStation != null)
             {
-                double distance = Math.Abs(MapHelper.CalculateDistanceInKM(e.Position.Latitude, e.Position.Longitude, _charchingStation.coordinates.lat, _charchingStation.coordinates.lon));
+                double distance = Math.Abs(MapHelper.CalculateDistanceInKM(e.Position.Latitude, e.Position.Longitude, _chargingStation.coordinates.lat, _chargingStation.coordinates.lon));
                 Distance.Text = distance.ToString("0.0", Localize.GetCultureInfo());
             }
         }

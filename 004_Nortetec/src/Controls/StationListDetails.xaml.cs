@@ -17,7 +17,7 @@ namespace Nortetec.Controls
   {
     public event EventHandler<ChargingStation> StationDetailsClicked;
 
-    private ChargingStation _charchingStation;
+    private ChargingStation _chargingStation;
 
     public StationListDetails()
     {
@@ -51,17 +51,17 @@ namespace Nortetec.Controls
     {
       get
       {
-        return _charchingStation;
+        return _chargingStation;
       }
       set
       {
-        _charchingStation = value;
-        if (_charchingStation != null)
+        _chargingStation = value;
+        if (_chargingStation != null)
         {
-          labelAddress.Text = _charchingStation.address.street + "\n" + _charchingStation.address.zip + " " + _charchingStation.address.city;
+          labelAddress.Text = _chargingStation.address.street + "\n" + _chargingStation.address.zip + " " + _chargingStation.address.city;
           // Shows the station's stored current_distance, not one worked out from a position; later
           // position events replace it with a live value.
-          labelDistance.Text = _charchingStation.current_distance.ToString("0.0", Localize.GetCultureInfo());
+          labelDistance.Text = _chargingStation.current_distance.ToString("0.0", Localize.GetCultureInfo());
           labelDistance.HorizontalTextAlignment = TextAlignment.Center;
           labelKm.Text = Localize.GetLocalizedString("km");
           labelKm.HorizontalTextAlignment = TextAlignment.Center;
@@ -76,25 +76,25 @@ namespace Nortetec.Controls
       Connectors.BeginUpdate();
       Connectors.Children.Clear();
 
-      if (_charchingStation != null)
+      if (_chargingStation != null)
       {
-        if (_charchingStation.is_Active.value == 0)
+        if (_chargingStation.is_Active.value == 0)
         {
           var faultInfo = new FaultInfo();
           faultInfo.BackColor = Config.Colors.EvenColor;
-          faultInfo.ValidationDate = _charchingStation.is_Active.validationDate;
+          faultInfo.ValidationDate = _chargingStation.is_Active.validationDate;
           Connectors.Children.Add(faultInfo);
         }
         else
         {
           // Unlike StationDetailsShort, connectors are not checked for null or empty here, so an
           // active station must carry a list.
-          _charchingStation.connectors.Sort((c1, c2) => c1.ranking.CompareTo(c2.ranking));
+          _chargingStation.connectors.Sort((c1, c2) => c1.ranking.CompareTo(c2.ranking));
 
           TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer();
           tapGestureRecognizer.Tapped += this.OnDetailsTapped;
 
-          foreach (var connector in _charchingStation.connectors)
+          foreach (var connector in _chargingStation.connectors)
           {
             var connectorStackLayout = new StackLayout()
             {
@@ -144,7 +144,7 @@ namespace Nortetec.Controls
 
     private void AddImage()
     {
-      var images = _charchingStation.images;
+      var images = _chargingStation.images;
       if (images != null && images.Count > 0)
       {
         // Sorts the station's images in place by their sort key and shows the first one, cached
@@ -179,14 +179,14 @@ namespace Nortetec.Controls
       await this.ScaleTo(desiredScaleFactor, 50, Easing.CubicOut);
       await this.ScaleTo(1, 50, Easing.CubicIn);
       await Task.Delay(10);
-      StationDetailsClicked?.Invoke(this, _charchingStation);
+      StationDetailsClicked?.Invoke(this, _chargingStation);
     }
 
     public void OnLocatorPositionChanged(object sender, PositionEventArgs e)
     {
-      if (_charchingStation != null)
+      if (_chargingStation != null)
       {
-        double distance = Math.Abs(MapHelper.CalculateDistanceInKM(e.Position.Latitude, e.Position.Longitude, _charchingStation.coordinates.lat, _charchingStation.coordinates.lon));
+        double distance = Math.Abs(MapHelper.CalculateDistanceInKM(e.Position.Latitude, e.Position.Longitude, _chargingStation.coordinates.lat, _chargingStation.coordinates.lon));
         labelDistance.Text = distance.ToString("0.0", Localize.GetCultureInfo());
       }
     }
