@@ -178,7 +178,7 @@ namespace Nortetec.Controls
                 image.SetValue(Grid.ColumnProperty, 0);
                 image.SetValue(Grid.RowSpanProperty, 2);
 
-                var adress1 = new CustomLabel
+                var addressLabel1 = new CustomLabel
                 {
                     VerticalTextAlignment = TextAlignment.End,
                     HorizontalTextAlignment = TextAlignment.Start,
@@ -186,11 +186,11 @@ namespace Nortetec.Controls
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(5, 0) : new Thickness(3, 0)
                 };
-                adress1.SetBinding(Label.TextProperty, nameof(Address.AddressString1));
-                adress1.SetValue(Grid.RowProperty, 0);
-                adress1.SetValue(Grid.ColumnProperty, 1);
+                addressLabel1.SetBinding(Label.TextProperty, nameof(Address.AddressString1));
+                addressLabel1.SetValue(Grid.RowProperty, 0);
+                addressLabel1.SetValue(Grid.ColumnProperty, 1);
 
-                var adress2 = new CustomLabel
+                var addressLabel2 = new CustomLabel
                 {
                     VerticalTextAlignment = TextAlignment.Start,
                     HorizontalTextAlignment = TextAlignment.Start,
@@ -202,9 +202,9 @@ namespace Nortetec.Controls
                         Device.GetNamedSize(NamedSize.Small, typeof(Xamarin.Forms.Label)),
                     Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(5, 0) : new Thickness(3, 0)
                 };
-                adress2.SetBinding(Label.TextProperty, nameof(Address.AddressString2));
-                adress2.SetValue(Grid.RowProperty, 1);
-                adress2.SetValue(Grid.ColumnProperty, 1);
+                addressLabel2.SetBinding(Label.TextProperty, nameof(Address.AddressString2));
+                addressLabel2.SetValue(Grid.RowProperty, 1);
+                addressLabel2.SetValue(Grid.ColumnProperty, 1);
 
                 var grid = new Grid()
                 {
@@ -219,8 +219,8 @@ namespace Nortetec.Controls
                 grid.ColumnDefinitions.Add(new ColumnDefinition() { Width = GridLength.Star });
                 grid.RowDefinitions.Add(new RowDefinition() { Height = Device.Idiom == TargetIdiom.Phone ? Device.RuntimePlatform == Device.iOS ? 20 : 25 : Device.RuntimePlatform == Device.iOS ? 25 : 30 });
                 grid.RowDefinitions.Add(new RowDefinition() { Height = Device.Idiom == TargetIdiom.Phone ? Device.RuntimePlatform == Device.iOS ? 20 : 25 : Device.RuntimePlatform == Device.iOS ? 25 : 30 });
-                grid.Children.Add(adress1);
-                grid.Children.Add(adress2);
+                grid.Children.Add(addressLabel1);
+                grid.Children.Add(addressLabel2);
                 if (_menuButtonVisible)
                 {
                     grid.Children.Add(image);
