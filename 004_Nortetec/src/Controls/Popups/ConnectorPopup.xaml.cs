@@ -102,8 +102,6 @@ namespace Nortetec.Controls.Popups
                 try
                 {
                     int maxAmp = plugOutlet.amps_max;
-                    int volt = plugOutlet.volts;
-                    bool isVoltAmpInLabel = plugOutlet.isAmpsVoltsInName;
                     string phase = plugOutlet.phase;
 
                     // For DC the kW field is checked against amps_max, which holds the kW maximum
@@ -249,16 +247,16 @@ namespace Nortetec.Controls.Popups
                     int volt = plugOutlet.volts;
                     bool isVoltAmpInLabel = plugOutlet.isAmpsVoltsInName;
                     string phase = plugOutlet.phase;
-                    int phases = -1;
-                    int maxPhases = -1;
+                    int kwDefault = -1;
+                    int kwMax = -1;
 
                     if (!string.IsNullOrWhiteSpace(phase) && phase.Equals("DC"))
                     {
                         // For DC outlets the amps_default and amps_max columns are read as default
                         // and maximum kW, so they drive the power field and label instead of the
                         // amps field.
-                        phases = ampDefault;
-                        maxPhases = ampMax;
+                        kwDefault = ampDefault;
+                        kwMax = ampMax;
                         // Setting the amp values to -1 keeps the amp label free of a range for DC.
                         ampDefault = -1;
                         ampMax = -1;
@@ -379,17 +377,17 @@ namespace Nortetec.Controls.Popups
                     }
 
 
-                    // phases stays -1 for AC outlets, so only DC outlets show a kW default and
+                    // kwDefault stays -1 for AC outlets, so only DC outlets show a kW default and
                     // range here.
-                    if (phases > 0)
+                    if (kwDefault > 0)
                     {
-                        string power = phases.ToString() + Localize.GetLocalizedString("KW");
-                        entryWatts.Text = phases.ToString(CultureInfo.InvariantCulture);
+                        string power = kwDefault.ToString() + Localize.GetLocalizedString("KW");
+                        entryWatts.Text = kwDefault.ToString(CultureInfo.InvariantCulture);
                         // A range such as "50KW-150KW" is shown only when a distinct maximum
                         // exists; equal values show one number.
-                        if (maxPhases > 0 && phases != maxPhases)
+                        if (kwMax > 0 && kwDefault != kwMax)
                         {
-                            power = power + "-" + maxPhases.ToString(CultureInfo.InvariantCulture) + Localize.GetLocalizedString("KW");
+                            power = power + "-" + kwMax.ToString(CultureInfo.InvariantCulture) + Localize.GetLocalizedString("KW");
                         }
                         labelWatts.Text = Localize.GetLocalizedString("PowerInKW") + " (" + power + ")";
                     }
