@@ -64,19 +64,19 @@ namespace Nortetec.Controls
                     grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                     grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
 
-                    var biv = new BoxView
+                    var backgroundBox = new BoxView
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.FillAndExpand,
                         BackgroundColor = Config.Colors.BackgroundColor
                     };
 
-                    Grid.SetColumn(biv, 1);
-                    Grid.SetColumnSpan(biv, 4);
+                    Grid.SetColumn(backgroundBox, 1);
+                    Grid.SetColumnSpan(backgroundBox, 4);
                     // The background starts one row above the content and spans three rows. For
                     // the first pin that covers rows 2 to 4 and leaves row 1 as the gap.
-                    Grid.SetRow(biv, rowNumber - 1);
-                    Grid.SetRowSpan(biv, 3);
+                    Grid.SetRow(backgroundBox, rowNumber - 1);
+                    Grid.SetRowSpan(backgroundBox, 3);
 
                     // Lookups are awaited one pin at a time, so entries appear in list order.
                     Models.ChargingStation station = await BackendClient.GetInstance().GetChargingStationByIdWithoutDetails(pin.Id, true);
@@ -141,7 +141,7 @@ namespace Nortetec.Controls
                         return;
                     }
 
-                    grid.Children.Add(biv);
+                    grid.Children.Add(backgroundBox);
                     grid.Children.Add(image, 2, rowNumber);
                     grid.Children.Add(labelAddress, 3, rowNumber);
 
