@@ -94,20 +94,20 @@ namespace Nortetec.Controls
         {
             if (_isEditable)
             {
-                double increment;
+                double scale;
 
                 // Shrinks by 4 units along the longer side: a 200-wide control scales to 0.98
                 // (196), then back to 1, 50 ms each, before the event is raised.
                 if (Width > Height)
                 {
-                    increment = (Width - 4) / Width;
+                    scale = (Width - 4) / Width;
                 }
                 else
                 {
-                    increment = (Height - 4) / Height;
+                    scale = (Height - 4) / Height;
                 }
 
-                await this.ScaleTo(increment, 50, Easing.CubicOut);
+                await this.ScaleTo(scale, 50, Easing.CubicOut);
                 await this.ScaleTo(1, 50, Easing.CubicIn);
 
                 await Task.Delay(10);
