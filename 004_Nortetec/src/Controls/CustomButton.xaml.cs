@@ -50,7 +50,7 @@ namespace Nortetec.Controls
         private bool _animationEnabled = true;
         private float _cornerRadius = Device.RuntimePlatform == Device.iOS ? 0 : 0;
         private Thickness _borderWidth = Device.RuntimePlatform == Device.iOS ? 1 : 1;
-        private float _tolerance = 9F;
+        private float _strokeWidthDivisor = 9F;
         private ContentAlignment _contentAlignment;
         private bool _arrangeControls;
 
@@ -875,14 +875,14 @@ namespace Nortetec.Controls
                 var clipBounds = e.Surface.Canvas.LocalClipBounds;
                 // Stroke widths scale with the canvas: width / 9. An 18-wide canvas gives a stroke
                 // of 2, which zoom icons double to 4 and camera cuts to about 0.67.
-                var tolerance = clipBounds.Width / _tolerance;
+                var strokeWidth = clipBounds.Width / _strokeWidthDivisor;
 
                 e.Surface.Canvas.Clear();
 
                 paint.IsAntialias = true;
                 paint.Color = _controlColor.ToSKColor().WithAlpha(_controlColorAlpha);
                 paint.StrokeCap = SKStrokeCap.Square;
-                paint.StrokeWidth = tolerance;
+                paint.StrokeWidth = strokeWidth;
                 paint.IsStroke = true;
 
                 switch (_controlImageType)
@@ -908,18 +908,18 @@ namespace Nortetec.Controls
                         e.Surface.Canvas.DrawPath(ImageHelper.GetCrossPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.ZoomIn:
-                        paint.StrokeWidth = tolerance * 2;
+                        paint.StrokeWidth = strokeWidth * 2;
                         e.Surface.Canvas.DrawPath(ImageHelper.GetZoomInPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.ZoomOut:
-                        paint.StrokeWidth = tolerance * 2;
+                        paint.StrokeWidth = strokeWidth * 2;
                         e.Surface.Canvas.DrawPath(ImageHelper.GetZoomOutPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Close:
                         e.Surface.Canvas.DrawPath(ImageHelper.GetClosePath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Position:
-                        paint.StrokeWidth = tolerance / 2;
+                        paint.StrokeWidth = strokeWidth / 2;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetPositionPath(clipBounds, paint.StrokeWidth), paint);
                         // The second shape in this icon is drawn filled rather than stroked,
@@ -943,17 +943,17 @@ namespace Nortetec.Controls
                         e.Surface.Canvas.DrawPath(ImageHelper.GetSearchPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Camera:
-                        paint.StrokeWidth = tolerance / 3;
+                        paint.StrokeWidth = strokeWidth / 3;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetCameraPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Edit:
-                        paint.StrokeWidth = tolerance / 2;
+                        paint.StrokeWidth = strokeWidth / 2;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetEditPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Fault:
-                        paint.StrokeWidth = tolerance / 2;
+                        paint.StrokeWidth = strokeWidth / 2;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetFaultPath1(clipBounds, paint.StrokeWidth), paint);
                         paint.IsStroke = false;
