@@ -17,11 +17,11 @@ namespace Nortetec.Controls
         /// <summary>
         /// Captured before the label exists; the constructor copies it into the label's colour.
         /// </summary>
-        private Color _placeholderColor = (Color)Config.Colors.TextHintColor;
+        private Color _placeholderColor = Config.Colors.TextHintColor;
 
         public PlaceholderEditor()
         {
-            this.RowDefinitions.Add((RowDefinition)new RowDefinition()
+            this.RowDefinitions.Add(new RowDefinition()
             {
                 Height = new GridLength(1.0, GridUnitType.Auto)
             });
@@ -32,7 +32,7 @@ namespace Nortetec.Controls
                 this.Margin = new Thickness(0.0, 1.8);
             // The hint margins differ per platform so the hint text lines up with where the editor
             // draws its first character.
-            this._hintLabel = (CustomLabel)new CustomEditorLabel()
+            this._hintLabel = new CustomEditorLabel()
             {
                 TextColor = this.PlaceholderColor,
                 Text = this.Placeholder,
@@ -48,7 +48,7 @@ namespace Nortetec.Controls
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 Margin = Device.RuntimePlatform == "iOS" ? new Thickness(2.0, 0.0) : new Thickness(0.0)
             };
-            this._editor.TextChanged += (EventHandler<TextChangedEventArgs>)((o, e) =>
+            this._editor.TextChanged += (o, e) =>
             {
                 // Whitespace-only text counts as empty, so the hint comes back when only spaces or
                 // line breaks are left.
@@ -56,11 +56,11 @@ namespace Nortetec.Controls
                     this._hintLabel.Text = this.Placeholder;
                 else
                     this._hintLabel.Text = null;
-            });
+            };
             // The label is added before the editor so the editor sits on top and still receives
             // touches in the shared cell.
-            this.Children.Add((View)this._hintLabel, 0, 0);
-            this.Children.Add((View)this._editor, 0, 0);
+            this.Children.Add(this._hintLabel, 0, 0);
+            this.Children.Add(this._editor, 0, 0);
         }
 
         public AndroidEntryInputMode InputMode

@@ -103,39 +103,39 @@ namespace Nortetec.Controls
               VerticalOptions = LayoutOptions.EndAndExpand,
               Orientation = StackOrientation.Horizontal
             };
-            connectorStackLayout.Children.Add((View)new CustomLabel()
+            connectorStackLayout.Children.Add(new CustomLabel()
             {
               Text = connector.connectorCount.ToString() + "x",
               HorizontalOptions = LayoutOptions.FillAndExpand,
               HorizontalTextAlignment = TextAlignment.Center,
               GestureRecognizers =
               {
-                (IGestureRecognizer) tapGestureRecognizer
+                tapGestureRecognizer
               }
             });
-            connectorStackLayout.Children.Add((View)new Xamarin.Forms.Image()
+            connectorStackLayout.Children.Add(new Xamarin.Forms.Image()
             {
               Source = ConnectorHelper.GetPlugImage(connector),
               HorizontalOptions = LayoutOptions.Center,
               VerticalOptions = LayoutOptions.Center,
-              HeightRequest = (double)(Device.RuntimePlatform == "iOS" ? 20 : 25),
-              WidthRequest = (double)(Device.RuntimePlatform == "iOS" ? 20 : 25),
+              HeightRequest = Device.RuntimePlatform == "iOS" ? 20 : 25,
+              WidthRequest = Device.RuntimePlatform == "iOS" ? 20 : 25,
               GestureRecognizers =
               {
-                (IGestureRecognizer) tapGestureRecognizer
+                tapGestureRecognizer
               }
             });
-            connectorStackLayout.Children.Add((View)new CustomLabel()
+            connectorStackLayout.Children.Add(new CustomLabel()
             {
               Text = ConnectorHelper.GetPlugWatts(connector),
               HorizontalOptions = LayoutOptions.FillAndExpand,
               HorizontalTextAlignment = TextAlignment.Center,
               GestureRecognizers =
               {
-                (IGestureRecognizer) tapGestureRecognizer
+                tapGestureRecognizer
               }
             });
-            Connectors.Children.Add((View)connectorStackLayout);
+            Connectors.Children.Add(connectorStackLayout);
           }
         }
       }

@@ -39,7 +39,7 @@ namespace Nortetec.Controls.Onboarding
         /// </summary>
         public void SetLoginData(Login login)
         {
-            if (login != null && (int)login.status == (int)LoginStatus.Success)
+            if (login != null && login.status == LoginStatus.Success)
                 SetLoggedInView(login);
         }
 
@@ -131,7 +131,7 @@ namespace Nortetec.Controls.Onboarding
             var token = Database.GetInstance().GetUserToken();
             var loginData = Database.GetInstance().GetLoginData();
             var login = await restClient.NortetecLogout(token);
-            if(login != null && (int)login.status == (int)LoginStatus.Success)
+            if(login != null && login.status == LoginStatus.Success)
             {
                 // Name and token are only cleared when the server confirms the logout; otherwise
                 // the user stays signed in locally.
