@@ -100,9 +100,8 @@ namespace Nortetec.Controls
         /// </summary>
         public void FireVisibleRegionChanged(bool immediately = false)
         {
-            var tmpRaisedCoordinate = VisibleRegion;
             if (immediately)
-                VisibleRegionChanged?.Invoke(this, tmpRaisedCoordinate);
+                VisibleRegionChanged?.Invoke(this, VisibleRegion);
             else
             {
                 if (_timerIsRunning)

@@ -338,8 +338,6 @@ namespace Nortetec.Controls
 
             gridEntry.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-            Grid entryGrid = gridEntry;
-
             CustomEntry entry = new CustomEntry
             {
                 HorizontalTextAlignment = TextAlignment.Start,
@@ -374,10 +372,10 @@ namespace Nortetec.Controls
 
             // The entry spans both columns; the remove button is then placed in the second column
             // over the entry's right end.
-            entryGrid.Children.Add(entry, 0, 2, 0, 1);
-            entryGrid.Children.Add(removeButton, 1, 0);
+            gridEntry.Children.Add(entry, 0, 2, 0, 1);
+            gridEntry.Children.Add(removeButton, 1, 0);
 
-            return entryGrid;
+            return gridEntry;
         }
 
         #region Get URL

@@ -28,7 +28,6 @@ namespace Nortetec.Extensions
             {
                 if (prop.Name.Equals(Key))
                 {
-                    var value = prop.GetValue(null);
                     return prop.GetValue(null);
                 }
             }
