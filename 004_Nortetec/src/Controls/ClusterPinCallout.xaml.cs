@@ -59,10 +59,10 @@ namespace Nortetec.Controls
 
                 foreach (var pin in _pins)
                 {
-                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) }); 
-                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
+                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) }); 
+                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
                     grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
+                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
 
                     var backgroundBox = new BoxView
                     {
@@ -98,7 +98,7 @@ namespace Nortetec.Controls
                     var image = new Image();
                     // UWP loads bundled images from the Assets folder; other platforms use the
                     // bare file name.
-                    var iconSource = $"{(Device.RuntimePlatform == "UWP" ? "Assets/" : "")}{(pin.Type == CustomPinType.Station ? "Pin_Refuel_Small.png" : "Pin_Troubled_Small.png")}";
+                    var iconSource = $"{(Device.RuntimePlatform == Device.UWP ? "Assets/" : "")}{(pin.Type == CustomPinType.Station ? "Pin_Refuel_Small.png" : "Pin_Troubled_Small.png")}";
 
                     image.Source = ImageSource.FromFile(iconSource);
                     image.GestureRecognizers.Add(tapGestureRecognizer);
@@ -106,7 +106,7 @@ namespace Nortetec.Controls
                     var labelAddress = new CustomLabel
                     {
                         TextColor = Config.Colors.TitleColor,
-                        Margin = Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 0, 0) : new Thickness(10, 0, 0, 0)
+                        Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 0, 0) : new Thickness(10, 0, 0, 0)
                     };
 
                     labelAddress.GestureRecognizers.Add(tapGestureRecognizer);
@@ -148,7 +148,7 @@ namespace Nortetec.Controls
                     rowNumber += 4;
                 }
 
-                grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute)});
+                grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute)});
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             }
         }

@@ -21,7 +21,7 @@ namespace Nortetec.Controls
 
             // Multiplier: phones get 1 on iOS and 1.2 elsewhere; other idioms get 1.2 on iOS and
             // 1.5 elsewhere. A Small size of 14 on an Android phone gives 16.8.
-            labelPower.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) * (Device.Idiom == TargetIdiom.Phone ? (Device.RuntimePlatform == "iOS" ? 1 : 1.2) : (Device.RuntimePlatform == "iOS" ? 1.2 : 1.5));
+            labelPower.FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label)) * (Device.Idiom == TargetIdiom.Phone ? (Device.RuntimePlatform == Device.iOS ? 1 : 1.2) : (Device.RuntimePlatform == Device.iOS ? 1.2 : 1.5));
         }
 
         /// <summary>

@@ -83,7 +83,7 @@ namespace Nortetec.Controls
                 
                 // Cell width is 155 or 175 on iOS or other phones, and 190 or 225 on other idioms.
                 // A 360-wide Android phone gets 2 per row.
-                var numberItemsPerRow = (int)Math.Floor(screenWidth / (Device.Idiom == TargetIdiom.Phone ? (Device.RuntimePlatform == "iOS" ? 155 : 175) : (Device.RuntimePlatform == "iOS" ? 190 : 225)));
+                var numberItemsPerRow = (int)Math.Floor(screenWidth / (Device.Idiom == TargetIdiom.Phone ? (Device.RuntimePlatform == Device.iOS ? 155 : 175) : (Device.RuntimePlatform == Device.iOS ? 190 : 225)));
                 numberItemsPerRow = Math.Max(1, numberItemsPerRow);
                 int rowNumber = 0, columnNumber = 0, index = 0;
 

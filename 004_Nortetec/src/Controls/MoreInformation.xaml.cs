@@ -173,7 +173,7 @@ namespace Nortetec.Controls
                                         VerticalTextAlignment = TextAlignment.Start,
                                         HorizontalOptions = LayoutOptions.FillAndExpand,
                                         VerticalOptions = LayoutOptions.FillAndExpand,
-                                        Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 0, 3) : new Thickness(10, 0, 0, 5))
+                                        Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 0, 3) : new Thickness(10, 0, 0, 5))
                                     }, 0, rowIndex);
 
                             }
@@ -192,7 +192,7 @@ namespace Nortetec.Controls
                                     VerticalTextAlignment = TextAlignment.Start,
                                     HorizontalOptions = LayoutOptions.FillAndExpand,
                                     VerticalOptions = LayoutOptions.FillAndExpand,
-                                    Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 8, 3) : new Thickness(0, 0, 10, 5)),
+                                    Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 8, 3) : new Thickness(0, 0, 10, 5)),
                                     GestureRecognizers = 
                                     { 
                                         tapGestureRecognizer
@@ -257,7 +257,7 @@ namespace Nortetec.Controls
                                         VerticalTextAlignment = TextAlignment.Start,
                                         HorizontalOptions = LayoutOptions.FillAndExpand,
                                         VerticalOptions = LayoutOptions.FillAndExpand,
-                                        Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 0, 3) : new Thickness(10, 0, 0, 5))
+                                        Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 0, 3) : new Thickness(10, 0, 0, 5))
                                     }, 0, rowIndex);
 
                             }
@@ -274,7 +274,7 @@ namespace Nortetec.Controls
                                     VerticalTextAlignment = TextAlignment.Start,
                                     HorizontalOptions = LayoutOptions.FillAndExpand,
                                     VerticalOptions = LayoutOptions.FillAndExpand,
-                                    Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 8,3) : new Thickness(0, 0, 10, 5)),
+                                    Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 8,3) : new Thickness(0, 0, 10, 5)),
                                     GestureRecognizers = 
                                     { 
                                         tapGestureRecognizer
@@ -334,7 +334,7 @@ namespace Nortetec.Controls
                                        VerticalTextAlignment = TextAlignment.Start,
                                        HorizontalOptions = LayoutOptions.FillAndExpand,
                                        VerticalOptions = LayoutOptions.FillAndExpand,
-                                       Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 0, 3) : new Thickness(10, 0, 0, 5))
+                                       Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 0, 3) : new Thickness(10, 0, 0, 5))
                                    }, 0, rowIndex);
 
                             }
@@ -360,7 +360,7 @@ namespace Nortetec.Controls
                                     VerticalTextAlignment = TextAlignment.Start,
                                     HorizontalOptions = LayoutOptions.FillAndExpand,
                                     VerticalOptions = LayoutOptions.FillAndExpand,
-                                    Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(0, 0, 8, 3) : new Thickness(0, 0, 10, 5)),
+                                    Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(0, 0, 8, 3) : new Thickness(0, 0, 10, 5)),
                                     GestureRecognizers = 
                                     { 
                                         tapGestureRecognizer
@@ -440,7 +440,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
                         });
 
                         // The access text is shown as given, without the quote and hyphen clean-up
@@ -452,7 +452,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
                         });
                     }
                     if (!string.IsNullOrEmpty(details.parking))
@@ -464,7 +464,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
                         });
 
                         // The clean-up runs after the IsNullOrEmpty check. A value made only of
@@ -484,7 +484,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
                         };
 
                         // The same link rules as for opening hours: "@" means e-mail, a leading
@@ -522,7 +522,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
                         });
 
                         // The same clean-up and link detection as for parking.
@@ -539,7 +539,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
                         };
                         if (eatValue.ToLower().StartsWith("www") || eatValue.ToLower().StartsWith("http") || eatValue.ToLower().Contains("@") || eatValue.ToLower().StartsWith("+"))
                         {
@@ -571,7 +571,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
                         });
 
                         // The lodging text is shown as given, with no clean-up or link detection.
@@ -582,7 +582,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
                         });
                     }
                     if (!string.IsNullOrEmpty(details.costs))
@@ -594,7 +594,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
                         });
 
                         // The same clean-up and link detection as for parking.
@@ -612,7 +612,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
                         };
 
                         if (costValue.ToLower().StartsWith("www") || costValue.ToLower().StartsWith("http") || costValue.ToLower().Contains("@") || costValue.ToLower().StartsWith("+"))
@@ -645,7 +645,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
                         });
 
                         // The same clean-up and link detection as for parking.
@@ -663,7 +663,7 @@ namespace Nortetec.Controls
                             VerticalTextAlignment = TextAlignment.Start,
                             HorizontalOptions = LayoutOptions.FillAndExpand,
                             VerticalOptions = LayoutOptions.FillAndExpand,
-                            Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+                            Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
                         };
                         if (interestingValue.ToLower().StartsWith("www") || interestingValue.ToLower().StartsWith("http") || interestingValue.ToLower().Contains("@") || interestingValue.ToLower().StartsWith("+"))
                         {
@@ -695,7 +695,7 @@ namespace Nortetec.Controls
 		                    VerticalTextAlignment = TextAlignment.Start,
 		                    HorizontalOptions = LayoutOptions.FillAndExpand,
 		                    VerticalOptions = LayoutOptions.FillAndExpand,
-		                    Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 5, 10, 5))
+		                    Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 5, 10, 5))
 	                    });
 	                    additionalInformationStackLayout.Children.Add(new CustomLabel
 	                    {
@@ -704,7 +704,7 @@ namespace Nortetec.Controls
 		                    VerticalTextAlignment = TextAlignment.Start,
 		                    HorizontalOptions = LayoutOptions.FillAndExpand,
 		                    VerticalOptions = LayoutOptions.FillAndExpand,
-		                    Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+		                    Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
 	                    });
                     }
                 }
@@ -721,7 +721,7 @@ namespace Nortetec.Controls
                     VerticalTextAlignment = TextAlignment.Start,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
-                    Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
+                    Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 3, 8, 3) : new Thickness(10, 5, 10, 5))
                 });
                 additionalInformationStackLayout.Children.Add(new CustomLabel
                 {
@@ -730,7 +730,7 @@ namespace Nortetec.Controls
                     VerticalTextAlignment = TextAlignment.Start,
                     HorizontalOptions = LayoutOptions.FillAndExpand,
                     VerticalOptions = LayoutOptions.FillAndExpand,
-                    Margin = (Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
+                    Margin = (Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 8, 3) : new Thickness(10, 0, 10, 5))
                 });
                 // Row 8 is collapsed whenever a station is set. ClearValues sets it back to Auto,
                 // so row indexes 5 and 8 must stay in step with the XAML grid.

@@ -28,7 +28,7 @@ namespace Nortetec.Controls
             this.RowSpacing = 0.0;
             this.ColumnSpacing = 0.0;
             this.BackgroundColor = Color.Transparent;
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
                 this.Margin = new Thickness(0.0, 1.8);
             // The hint margins differ per platform so the hint text lines up with where the editor
             // draws its first character.
@@ -40,13 +40,13 @@ namespace Nortetec.Controls
                 VerticalTextAlignment = TextAlignment.Center,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
-                Margin = Device.RuntimePlatform == "iOS" ? new Thickness(0.0, 1.2) : new Thickness(4.0, 0.0),
+                Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(0.0, 1.2) : new Thickness(4.0, 0.0),
             };
             this._editor = new CustomEditor()
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
-                Margin = Device.RuntimePlatform == "iOS" ? new Thickness(2.0, 0.0) : new Thickness(0.0)
+                Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(2.0, 0.0) : new Thickness(0.0)
             };
             this._editor.TextChanged += (o, e) =>
             {

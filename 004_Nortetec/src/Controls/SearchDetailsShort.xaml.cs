@@ -31,7 +31,7 @@ namespace Nortetec.Controls
 
             // The distance font scales the default label size: 1.2 or 1.5 on desktop and 1.6 or
             // 2.0 on other idioms, the smaller factor on iOS.
-            Distance.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)) * (Device.Idiom == TargetIdiom.Desktop ? Device.RuntimePlatform == "iOS" ? 1.2 : 1.5 : Device.RuntimePlatform == "iOS" ? 1.6 : 2.0d);
+            Distance.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)) * (Device.Idiom == TargetIdiom.Desktop ? Device.RuntimePlatform == Device.iOS ? 1.2 : 1.5 : Device.RuntimePlatform == Device.iOS ? 1.6 : 2.0d);
 
         }
 

@@ -30,7 +30,7 @@ namespace Nortetec.Controls
             {
                 CrossGeolocator.Current.PositionChanged += this.OnLocatorPositionChanged;
             }
-            Distance.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)) * (Device.Idiom == TargetIdiom.Desktop ? Device.RuntimePlatform == "iOS" ? 1.2 : 1.5 : Device.RuntimePlatform == "iOS" ? 1.6 : 2.0d);
+            Distance.FontSize = Device.GetNamedSize(NamedSize.Default, typeof(Label)) * (Device.Idiom == TargetIdiom.Desktop ? Device.RuntimePlatform == Device.iOS ? 1.2 : 1.5 : Device.RuntimePlatform == Device.iOS ? 1.6 : 2.0d);
 
         }
 
@@ -141,7 +141,7 @@ namespace Nortetec.Controls
                         var connectorStackLayout = new StackLayout()
                         {
                             Spacing = 0.0,
-                            Padding = Device.RuntimePlatform == "iOS" ? new Thickness(0.0, 0.0, 12.0, 0.0) : new Thickness(0.0, 0.0, 15.0, 0.0),
+                            Padding = Device.RuntimePlatform == Device.iOS ? new Thickness(0.0, 0.0, 12.0, 0.0) : new Thickness(0.0, 0.0, 15.0, 0.0),
                             VerticalOptions = LayoutOptions.EndAndExpand,
                             Orientation = StackOrientation.Horizontal
                         };
@@ -161,8 +161,8 @@ namespace Nortetec.Controls
                             Source = ConnectorHelper.GetPlugImage(connector),
                             HorizontalOptions = LayoutOptions.Center,
                             VerticalOptions = LayoutOptions.Center,
-                            HeightRequest = Device.RuntimePlatform == "iOS" ? 20 : 25,
-                            WidthRequest = Device.RuntimePlatform == "iOS" ? 20 : 25,
+                            HeightRequest = Device.RuntimePlatform == Device.iOS ? 20 : 25,
+                            WidthRequest = Device.RuntimePlatform == Device.iOS ? 20 : 25,
                             GestureRecognizers =
               {
                 tapGestureRecognizer
