@@ -41,7 +41,7 @@ namespace Nortetec.Controls.Popups
         public bool IsShown { get; set; }
 
         /// <summary>
-        /// Update languahge data.
+        /// Update language data.
         /// </summary>
         public void UpdateLanguageData()
         {
@@ -149,7 +149,7 @@ namespace Nortetec.Controls.Popups
         }
 
         /// <summary>
-        /// List seletion on iOS.
+        /// List selection on iOS.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The EventArgs.</param>
@@ -193,7 +193,7 @@ namespace Nortetec.Controls.Popups
         }
 
         /// <summary>
-        /// List seletion.
+        /// List selection.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The SelectedItemChangedEventArgs.</param>

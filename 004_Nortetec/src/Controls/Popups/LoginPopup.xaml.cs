@@ -106,7 +106,7 @@ namespace Nortetec.Controls.Popups
             if (login == null)
             {
                 labelState.Text = Localize.GetLocalizedString("LoginErrorUnexpectedError");
-                return;;
+                return;
             }
 
             switch (login.status)

@@ -106,7 +106,7 @@ namespace Nortetec.Controls.Popups
 
         #region Creating Templates
         /// <summary>
-        /// Crete the connector template.
+        /// Create the connector template.
         /// </summary>
         /// <returns>DataTemplate with cell.</returns>
         private DataTemplate CreateConnectorTemplate()
@@ -163,7 +163,7 @@ namespace Nortetec.Controls.Popups
         }
 
         /// <summary>
-        /// Crete the default template.
+        /// Create the default template.
         /// </summary>
         /// <returns>DataTemplate with cell.</returns>
         private DataTemplate CreateDefaultTemplate()
@@ -252,7 +252,7 @@ namespace Nortetec.Controls.Popups
         }
 
         /// <summary>
-        /// List seletion on iOS.
+        /// List selection on iOS.
         /// </summary>
         /// <param name="dropDownData">The selected data item.</param>
         private void OnListSelectionIOS(DropDownData dropDownData)
@@ -278,7 +278,7 @@ namespace Nortetec.Controls.Popups
         }
 
         /// <summary>
-        /// List seletion.
+        /// List selection.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The SelectedItemChangedEventArgs.</param>
