@@ -52,7 +52,7 @@ namespace Nortetec.Controls
         private Thickness _borderWidth = Device.RuntimePlatform == Device.iOS ? 1 : 1;
         private float _strokeWidthDivisor = 9F;
         private ContentAlignment _contentAlignment;
-        private bool _arrangeControls;
+        private bool _controlsArranged;
 
         /// <summary>
         /// Properties assigned before the renderer attaches only store values; the layout is built
@@ -673,7 +673,7 @@ namespace Nortetec.Controls
 
             // From now on every OnPropertyChanged call rebuilds the layout. This flag must be set
             // last so a half-built layout never triggers a nested rebuild.
-            _arrangeControls = true;
+            _controlsArranged = true;
         }
 
         /// <summary>
@@ -994,7 +994,7 @@ namespace Nortetec.Controls
 
             // The first full layout build happens here, just before a renderer is attached.
             // Properties set from XAML before this point only store their values, because
-            // _arrangeControls is still false.
+            // _controlsArranged is still false.
             if (propertyName == "Renderer")
             {
                 ArrangeControls();
@@ -1009,7 +1009,7 @@ namespace Nortetec.Controls
             // "Scale" is skipped because the press animation changes it twice per tap, and
             // rebuilding mid-animation would clear and recreate the children. "Renderer" is
             // skipped because OnPropertyChanging already rebuilt for it.
-            if (_arrangeControls && propertyName != "Scale" && propertyName != "Renderer")
+            if (_controlsArranged && propertyName != "Scale" && propertyName != "Renderer")
             {
                 ArrangeControls();
             }
