@@ -52,11 +52,11 @@ namespace Nortetec.Controls
                 return;
             }
             var paint = new SkiaSharp.SKPaint();
-            var info = e.Surface.Canvas.LocalClipBounds;
+            var bounds = e.Surface.Canvas.LocalClipBounds;
             e.Surface.Canvas.Clear();
             paint.IsAntialias = true;
             paint.Color = _color.ToSKColor().WithAlpha(_colorAlpha);
-            e.Surface.Canvas.DrawRoundRect(info, info.Width / 10, info.Width / 10, paint);
+            e.Surface.Canvas.DrawRoundRect(bounds, bounds.Width / 10, bounds.Width / 10, paint);
             e.Surface.Canvas.Flush();
             e.Surface.Canvas.Save();
         }
