@@ -162,11 +162,11 @@ namespace Nortetec.Controls.Onboarding
             // Only dropdowns with a chosen value become filters; add buttons and empty dropdowns
             // are skipped.
             List<Filter> filters = new List<Filter>();
-            var childs = new List<View>();
-            childs.AddRange(connectorLayout.Children);
-            childs.AddRange(authenticationLayout.Children);
-            childs.AddRange(countryLayout.Children);
-            foreach (var item in childs)
+            var children = new List<View>();
+            children.AddRange(connectorLayout.Children);
+            children.AddRange(authenticationLayout.Children);
+            children.AddRange(countryLayout.Children);
+            foreach (var item in children)
             {
                 if(item is DropDown)
                 {
