@@ -104,7 +104,7 @@ namespace Nortetec.Controls
             }
             else{
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                var labelToGroup = new CustomLabel
+                var labelTip = new CustomLabel
                 {
                     Text = Localize.GetLocalizedString("AddressesTip"),
                     Margin = 30,
@@ -112,7 +112,7 @@ namespace Nortetec.Controls
                     FontSize = Config.Sizes.FontSizeMedium,
                     BackgroundColor = Config.Colors.EvenColor
                 };
-                grid.Children.Add(labelToGroup, 0, 0);
+                grid.Children.Add(labelTip, 0, 0);
             }
         }
 
