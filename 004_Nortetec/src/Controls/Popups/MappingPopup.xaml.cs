@@ -230,12 +230,12 @@ namespace Nortetec.Controls.Popups
         {
             SKPaint canvasPaint = new SKPaint();
             e.Surface.Canvas.Clear();
-            SKRect dirtyRegion = e.Surface.Canvas.LocalClipBounds;
+            SKRect bounds = e.Surface.Canvas.LocalClipBounds;
 
             // Draw border
             canvasPaint.IsAntialias = true;
             canvasPaint.Color = Config.Colors.ControlBorderColor.ToSKColor().WithAlpha(Config.Colors.BorderAlpha);
-            e.Surface.Canvas.DrawRect(dirtyRegion, canvasPaint);
+            e.Surface.Canvas.DrawRect(bounds, canvasPaint);
             e.Surface.Canvas.Flush();
             canvasPaint.Dispose();
         }
