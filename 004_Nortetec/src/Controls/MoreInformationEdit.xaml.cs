@@ -40,11 +40,11 @@ namespace Nortetec.Controls
             // Each list starts as one empty entry row followed by the add-button row; prefill, the
             // getters and the remove handler all rely on this order.
             phoneStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Phone));
-            phoneStackLayout.Children.Add(createAddButton(ContactInformationType.Phone));
+            phoneStackLayout.Children.Add(CreateAddButton(ContactInformationType.Phone));
             emailStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Email));
-            emailStackLayout.Children.Add(createAddButton(ContactInformationType.Email));
+            emailStackLayout.Children.Add(CreateAddButton(ContactInformationType.Email));
             urlStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Url));
-            urlStackLayout.Children.Add(createAddButton(ContactInformationType.Url));
+            urlStackLayout.Children.Add(CreateAddButton(ContactInformationType.Url));
         }
 
         public ChargingStation ChargingStation
@@ -75,15 +75,15 @@ namespace Nortetec.Controls
             // button.
             phoneStackLayout.Children.Clear();
             phoneStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Phone));
-            phoneStackLayout.Children.Add(createAddButton(ContactInformationType.Phone));
+            phoneStackLayout.Children.Add(CreateAddButton(ContactInformationType.Phone));
 
             emailStackLayout.Children.Clear();
             emailStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Email));
-            emailStackLayout.Children.Add(createAddButton(ContactInformationType.Email));
+            emailStackLayout.Children.Add(CreateAddButton(ContactInformationType.Email));
 
             urlStackLayout.Children.Clear();
             urlStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Url));
-            urlStackLayout.Children.Add(createAddButton(ContactInformationType.Url));
+            urlStackLayout.Children.Add(CreateAddButton(ContactInformationType.Url));
 
             editorAccessInformation.Text = null;
             editorParking.Text = null;
@@ -291,7 +291,7 @@ namespace Nortetec.Controls
         /// Builds the round add button inside a small padded grid; the column and row sizes differ
         /// between iOS and other platforms.
         /// </summary>
-        View createAddButton(ContactInformationType type)
+        View CreateAddButton(ContactInformationType type)
         {
             CustomButton button = new CustomButton
             {
