@@ -234,10 +234,10 @@ namespace Nortetec.Controls
                     // kept e-mails.
                     int rowIndex = -1;
 
-                    foreach (var e in _chargingStation.emails)
+                    foreach (var email in _chargingStation.emails)
                     {
                         // Skips null and "provider" entries, in the same way as phones.
-                        if (e != null && !"provider".Equals(e.type))
+                        if (email != null && !"provider".Equals(email.type))
                         {
                             isEmLabelVisible = true;
                             rowIndex++;
@@ -267,7 +267,7 @@ namespace Nortetec.Controls
                             emlLayout.Children.Add(
                                 new CustomLabel
                                 {
-                                    Text = e.value,
+                                    Text = email.value,
                                    
                                     TextColor = Config.Colors.TextLinkColor,
                                     HorizontalTextAlignment = TextAlignment.Start,
