@@ -59,24 +59,24 @@ namespace Nortetec.Controls
 
                 foreach (var pin in _pins)
                 {
-                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) }); 
-                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
+                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) }); 
+                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
                     grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
+                    grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute) });
 
-                    var biv = new BoxView
+                    var backgroundBox = new BoxView
                     {
                         HorizontalOptions = LayoutOptions.FillAndExpand,
                         VerticalOptions = LayoutOptions.FillAndExpand,
                         BackgroundColor = Config.Colors.BackgroundColor
                     };
 
-                    Grid.SetColumn(biv, 1);
-                    Grid.SetColumnSpan(biv, 4);
+                    Grid.SetColumn(backgroundBox, 1);
+                    Grid.SetColumnSpan(backgroundBox, 4);
                     // The background starts one row above the content and spans three rows. For
                     // the first pin that covers rows 2 to 4 and leaves row 1 as the gap.
-                    Grid.SetRow(biv, rowNumber - 1);
-                    Grid.SetRowSpan(biv, 3);
+                    Grid.SetRow(backgroundBox, rowNumber - 1);
+                    Grid.SetRowSpan(backgroundBox, 3);
 
                     // Lookups are awaited one pin at a time, so entries appear in list order.
                     Models.ChargingStation station = await BackendClient.GetInstance().GetChargingStationByIdWithoutDetails(pin.Id, true);
@@ -98,7 +98,7 @@ namespace Nortetec.Controls
                     var image = new Image();
                     // UWP loads bundled images from the Assets folder; other platforms use the
                     // bare file name.
-                    var iconSource = $"{(Device.RuntimePlatform == "UWP" ? "Assets/" : "")}{(pin.Type == CustomPinType.Station ? "Pin_Refuel_Small.png" : "Pin_Troubled_Small.png")}";
+                    var iconSource = $"{(Device.RuntimePlatform == Device.UWP ? "Assets/" : "")}{(pin.Type == CustomPinType.Station ? "Pin_Refuel_Small.png" : "Pin_Troubled_Small.png")}";
 
                     image.Source = ImageSource.FromFile(iconSource);
                     image.GestureRecognizers.Add(tapGestureRecognizer);
@@ -106,7 +106,7 @@ namespace Nortetec.Controls
                     var labelAddress = new CustomLabel
                     {
                         TextColor = Config.Colors.TitleColor,
-                        Margin = Device.RuntimePlatform == "iOS" ? new Thickness(8, 0, 0, 0) : new Thickness(10, 0, 0, 0)
+                        Margin = Device.RuntimePlatform == Device.iOS ? new Thickness(8, 0, 0, 0) : new Thickness(10, 0, 0, 0)
                     };
 
                     labelAddress.GestureRecognizers.Add(tapGestureRecognizer);
@@ -141,14 +141,14 @@ namespace Nortetec.Controls
                         return;
                     }
 
-                    grid.Children.Add(biv);
+                    grid.Children.Add(backgroundBox);
                     grid.Children.Add(image, 2, rowNumber);
                     grid.Children.Add(labelAddress, 3, rowNumber);
 
                     rowNumber += 4;
                 }
 
-                grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == "iOS" ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute)});
+                grid.RowDefinitions.Add(new RowDefinition { Height = Device.RuntimePlatform == Device.iOS ? new GridLength(4, GridUnitType.Absolute) : new GridLength(5, GridUnitType.Absolute)});
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
             }
         }

@@ -50,9 +50,9 @@ namespace Nortetec.Controls
         private bool _animationEnabled = true;
         private float _cornerRadius = Device.RuntimePlatform == Device.iOS ? 0 : 0;
         private Thickness _borderWidth = Device.RuntimePlatform == Device.iOS ? 1 : 1;
-        private float _tolerance = 9F;
+        private float _strokeWidthDivisor = 9F;
         private ContentAlignment _contentAlignment;
-        private bool _arrangeControls;
+        private bool _controlsArranged;
 
         /// <summary>
         /// Properties assigned before the renderer attaches only store values; the layout is built
@@ -673,7 +673,7 @@ namespace Nortetec.Controls
 
             // From now on every OnPropertyChanged call rebuilds the layout. This flag must be set
             // last so a half-built layout never triggers a nested rebuild.
-            _arrangeControls = true;
+            _controlsArranged = true;
         }
 
         /// <summary>
@@ -875,14 +875,14 @@ namespace Nortetec.Controls
                 var clipBounds = e.Surface.Canvas.LocalClipBounds;
                 // Stroke widths scale with the canvas: width / 9. An 18-wide canvas gives a stroke
                 // of 2, which zoom icons double to 4 and camera cuts to about 0.67.
-                var tolerance = clipBounds.Width / _tolerance;
+                var strokeWidth = clipBounds.Width / _strokeWidthDivisor;
 
                 e.Surface.Canvas.Clear();
 
                 paint.IsAntialias = true;
                 paint.Color = _controlColor.ToSKColor().WithAlpha(_controlColorAlpha);
                 paint.StrokeCap = SKStrokeCap.Square;
-                paint.StrokeWidth = tolerance;
+                paint.StrokeWidth = strokeWidth;
                 paint.IsStroke = true;
 
                 switch (_controlImageType)
@@ -908,18 +908,18 @@ namespace Nortetec.Controls
                         e.Surface.Canvas.DrawPath(ImageHelper.GetCrossPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.ZoomIn:
-                        paint.StrokeWidth = tolerance * 2;
+                        paint.StrokeWidth = strokeWidth * 2;
                         e.Surface.Canvas.DrawPath(ImageHelper.GetZoomInPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.ZoomOut:
-                        paint.StrokeWidth = tolerance * 2;
+                        paint.StrokeWidth = strokeWidth * 2;
                         e.Surface.Canvas.DrawPath(ImageHelper.GetZoomOutPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Close:
                         e.Surface.Canvas.DrawPath(ImageHelper.GetClosePath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Position:
-                        paint.StrokeWidth = tolerance / 2;
+                        paint.StrokeWidth = strokeWidth / 2;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetPositionPath(clipBounds, paint.StrokeWidth), paint);
                         // The second shape in this icon is drawn filled rather than stroked,
@@ -943,17 +943,17 @@ namespace Nortetec.Controls
                         e.Surface.Canvas.DrawPath(ImageHelper.GetSearchPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Camera:
-                        paint.StrokeWidth = tolerance / 3;
+                        paint.StrokeWidth = strokeWidth / 3;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetCameraPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Edit:
-                        paint.StrokeWidth = tolerance / 2;
+                        paint.StrokeWidth = strokeWidth / 2;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetEditPath(clipBounds, paint.StrokeWidth), paint);
                         break;
                     case ControlImageType.Fault:
-                        paint.StrokeWidth = tolerance / 2;
+                        paint.StrokeWidth = strokeWidth / 2;
 
                         e.Surface.Canvas.DrawPath(ImageHelper.GetFaultTrianglePath(clipBounds, paint.StrokeWidth), paint);
                         paint.IsStroke = false;
@@ -994,7 +994,7 @@ namespace Nortetec.Controls
 
             // The first full layout build happens here, just before a renderer is attached.
             // Properties set from XAML before this point only store their values, because
-            // _arrangeControls is still false.
+            // _controlsArranged is still false.
             if (propertyName == "Renderer")
             {
                 ArrangeControls();
@@ -1009,7 +1009,7 @@ namespace Nortetec.Controls
             // "Scale" is skipped because the press animation changes it twice per tap, and
             // rebuilding mid-animation would clear and recreate the children. "Renderer" is
             // skipped because OnPropertyChanging already rebuilt for it.
-            if (_arrangeControls && propertyName != "Scale" && propertyName != "Renderer")
+            if (_controlsArranged && propertyName != "Scale" && propertyName != "Renderer")
             {
                 ArrangeControls();
             }

@@ -40,11 +40,11 @@ namespace Nortetec.Controls
             // Each list starts as one empty entry row followed by the add-button row; prefill, the
             // getters and the remove handler all rely on this order.
             phoneStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Phone));
-            phoneStackLayout.Children.Add(createAddButton(ContactInformationType.Phone));
+            phoneStackLayout.Children.Add(CreateAddButton(ContactInformationType.Phone));
             emailStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Email));
-            emailStackLayout.Children.Add(createAddButton(ContactInformationType.Email));
+            emailStackLayout.Children.Add(CreateAddButton(ContactInformationType.Email));
             urlStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Url));
-            urlStackLayout.Children.Add(createAddButton(ContactInformationType.Url));
+            urlStackLayout.Children.Add(CreateAddButton(ContactInformationType.Url));
         }
 
         public ChargingStation ChargingStation
@@ -75,15 +75,15 @@ namespace Nortetec.Controls
             // button.
             phoneStackLayout.Children.Clear();
             phoneStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Phone));
-            phoneStackLayout.Children.Add(createAddButton(ContactInformationType.Phone));
+            phoneStackLayout.Children.Add(CreateAddButton(ContactInformationType.Phone));
 
             emailStackLayout.Children.Clear();
             emailStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Email));
-            emailStackLayout.Children.Add(createAddButton(ContactInformationType.Email));
+            emailStackLayout.Children.Add(CreateAddButton(ContactInformationType.Email));
 
             urlStackLayout.Children.Clear();
             urlStackLayout.Children.Add(CreateRemoveableEntry(ContactInformationType.Url));
-            urlStackLayout.Children.Add(createAddButton(ContactInformationType.Url));
+            urlStackLayout.Children.Add(CreateAddButton(ContactInformationType.Url));
 
             editorAccessInformation.Text = null;
             editorParking.Text = null;
@@ -291,7 +291,7 @@ namespace Nortetec.Controls
         /// Builds the round add button inside a small padded grid; the column and row sizes differ
         /// between iOS and other platforms.
         /// </summary>
-        View createAddButton(ContactInformationType type)
+        View CreateAddButton(ContactInformationType type)
         {
             CustomButton button = new CustomButton
             {
@@ -338,8 +338,6 @@ namespace Nortetec.Controls
 
             gridEntry.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-            Grid entryGrid = gridEntry;
-
             CustomEntry entry = new CustomEntry
             {
                 HorizontalTextAlignment = TextAlignment.Start,
@@ -374,10 +372,10 @@ namespace Nortetec.Controls
 
             // The entry spans both columns; the remove button is then placed in the second column
             // over the entry's right end.
-            entryGrid.Children.Add(entry, 0, 2, 0, 1);
-            entryGrid.Children.Add(removeButton, 1, 0);
+            gridEntry.Children.Add(entry, 0, 2, 0, 1);
+            gridEntry.Children.Add(removeButton, 1, 0);
 
-            return entryGrid;
+            return gridEntry;
         }
 
         #region Get URL

@@ -41,7 +41,7 @@ namespace Nortetec.Controls.Popups
         public bool IsShown { get; set; }
 
         /// <summary>
-        /// Update languahge data.
+        /// Update language data.
         /// </summary>
         public void UpdateLanguageData()
         {
@@ -127,12 +127,12 @@ namespace Nortetec.Controls.Popups
 
             SKPaint canvasPaint = new SKPaint();
             e.Surface.Canvas.Clear();
-            SKRect dirtyRegion = e.Surface.Canvas.LocalClipBounds;
+            SKRect bounds = e.Surface.Canvas.LocalClipBounds;
 
             // Draw border
             canvasPaint.IsAntialias = true;
             canvasPaint.Color = Config.Colors.ControlBorderColor.ToSKColor().WithAlpha(Config.Colors.BorderAlpha);
-            e.Surface.Canvas.DrawRect(dirtyRegion, canvasPaint);
+            e.Surface.Canvas.DrawRect(bounds, canvasPaint);
             e.Surface.Canvas.Flush();
             canvasPaint.Dispose();
         }
@@ -149,7 +149,7 @@ namespace Nortetec.Controls.Popups
         }
 
         /// <summary>
-        /// List seletion on iOS.
+        /// List selection on iOS.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The EventArgs.</param>
@@ -193,7 +193,7 @@ namespace Nortetec.Controls.Popups
         }
 
         /// <summary>
-        /// List seletion.
+        /// List selection.
         /// </summary>
         /// <param name="sender">The sender object.</param>
         /// <param name="e">The SelectedItemChangedEventArgs.</param>
