@@ -161,11 +161,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 50 : 65;
+                        return Device.RuntimePlatform == Device.iOS ? 50 : 65;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 40 : 50;
+                        return Device.RuntimePlatform == Device.iOS ? 40 : 50;
                     }
                 }
             }
@@ -176,11 +176,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 24 : 28;
+                        return Device.RuntimePlatform == Device.iOS ? 24 : 28;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 18 : 20;
+                        return Device.RuntimePlatform == Device.iOS ? 18 : 20;
                     }
                 }
             }
@@ -191,11 +191,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 66 : 65;
+                        return Device.RuntimePlatform == Device.iOS ? 66 : 65;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 56 : 50;
+                        return Device.RuntimePlatform == Device.iOS ? 56 : 50;
                     }
                 }
             }
@@ -206,11 +206,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 16 : 20;
+                        return Device.RuntimePlatform == Device.iOS ? 16 : 20;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 12 : 16;
+                        return Device.RuntimePlatform == Device.iOS ? 12 : 16;
                     }
                 }
             }
@@ -229,11 +229,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 24 : 28;
+                        return Device.RuntimePlatform == Device.iOS ? 24 : 28;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 20 : 24;
+                        return Device.RuntimePlatform == Device.iOS ? 20 : 24;
                     }
                 }
             }
@@ -259,11 +259,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 120 : 150;
+                        return Device.RuntimePlatform == Device.iOS ? 120 : 150;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 80 : 100;
+                        return Device.RuntimePlatform == Device.iOS ? 80 : 100;
                     }
                 }
             }
@@ -298,11 +298,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 145 : 160;
+                        return Device.RuntimePlatform == Device.iOS ? 145 : 160;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 115 : 130;
+                        return Device.RuntimePlatform == Device.iOS ? 115 : 130;
                     }
                 }
             }
@@ -329,11 +329,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 60 : 80;
+                        return Device.RuntimePlatform == Device.iOS ? 60 : 80;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 48 : 60;
+                        return Device.RuntimePlatform == Device.iOS ? 48 : 60;
                     }
                 }
             }
@@ -344,11 +344,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 24 : 32;
+                        return Device.RuntimePlatform == Device.iOS ? 24 : 32;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 20 : 24;
+                        return Device.RuntimePlatform == Device.iOS ? 20 : 24;
                     }
                 }
             }
@@ -359,11 +359,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 100 : 130;
+                        return Device.RuntimePlatform == Device.iOS ? 100 : 130;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 84 : 111;
+                        return Device.RuntimePlatform == Device.iOS ? 84 : 111;
                     }
                 }
             }
@@ -382,11 +382,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 48 : 56;
+                        return Device.RuntimePlatform == Device.iOS ? 48 : 56;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 36 : 40;
+                        return Device.RuntimePlatform == Device.iOS ? 36 : 40;
                     }
                 }
             }
@@ -405,11 +405,11 @@ namespace Nortetec
                 {
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        return Device.RuntimePlatform == "iOS" ? 68 : 86;
+                        return Device.RuntimePlatform == Device.iOS ? 68 : 86;
                     }
                     else
                     {
-                        return Device.RuntimePlatform == "iOS" ? 56 : 70;
+                        return Device.RuntimePlatform == Device.iOS ? 56 : 70;
                     }
                 }
             }
@@ -435,7 +435,7 @@ namespace Nortetec
                 {
                     double padding = 0;
                     double offset = 0;
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         padding = 20;
                     }

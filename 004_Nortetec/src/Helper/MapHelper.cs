@@ -20,8 +20,8 @@ namespace Nortetec.Helper
     /// Half-width and half-height of the box a pin must fall in to join a cluster. On a tablet
     /// these grow by 1.5, so Android tablets use 60 by 90.
     /// </summary>
-    private static readonly double _clusterRadiusX = (Device.RuntimePlatform == "iOS" ? 30 : 40) * (Device.Idiom == TargetIdiom.Tablet ? 1.5 : 1);
-    private static readonly double _clusterRadiusY = (Device.RuntimePlatform == "iOS" ? 45 : 60) * (Device.Idiom == TargetIdiom.Tablet ? 1.5 : 1);
+    private static readonly double _clusterRadiusX = (Device.RuntimePlatform == Device.iOS ? 30 : 40) * (Device.Idiom == TargetIdiom.Tablet ? 1.5 : 1);
+    private static readonly double _clusterRadiusY = (Device.RuntimePlatform == Device.iOS ? 45 : 60) * (Device.Idiom == TargetIdiom.Tablet ? 1.5 : 1);
 
     /// <summary>
     /// Spherical law of cosines. The arc in degrees is multiplied by 60 to give nautical miles, by

@@ -176,7 +176,7 @@ namespace Nortetec.Pages {
 
         private async void OnOptionsButtonClicked(object sender, EventArgs e) {
             // iOS uses a native action sheet; other platforms show the custom drawn menu.
-            if (Device.RuntimePlatform == "iOS") {
+            if (Device.RuntimePlatform == Device.iOS) {
                 string deleteImage = Localize.GetLocalizedString("DeleteImage");
                 string action = await DisplayActionSheet(null, Localize.GetLocalizedString("Cancel"), null, deleteImage);
                 if (action == deleteImage) {

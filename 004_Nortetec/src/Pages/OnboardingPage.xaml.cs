@@ -135,7 +135,7 @@ namespace Nortetec.Pages
 				Constraint.RelativeToParent(parent => parent.X),
 				Constraint.RelativeToParent(parent => 0),
 				Constraint.RelativeToParent(parent => parent.Width),
-				Constraint.RelativeToParent(parent => parent.Height - Config.Sizes.OnboardingNavHeight - ((Device.RuntimePlatform == "iOS") ? 8 : 10)));
+				Constraint.RelativeToParent(parent => parent.Height - Config.Sizes.OnboardingNavHeight - ((Device.RuntimePlatform == Device.iOS) ? 8 : 10)));
 		}
 
 		private async void OnStepFinished(object sender, EventArgs e)

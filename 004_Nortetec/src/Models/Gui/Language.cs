@@ -17,7 +17,7 @@ namespace Nortetec.Models.Gui
         {
             _cultureInfo = cultureInfo;
             // On UWP the flag images live under Assets/, elsewhere at the root.
-            _imagePath = Device.RuntimePlatform == "UWP" ? "Assets/" : "";
+            _imagePath = Device.RuntimePlatform == Device.UWP ? "Assets/" : "";
         }
 
         public ImageSource Flag

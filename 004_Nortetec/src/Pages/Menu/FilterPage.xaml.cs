@@ -163,7 +163,7 @@ namespace Nortetec.Pages.Menu
                 Tag = type.ToString(),
                 IsRound = true,
                 ControlImageType = ControlImageType.Cross,
-                ControlWidth = Device.RuntimePlatform == "iOS" ? 12 : 14,
+                ControlWidth = Device.RuntimePlatform == Device.iOS ? 12 : 14,
             };
             button.Clicked += OnAddButtonClicked;
             Grid grid = new Grid
@@ -172,15 +172,15 @@ namespace Nortetec.Pages.Menu
                 RowSpacing = 0,
                 ColumnDefinitions =
                 {
-                    new ColumnDefinition{ Width = new GridLength((Device.RuntimePlatform == "iOS" ? 3 : 5), GridUnitType.Absolute) },
-                    new ColumnDefinition{ Width = new GridLength((Device.RuntimePlatform == "iOS" ? 22 : 24), GridUnitType.Absolute) },
+                    new ColumnDefinition{ Width = new GridLength((Device.RuntimePlatform == Device.iOS ? 3 : 5), GridUnitType.Absolute) },
+                    new ColumnDefinition{ Width = new GridLength((Device.RuntimePlatform == Device.iOS ? 22 : 24), GridUnitType.Absolute) },
                     new ColumnDefinition{ Width = new GridLength(1, GridUnitType.Star) }
                 },
                 RowDefinitions =
                 {
-                    new RowDefinition{ Height = new GridLength((Device.RuntimePlatform == "iOS" ? 7 : 8), GridUnitType.Absolute) },
-                    new RowDefinition{ Height = new GridLength((Device.RuntimePlatform == "iOS" ? 22 : 24), GridUnitType.Absolute) },
-                    new RowDefinition{ Height = new GridLength((Device.RuntimePlatform == "iOS" ? 7 : 8), GridUnitType.Absolute) },
+                    new RowDefinition{ Height = new GridLength((Device.RuntimePlatform == Device.iOS ? 7 : 8), GridUnitType.Absolute) },
+                    new RowDefinition{ Height = new GridLength((Device.RuntimePlatform == Device.iOS ? 22 : 24), GridUnitType.Absolute) },
+                    new RowDefinition{ Height = new GridLength((Device.RuntimePlatform == Device.iOS ? 7 : 8), GridUnitType.Absolute) },
                 }
             };
             grid.Children.Add(button, 1, 1);
