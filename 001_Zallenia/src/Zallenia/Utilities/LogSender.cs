@@ -45,7 +45,7 @@ namespace Zallenia.Utilities
         {
             new Thread( ()=>
             {
-                logSynchroniously( text );
+                logSynchronously( text );
             }).Start();
         }
 
@@ -54,7 +54,7 @@ namespace Zallenia.Utilities
             Log( ( isUser ? "User:\t" : "Zallenia:\t" ) + message );
         }
 
-        private static void logSynchroniously( string text )
+        private static void logSynchronously( string text )
         {
             string appDataFolder = AppData.GetFolder();
             string file = Path.Combine( appDataFolder, string.Format( "chatlog-{0}.txt", Globals.ThisAddIn.Application.ProductName ) );
@@ -80,7 +80,7 @@ namespace Zallenia.Utilities
             if ( ( DateTime.Now - lastTryTime ).TotalMinutes < 5 )
                 return;
 
-            logSynchroniously("[END]");
+            logSynchronously("[END]");
             
             lock ( logFileMutex )
                 try
