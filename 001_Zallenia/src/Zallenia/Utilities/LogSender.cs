@@ -131,8 +131,8 @@ namespace Zallenia.Utilities
 
             try
             {
-                using (Stream a = File.Open(fname, FileMode.Open))
-                    size = a.Length;
+                using (Stream stream = File.Open(fname, FileMode.Open))
+                    size = stream.Length;
             }
             catch
             {

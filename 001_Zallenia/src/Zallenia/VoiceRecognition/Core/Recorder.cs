@@ -231,8 +231,8 @@ namespace Zallenia.VoiceRecognition.Core
 
             try
             {
-                using (Stream a = File.Open(fname, FileMode.Open))
-                    size = a.Length;
+                using (Stream stream = File.Open(fname, FileMode.Open))
+                    size = stream.Length;
             }
             catch
             {
