@@ -91,8 +91,8 @@ namespace Zallenia.Brains
             // Order of the final list: exact captions first, then backstage results, then the
             // groups by keyword count from highest to lowest.
             currentCommands.AddRange(commandsFromBackstage); 
-                foreach (List<SearchResult> groupByPercent in commandsWithDifferenceRank)
-                    currentCommands.AddRange(groupByPercent);
+                foreach (List<SearchResult> group in commandsWithDifferenceRank)
+                    currentCommands.AddRange(group);
 
             if (currentCommands.Count > 0)
             cutTailByMaxDifference();
