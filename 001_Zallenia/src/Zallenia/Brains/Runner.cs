@@ -161,7 +161,7 @@ namespace Zallenia.Brains
                     fireReplyToUser(GetReasonWhyCantRun(command));
                     return;
                 }
-                adviceToRunCommand(command);
+                adviseToRunCommand(command);
             }
         }
 
@@ -169,7 +169,7 @@ namespace Zallenia.Brains
         /// Builds a yes/no balloon. Only "yes" has a handler, so "no" does nothing beyond being
         /// clicked.
         /// </summary>
-        private void adviceToRunCommand(Zallenia.Lucene.Command command)
+        private void adviseToRunCommand(Zallenia.Lucene.Command command)
         {
             BalloonTag balloon = new BalloonTag(Data.chatbot.GetReply("_canOnlyDo"));
             Link yes = new Link(-100, Data.chatbot.GetReply("_yes"));
