@@ -97,8 +97,7 @@ namespace Zallenia.Brains
         /// </summary>
         private string runById(int commandId)
         {
-            OfficeApplication application = Globals.ThisAddIn.Application;
-            CommandBarControl commandBarControl = application.FindControl(commandId);
+            CommandBarControl commandBarControl = Globals.ThisAddIn.Application.FindControl(commandId);
             if (commandBarControl != null && commandBarControl.Enabled)
             {
                 try
@@ -350,8 +349,7 @@ namespace Zallenia.Brains
                     string retVal = null;
                     if (ribbonCommand.ContextObject == null) 
                     {
-                        retVal = string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), ribbonCommand.ParentTabName);
-                        return retVal;
+                        return string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), ribbonCommand.ParentTabName);
                     }
                     // A reply keyed per context object takes precedence. Only when none exists is
                     // the generic text used, with the object name in the accusative form.
