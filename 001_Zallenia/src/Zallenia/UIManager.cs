@@ -173,8 +173,7 @@ namespace Zallenia
 		{
 			_dispatcher.BeginInvoke((Action)(() =>
 			{
-				var db = Globals.ThisAddIn.TaskPaneManager.CurrentDialogBox;
-				db.ShowProgressIndicator();
+				Globals.ThisAddIn.TaskPaneManager.CurrentDialogBox.ShowProgressIndicator();
 			}));
 		}
 
@@ -182,8 +181,7 @@ namespace Zallenia
 		{
 			_dispatcher.BeginInvoke((Action)(() =>
 			{
-				var db = Globals.ThisAddIn.TaskPaneManager.CurrentDialogBox;
-				db.HideProgressIndicator();
+				Globals.ThisAddIn.TaskPaneManager.CurrentDialogBox.HideProgressIndicator();
 			}));
 		}
 
