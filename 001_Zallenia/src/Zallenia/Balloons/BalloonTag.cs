@@ -35,8 +35,8 @@ namespace Zallenia.Balloons
             if (links.Count > 0)
             {
                 tag += "(";
-                foreach (int linkIndex in links.Keys)
-                    tag += links[linkIndex].Text + ",";
+                foreach (int linkId in links.Keys)
+                    tag += links[linkId].Text + ",";
                 // Drops the trailing comma left by the loop.
                 tag = tag.Substring(0, tag.Length - 1);
                 tag += ")";
