@@ -97,8 +97,7 @@ namespace Zallenia.Brains
         /// </summary>
         private string runById(int commandId)
         {
-            OfficeApplication application = Globals.ThisAddIn.Application;
-            CommandBarControl commandBarControl = application.FindControl(commandId);
+            CommandBarControl commandBarControl = Globals.ThisAddIn.Application.FindControl(commandId);
             if (commandBarControl != null && commandBarControl.Enabled)
             {
                 try
@@ -161,7 +160,7 @@ namespace Zallenia.Brains
                     fireReplyToUser(GetReasonWhyCantRun(command));
                     return;
                 }
-                adviceToRunCommand(command);
+                adviseToRunCommand(command);
             }
         }
 
@@ -169,7 +168,7 @@ namespace Zallenia.Brains
         /// Builds a yes/no balloon. Only "yes" has a handler, so "no" does nothing beyond being
         /// clicked.
         /// </summary>
-        private void adviceToRunCommand(Zallenia.Lucene.Command command)
+        private void adviseToRunCommand(Zallenia.Lucene.Command command)
         {
             BalloonTag balloon = new BalloonTag(Data.chatbot.GetReply("_canOnlyDo"));
             Link yes = new Link(-100, Data.chatbot.GetReply("_yes"));
@@ -350,8 +349,7 @@ namespace Zallenia.Brains
                     string retVal = null;
                     if (ribbonCommand.ContextObject == null) 
                     {
-                        retVal = string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), ribbonCommand.ParentTabName);
-                        return retVal;
+                        return string.Format(Data.chatbot.GetReply("_coreTabUnavailable"), ribbonCommand.ParentTabName);
                     }
                     // A reply keyed per context object takes precedence. Only when none exists is
                     // the generic text used, with the object name in the accusative form.
