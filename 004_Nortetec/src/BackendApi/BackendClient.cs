@@ -206,12 +206,10 @@ namespace Nortetec.BackendApi
 
 			_waitHandle.WaitOne();
 
-			bool hasLoaded = true;
+			bool isConnected = CrossConnectivity.Current.IsConnected;
+			isConnected = isConnected && await this.IsBackendReachable();
 
-			hasLoaded = CrossConnectivity.Current.IsConnected;
-			hasLoaded = hasLoaded && await this.IsBackendReachable();
-
-			if (hasLoaded)
+			if (isConnected)
 			{
 				try
 				{
