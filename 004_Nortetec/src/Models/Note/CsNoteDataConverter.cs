@@ -227,28 +227,28 @@ namespace Nortetec.Models.Note
                 if (cascade.Contains(key[0]))
                 {
                     var type = cs.GetType();
-                    var cascadeValue = type.GetRuntimeProperty(key[0]);
+                    var cascadeProperty = type.GetRuntimeProperty(key[0]);
 
                     // Reuses the parent object if an earlier key already created it, so several
                     // dotted keys fill the same instance.
-                    var cascadeObj = Activator.CreateInstance(cascadeValue.PropertyType);
+                    var cascadeObj = Activator.CreateInstance(cascadeProperty.PropertyType);
 
-                    if (cascadeValue.GetValue(cs) != null) cascadeObj = cascadeValue.GetValue(cs);
+                    if (cascadeProperty.GetValue(cs) != null) cascadeObj = cascadeProperty.GetValue(cs);
 
                     // A cascade key without a dot makes key[1] out of range.
-                    var cascadeElement = cascadeValue.PropertyType.GetRuntimeProperty(key[1]);
+                    var childProperty = cascadeProperty.PropertyType.GetRuntimeProperty(key[1]);
                     object val = null;
 
                     // languages holds a dictionary of Details per key; every other cascaded child
                     // is read as a string.
-                    if (cascadeElement.Name == "languages") {
+                    if (childProperty.Name == "languages") {
                         val = pair.Value.Value<JToken>("data").ToObject<Dictionary<string, Details>>();
                     } else
                     {
                         val = pair.Value.Value<JToken>("data").Value<string>();
                     }
-                    if (val != null) cascadeElement.SetValue(cascadeObj, val);
-                    cascadeValue.SetValue(cs, cascadeObj);
+                    if (val != null) childProperty.SetValue(cascadeObj, val);
+                    cascadeProperty.SetValue(cs, cascadeObj);
                     cs.hasNoteData = true;
                 }
                 else if (key[0] == "images")
@@ -363,10 +363,10 @@ namespace Nortetec.Models.Note
                 {
                     // Any other key must name a NoteData property with a parameterless type; an
                     // unknown key fails with a null property.
-                    var val = cs.GetType().GetRuntimeProperty(key[0]);
-                    var valObj = Activator.CreateInstance(val.PropertyType);
-                    serializer.Populate(pair.Value.Value<JToken>("data").CreateReader(), valObj);
-                    val.SetValue(cs, valObj);
+                    var property = cs.GetType().GetRuntimeProperty(key[0]);
+                    var propertyValue = Activator.CreateInstance(property.PropertyType);
+                    serializer.Populate(pair.Value.Value<JToken>("data").CreateReader(), propertyValue);
+                    property.SetValue(cs, propertyValue);
                     cs.hasNoteData = true;
                 }
 
