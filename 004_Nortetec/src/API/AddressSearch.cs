@@ -78,7 +78,7 @@ namespace Nortetec.API
 
                     if (json != null)
                     {
-                        // The false flag keeps the full result list for the search view.
+                        // The false flag keeps only place, highway, landuse and building results.
                         Addresses parsedAddresses = JsonConvert.DeserializeObject<Addresses>(json, new PhotonConverter(false));
 
                         if (parsedAddresses != null)

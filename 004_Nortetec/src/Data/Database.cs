@@ -735,7 +735,7 @@ namespace Nortetec.Data {
             IEnumerable<string> filterPayment = filters.Where(f => f.type == (int)FilterType.Payment).Select(f => f.filter);
 
             _waitHandle.Wait();
-            // A type-4 filter of "1" raises the threshold to active_value >= 1; otherwise -1 lets
+            // An IsActive filter of "1" raises the threshold to active_value >= 1; otherwise -1 lets
             // every active_value of -1 or above through.
             int activeValue = filterIsActive.Count() > 0 && filterIsActive.FirstOrDefault() == "1" ? (int)ActiveState.Active : (int)ActiveState.Unknown;
 

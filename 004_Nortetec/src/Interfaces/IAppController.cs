@@ -88,7 +88,7 @@ namespace Nortetec.Interfaces
         Task<MediaFile> GetPhoto();
 
         /// <summary>
-        /// Width and height of zero, the defaults, are passed on as requested sizes; quality
+        /// Width and height of zero, the defaults, return the image unresized; quality
         /// defaults to 80.
         /// </summary>
         string ConvertToBase64(Stream stream, float width = 0F, float height = 0F, int quality = 80);

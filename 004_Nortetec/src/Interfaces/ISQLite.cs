@@ -3,7 +3,7 @@ using SQLite;
 namespace Nortetec.Interfaces
 {
     /// <summary>
-    /// Opens separate SQLite connections for general data, charging stations and search history.
+    /// Opens separate SQLite connections for general data, charging stations and the station search index.
     /// </summary>
     public interface ISQLite
     {
