@@ -22,11 +22,11 @@ namespace Nortetec.Droid.Implementation
 
             try
             {
-                ci = new CultureInfo(netLanguage);            // This gets the corresponding langage/culture info in .NET
+                ci = new CultureInfo(netLanguage);            // This gets the corresponding language/culture info in .NET
             }
             catch
             {
-                //In case of failer with device locale, load GB locale as default
+                //In case of failure with device locale, load GB locale as default
             }
 
             return ci;
@@ -53,7 +53,7 @@ namespace Nortetec.Droid.Implementation
             }
             catch
             {
-                //In case of failer with device locale, load GB locale as default
+                //In case of failure with device locale, load GB locale as default
             }
             Thread.CurrentThread.CurrentCulture = ci;
             Thread.CurrentThread.CurrentUICulture = ci;
