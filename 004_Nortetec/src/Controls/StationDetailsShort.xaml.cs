@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Nortetec.BackendApi;
 using Nortetec.Data;
+using Nortetec.Enums;
 using Nortetec.Extensions;
 using Nortetec.Helper;
 using Nortetec.Models;
@@ -118,7 +119,7 @@ namespace Nortetec.Controls
             {
                 // An is_Active value of 0 shows only the fault notice, not the connectors; tapping
                 // the notice goes through the same tap handler.
-                if (_chargingStation.is_Active.value == 0)
+                if (_chargingStation.is_Active.value == (int)ActiveState.Troubled)
                 {
                     var faultInfo = new FaultInfo();
                     faultInfo.ValidationDate = _chargingStation.is_Active.validationDate;

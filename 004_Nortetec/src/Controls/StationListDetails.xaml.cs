@@ -2,6 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Nortetec.BackendApi;
 using Nortetec.Data;
+using Nortetec.Enums;
 using Nortetec.Extensions;
 using Nortetec.Helper;
 using Nortetec.Models;
@@ -78,7 +79,7 @@ namespace Nortetec.Controls
 
       if (_chargingStation != null)
       {
-        if (_chargingStation.is_Active.value == 0)
+        if (_chargingStation.is_Active.value == (int)ActiveState.Troubled)
         {
           var faultInfo = new FaultInfo();
           faultInfo.BackColor = Config.Colors.EvenColor;
