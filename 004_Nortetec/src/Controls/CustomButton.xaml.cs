@@ -507,20 +507,19 @@ namespace Nortetec.Controls
 
             if (_imageSource != null)
             {
-                var grid = new Grid
+                imageGrid = new Grid
                 {
                     ColumnSpacing = 0,
                     RowSpacing = 0
                 };
 
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                imageGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                imageGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
+                imageGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
 
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
-                imageGrid = grid;
+                imageGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
+                imageGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                imageGrid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Star });
 
                 // The image cell takes an absolute size only for positive values. The default of
                 // -1, or 0, leaves the cell on Auto.
