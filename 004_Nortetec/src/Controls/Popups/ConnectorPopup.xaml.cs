@@ -645,7 +645,7 @@ namespace Nortetec.Controls.Popups
 
                     // Same formula as BuildConnector, in kW: 32 A on a single-phase outlet gives
                     // 32 * 230 / 1000 = 7.36, shown as "7.4".
-                    double kw = ((double)amps * 230 * (double)phase) / 1000;
+                    double kw = ((double)amps * 230 * phase) / 1000;
                     if (kw < 10)
                     {
                         entryWatts.Text = Math.Round(kw, 1, MidpointRounding.ToEven).ToString("0.0");

@@ -354,8 +354,7 @@ namespace Nortetec.Pages.Menu
 
         private void OnEntryCompleted(object sender, EventArgs e)
         {
-            Entry entry = (Entry)sender;
-            entry.Unfocus();
+            ((Entry)sender).Unfocus();
         }
 
         private void OnEntryTextChanged(object sender, EventArgs e)
