@@ -332,12 +332,12 @@ namespace Nortetec.Pages
 					// email
 					if (!_fullStation.emails.IsNullOrEmpty())
 					{
-						foreach (var e in _fullStation.emails)
+						foreach (var email in _fullStation.emails)
 						{
-							if (e != null && "provider".Equals(e.type))
+							if (email != null && "provider".Equals(email.type))
 							{
 								operatorEmailLabel.IsVisible = true;
-								operatorEmailLabel.Text = e.value;
+								operatorEmailLabel.Text = email.value;
 								break;
 							}
 						}
@@ -346,12 +346,12 @@ namespace Nortetec.Pages
 					// url
 					if (!_fullStation.urls.IsNullOrEmpty())
 					{
-						foreach (var w in _fullStation.urls)
+						foreach (var website in _fullStation.urls)
 						{
-							if (w != null && "provider".Equals(w.type))
+							if (website != null && "provider".Equals(website.type))
 							{
 								operatorUrlLabel.IsVisible = true;
-								var url = w.value;
+								var url = website.value;
 								// Strips quotes, surrounding whitespace and one leading dash from
 								// the stored value before showing it.
 								url = url.Replace("\"", string.Empty).Trim();
