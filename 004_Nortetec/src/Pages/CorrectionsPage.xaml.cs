@@ -652,7 +652,7 @@ namespace Nortetec.Pages
 
                 // The type caption goes only on the first row. index counts only non-null entries,
                 // so null items leave no empty grid rows.
-                bool first = false;
+                bool captionAdded = false;
                 int index = -1;
 
                 foreach (Phone phone in chargingStation.phones)
@@ -664,9 +664,9 @@ namespace Nortetec.Pages
                         // index. Auto height lets long values wrap.
                         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-                        if (!first)
+                        if (!captionAdded)
                         {
-                            first = true;
+                            captionAdded = true;
                             grid.Children.Add(new CustomLabel()
                             {
                                 Text = Localize.GetLocalizedString("Phone"),
@@ -716,7 +716,7 @@ namespace Nortetec.Pages
                     RowSpacing = 0
                 };
 
-                bool first = false;
+                bool captionAdded = false;
                 int index = -1;
 
                 foreach (Email email in chargingStation.emails)
@@ -726,9 +726,9 @@ namespace Nortetec.Pages
                         index++;
                         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-                        if (!first)
+                        if (!captionAdded)
                         {
-                            first = true;
+                            captionAdded = true;
                             grid.Children.Add(new CustomLabel()
                             {
                                 Text = Localize.GetLocalizedString("Email"),
@@ -777,7 +777,7 @@ namespace Nortetec.Pages
                     RowSpacing = 0
                 };
 
-                bool first = false;
+                bool captionAdded = false;
                 int index = -1;
 
                 foreach (Url url in chargingStation.urls)
@@ -787,9 +787,9 @@ namespace Nortetec.Pages
                         index++;
                         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-                        if (!first)
+                        if (!captionAdded)
                         {
-                            first = true;
+                            captionAdded = true;
                             grid.Children.Add(new CustomLabel()
                             {
                                 Text = Localize.GetLocalizedString("Www"),
@@ -858,7 +858,7 @@ namespace Nortetec.Pages
                     RowSpacing = 0
                 };
 
-                bool first = false;
+                bool captionAdded = false;
                 int index = -1;
 
                 foreach (Phone phone in correctionData.phones)
@@ -868,9 +868,9 @@ namespace Nortetec.Pages
                         index++;
                         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-                        if (!first)
+                        if (!captionAdded)
                         {
-                            first = true;
+                            captionAdded = true;
                             grid.Children.Add(new CustomLabel()
                             {
                                 Text = Localize.GetLocalizedString("Phone"),
@@ -919,7 +919,7 @@ namespace Nortetec.Pages
                     RowSpacing = 0
                 };
 
-                bool first = false;
+                bool captionAdded = false;
                 int index = -1;
 
                 foreach (Email email in correctionData.emails)
@@ -929,9 +929,9 @@ namespace Nortetec.Pages
                         index++;
                         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-                        if (!first)
+                        if (!captionAdded)
                         {
-                            first = true;
+                            captionAdded = true;
                             grid.Children.Add(new CustomLabel()
                             {
                                 Text = Localize.GetLocalizedString("Email"),
@@ -980,7 +980,7 @@ namespace Nortetec.Pages
                     RowSpacing = 0
                 };
 
-                bool first = false;
+                bool captionAdded = false;
                 int index = -1;
 
                 foreach (Url url in correctionData.urls)
@@ -990,9 +990,9 @@ namespace Nortetec.Pages
                         index++;
                         grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1, GridUnitType.Auto) });
 
-                        if (!first)
+                        if (!captionAdded)
                         {
-                            first = true;
+                            captionAdded = true;
                             grid.Children.Add(new CustomLabel()
                             {
                                 Text = Localize.GetLocalizedString("Www"),
