@@ -229,7 +229,7 @@ namespace Nortetec.Controls
                         RowSpacing = 0
                     };
                     bool isEmlLabelCreated = false;
-                    bool isEmLabelVisible = false;
+                    bool isEmlLabelVisible = false;
                     // The same row numbering as for phones: it starts at -1 and advances only for
                     // kept e-mails.
                     int rowIndex = -1;
@@ -239,7 +239,7 @@ namespace Nortetec.Controls
                         // Skips null and "provider" entries, in the same way as phones.
                         if (email != null && !"provider".Equals(email.type))
                         {
-                            isEmLabelVisible = true;
+                            isEmlLabelVisible = true;
                             rowIndex++;
                             emlLayout.RowDefinitions.Add(new RowDefinition
                             {
@@ -284,7 +284,7 @@ namespace Nortetec.Controls
                     }
 
                     // Only e-mail grids with at least one row are attached.
-                    if (isEmLabelVisible)
+                    if (isEmlLabelVisible)
                     {
                         isContactInfoAvailable = true;
                         contactInformationStackLayout.Children.Add(emlLayout);
